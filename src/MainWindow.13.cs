@@ -1,0 +1,414 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Windows.Forms;
+using Aspose.Email.Mapi;
+
+namespace WelneLix
+{
+    public partial class MainWindow : Form
+    {
+        /// <summary>
+        /// Fills the vCard template from one contact and writes or appends it to strpath. The
+        /// template is re-read on every call. Every failure is swallowed, so a contact can be
+        /// skipped without any sign except ExportId not increasing.
+        /// </summary>
+        private void ExportContact(MapiContact pcontact, string strpath)
+        {
+
+            try
+            {
+                // A missing template file throws here. The outer catch then ends the call with
+                // nothing written.
+                string vCardContactPath = strInstallationPath + "\\res\\vCardContact.vcf";
+                byte[] fileData = File.ReadAllBytes(vCardContactPath);
+                string strvcf = Encoding.UTF8.GetString(fileData);
+                string strInsert;
+                string strStart;
+                string strEnd;
+                int n1;
+                int n2;
+                string strBody;
+                string strCompanyName;
+                string strOriginalRegionInfo;
+                string strCountry;
+                string strFaxNumberPrimary;
+                string strDepartmentName;
+                string strBusinessTelephoneNumberprimary;
+                string strStateOrProvince;
+                string strStreetAddress;
+                string strTitle;
+                string strEmail;
+                string strName;
+                string strPhysicalDeliveryOfficeName;
+                string strHomeTelephoneNumberPrimary;
+                try
+                {
+
+                    strStart = "";
+                    strEnd = "";
+                    // Only HTML bodies take this path. The plain-text body step below runs in
+                    // either case.
+                    if (pcontact.BodyType == BodyContentType.Html)
+                    {
+                        strBody = pcontact.BodyHtml;
+                        if (strBody.Length > 0)
+                        {
+                            // Line feeds become spaces so the note does not introduce new lines
+                            // into the card.
+                            strBody = strBody.Replace("\n", " ");
+                            strStart = "BEGIN:VCARD\r\nVERSION:3.0\r\n";
+                            strEnd = "END:VCARD\r\n";
+                            // The first card in the template, up to and including its
+                            // "END:VCARD\r\n", is replaced by a card holding only the HTML note.
+                            // Later steps search this rewritten text.
+                            n1 = strvcf.IndexOf(strStart, 0);
+                            n2 = strvcf.IndexOf(strEnd, n1);
+                            n2 = n2 + strEnd.Length;
+                            strvcf = strvcf.Remove(n1, n2 - n1);
+                            strInsert = "";
+                            // Backslashes are doubled before carriage returns become the two
+                            // characters \r. Reversed, the backslash added for \r would itself be
+                            // doubled.
+                            strBody = strBody.Replace("\\", "\\\\");
+                            strBody = strBody.Replace("\r", "\\r");
+                            strInsert = strStart + "NOTE;CHARSET=utf-8:" + strBody + strEnd;
+                            strvcf = strvcf.Insert(n1, strInsert);
+                        }
+                    }
+                    try
+                    {
+
+                        // This try sits inside the note try, so a failure in the plain-text step
+                        // does not affect the HTML result already in strvcf.
+                        strBody = pcontact.Body;
+                        if (strBody.Length > 0)
+                        {
+                            strBody = strBody.Replace("\n", " ");
+                            strStart = "NOTE:";
+                            strEnd = "END:VCARD";
+                            // If a marker is absent, IndexOf returns -1. The next IndexOf, with
+                            // start index -1, then throws ArgumentOutOfRangeException. The catch
+                            // swallows it and this field is left out.
+                            n1 = strvcf.IndexOf(strStart, 0);
+                            n2 = strvcf.IndexOf(strEnd, n1);
+                            // Example: if the marker is at 10 and "END:VCARD" starts at 40, n2
+                            // becomes 49. Remove(10, 39) then drops the marker, everything after
+                            // it, and the end marker.
+                            n2 = n2 + strEnd.Length;
+                            strvcf = strvcf.Remove(n1, n2 - n1);
+                            strInsert = "";
+                            strBody = strBody.Replace("\\", "\\\\");
+                            strBody = strBody.Replace("\r", "\\r");
+                            strInsert = strStart + "NOTE;CHARSET=utf-8:" + strBody + strEnd;
+                            strvcf = strvcf.Insert(n1, strInsert);
+                        }
+                    }
+                    catch { }
+                }
+                catch { }
+                // Each field has its own try, so a null property (Length throws) or a missing
+                // marker skips only that field. The steps run in order, and each searches the card
+                // as left by the steps before it.
+                try
+                {
+                    strOriginalRegionInfo = pcontact.PhysicalAddresses.WorkAddress.City;
+                    if (strOriginalRegionInfo.Length > 0)
+                    {
+                        // Line feeds in the value become spaces so a multi-line value cannot add
+                        // lines of its own.
+                        strOriginalRegionInfo = strOriginalRegionInfo.Replace("\n", " ");
+                        strStart = "ADR;TYPE=WORK:;;";
+                        strEnd = ";;;;";
+                        // Only the first occurrence of the marker is used. The first ";;;;" after
+                        // it ends the replaced span, so the text around the marker decides how
+                        // much is overwritten.
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strOriginalRegionInfo + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+
+                    }
+                }
+                catch { }
+                try
+                {
+                    strCompanyName = pcontact.ProfessionalInfo.CompanyName;
+                    if (strCompanyName.Length > 0)
+                    {
+                        strCompanyName = strCompanyName.Replace("\n", " ");
+                        strStart = "ORG:";
+                        strEnd = "END:VCARD";
+                        // Everything from "ORG:" to the next "END:VCARD" is replaced. Template
+                        // lines between them are gone for every later step that searches for their
+                        // markers.
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strCompanyName + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strCountry = pcontact.PhysicalAddresses.WorkAddress.Country;
+                    if (strCountry.Length > 0)
+                    {
+                        strCountry = strCountry.Replace("\n", " ");
+                        strStart = "ADR;TYPE=WORK:";
+                        // Seven semicolons here and four in the city step, so the two searches can
+                        // end at different places in the same ADR line.
+                        strEnd = ";;;;;;;";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strCountry + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strFaxNumberPrimary = pcontact.ElectronicAddresses.BusinessFax.FaxNumber;
+                    if (strFaxNumberPrimary.Length > 0)
+                    {
+                        strFaxNumberPrimary = strFaxNumberPrimary.Replace("\n", " ");
+                        strStart = "TEL;TYPE=WORK,FAX:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strFaxNumberPrimary + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strDepartmentName = pcontact.ProfessionalInfo.DepartmentName;
+                    if (strDepartmentName.Length > 0)
+                    {
+                        strDepartmentName = strDepartmentName.Replace("\n", " ");
+                        strStart = "X-MS-IMADDRESS:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strDepartmentName + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strBusinessTelephoneNumberprimary = pcontact.Telephones.BusinessTelephoneNumber;
+                    if (strBusinessTelephoneNumberprimary.Length > 0)
+                    {
+                        strBusinessTelephoneNumberprimary = strBusinessTelephoneNumberprimary.Replace("\n", " ");
+                        strStart = "TEL;TYPE=WORK,VOICE:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strBusinessTelephoneNumberprimary + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strStateOrProvince = pcontact.PhysicalAddresses.WorkAddress.StateOrProvince;
+                    if (strStateOrProvince.Length > 0)
+                    {
+                        strStateOrProvince = strStateOrProvince.Replace("\n", " ");
+                        // Example: the marker holds seven semicolons after the colon. An ADR line
+                        // with fewer is not matched and this step is skipped.
+                        strStart = "ADR;TYPE=WORK:;;;;;;;";
+                        strEnd = ";;;;";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strStateOrProvince + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strStreetAddress = pcontact.PhysicalAddresses.WorkAddress.Street;
+                    if (strStreetAddress.Length > 0)
+                    {
+                        strStreetAddress = strStreetAddress.Replace("\n", " ");
+                        strStart = "ADR;TYPE=WORK:;;";
+                        strEnd = ";;;;;;;";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strStreetAddress + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strTitle = pcontact.ProfessionalInfo.Title;
+                    if (strTitle.Length > 0)
+                    {
+                        strTitle = strTitle.Replace("\n", " ");
+                        strStart = "TITLE:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strTitle + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strEmail = pcontact.ElectronicAddresses.Email1.EmailAddress;
+                    if (strEmail.Length > 0)
+                    {
+                        strEmail = strEmail.Replace("\n", " ");
+                        strStart = "EMAIL:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        // Unlike the other steps, the whole tail is rebuilt from fixed lines. FN
+                        // receives the e-mail address, and NOTE is set to a fixed text, replacing
+                        // any NOTE still after this point.
+                        strInsert = "EMAIL:" + "\n" +
+                        "FN:" + "" + strEmail + "" + "" + "" + "\n" +
+                        "NOTE:" + "MIGRATED FROM PST FILE" + "\n" +
+                        "EMAIL;TYPE=PREF;TYPE=INTERNET:" + "\n" +
+                        "END:VCARD";
+                        strvcf = strvcf.Insert(n1, strInsert);
+
+                    }
+                }
+                catch { }
+                try
+                {
+                    strName = pcontact.NameInfo.GivenName;
+                    if (strName.Length > 0)
+                    {
+                        strName = strName.Replace("\n", " ");
+                        strStart = "TITLE:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strName + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strPhysicalDeliveryOfficeName = pcontact.ElectronicAddresses.HomeFax.FaxNumber;
+                    if (strPhysicalDeliveryOfficeName.Length > 0)
+                    {
+                        strPhysicalDeliveryOfficeName = strPhysicalDeliveryOfficeName.Replace("\n", " ");
+                        strStart = "TEL;TYPE=HOME,FAX:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strPhysicalDeliveryOfficeName + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strHomeTelephoneNumberPrimary = pcontact.Telephones.HomeTelephoneNumber;
+                    if (strHomeTelephoneNumberPrimary.Length > 0)
+                    {
+                        strHomeTelephoneNumberPrimary = strHomeTelephoneNumberPrimary.Replace("\n", " ");
+                        strStart = "TEL;TYPE=HOME,VOICE:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strHomeTelephoneNumberPrimary + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    strName = pcontact.NameInfo.Surname;
+                    if (strName.Length > 0)
+                    {
+                        strName = strName.Replace("\n", " ");
+                        strStart = "N:";
+                        strEnd = "END:VCARD";
+                        n1 = strvcf.IndexOf(strStart, 0);
+                        n2 = strvcf.IndexOf(strEnd, n1);
+                        n2 = n2 + strEnd.Length;
+                        strvcf = strvcf.Remove(n1, n2 - n1);
+                        strInsert = "";
+                        strInsert = strStart + "\n" + strName + strEnd;
+                        strvcf = strvcf.Insert(n1, strInsert);
+                    }
+                }
+                catch { }
+                try
+                {
+                    // A missing file is created. An existing one gets the card appended, so many
+                    // contacts can share one file. Neither GetBytes nor AppendAllText writes a
+                    // UTF-8 byte order mark, so appended cards match the first one.
+                    if (File.Exists(strpath) == false)
+                    {
+                        File.WriteAllBytes(strpath, Encoding.UTF8.GetBytes(strvcf));
+                        // ExportId is incremented only after the write returns, so a failed write
+                        // is not counted.
+                        ExportId++;
+                    }
+                    else
+                    {
+                        File.AppendAllText(strpath, strvcf);
+                        ExportId++;
+                    }
+                }
+                catch
+                {
+                }
+
+            }
+            catch
+            {
+
+            }
+        }
+    }
+}

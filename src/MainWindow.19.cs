@@ -1,0 +1,698 @@
+using Microsoft.Identity.Client;
+using System;
+using System.Data.SQLite;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Mail;
+using System.Timers;
+using System.Windows.Forms;
+namespace WelneLix
+{
+    public partial class MainWindow : Form
+    {
+        /// <summary>
+        /// Runs the PDF conversion (code 16) for every file in srcMboxFiles, then writes the status
+        /// lines, builds the CSV, shows the summary and opens the log and output folder. The other
+        /// conversion methods below follow the same steps and differ only in the first argument
+        /// passed to ReadFolderStructure.
+        /// </summary>
+        private void btnConvertFromMboxToPDF_Click()
+        {
+            try
+            {
+                // srcMboxFiles and srchItemDB are read with the same index, so srchItemDB needs at
+                // least as many entries as srcMboxFiles. If it has fewer, the lookup throws, the
+                // inner catch swallows it, and that file is skipped. An empty list skips the loop
+                // but still shows the summary and opens the folders.
+                for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
+                {
+                    try
+                    {
+                        // Once GENERATEZIP is set, the loop ends before the next file, even if
+                        // this is the first file. The same flag later picks the "Completed" text
+                        // over "Cancelled".
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        // strExt holds the whole file name after the last backslash, not an
+                        // extension. For example "C:\in\box.mbox" gives "box.mbox". A path with no
+                        // backslash leaves it empty, so the tilde test fails and the file goes
+                        // down the per-file folder branch.
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // This branch keeps the source layout. It runs when cbRunProgram is set or
+                        // when the file name starts with "~". The ordinal ignore-case comparison
+                        // makes no difference for "~".
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                // This assumes the file path starts with strSourceDirectory
+                                // followed by one separator. For example, a source of "C:\in" (5
+                                // chars) and a file "C:\in\a\b.mbox" give "a\b.mbox". A path
+                                // shorter than the source plus one throws, and continue skips that
+                                // file with no log entry.
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            // When checked, every result goes flat into the output folder. When
+                            // unchecked, each source file gets its own subfolder named after its
+                            // file name. CreateDirectory does nothing if the folder already
+                            // exists, so running again reuses it.
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // strResultFileName is reset for each file and is only non-empty on the
+                        // layout-keeping branch. The value 16 selects this method's output; the
+                        // other methods pass 17, 18, 19, 2 and 1.
+                        ReadFolderStructure(16, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                // The wording depends only on GENERATEZIP, not on how many files succeeded,
+                // because failures inside the loop are swallowed.
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                // The status lines sit in their own try, so a failure while writing them never
+                // stops the CSV, the summary or the folder opening.
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                // The folder path is read before the modal boxes are shown, so the folder that
+                // opens is the one used for this run.
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                // The CSV is built before the summary, so it exists when the user is told the run
+                // is finished.
+                CreateCSV();
+                // The box is modal. The log file and the output folder open only after the user
+                // closes it, and after the second box when APPENDATTACHMENT is set.
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                // The log is looked up under strResultFolderName, not the output text box. It
+                // opens only if the file exists, so a run that wrote no log opens just the output
+                // folder.
+                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                if (System.IO.File.Exists(LogfilePathName))
+                    Process.Start("explorer.exe", LogfilePathName);
+
+                // Explorer is started only for an existing folder. A blank or removed output path
+                // opens nothing and shows no error.
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                // Only failures outside the per-file loop reach here, such as CSV creation, the
+                // message boxes or starting Explorer. Any later step is skipped after the message.
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// Same steps as the PDF method but passes code 17. The per-file rules and the order of the
+        /// steps after the loop match it.
+        /// </summary>
+        private void btnConvertFromMboxToEML_Click()
+        {
+            try
+            {
+                for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
+                {
+                    try
+                    {
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        // name starts with "~". It relies on the path beginning with
+                        // strSourceDirectory plus a separator.
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                // A path shorter than the source folder plus one character skips
+                                // the file silently.
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // Code 17 selects this method's output. srchItemDB must line up by index
+                        // with srcMboxFiles.
+                        ReadFolderStructure(17, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                // The CSV is created before the summary, and Explorer starts only after the modal
+                // boxes are closed.
+                CreateCSV();
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                if (System.IO.File.Exists(LogfilePathName))
+                    Process.Start("explorer.exe", LogfilePathName);
+
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Same steps as the PDF method but passes code 18 for each file.
+        /// </summary>
+        private void btnConvertFromMboxToTXT_Click()
+        {
+            try
+            {
+                for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
+                {
+                    try
+                    {
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        // name starts with "~". Otherwise the output goes flat or into a per-file
+                        // folder, depending on the checkbox.
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                // A path shorter than the source folder plus one character skips
+                                // the file silently.
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // Code 18 selects this method's output. Any exception from this call is
+                        // swallowed, and the loop moves to the next file.
+                        ReadFolderStructure(18, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                CreateCSV();
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+
+                // The log path comes from strResultFolderName and may differ from the output
+                // folder that opens next.
+                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                if (System.IO.File.Exists(LogfilePathName))
+                    Process.Start("explorer.exe", LogfilePathName);
+
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// Same steps as the PDF method but passes code 19 for each file. CreateCSV is still called
+        /// afterwards, as in every method here.
+        /// </summary>
+        private void btnConvertFromMboxToCSV_Click()
+        {
+            try
+            {
+                for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
+                {
+                    try
+                    {
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        // name starts with "~". Other files follow chkCreateSubdirectory.
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                // A path shorter than the source folder plus one character skips
+                                // the file silently.
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // Code 19 selects this method's output. srchItemDB is read at the same
+                        // index as the file.
+                        ReadFolderStructure(19, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                CreateCSV();
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                if (System.IO.File.Exists(LogfilePathName))
+                    Process.Start("explorer.exe", LogfilePathName);
+
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// Same steps as the PDF method but passes code 2 for each file.
+        /// </summary>
+        private void btnConvertToWordDocx_Click()
+        {
+            try
+            {
+                for (int lp = 0; lp <= srcMboxFiles.Count-1; lp++)
+                {
+                    try
+                    {
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        // name starts with "~". Unchecked chkCreateSubdirectory gives each file
+                        // its own subfolder.
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                // A path shorter than the source folder plus one character skips
+                                // the file silently.
+                                continue;
+                            }
+                        }
+                        else
+                            {
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // Code 2 selects this method's output. A failure here affects only the
+                        // current file.
+                        ReadFolderStructure(2, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                CreateCSV();
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                    // Both the log and the output folder open only after the summary boxes are
+                    // dismissed.
+                    string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                    if (System.IO.File.Exists(LogfilePathName))
+                        Process.Start("explorer.exe", LogfilePathName);
+
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+        /// <summary>
+        /// Same steps as the PDF method but passes code 1 for each file.
+        /// </summary>
+        private void btnConvertToDefaultFormat_Click()
+        {
+            try
+            {
+                for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
+                {
+                    try
+                    {
+                        if (GENERATEZIP)
+                            break;
+                        string strDestinationDirectory = "";
+                        string strExt = string.Empty;
+                        int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
+                        if (Index != -1)
+                        {
+                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                        }
+                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                        strResultFileName = string.Empty;
+                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        // name starts with "~". The relative name is cut after strSourceDirectory
+                        // and one separator.
+                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int startindex = strSourceDirectory.Length;
+                                string emlfilepathname = srcMboxFiles[lp].ToString();
+                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                            }
+                            catch (Exception)
+                            {
+                                // A path shorter than the source folder plus one character skips
+                                // the file silently.
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            if (chkCreateSubdirectory.Checked)
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                            else
+                            {
+                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            }
+                        }
+                        // Code 1 selects this method's output. Errors are swallowed per file, so
+                        // the summary still appears when every file fails.
+                        ReadFolderStructure(1, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                    }
+                    catch
+                    {
+                    }
+                }
+                string strMessage;
+                if (GENERATEZIP)
+                    strMessage = "Completed  and Saved to the directory ";
+                else
+                    strMessage = "Cancelled  and Saved to the directory ";
+                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                try
+                {
+                    string strLine;
+                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
+                    WriteLine(strLine);
+                    if (GENERATEZIP)
+                    {
+                        strLine = "Generating ZIP file  ";
+                        WriteLine(strLine);
+                    }
+                    else
+                    {
+                        strLine = "Generating RAR file  ";
+                        WriteLine(strLine);
+                    }
+                }
+                catch
+                {
+                }
+                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                CreateCSV();
+                // The summary text depends only on GENERATEZIP and says nothing about how many
+                // files converted.
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                if (APPENDATTACHMENT)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                if (System.IO.File.Exists(LogfilePathName))
+                    Process.Start("explorer.exe", LogfilePathName);
+
+                if (Directory.Exists(SOURCEDIR))
+                {
+                    Process process;
+                    process = Process.Start("explorer.exe", SOURCEDIR);
+                }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+            }
+        }
+
+    }
+}

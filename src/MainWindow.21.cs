@@ -1,0 +1,667 @@
+using System;
+using System.IO;
+using System.Windows.Forms;
+using SautinSoft;
+using Aspose.Email.Mapi;
+using System.Data.SQLite;
+using System.Collections.Generic;
+using Aspose.Email.Clients;
+using Aspose.Email.Clients.Imap;
+using Aspose.Email.Clients.Pop3;
+using Microsoft.Identity.Client;
+using System.Diagnostics;
+
+namespace WelneLix
+{
+    public partial class MainWindow : Form
+    {
+        void GetZipBDL()
+        {
+            try
+            {
+                // Each source file is processed in its own try with an empty catch, so a failure
+                // on one file skips only that file and the loop goes on to the next.
+                for (int x = 0; x < srcMboxFiles.Count; x++)
+                {
+                    try
+                    {
+                        // When this flag is set the loop stops before the next source file, and
+                        // the closing message changes to the migration wording.
+                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                            break;
+                        string strOutlookStoreName = string.Empty;
+                        // The store name is the text after the last backslash of the source path;
+                        // with no backslash it stays empty, which also fails the Archive.pst test
+                        // below.
+                        int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
+
+                        if (i != -1)
+                        {
+                            strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
+                        }
+
+                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+
+                        // IndexOf(...) == 0 means the file name starts with "Archive.pst",
+                        // case-insensitive, so "archive.pst.bak" matches too; such sources keep
+                        // their path relative to the source directory.
+                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int lengh = strSourceDirectory.Length;
+                                String path = srcMboxFiles[x].ToString();
+                                // Skips the source directory and its trailing separator: a source
+                                // directory "C:\in" and path "C:\in\a\b.pst" give "a\b.pst". A
+                                // path shorter than that throws, and the continue skips the file.
+                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                            }
+                            catch (Exception ex)
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            // Unchecked, every store writes straight into the output folder;
+                            // checked, each store gets a subfolder named after its file so the
+                            // stores' folder trees stay apart.
+                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                            else
+                            {
+                                DESTINATION = DESTINATION + "\\" + strOutlookStoreName;
+                                System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
+                            }
+                        }
+
+                        // srchItemDB is indexed by the same x, so it must hold one entry per
+                        // source file, in the same order.
+                        ReadFolderStructure((int)FunctionType.BDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+
+                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+
+                // The opening parenthesis is never closed in this message.
+                strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+
+                try
+                {
+                    WriteLog("Output location: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim());
+                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        WriteLog("Migration completed");
+                    else
+                        WriteLog("Conversion completed");
+                }
+                catch { }
+
+                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+
+                // The conversion state is cleared before the dialogs are shown, so the modal
+                // message boxes appear only after the run has been reset.
+                ClearConversionState();
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+
+                if (c721707ea0309798d92a7f2e816906b5d)
+                {
+                    strPDFInBDL = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                }
+
+                // The config file path is this prefix joined directly to the resource name, with
+                // no separator added, so the prefix must end with its own separator.
+                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+
+                if (File.Exists(Location))
+                {
+                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                }
+
+                // Only opens the output folder if it still exists after the run.
+                if (Directory.Exists(mydocpath))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+            }
+            catch (Exception exp1)
+            {
+                MessageBox.Show(exp1.Message);
+            }
+        }
+
+        /// <summary>
+        /// Builds a package tree under the output folder (Archive.opim, info\Info.opim,
+        /// info\PackageInfo.opim, Archive\), fills it per source, then zips the whole output folder
+        /// into a sibling "&lt;output&gt;.zip".
+        /// </summary>
+        private void MachineToMailDirectory_BDL()
+        {
+            try
+            {
+                string strMailDirPath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+
+                // Each descriptor is written and registered only when it is absent, so running
+                // again into the same folder keeps the existing descriptor files.
+                if (!File.Exists(strMailDirPath + "\\Archive.opim"))
+                {
+                    // StreamWriter uses UTF-8 with no byte-order mark, while Info and PkgInfo
+                    // below are written as raw bytes.
+                    StreamWriter sw = new StreamWriter(strMailDirPath + "\\Archive.opim");
+                    sw.Write(WelneLix.Properties.Resources.Archive);
+                    sw.Flush();
+                    sw.Close();
+
+                    RGE.WriteOPIM(strMailDirPath + "\\Archive.opim", OPIMType.Text);
+                }
+
+                // From here on strMailDirPath points at the info subfolder, so the next two
+                // descriptors go into info, not the root.
+                strMailDirPath += "\\info";
+                if (!Directory.Exists(strMailDirPath))
+                {
+                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strMailDirPath);
+
+                    RGE.WriteOPIM(strMailDirPath, OPIMType.Directory);
+
+                }
+
+                string strOPIM = strMailDirPath + "\\" + "Info.opim";
+
+                if (!File.Exists(strOPIM))
+                {
+                    FileStream fsInfo = new FileStream(strMailDirPath + "\\Info.opim", FileMode.Create, FileAccess.Write);
+                    fsInfo.Write(WelneLix.Properties.Resources.Info, 0, WelneLix.Properties.Resources.Info.Length);
+                    fsInfo.Close();
+
+                    RGE.WriteOPIM(strMailDirPath + "\\Info.opim", OPIMType.Info);
+                }
+
+                strOPIM = strMailDirPath + "\\" + "PackageInfo.opim";
+
+                if (!File.Exists(strOPIM))
+                {
+                    FileStream fsPkgInfo = new FileStream(strMailDirPath + "\\PackageInfo.opim", FileMode.Create, FileAccess.Write);
+                    fsPkgInfo.Write(WelneLix.Properties.Resources.PkgInfo, 0, WelneLix.Properties.Resources.PkgInfo.Length);
+                    fsPkgInfo.Close();
+
+                    RGE.WriteOPIM(strMailDirPath + "\\PackageInfo.opim", OPIMType.PkgInfo);
+                }
+
+                string strArchiveDir = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                strArchiveDir = strArchiveDir + "\\Archive";
+                if (!Directory.Exists(strArchiveDir))
+                {
+                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strArchiveDir);
+
+                    RGE.WriteOPIM(strArchiveDir, OPIMType.Directory);
+
+                }
+                for (int x = 0; x < srcMboxFiles.Count; x++)
+                {
+                    try
+                    {
+                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                            break;
+                        string strOutlookStoreName = string.Empty;
+                        int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
+                        if (i != -1)
+                        {
+                            strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
+                        }
+
+                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+
+                        // Archive.pst-style sources and flagged runs go to the output root with a
+                        // relative path; all others go under Archive.
+                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int lengh = strSourceDirectory.Length;
+                                String path = srcMboxFiles[x].ToString();
+                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+
+                            }
+                            catch (Exception ex)
+                            {
+                                continue;
+                            }
+
+                        }
+                        else
+                        {
+                            // Each new store subfolder is registered with RGE only when this step
+                            // creates it, matching how the info and Archive folders are handled.
+                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
+                                DESTINATION = strArchiveDir;
+                            else
+                            {
+                                DESTINATION = strArchiveDir + "\\" + strOutlookStoreName;
+                                if (!Directory.Exists(DESTINATION))
+                                {
+                                    System.IO.Directory.CreateDirectory(DESTINATION);
+                                    RGE.WriteOPIM(DESTINATION, OPIMType.Directory);
+                                }
+                            }
+                        }
+
+                        ReadFolderStructure((int)FunctionType.MDir, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                bool bZipped = false;
+                // The zip sits beside the output folder rather than inside it, so AppendFiles on
+                // "<output>\*" does not pick up the zip itself.
+                string strZipFile = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + ".zip";
+                try
+                {
+                    SetProgressStatus(-1);
+                    Chilkat.Zip zip = new Chilkat.Zip();
+                    bool success = zip.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
+                    if (success)
+                    {
+                        success = zip.NewZip(strZipFile);
+                        if (success)
+                        {
+                            bool recurse = true;
+                            string filePattern = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\*";
+                            success = zip.AppendFiles(filePattern, recurse);
+                            if (success)
+                                bZipped = true;
+                        }
+                        // Written and closed even when AppendFiles fails; only bZipped decides
+                        // whether the source folder is deleted.
+                        success = zip.WriteZipAndClose();
+                        if (bZipped)
+                        {
+                            SetProgressStatus(-2);
+                            try
+                            {
+                                // The output folder is removed only after a successful append, so
+                                // a failed zip leaves the unzipped tree in place.
+                                Directory.Delete(c8fdbd4adcd1693fc6fac9cfc9810342c.Text, true);
+                            }
+                            catch
+                            {
+                            }
+                        }
+                    }
+                }
+                catch
+                {
+                    MessageBox.Show("Error while creating the zip file.");
+                }
+
+                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+
+                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+
+                if (bZipped)
+                    strPDFInBDL += "(" + strZipFile;
+                else
+                    strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+
+                string mydocpath = string.Empty;
+                if (bZipped)
+                {
+                    // After zipping, the folder opened is the parent of the deleted output folder,
+                    // including its trailing backslash, where the zip now sits; with no backslash
+                    // mydocpath stays empty and nothing is opened.
+                    int u = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.LastIndexOf('\\');
+                    if (u != -1)
+                        mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Remove(u + 1);
+                }
+                else
+                {
+                    mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                }
+
+                try
+                {
+                    WriteLog("Output location: " + mydocpath);
+                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        WriteLog("Migration completed");
+                    else
+                        WriteLog("Conversion completed");
+                }
+                catch { }
+
+                ClearConversionState();
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+
+                if (c721707ea0309798d92a7f2e816906b5d)
+                {
+                    strPDFInBDL = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                }
+
+                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+
+                if (File.Exists(Location))
+                {
+                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                }
+
+                if (Directory.Exists(mydocpath))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+            }
+            catch (Exception exp)
+            {
+                MessageBox.Show(exp.Message);
+            }
+        }
+
+        /// <summary>
+        /// Writes each source into "&lt;output&gt;\Archive", moves it to Archive.bdl with FMove,
+        /// then moves the output folder's contents into a time-stamped subfolder and deletes
+        /// whatever Archive remains.
+        /// </summary>
+        private void MachineToMailDirectory_FolderwomsgfilesBDL()
+        {
+            try
+            {
+                for (int x = 0; x < srcMboxFiles.Count; x++)
+                {
+                    try
+                    {
+                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                            break;
+                        string strOutlookStoreName = string.Empty;
+                        int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
+
+                        if (i != -1)
+                        {
+                            strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
+                        }
+
+                        // DESTINATION starts empty here. On the relative-path branch it is set to
+                        // "<output>\Archive" without that branch creating the folder.
+                        string DESTINATION = string.Empty;
+                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+
+                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int lengh = strSourceDirectory.Length;
+                                String path = srcMboxFiles[x].ToString();
+                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+
+                            }
+                            catch (Exception ex)
+                            {
+                                continue;
+                            }
+                        }
+                        else
+                        {
+                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
+                            {
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+
+                                if (!Directory.Exists(DESTINATION))
+                                {
+                                    Directory.CreateDirectory(DESTINATION);
+
+                                }
+                            }
+                            else
+                            {
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive\\" + strOutlookStoreName;
+
+                                if (!Directory.Exists(DESTINATION))
+                                {
+                                    Directory.CreateDirectory(DESTINATION);
+
+                                }
+                            }
+
+                        }
+
+                        ReadFolderStructure((int)FunctionType.FolderBDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                // Each post-processing step has its own empty catch, so a failure in one step does
+                // not stop the ones after it.
+                try
+                {
+                    SetProgressStatus(-3);
+                    string makeItZIP = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+
+                    string zipped = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive.bdl";
+
+                    FMove(makeItZIP, zipped);
+                }
+                catch { }
+
+                try
+                {
+
+                    DateTime dt = DateTime.Now;
+                    // The timestamp gives each run a separate folder name, for example
+                    // 05Mar2024_14-30-00; the month part follows the current culture.
+                    string strSysTime = dt.ToString("ddMMMyyyy_HH-mm-ss");
+
+                    string bakName = "Archive_contents" + strSysTime + "_OEC-Migrator";
+
+                    string strBakFullPath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "\\" + bakName;
+
+                    // The target lies inside the folder being moved, so this relies on MoveFolder
+                    // handling a destination nested within its own source.
+                    MoveFolder(c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString(), strBakFullPath);
+                }
+                catch { }
+
+                try
+                {
+                    // Deletes the working Archive folder if it is still there after the move; it
+                    // is already gone if FMove or MoveFolder took it away.
+                    string makeIt_Archive = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "\\" + "Archive";
+                    SetProgressStatus(-2);
+                    Directory.Delete(makeIt_Archive, true);
+                }
+                catch { }
+
+                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+
+                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+
+                strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+
+                try
+                {
+                    WriteLog("Output location: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim());
+                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        WriteLog("Migration completed");
+                    else
+                        WriteLog("Conversion completed");
+                }
+                catch { }
+
+                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+
+                ClearConversionState();
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+
+                if (c721707ea0309798d92a7f2e816906b5d)
+                {
+                    strPDFInBDL = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                }
+
+                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+
+                if (File.Exists(Location))
+                {
+                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                }
+
+                if (Directory.Exists(mydocpath))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+            }
+            catch (Exception exp)
+            {
+                MessageBox.Show(exp.Message);
+            }
+        }
+        /// <summary>
+        /// Writes every source under the output folder, packs that folder into a GNU tar.gz with
+        /// Chilkat, and deletes the folder once the archive is written.
+        /// </summary>
+        private void MachineToMailDirectory_Folder_wo_msg_files_TARGZBDL()
+        {
+            try
+            {
+                int x = 0;
+
+                for (x = 0; x < srcMboxFiles.Count; x++)
+                {
+                    try
+                    {
+                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                            break;
+                        string strOutlookStoreName = string.Empty;
+                        int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
+
+                        if (i != -1)
+                        {
+                            strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
+                        }
+
+                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+
+                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        {
+                            try
+                            {
+                                int lengh = strSourceDirectory.Length;
+                                String path = srcMboxFiles[x].ToString();
+                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
+                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+
+
+                            }
+                            catch (Exception ex)
+                            {
+                                continue;
+                            }
+
+
+                        }
+                        else
+                        {
+                            // This variant always makes a per-store subfolder for non-archive
+                            // sources, whatever the state of the checkbox used by the other
+                            // exports.
+                            DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strOutlookStoreName;
+                            System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
+                        }
+
+                        ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                try
+                {
+                    string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                    SetProgressStatus(-1);
+                    Chilkat.Tar tar = new Chilkat.Tar();
+                    bool success = tar.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
+                    if (success)
+                    {
+                        // The GNU format is set before AddDirRoot so the archive can hold long
+                        // path names.
+                        tar.WriteFormat = "gnu";
+                        success = tar.AddDirRoot(DESTINATION);
+                        if (success)
+                        {
+                            // The output folder is deleted only after WriteTarGz succeeds, so any
+                            // failed step leaves the converted tree on disk.
+                            success = tar.WriteTarGz(cc674612b2bcdbc6b87c5b46f0086bc77);
+                            if (success)
+                            {
+                                SetProgressStatus(-2);
+                                Directory.Delete(DESTINATION, true);
+                            }
+                        }
+                    }
+                }
+                catch { }
+
+                string final_msg = string.Empty;
+
+                if (!c04bab1e3ef40a2429bde80fb14fbd41c)
+                    final_msg = "Export completed successfully,\nPDF path ";
+                else
+                    final_msg = "Migration completed successfully,\nPDF path ";
+
+                final_msg += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+
+                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                // The location logged and opened is the parent of the output folder, since the
+                // folder itself is deleted after a successful tar.
+                int u = mydocpath.LastIndexOf('\\');
+                if (u != -1)
+                    mydocpath = mydocpath.Substring(0, u);
+
+                try
+                {
+                    WriteLog("Output location: " + mydocpath);
+                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        WriteLog("Migration completed");
+                    else
+                        WriteLog("Conversion completed");
+                }
+                catch { }
+
+                ClearConversionState();
+                MainWindow.TopMostMessageBox.Show(final_msg, c25119f163043f0132cb3fee469b946a2);
+
+                if (c721707ea0309798d92a7f2e816906b5d)
+                {
+                    final_msg = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(final_msg, c25119f163043f0132cb3fee469b946a2);
+                }
+
+                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+
+                if (File.Exists(Location))
+                {
+                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                }
+
+                if (Directory.Exists(mydocpath))
+
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+            }
+            catch (Exception exp)
+            {
+                MessageBox.Show(exp.Message);
+            }
+        }
+    }
+}

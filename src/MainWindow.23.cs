@@ -1,0 +1,335 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime;
+using System.Runtime.CompilerServices;
+using System.Runtime.Versioning;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using WelneLix;
+
+
+namespace WelneLix
+{
+	public partial class MainWindow:Form
+	{
+	/// <summary>
+	/// Recursively adds mail files and mail-bearing subfolders of strFullFolder under
+	/// objMailFolder. Any exception ends the walk silently, leaving the nodes added so far.
+	/// </summary>
+	private void FillNodeTree(string strFullFolder, TreeNode objMailFolder){
+	try{
+	bool bIscontainsDatabse = false;
+	int index, pos;
+	TreeNode objNewNode;
+	if (strFullFolder.LastIndexOf('\\') != -1){
+	// The cut position comes from strSourceDirectory, not strFullFolder, so the remainder keeps
+	// its leading backslash and the "database" comparison only matches when the two paths line up
+	// exactly.
+	pos = strSourceDirectory.LastIndexOf('\\');
+	string strFoldernameOnly = strFullFolder;
+	strFoldernameOnly = strFoldernameOnly.Remove(0, pos);
+	if (String.Compare(strFoldernameOnly, "database", true) == 0){
+	bIscontainsDatabse = true;
+	}
+	}
+	string strFolderpath = c9759e01837eec3d593aea8451a942d6e;
+	strFolderpath = strFolderpath +  "\\database.dat";
+	string strdecrytFilename = string.Empty;
+	string[] strFiles = System.IO.Directory.GetFiles(strFullFolder, "*", SearchOption.TopDirectoryOnly);
+	for (int i=0;i<strFiles.Length;i++){
+	// Checked before each entry so a raised flag stops the listing early; the same check guards
+	// every loop below.
+	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	strdecrytFilename = strFiles[i];
+	if ((strdecrytFilename.ToLower().EndsWith(".eml")) || (strdecrytFilename.ToLower().EndsWith(".dat")) || ((strdecrytFilename.ToLower().EndsWith(".msg"))))
+	{
+	string strIcon = string.Empty ;
+	index = strdecrytFilename.ToString().LastIndexOf('\\');
+	if (index != -1)
+	{
+	strIcon = strdecrytFilename.ToString().Substring(index + 1);
+	}
+	if (strdecrytFilename.ToLower().EndsWith(".msg"))
+	{
+	// Nodes are added through Invoke so the TreeView is changed on its own UI thread; Add1 leaves
+	// the new node in c9afb075050b184981f71ebaa9f9c4b36, which is read right after.
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strIcon, 3, 3);
+
+	}
+	else
+	{
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strIcon, 19, 20);
+
+	}
+	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	}
+	}
+	strdecrytFilename = string.Empty;
+	string[] strDirectories = System.IO.Directory.GetDirectories(strFullFolder, "*", SearchOption.TopDirectoryOnly);
+	for (int i=0;i<strDirectories.Length;i++){
+	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	strdecrytFilename = strDirectories[i];
+	string strFoldername = string.Empty ;
+	index = strdecrytFilename.ToString().LastIndexOf('\\');
+	if (index != -1)
+	{
+	strFoldername = strdecrytFilename.ToString().Substring(index + 1);
+	}
+	bool bWrite = true;
+	if (strdecrytFilename.IndexOf("DB Resources",0, StringComparison.OrdinalIgnoreCase) !=  -1)
+	{
+	string strFullPath = strdecrytFilename;
+	int Length = strdecrytFilename.IndexOf("DB Resources", 0, StringComparison.OrdinalIgnoreCase);
+	// Skips past "DB Resources" by 9 characters, which lands inside the marker rather than after
+	// its 12 characters.
+	strFullPath = strFullPath.Substring(Length + 9);
+	Length = strFullPath.IndexOf("\\",0);	
+	// No further backslash means the directory sits directly at the marker level, so it becomes a
+	// leaf node and is not recursed into.
+	if (Length == -1 && strFullPath.Length > 0)
+	{
+	bWrite = false;
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+
+	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	}
+	}
+	if (bWrite)
+	{
+	// A subfolder is shown only if some file at any depth below it ends in .eml, .dat or .msg;
+	// empty branches are left out.
+	string[] strEmlFiles = System.IO.Directory.GetFiles(strdecrytFilename, "*", SearchOption.AllDirectories);
+	if (strEmlFiles.Length > 0)
+	{
+	string m_strMailFileName = string.Empty;
+	bool bFlagSubFolder = false;
+	for (int j=0; j<strEmlFiles.Length;j++){
+	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	m_strMailFileName = strEmlFiles[j];
+	if (m_strMailFileName.ToLower().EndsWith(".eml")  || (m_strMailFileName.ToLower().EndsWith(".dat")) || m_strMailFileName.ToLower().EndsWith(".msg"))
+	{
+	bFlagSubFolder = true;
+	break;
+	}
+	}
+	if (bFlagSubFolder)
+	{
+	// The icon follows the extension of the first matching file found, so a folder mixing types
+	// takes the icon of whichever comes first.
+	if (m_strMailFileName.ToLower().EndsWith(".msg"))
+	{
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 3, 3);
+
+	}
+	else
+	{
+	if (strFoldername.IndexOf("Mail Attachment", 0, StringComparison.OrdinalIgnoreCase) != -1)
+	{
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+
+	}
+	else
+	{
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 19, 20);
+
+	}
+	}
+	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	FillNodeTree(strdecrytFilename, objNewNode);
+	}
+	}
+	}
+	}
+	} 	catch {
+	}
+	}
+	/// <summary>
+	/// Splits a slash-separated path such as "Inbox/Work" into nested nodes, reusing an existing
+	/// child whose key matches each part. Image 22 is the default for unmatched names.
+	/// </summary>
+	private void AddToCalanderNode(string strFolderPath,TreeNode node)
+	{
+	try
+	{
+	string strPath = string.Empty ;
+	bool bFlag = true;
+	while (bFlag)
+	{
+	int iSlash = strFolderPath.IndexOf('/',0);
+	if (iSlash != -1)
+	{
+	strPath = strFolderPath.Substring(0,iSlash);
+	bFlag = true;
+	}
+	else
+	{
+	bFlag = false;
+	strPath = strFolderPath;
+	}
+	string strRootFoldername = strPath;
+	int iImage = 22;
+	if (strRootFoldername.ToLower().Trim().Contains("inbox")
+	|| strRootFoldername.ToLower().Trim().Contains("sent items")
+	|| strRootFoldername.ToLower().Trim().Contains("junk")
+	|| strRootFoldername.ToLower().Trim().Contains("inbox"))
+	{
+	iImage = 3;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("outbox"))
+	{
+	iImage = 2;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("deleted"))
+	{
+	iImage = 4;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("drafts"))
+	{
+	iImage = 5;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("contacts"))
+	{
+	iImage = 8;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("tasks"))
+	{
+	iImage = 17;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("journal"))
+	{
+	iImage = 13;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("notes"))
+	{
+	iImage = 18;
+	}
+	TreeNode objFolderNode = null;
+	// Lookup is by node key, so this only finds nodes whose key was set to the folder name.
+	if (!node.Nodes.ContainsKey(strRootFoldername))
+	{
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), node, strRootFoldername, iImage, iImage);
+	objFolderNode = c9afb075050b184981f71ebaa9f9c4b36;
+	}
+	else objFolderNode = node.Nodes[strRootFoldername];
+	if (bFlag)
+	{
+	// For "Inbox/Work", iSlash is 5 and the rest is "Work"; it is handled by recursion and the
+	// loop ends. A trailing slash leaves an empty rest and ends with no extra node.
+	strFolderPath = strFolderPath.Remove(0, iSlash + 1);
+	if (strFolderPath.Length > 0)
+	{
+	AddToCalanderNode(strFolderPath,objFolderNode);
+	break;
+	}
+	else bFlag = false;
+	}
+	}
+	}catch
+	{
+	}
+	}
+	/// <summary>
+	/// Adds the containers whose parent is nParentContainerID, for the given account and identity,
+	/// then recurses into each one.
+	/// </summary>
+	private void callExpandAllNode(System.Windows.Forms.TreeNode node, int nParentContainerID, int nAccountID, int nIdentityID){
+	try{
+	int iIndex =  -1;
+	// Finds the first container with no tree node yet for this account and identity; the second
+	// pass starts from there. With no match iIndex ends at the last entry.
+	foreach (StoreDBContainersTable t in c7791af20314b446789609554c0be3a46)
+	{
+	iIndex++;
+	if (t.hItemDB == null)
+	{
+	if (t.iAccountID == nAccountID)
+	{
+	if (t.iIdentityID == nIdentityID)
+	break;
+	}
+	}
+	}
+	bool bFlag = false;
+	int iCount=-1;
+	foreach (StoreDBContainersTable t in c7791af20314b446789609554c0be3a46)
+	{
+	iCount++;
+	// Once the start entry is reached bFlag stays true, so every later entry is also checked.
+	if (iIndex == iCount || bFlag)
+	{
+	bFlag = true;
+	int iParentID = t.iParentContainerID;
+	if(iParentID == nParentContainerID && nAccountID == t.iAccountID &&
+	nIdentityID == t.iIdentityID)
+	{
+	int icolAccountID = t.iAccountID;
+	int icolContainerID = t.iContainerID;
+	string strLable = t.szLabel;
+	string strRootFoldername = strLable;
+	int iImage = 6;
+	// The checks run in order, so "sent items" matches here first and the later outbox branch
+	// never sees it.
+	if (strRootFoldername.ToLower().Trim().Contains("inbox")||
+	strRootFoldername.ToLower().Trim().Contains("all documents") ||
+	strRootFoldername.ToLower().Trim().Contains("sent items")||
+	strRootFoldername.ToLower().Trim().Contains("junk e-mail")||
+	strRootFoldername.ToLower().Trim().Contains("sent items")||
+	strRootFoldername.ToLower().Trim().Contains("junk") ||
+	strRootFoldername.ToLower().Trim().Contains("deleted items"))
+	{
+	iImage = 3;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("outbox")||
+	strRootFoldername.ToLower().Trim().Contains("sent items")||
+	strRootFoldername.ToLower().EndsWith("-sent items"))
+	{
+	iImage = 2;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("deleted") ||
+	strRootFoldername.ToLower().Trim().Contains("trash"))
+	{
+	iImage = 4;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("drafts"))
+	{
+	iImage = 5;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("contacts"))
+	{
+	iImage = 8;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("tasks") ||
+	strRootFoldername.ToLower().Trim().Contains("to do list"))
+	{
+	iImage = 17;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("journal"))
+	{
+	iImage = 13;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("notes"))
+	{
+	iImage = 18;
+	}
+	else if(strRootFoldername.ToLower().Trim().Contains("businessfax"))
+	{
+	iImage = 23;
+	}			
+	TreeNode objFolderNode ;
+	// Top-level containers of an account always take image 22, whatever their label.
+	if(nParentContainerID == -1 && nAccountID != -1)
+	iImage = 22;
+	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), node, strLable, iImage, iImage);
+	objFolderNode = c9afb075050b184981f71ebaa9f9c4b36;
+	// Storing the node marks the container as shown, so the start search above skips it next time.
+	t.hItemDB = objFolderNode;
+	callExpandAllNode(objFolderNode, icolContainerID, icolAccountID,nIdentityID);
+	}
+	}
+	}
+	} 	catch {
+	}
+	}
+	}
+ } //end of root namespace

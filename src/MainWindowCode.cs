@@ -1,0 +1,82 @@
+using Aspose.Email.Clients;
+using Aspose.Email.Clients.Exchange.WebService;
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Linq;
+using Microsoft.Identity.Client;
+
+namespace WelneLix
+{
+    public partial class MainWindow : System.Windows.Forms.Form
+    {
+        /// <summary>
+        /// Copies column 1 of the current row in 2048-byte chunks until GetBytes reports no more
+        /// data; a NULL or empty blob gives an empty array.
+        /// </summary>
+        private static Byte[] ReadByteArray(SQLiteDataReader reader)
+        {
+
+            byte[] buffer = new byte[2048]; // Reads 2048 bytes at a time
+            long dataIndex = 0;
+            using (MemoryStream stream = new MemoryStream())
+            {
+                // Read bytes into buffer
+                while (true)
+                {
+                    long bytesRead = reader.GetBytes(1, dataIndex, buffer, 0, buffer.Length);
+                    if (bytesRead <= 0)
+                        break;
+                    stream.Write(buffer, 0, (int)bytesRead); // Write bytes to data buffer
+                    // Advances the source offset so the next GetBytes call continues where this
+                    // one stopped, e.g. 2048 then 4096.
+                    dataIndex += bytesRead; // Populate dataIndex
+                }
+                return stream.ToArray(); // returns all bytes to convert into string
+            }
+        }
+        public string BinaryToText(byte[] data) // Return Bytes to Text
+        {
+            // Invalid UTF-8 sequences become replacement characters rather than throwing.
+            return System.Text.Encoding.UTF8.GetString(data);
+        }
+
+        private void CreateEWSClientDest()
+        {
+            try
+            {
+                // Disposal failures are swallowed so a broken previous client cannot block
+                // reconnecting.
+                try { Client?.Dispose(); } catch { }
+                string[] scopes = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" };
+                var accounts = c9e82aff1eca98b4cb70ee2bfcc0ac070.GetAccountsAsync().Result;
+                // With no cached account FirstOrDefault passes null, and the silent call then
+                // fails into the outer catch, leaving Client unchanged after disposal.
+                var result = c9e82aff1eca98b4cb70ee2bfcc0ac070.AcquireTokenSilent(scopes, accounts.FirstOrDefault())
+                  .WithForceRefresh(true)
+                  .ExecuteAsync().Result;
+
+                var strToken = result.AccessToken;
+
+                c7d3953920b722d21c2bc639cd4d5020d = new OAuthNetworkCredential(strToken);
+                if (c7d3953920b722d21c2bc639cd4d5020d != null)
+                {
+                    Client = EWSClient.GetEWSClient(c8d973668c18838cfb9b2a7061403e476, (System.Net.ICredentials)c7d3953920b722d21c2bc639cd4d5020d);
+                }
+                else
+                {
+                    Client = EWSClient.GetEWSClient(c8d973668c18838cfb9b2a7061403e476, c5cd83dddbbcfddccdfc7c32c1a5b2197.Text, c9effdbf166c14fefdf1a712afda8189d.Text);
+                }
+
+                // Folder paths given to this client are expected to use '/' between levels.
+                Client.UseSlashAsFolderSeparator = true;
+                c2551427e3940aeeda4e7b72a42dccf09 = Client.GetMailboxInfo(c5cd83dddbbcfddccdfc7c32c1a5b2197.Text);
+            }
+            catch
+            {
+            }
+
+            return;
+        }
+    }
+}
