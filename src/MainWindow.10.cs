@@ -39,10 +39,10 @@ namespace WelneLix
         private string newPstName;
 
         // Save dialog for the output PST
-        private SaveFileDialog objSaveFileDialog;
+        private SaveFileDialog objSaveFileDialog => saveFileDialog;
 
         // Destination File
-        private TextBox objTextBox1;
+        private TextBox objTextBox1 => infoTextBox;
 
         // Display Names?
         private CheckBox objWithNamesCheckBox;
@@ -50,7 +50,7 @@ namespace WelneLix
         private CheckBox FolderPerPst;
 
         // Folder of the conversion log
-        private string outputFileLog;
+        private string outputFileLog => reportFilePath;
 
         // Stores the destination output file stores path of the .pst file to be extracted.
         private string pstFilePath;
@@ -59,15 +59,15 @@ namespace WelneLix
         public string strSourceDirectory;
 
         // Set when the conversion is stopped
-        private bool isConversionCancelled = false;
+        private bool isConversionCancelled { get => isCancelled; set => isCancelled = value; }
 
         // Shows an extra notice when the conversion has finished
-        private bool isAuto_Conv_SW_Checked = false;
+        private bool isAuto_Conv_SW_Checked { get => showExtraMessage; set => showExtraMessage = value; }
 
         // Relative folder path of the current source folder
-        private string folderTreePath;
+        private string folderTreePath { get => relativePath; set => relativePath = value; }
 
-        private bool UseUnfiledDirectory = false;
+        private bool UseUnfiledDirectory { get => includeAllFiles; set => includeAllFiles = value; }
 
         // Folder names that each get their own PST
         private System.Collections.Generic.List<string> strSpecialDirNames;
@@ -83,7 +83,7 @@ namespace WelneLix
         public List<TreeNode> srchItemDB;
 
         // Title of the message boxes
-        private string strMessageBoxTitle;
+        private string strMessageBoxTitle => caption;
 
         #endregion Fields
 

@@ -7,7 +7,6 @@ using System.Data.SQLite;
 using System.Collections.Generic;
 using Aspose.Email.Clients;
 using Aspose.Email.Clients.Imap;
-using Aspose.Email.Clients.Pop3;
 using Microsoft.Identity.Client;
 using System.Diagnostics;
 

@@ -343,10 +343,6 @@ namespace WelneLix
         {
         }
 
-        void MainWindow_Shown(object sender, EventArgs e)
-        {
-        }
-
         void MainWindow_Activated(object sender, EventArgs e)
         {
         }
@@ -511,7 +507,7 @@ namespace WelneLix
                                             // them twice.
                                             if (ChlCtnr.iParentContainerID == -1 && ChlCtnr.iIdentityID == Container.iIdentityID && ChlCtnr.hItemDB == null)
                                             {
-                                                ListStoreDBContainers(Container.hItemDB, -1, ChlCtnr.iAccountID, ChlCtnr.iIdentityID);
+                                                callExpandAllNode(Container.hItemDB, -1, ChlCtnr.iAccountID, ChlCtnr.iIdentityID);
                                             }
                                         }
                                     }

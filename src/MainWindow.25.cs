@@ -201,7 +201,7 @@ namespace WelneLix
                                                                      (item1.hItemDB == null))
                                                                 {
                                                                     //the identity root folder
-                                                                    this.AddNode(item.hItemDB, -1, item1.iAccountID, item1.iIdentityID);
+                                                                    this.callExpandAllNode(item.hItemDB, -1, item1.iAccountID, item1.iIdentityID);
                                                                 }
                                                             }
                                                         }

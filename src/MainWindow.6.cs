@@ -1,4 +1,3 @@
-using PstDumpUtility;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -325,7 +324,7 @@ namespace WelneLix
                 else
                 {
                     cd54c52b6e4f7f22617a9731ebf2bcf03.Enabled = true;
-                    cd1687de7dbcd2c037d3a2e66fff50f00 = new Thread(new ThreadStart(Convert));
+                    cd1687de7dbcd2c037d3a2e66fff50f00 = new Thread(new ThreadStart(RunMigration));
                     // new never returns null, so this condition is always true.
                     if (cd1687de7dbcd2c037d3a2e66fff50f00 != null)
                     {
@@ -361,7 +360,7 @@ namespace WelneLix
                 else
                 {
                     cd54c52b6e4f7f22617a9731ebf2bcf03.Enabled = true;
-                    cd1687de7dbcd2c037d3a2e66fff50f00 = new Thread(new ThreadStart(Convert));
+                    cd1687de7dbcd2c037d3a2e66fff50f00 = new Thread(new ThreadStart(RunMigration));
                     if (cd1687de7dbcd2c037d3a2e66fff50f00 != null)
                     {
                         cd54c52b6e4f7f22617a9731ebf2bcf03.Text = DataReader.listMessages(3193);
