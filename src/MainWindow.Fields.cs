@@ -39,7 +39,7 @@ namespace WelneLix
         private string strSourcePath;
         private string strRetSourceDirectory;
         private string strLogFilePath;
-        private string strInstallationPath = AppDomain.CurrentDomain.BaseDirectory;
+        private string strInstallationPath = System.IO.Path.GetDirectoryName(typeof(MainWindow).Assembly.Location);
         private string strCompanyName = "WelneLix";
         private string strOlStoreKey = @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList";
         private string strDestPstFileDir = string.Empty;
