@@ -29,13 +29,13 @@ namespace WelneLix
                 int n1;
                 int n2;
                 string strBody;
-                string strCompanyName;
-                string strOriginalRegionInfo;
-                string strCountry;
+                string strCompanyName = "";
+                string strOriginalRegionInfo = "";
+                string strCountry = "";
                 string strFaxNumberPrimary;
                 string strDepartmentName;
                 string strBusinessTelephoneNumberprimary;
-                string strStateOrProvince;
+                string strStateOrProvince = "";
                 string strStreetAddress;
                 string strTitle;
                 string strEmail;
@@ -57,11 +57,10 @@ namespace WelneLix
                             // Line feeds become spaces so the note does not introduce new lines
                             // into the card.
                             strBody = strBody.Replace("\n", " ");
-                            strStart = "BEGIN:VCARD\r\nVERSION:3.0\r\n";
-                            strEnd = "END:VCARD\r\n";
-                            // The first card in the template, up to and including its
-                            // "END:VCARD\r\n", is replaced by a card holding only the HTML note.
-                            // Later steps search this rewritten text.
+                            strStart = "NOTE:";
+                            strEnd = "\r\n";
+                            // The template's NOTE line is replaced by one holding the HTML note.
+                            // The plain-text step below then finds no "NOTE:" marker.
                             n1 = strvcf.IndexOf(strStart, 0);
                             n2 = strvcf.IndexOf(strEnd, n1);
                             n2 = n2 + strEnd.Length;
@@ -72,7 +71,7 @@ namespace WelneLix
                             // doubled.
                             strBody = strBody.Replace("\\", "\\\\");
                             strBody = strBody.Replace("\r", "\\r");
-                            strInsert = strStart + "NOTE;CHARSET=utf-8:" + strBody + strEnd;
+                            strInsert = "NOTE;CHARSET=utf-8:" + strBody + strEnd;
                             strvcf = strvcf.Insert(n1, strInsert);
                         }
                     }
@@ -86,21 +85,20 @@ namespace WelneLix
                         {
                             strBody = strBody.Replace("\n", " ");
                             strStart = "NOTE:";
-                            strEnd = "END:VCARD";
+                            strEnd = "\r\n";
                             // If a marker is absent, IndexOf returns -1. The next IndexOf, with
                             // start index -1, then throws ArgumentOutOfRangeException. The catch
                             // swallows it and this field is left out.
                             n1 = strvcf.IndexOf(strStart, 0);
                             n2 = strvcf.IndexOf(strEnd, n1);
-                            // Example: if the marker is at 10 and "END:VCARD" starts at 40, n2
-                            // becomes 49. Remove(10, 39) then drops the marker, everything after
-                            // it, and the end marker.
+                            // Example: if the marker is at 10 and its line end at 15, n2 becomes
+                            // 17. Remove(10, 7) then drops the marker line and its line end.
                             n2 = n2 + strEnd.Length;
                             strvcf = strvcf.Remove(n1, n2 - n1);
                             strInsert = "";
                             strBody = strBody.Replace("\\", "\\\\");
                             strBody = strBody.Replace("\r", "\\r");
-                            strInsert = strStart + "NOTE;CHARSET=utf-8:" + strBody + strEnd;
+                            strInsert = "NOTE;CHARSET=utf-8:" + strBody + strEnd;
                             strvcf = strvcf.Insert(n1, strInsert);
                         }
                     }
@@ -118,17 +116,16 @@ namespace WelneLix
                         // Line feeds in the value become spaces so a multi-line value cannot add
                         // lines of its own.
                         strOriginalRegionInfo = strOriginalRegionInfo.Replace("\n", " ");
-                        strStart = "ADR;TYPE=WORK:;;";
-                        strEnd = ";;;;";
-                        // Only the first occurrence of the marker is used. The first ";;;;" after
-                        // it ends the replaced span, so the text around the marker decides how
-                        // much is overwritten.
+                        // The city is the fourth part of the address. The parts after it are
+                        // still empty at this step, so the rest of the line ends the span.
+                        strStart = "ADR;TYPE=WORK:;;;";
+                        strEnd = ";;;\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strOriginalRegionInfo + strEnd;
+                        strInsert = strStart + strOriginalRegionInfo + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
 
                     }
@@ -140,17 +137,16 @@ namespace WelneLix
                     if (strCompanyName.Length > 0)
                     {
                         strCompanyName = strCompanyName.Replace("\n", " ");
+                        // The company is the first part of ORG; the department step below
+                        // fills the second.
                         strStart = "ORG:";
-                        strEnd = "END:VCARD";
-                        // Everything from "ORG:" to the next "END:VCARD" is replaced. Template
-                        // lines between them are gone for every later step that searches for their
-                        // markers.
+                        strEnd = ";";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strCompanyName + strEnd;
+                        strInsert = strStart + strCompanyName + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -161,16 +157,16 @@ namespace WelneLix
                     if (strCountry.Length > 0)
                     {
                         strCountry = strCountry.Replace("\n", " ");
-                        strStart = "ADR;TYPE=WORK:";
-                        // Seven semicolons here and four in the city step, so the two searches can
-                        // end at different places in the same ADR line.
-                        strEnd = ";;;;;;;";
+                        // The country is the last part of the address, after the city written
+                        // above and the still empty region and postal code.
+                        strStart = "ADR;TYPE=WORK:;;;" + strOriginalRegionInfo + ";;;";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strCountry + strEnd;
+                        strInsert = strStart + strCountry + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -182,13 +178,13 @@ namespace WelneLix
                     {
                         strFaxNumberPrimary = strFaxNumberPrimary.Replace("\n", " ");
                         strStart = "TEL;TYPE=WORK,FAX:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strFaxNumberPrimary + strEnd;
+                        strInsert = strStart + strFaxNumberPrimary + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -199,14 +195,15 @@ namespace WelneLix
                     if (strDepartmentName.Length > 0)
                     {
                         strDepartmentName = strDepartmentName.Replace("\n", " ");
-                        strStart = "X-MS-IMADDRESS:";
-                        strEnd = "END:VCARD";
+                        // The department is the second part of ORG, after the company.
+                        strStart = "ORG:" + strCompanyName + ";";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strDepartmentName + strEnd;
+                        strInsert = strStart + strDepartmentName + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -218,13 +215,13 @@ namespace WelneLix
                     {
                         strBusinessTelephoneNumberprimary = strBusinessTelephoneNumberprimary.Replace("\n", " ");
                         strStart = "TEL;TYPE=WORK,VOICE:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strBusinessTelephoneNumberprimary + strEnd;
+                        strInsert = strStart + strBusinessTelephoneNumberprimary + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -235,16 +232,16 @@ namespace WelneLix
                     if (strStateOrProvince.Length > 0)
                     {
                         strStateOrProvince = strStateOrProvince.Replace("\n", " ");
-                        // Example: the marker holds seven semicolons after the colon. An ADR line
-                        // with fewer is not matched and this step is skipped.
-                        strStart = "ADR;TYPE=WORK:;;;;;;;";
-                        strEnd = ";;;;";
+                        // The region is the fifth part, between the city and the empty postal
+                        // code before the country, both written above.
+                        strStart = "ADR;TYPE=WORK:;;;" + strOriginalRegionInfo + ";";
+                        strEnd = ";;" + strCountry + "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strStateOrProvince + strEnd;
+                        strInsert = strStart + strStateOrProvince + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -255,14 +252,15 @@ namespace WelneLix
                     if (strStreetAddress.Length > 0)
                     {
                         strStreetAddress = strStreetAddress.Replace("\n", " ");
+                        // The street is the third part, before the parts written above.
                         strStart = "ADR;TYPE=WORK:;;";
-                        strEnd = ";;;;;;;";
+                        strEnd = ";" + strOriginalRegionInfo + ";" + strStateOrProvince + ";;" + strCountry + "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strStreetAddress + strEnd;
+                        strInsert = strStart + strStreetAddress + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -274,13 +272,13 @@ namespace WelneLix
                     {
                         strTitle = strTitle.Replace("\n", " ");
                         strStart = "TITLE:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strTitle + strEnd;
+                        strInsert = strStart + strTitle + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -292,19 +290,17 @@ namespace WelneLix
                     {
                         strEmail = strEmail.Replace("\n", " ");
                         strStart = "EMAIL:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\nFN:";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
-                        // Unlike the other steps, the whole tail is rebuilt from fixed lines. FN
-                        // receives the e-mail address, and NOTE is set to a fixed text, replacing
-                        // any NOTE still after this point.
-                        strInsert = "EMAIL:" + "\n" +
-                        "FN:" + "" + strEmail + "" + "" + "" + "\n" +
-                        "NOTE:" + "MIGRATED FROM PST FILE" + "\n" +
-                        "EMAIL;TYPE=PREF;TYPE=INTERNET:" + "\n" +
-                        "END:VCARD";
+                        // Unlike the other steps, the template's EMAIL and FN lines are rebuilt
+                        // from fixed lines. FN receives the e-mail address, and a second NOTE
+                        // holds a fixed text.
+                        strInsert = "EMAIL;TYPE=PREF;TYPE=INTERNET:" + strEmail + "\r\n" +
+                        "NOTE:" + "MIGRATED FROM PST FILE" + "\r\n" +
+                        "FN:" + "" + strEmail + "" + "" + "";
                         strvcf = strvcf.Insert(n1, strInsert);
 
                     }
@@ -316,14 +312,16 @@ namespace WelneLix
                     if (strName.Length > 0)
                     {
                         strName = strName.Replace("\n", " ");
-                        strStart = "TITLE:";
-                        strEnd = "END:VCARD";
+                        // The given name is the second part of N; the surname step below fills
+                        // the first.
+                        strStart = "\r\nN:;";
+                        strEnd = ";;;\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strName + strEnd;
+                        strInsert = strStart + strName + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -335,13 +333,13 @@ namespace WelneLix
                     {
                         strPhysicalDeliveryOfficeName = strPhysicalDeliveryOfficeName.Replace("\n", " ");
                         strStart = "TEL;TYPE=HOME,FAX:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strPhysicalDeliveryOfficeName + strEnd;
+                        strInsert = strStart + strPhysicalDeliveryOfficeName + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -353,13 +351,13 @@ namespace WelneLix
                     {
                         strHomeTelephoneNumberPrimary = strHomeTelephoneNumberPrimary.Replace("\n", " ");
                         strStart = "TEL;TYPE=HOME,VOICE:";
-                        strEnd = "END:VCARD";
+                        strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strHomeTelephoneNumberPrimary + strEnd;
+                        strInsert = strStart + strHomeTelephoneNumberPrimary + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -370,14 +368,16 @@ namespace WelneLix
                     if (strName.Length > 0)
                     {
                         strName = strName.Replace("\n", " ");
-                        strStart = "N:";
-                        strEnd = "END:VCARD";
+                        // N: is searched at a line start, since "BEGIN:" and "VERSION:" end in
+                        // "N:" too. The surname is the first part, before the given name.
+                        strStart = "\r\nN:";
+                        strEnd = ";";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + "\n" + strName + strEnd;
+                        strInsert = strStart + strName + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }

@@ -295,6 +295,8 @@ namespace WelneLix
             chkCreateSubdirectory = Place(tabPgGeneral, new CheckBox(), 8, 84, 200, "All into one folder");
             rbFullHierarchyOutlook = Place(tabPgGeneral, new RadioButton(), 220, 84, 200, "Full folder layout");
             cc54f10148f233df1b84ab9628ae2859b = Place(tabPgGeneral, new CheckBox(), 8, 108, 200, "One folder per store");
+            FolderPerPst = Place(tabPgGeneral, new CheckBox(), 440, 84, 190, "One PST per folder name");
+            objWithNamesCheckBox = Place(tabPgGeneral, new CheckBox(), 440, 108, 190, "Display names");
             getMailboxesCheckBox = Place(tabPgGeneral, new CheckBox(), 220, 108, 200, "Map to mailboxes");
             optionLabel = Place(tabPgGeneral, new Label(), 340, 36, 80, "File names");
             accountComboBox = Place(tabPgGeneral, new ComboBox(), 424, 32, 200);

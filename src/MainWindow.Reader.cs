@@ -48,6 +48,10 @@ namespace WelneLix
         // Number of items written in this run, for the file names of format 9
         private int itemCount;
 
+        // The store's folder path below the output root (basePath); a folder's path inside the
+        // store, which CheckPstSize rebuilds, is what follows it
+        private string storeBasePath = string.Empty;
+
         private void ReadFolderStructure(ConvertMode mode, FolderInfo pst, string destDir, string srcStore, string fileName, ExchangeFolderInfo exchangeFolder, ImapClient imapClient, Chilkat.Imap chilkatImap, MailBee.ImapMail.Imap mailBeeImap, string relPath, TreeNode node)
             => ReadFolderStructure((int)mode, pst, destDir, srcStore, fileName, exchangeFolder, imapClient, chilkatImap, mailBeeImap, relPath, node);
 
@@ -71,10 +75,21 @@ namespace WelneLix
             if (basePath.Length == 0 && (mode == 0 || mode == 10))
                 basePath = storeName;
             folderPath_OE = srcStore;
+            storeBasePath = basePath;
             WriteLog("Reading " + srcStore);
 
             try
             {
+                // With the layout kept, ExportFilesToNSF opens no mbox for the store: its messages
+                // go to one at the store's relative path under destDir.
+                if (mode == (int)ApplicationMode.EXPORT_MBOX && basePath.Length > 0)
+                {
+                    string mboxPath = Path.Combine(destDir, basePath).Replace('\\', Path.DirectorySeparatorChar);
+                    Directory.CreateDirectory(Path.GetDirectoryName(mboxPath));
+                    if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
+                        c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
+                    c5071d0f5e3e6d973c166ce6e702c9087 = new MboxrdStorageWriter(mboxPath, false);
+                }
                 if (srcStore.EndsWith(".pst", StringComparison.OrdinalIgnoreCase))
                 {
                     using (PersonalStorage store = PersonalStorage.FromFile(srcStore))
@@ -171,8 +186,10 @@ namespace WelneLix
                 string[] parts = folderPath.Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries);
                 if (mode == 0)
                 {
-                    // The PST the caller handed in, else the output PST of the run.
-                    pstFolder = pst ?? window.writedPSTFile.RootFolder;
+                    // The folder the caller handed in, else the output PST of the run. A root
+                    // handed in is the run's output PST, which CheckPstSize may since have
+                    // replaced by its next file.
+                    pstFolder = pst == null || pst.RetrieveFullPath().Length == 0 ? window.writedPSTFile.RootFolder : pst;
                     foreach (string part in parts)
                         pstFolder = pstFolder.GetSubFolder(part) ?? pstFolder.AddSubFolder(part);
                 }
@@ -235,7 +252,9 @@ namespace WelneLix
                     {
                         case 0:
                             pstFolder.AddMessage(mapi);
-                            window.CheckPstSize(ref pstFolder, window.pstFilePath, folderPath);
+                            // CheckPstSize rebuilds the folder's path inside the store under the
+                            // store's name in the next PST.
+                            window.CheckPstSize(ref pstFolder, window.pstFilePath, folderPath.Substring(Math.Min(folderPath.Length, window.storeBasePath.Length)).TrimStart('\\'));
                             break;
                         case 10:
                             Domino.NotesDocument document = window.createdDatabase.CreateDocument();

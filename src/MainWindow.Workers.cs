@@ -12,7 +12,6 @@ namespace WelneLix
     public partial class MainWindow : Form
     {
         private void WorkerForPst2EML() => btnConvertFromMboxToEML_Click();
-        private void WorkerForPST2OST() => AsposeConversion();
         private void WorkerForPstModifiedAttachments() => AsposeConversion();
         private void WorkerForPST2NSF() => ConvertMailboxes();
         private void WorkerForPST2Lotus() => ConvertMailboxes();
@@ -25,6 +24,20 @@ namespace WelneLix
         private void WorkerForIMAPConversion() => IMAPOption();
         private void WorkerForPST2Dynamic365() => Office365Option();
         private void WorkerForPST2EXWithIntune() => ExchangeServerOption();
+
+        /// <summary>
+        /// Type 1's destination is a folder, which the Run step has made: AsposeConversion writes
+        /// the PST inside it, named after the folder.
+        /// </summary>
+        private void WorkerForPST2OST()
+        {
+            MethodInvoker name = () => infoTextBox.Text += "\\" + Path.GetFileName(infoTextBox.Text.Replace('\\', '/').TrimEnd('/')) + ".pst";
+            if (InvokeRequired)
+                Invoke(name);
+            else
+                name();
+            AsposeConversion();
+        }
 
         /// <summary>Type 6 goes through PdfVision, type 7 through the Word converter.</summary>
         private void WorkerForPST2PDF()
