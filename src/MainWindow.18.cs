@@ -135,7 +135,7 @@ namespace WelneLix {
                                 if (sExchangeDestinationFolderPath.IndexOf(@"IPF\Note", StringComparison.OrdinalIgnoreCase) != -1) {
                                     int LastRegularBackSlashOccurence = sExchangeDestinationFolderPath.IndexOf(@"IPF\Note", StringComparison.OrdinalIgnoreCase);
                                     if (LastRegularBackSlashOccurence != -1) {
-                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 6);
+                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 8);
                                     }
                                     sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Replace(@"IPF\Note", "");
                                     string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
@@ -150,7 +150,7 @@ namespace WelneLix {
                                 else if (sExchangeDestinationFolderPath.IndexOf(@"IPF\Task", StringComparison.OrdinalIgnoreCase) != -1) {
                                     int LastRegularBackSlashOccurence = sExchangeDestinationFolderPath.IndexOf(@"IPF\Task", StringComparison.OrdinalIgnoreCase);
                                     if (LastRegularBackSlashOccurence != -1) {
-                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 6);
+                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 8);
                                     }
                                     sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Replace(@"IPF\Task", "");
                                     string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
@@ -221,7 +221,7 @@ namespace WelneLix {
                                     }
                                     LastRegularBackSlashOccurence = sExchangeDestinationFolderPath.IndexOf(@"Sent_Items\", StringComparison.OrdinalIgnoreCase);
                                     if (LastRegularBackSlashOccurence != -1) {
-                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 5);
+                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 11);
                                     }
                                     sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Replace(@"Sent_Items\", "");
                                     string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
@@ -254,7 +254,7 @@ namespace WelneLix {
                                 else if (sExchangeDestinationFolderPath.IndexOf(@"Junk Email\", StringComparison.OrdinalIgnoreCase) != -1) {
                                     int LastRegularBackSlashOccurence = sExchangeDestinationFolderPath.IndexOf(@"Junk Email\", StringComparison.OrdinalIgnoreCase);
                                     if (LastRegularBackSlashOccurence != -1) {
-                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 12);
+                                        sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Remove(LastRegularBackSlashOccurence, 11);
                                     }
                                     sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Replace(@"Junk_Email\", "");
                                     string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");

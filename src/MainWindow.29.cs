@@ -122,9 +122,9 @@ namespace WelneLix
                         return;
                     }
                     selectedMailboxInfo = currentMailboxInfo;
-                    // A successful listing returns here, so StartConnecting is skipped. If
-                    // GetMailboxes throws, control falls through to StartConnecting with only the
-                    // signed-in mailbox selected.
+                    // A successful listing fills the grid, whose mapping the upload started by
+                    // StartConnecting then reads. If GetMailboxes throws, control falls through to
+                    // StartConnecting with only the signed-in mailbox selected.
                     if (getMailboxesCheckBox.Checked)
                     {
                         try
@@ -132,7 +132,6 @@ namespace WelneLix
                             contacts = Client.GetMailboxes();
                             mailboxesLoaded = true;
                             HandleLoadState(1);
-                            return;
                         }
                         catch
                         {

@@ -289,13 +289,12 @@ namespace WelneLix
                         {
                             try
                             {
-                                // A successful mailbox listing returns here without starting the
-                                // background load. If the listing throws, the empty catch falls
-                                // through to StartMailboxLoading below.
+                                // A successful mailbox listing fills the grid, whose mapping the
+                                // upload started by StartMailboxLoading below then reads. If the
+                                // listing throws, the empty catch falls through to it as well.
                                 this.contacts = this.Client.GetMailboxes();
                                 this.mailboxesLoaded = true;
                                 this.HandleLoadState(1);
-                                return;
                             }
                             catch
                             {

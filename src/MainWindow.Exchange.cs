@@ -9,7 +9,7 @@ namespace WelneLix
         /// <summary>
         /// Thread body of the Office 365 and Exchange uploads once signed in: takes the account
         /// to mailbox mapping from the grid, then uploads the PST stores, or else the mbox
-        /// stores, into the mailbox.
+        /// stores, into the mailbox, and returns the window to its idle state.
         /// </summary>
         private void ConnectWorker()
         {
@@ -29,10 +29,12 @@ namespace WelneLix
                 if (store.ToString().EndsWith(".pst", StringComparison.OrdinalIgnoreCase))
                 {
                     ConvertPstMail();
+                    ResetControls();
                     return;
                 }
             }
             ConvertMboxMail();
+            ResetControls();
         }
 
         private void LoadMailboxesWorker() => ConnectWorker();

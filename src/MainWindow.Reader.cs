@@ -189,7 +189,7 @@ namespace WelneLix
                 else if (mode == 11 || mode == 24)
                 {
                     ExchangeFolderInfo target = exchangeFolder;
-                    window.ResolveExchangeFolder(mode, window.cc221bc3d788cc530bacbcd15de953c5d ?? string.Empty, ref target, "/" + folderPath.Replace('\\', '/'), "/" + folderPath.Replace('\\', '/'), false, false, false, false, false, false);
+                    window.ResolveExchangeFolder(mode, window.cc221bc3d788cc530bacbcd15de953c5d ?? string.Empty, ref target, "/" + folderPath, "/" + folderPath, false, false, false, false, false, false);
                     this.exchangeFolder = target ?? exchangeFolder;
                 }
                 else if (mode != 10 && mode != (int)ApplicationMode.EXPORT_MBOX)

@@ -9,8 +9,8 @@ namespace WelneLix
 {
     /// <summary>
     /// Picks the mailboxes to map when there are too many to list in a menu: a search box over
-    /// the mailboxes, each with a check box. OK (button 2) hands back the ticked names and
-    /// addresses, paired by index.
+    /// the mailboxes, each with a check box that keeps its tick while the search changes. OK
+    /// (button 2) hands back the ticked names and addresses, paired by index.
     /// </summary>
     public class SearchMails : Form
     {
@@ -21,6 +21,7 @@ namespace WelneLix
         public List<string> strAccountsSelected = new List<string>();
 
         private readonly Contact[] mailboxes;
+        private readonly HashSet<int> ticked = new HashSet<int>();
         private readonly TextBox searchTextBox = new TextBox();
         private readonly ListView mailboxList = new ListView();
 
@@ -37,6 +38,14 @@ namespace WelneLix
             mailboxList.CheckBoxes = true;
             mailboxList.Columns.Add("Name", 200);
             mailboxList.Columns.Add("Address", 200);
+            mailboxList.ItemChecked += (sender, e) =>
+            {
+                if (e.Item.Checked)
+                    ticked.Add((int)e.Item.Tag);
+                else
+                    ticked.Remove((int)e.Item.Tag);
+            };
+            Load += delegate { Text = string.IsNullOrEmpty(strMessageBoxCaption) ? Text : strMessageBoxCaption; };
             var okButton = new Button { Text = "OK", Bounds = new Rectangle(256, 364, 84, 28) };
             okButton.Click += delegate { Choose(2); };
             var cancelButton = new Button { Text = "Cancel", Bounds = new Rectangle(348, 364, 84, 28) };
@@ -50,12 +59,12 @@ namespace WelneLix
         {
             string search = searchTextBox.Text.Trim();
             mailboxList.Items.Clear();
-            foreach (Contact contact in mailboxes)
+            for (int i = 0; i < mailboxes.Length; i++)
             {
-                string address = contact.EmailAddresses.Count > 0 ? contact.EmailAddresses[0].Address : string.Empty;
-                if (search.Length == 0 || contact.DisplayName.IndexOf(search, StringComparison.OrdinalIgnoreCase) != -1
+                string address = Address(mailboxes[i]);
+                if (search.Length == 0 || mailboxes[i].DisplayName.IndexOf(search, StringComparison.OrdinalIgnoreCase) != -1
                     || address.IndexOf(search, StringComparison.OrdinalIgnoreCase) != -1)
-                    mailboxList.Items.Add(new ListViewItem(new[] { contact.DisplayName, address }));
+                    mailboxList.Items.Add(new ListViewItem(new[] { mailboxes[i].DisplayName, address }) { Tag = i, Checked = ticked.Contains(i) });
             }
         }
 
@@ -64,12 +73,20 @@ namespace WelneLix
             iButtonPressed = button;
             strUserName.Clear();
             strAccountsSelected.Clear();
-            foreach (ListViewItem item in mailboxList.CheckedItems)
+            for (int i = 0; i < mailboxes.Length; i++)
             {
-                strUserName.Add(item.SubItems[0].Text);
-                strAccountsSelected.Add(item.SubItems[1].Text);
+                if (ticked.Contains(i))
+                {
+                    strUserName.Add(mailboxes[i].DisplayName);
+                    strAccountsSelected.Add(Address(mailboxes[i]));
+                }
             }
             Close();
+        }
+
+        private static string Address(Contact contact)
+        {
+            return contact.EmailAddresses.Count > 0 ? contact.EmailAddresses[0].Address : string.Empty;
         }
     }
 }
