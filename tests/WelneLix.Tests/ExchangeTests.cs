@@ -139,6 +139,8 @@ namespace WelneLix.Tests
             Mbox(@"archive\inbox.mbox", "First");
             using (var ui = new Ui(show: true))
             {
+                // The sign-in client is built for the tenant of a hidden (empty) text, which
+                // Microsoft.Identity.Client refuses; the interactive sign-in could not run here anyway.
                 Run(ui, 25, Admin, "", "", @"archive\inbox.mbox");
                 Assert.Single(ui.Boxes);
                 Assert.Null(ui.Get<IEWSClient>("Client"));
