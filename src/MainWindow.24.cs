@@ -34,7 +34,9 @@ namespace WelneLix
                 SQLiteConnection connection = null;
                 try
                 {
-                    string strDatasource = "DATA Source=" + strDBPath + ";";
+                    // SQLite opens the file itself, where MONO_IOMAP does not map backslashes,
+                    // so they become the system's separator here and in the branches below.
+                    string strDatasource = "DATA Source=" + strDBPath.Replace('\\', Path.DirectorySeparatorChar) + ";";
                     connection = new SQLiteConnection(strDatasource);
                     try
                     {
@@ -131,7 +133,7 @@ namespace WelneLix
                 SQLiteConnection connection = null;
                 try
                 {
-                    string strDatasource = "DATA Source=" + strDBPath + ";";
+                    string strDatasource = "DATA Source=" + strDBPath.Replace('\\', Path.DirectorySeparatorChar) + ";";
                     connection = new SQLiteConnection(strDatasource);
                     try
                     {
@@ -173,6 +175,8 @@ namespace WelneLix
                                     {
                                         try
                                         {
+                                            // The query returns Mailbox_ID, Name and Entry_ID;
+                                            // the other fields have no column in it and stay empty.
                                             switch (i)
                                             {
                                                 case 0:
@@ -184,7 +188,7 @@ namespace WelneLix
                                                 case 8:
                                                     strSecondarySMTP = rd.GetString(i);
                                                     break;
-                                                case 10:
+                                                case 1:
                                                     strContainerName = rd.GetString(i);
                                                     break;
                                                 case 11:
@@ -199,7 +203,7 @@ namespace WelneLix
                                                 case 30:
                                                     strComment = rd.GetString(i);
                                                     break;
-                                                case 23:
+                                                case 2:
                                                     strEntryID = rd.GetString(i);
                                                     break;
                                                 case 18:
@@ -228,7 +232,7 @@ namespace WelneLix
                                     {
                                         if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
                                         {
-                                            strMailboxName = rd2.GetString(5);
+                                            strMailboxName = rd2.GetString(0);
                                         }
                                         // Only the first matching row is used. When nothing
                                         // matches, the name read earlier in the row stays.
@@ -373,7 +377,7 @@ namespace WelneLix
                 SQLiteConnection connection = null;
                 try
                 {
-                    string strDatasource = "DATA Source=" + strDBPath + ";";
+                    string strDatasource = "DATA Source=" + strDBPath.Replace('\\', Path.DirectorySeparatorChar) + ";";
                     connection = new SQLiteConnection(strDatasource);
                     try
                     {
@@ -405,7 +409,7 @@ namespace WelneLix
                                                 case 0:
                                                     iMailBoxID = (int)rd.GetInt32(i);
                                                     break;
-                                                case 8:
+                                                case 1:
                                                     strMailBoxName = rd.GetString(i);
                                                     break;
                                             }
@@ -493,6 +497,9 @@ namespace WelneLix
                                     {
                                         try
                                         {
+                                            // The query returns Mailbox_ID, Root_ID (the
+                                            // account), Mailbox_Name and Parent_ID, and no file
+                                            // name.
                                             switch (i)
                                             {
                                                 case 0:
@@ -502,12 +509,9 @@ namespace WelneLix
                                                     strContainerName = rd.GetString(i);
                                                     break;
                                                 case 3:
-                                                    strFileName = rd.GetString(i);
-                                                    break;
-                                                case 5:
                                                     iParentContainerID = rd.GetInt32(i);
                                                     break;
-                                                case 6:
+                                                case 1:
                                                     iFolderAccountID = rd.GetInt32(i);
                                                     break;
                                             }
@@ -518,7 +522,7 @@ namespace WelneLix
                                     }
                                 }
                                 // Folders with an empty name are skipped. The others keep the id,
-                                // parent id, account id and file name read from their row.
+                                // parent id and account id read from their row.
                                 if (strContainerName.Length > 0)
                                 {
                                     StoreDBContainersTable hTable = new StoreDBContainersTable();
@@ -568,7 +572,7 @@ namespace WelneLix
                     SQLiteConnection OriginalDBconnection = null;
                     try
                     {
-                        string strDatasourceDB = "DATA Source=" + strCombinedDBPath + ";";
+                        string strDatasourceDB = "DATA Source=" + strCombinedDBPath.Replace('\\', Path.DirectorySeparatorChar) + ";";
                         OriginalDBconnection = new SQLiteConnection(strDatasourceDB);
                         try
                         {

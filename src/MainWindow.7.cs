@@ -230,7 +230,9 @@ namespace WelneLix
         {
           this.sourceDatabase = null;
           this.createdDatabase = null;
-          string text1 = this.infoTextBox.Text;
+          // Types 4 and 17 hand in the output folder, which the Run step has made, and type 15 a
+          // file. In a folder the shared database is document.nsf, the name the message below gives.
+          string text1 = Directory.Exists(this.infoTextBox.Text) ? this.infoTextBox.Text + "\\document.nsf" : this.infoTextBox.Text;
           // The template to open is chosen by the version prefix taken above.
           string templatePath = "CN=Trash/O=" + version + ".nsf";
           _NotesDB = this.notesSession.GetDatabase("", templatePath, true);
