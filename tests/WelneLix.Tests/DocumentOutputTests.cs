@@ -167,7 +167,6 @@ namespace WelneLix.Tests
             Store.Mbox(src);
             using (var ui = new Ui(show: true))
             {
-                ui.Get<CheckBox>("selectAllCheckBox").Checked = false;
                 Store.Choose(ui, 10, src, output);
                 Store.Run(ui);
                 string mbox = File.ReadAllText(Path.Combine(output, "Inbox.mbox"));
