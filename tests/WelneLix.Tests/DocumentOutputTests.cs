@@ -193,19 +193,15 @@ namespace WelneLix.Tests
         }
 
         [Fact]
-        public void DocxStopsAtTheWordLicenceOfTheWriter()
+        public void DocxWritesOneDocumentPerMessage()
         {
             string src = Store.Folder(), output = Store.Folder();
             Store.Mbox(src);
             using (var ui = new Ui(show: true))
             {
-                string log = ui.Get<string>("strLogFilePath").Replace('\\', Path.DirectorySeparatorChar);
-                Func<int> refusals = () => File.Exists(log) ? File.ReadAllLines(log).Count(l => l.StartsWith("The Word converter has no licence: ")) : 0;
-                int before = refusals();
                 Store.Choose(ui, 6, src, output);
                 Store.Start(ui, "btnConvertToWordDocx_Click");
-                Assert.Empty(Directory.GetFiles(output, "*.docx", SearchOption.AllDirectories));
-                Assert.Equal(before + 3, refusals());
+                Assert.Equal(3, Directory.GetFiles(Path.Combine(output, "Inbox.mbox"), "*.docx").Length);
             }
         }
 
