@@ -363,7 +363,7 @@ namespace WelneLix
             {
                 if (cdce19bd304b081d5abd8e4ff0f10ccc5.Checked == true)
                 {
-                    Pos1 = strSourceDirectory.ToString().LastIndexOf("\\");
+                    Pos1 = strSourceDirectory.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (Pos1 != -1)
                     {
                         c8fdbd4adcd1693fc6fac9cfc9810342c.Text = strSourceDirectory.Substring(0, Pos1);

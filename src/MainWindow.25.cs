@@ -54,7 +54,7 @@ namespace WelneLix
                     tvw.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
                     Nodes = tnLastAdded;
 
-                    tvw.Invoke(new Add(this.Add1), Nodes, strSourceDirectory, 0, 0);
+                    tvw.Invoke(new Add(this.Add1), Nodes, txtPSTDirectory.Text, 0, 0);
                     Nodes = tnLastAdded;
 
                     hashtabDBConatiner.Clear();
@@ -77,9 +77,9 @@ namespace WelneLix
                     if (strSelectedFiles.Length > 0)
                     {
                         string strParentDir = string.Empty;
-                        // strParentDir keeps the trailing backslash and strSourceDirectory does
+                        // strParentDir keeps the trailing separator and strSourceDirectory does
                         // not. For example, "C:\Mail\a.pst" gives "C:\Mail\" and "C:\Mail".
-                        int nindex = strSelectedFiles[0].ToString().LastIndexOf(@"\");
+                        int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
                         if (nindex != -1)
                         {
                             strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex+1);
@@ -97,7 +97,7 @@ namespace WelneLix
                                 string selectedfile = strSelectedFiles[nloop];
                                 strSelectedFile = selectedfile;
                                 string Outfile = string.Empty;
-                                int nidx = selectedfile.ToString().LastIndexOf(@"\");
+                                int nidx = selectedfile.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nidx != -1)
                                 {
                                     Outfile = selectedfile.Substring(nidx + 1);
@@ -411,7 +411,7 @@ namespace WelneLix
                 if (strSelectedFiles.Length > 0)
                 {
                     string strParentDir = string.Empty;
-                    int nindex = strSelectedFiles[0].ToString().LastIndexOf(@"\");
+                    int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (nindex != -1)
                     {
                         strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex);
@@ -572,6 +572,7 @@ namespace WelneLix
         private void cmdStartOver_Click(object sender, EventArgs e)
         {
             comboBox1.SelectedIndex = 0;
+            targetLabelIndex = 0;
             lblWarning.Visible = false;
             txtWarning.Visible = false;
             txtWarning.Text = "";

@@ -79,7 +79,6 @@ namespace WelneLix
         private int itemsProcessedPerDB;
         private int SelectedIndexLotusClient;
         private int i_current_mail_client;
-        private int gintCurrentPageNumber;
         private int fileNameFormat;
         private int selectedFormatIndex;
 
@@ -151,6 +150,7 @@ namespace WelneLix
         private int c6c296a97cfa039092061f6d0129f78e5 { get => conversionType; set => conversionType = value; }
         private int intExportOption { get => conversionType; set => conversionType = value; }
         private int conversionMode { get => intGeneralOption; set => intGeneralOption = value; }
+        private int gintCurrentPageNumber { get => targetLabelIndex; set => targetLabelIndex = value; }
         private TextBox c8fdbd4adcd1693fc6fac9cfc9810342c => infoTextBox;
         private TextBox txtBrowseOutputDIrectory => infoTextBox;
         private TextBox txtTargetFolder => infoTextBox;

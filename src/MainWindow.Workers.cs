@@ -82,13 +82,13 @@ namespace WelneLix
             }
         }
 
-        /// <summary>Logs the end of a run, resets the window and tells the user where the output is.</summary>
+        /// <summary>Logs the end of a run, tells the user where the output is and resets the window.</summary>
         private void FinishRun(string output, string folder)
         {
             WriteLog("Output location: " + output);
             WriteLog(isCancelled ? "Process stopped." : "Process completed.");
-            ResetControls();
             TopMostMessageBox.Show((isCancelled ? "The process has been stopped." : "The process has been completed.") + "\r\nOutput: " + output, caption);
+            ResetControls();
             if (showExtraMessage)
                 TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", caption);
             try
