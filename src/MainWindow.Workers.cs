@@ -11,14 +11,12 @@ namespace WelneLix
     /// </summary>
     public partial class MainWindow : Form
     {
-        private void WorkerForPst2EML() => btnConvertFromMboxToEML_Click();
         private void WorkerForPstModifiedAttachments() => AsposeConversion();
         private void WorkerForPST2NSF() => ConvertMailboxes();
         private void WorkerForPST2Lotus() => ConvertMailboxes();
         private void WorkerForPSt2MBOX() => ExportFilesToNSF();
         private void WorkerForPST2GoogleVault() => ExportFilesToNSF();
         private void WorkerForPST2HTML() => ConvertToHTML();
-        private void WorkerForPST2CSV() => btnConvertFromMboxToCSV_Click();
         private void WorkerForPST2IMAP() => GmailOption();
         private void WorkerForPST2Gmail() => GmailOption();
         private void WorkerForIMAPConversion() => IMAPOption();
@@ -37,6 +35,22 @@ namespace WelneLix
             else
                 name();
             AsposeConversion();
+        }
+
+        /// <summary>
+        /// The EML and CSV outputs (19.cs) end their run without resetting the window, which
+        /// would keep it from closing; the reset follows them here.
+        /// </summary>
+        private void WorkerForPst2EML()
+        {
+            btnConvertFromMboxToEML_Click();
+            ResetControls();
+        }
+
+        private void WorkerForPST2CSV()
+        {
+            btnConvertFromMboxToCSV_Click();
+            ResetControls();
         }
 
         /// <summary>Type 6 goes through PdfVision, type 7 through the Word converter.</summary>
