@@ -206,8 +206,11 @@ namespace WelneLix
             {
                 try
                 {
-                    if (imapClient != null && !imapClient.ExistFolder(serverFolder))
-                        imapClient.CreateFolder(serverFolder);
+                    if (imapClient != null)
+                    {
+                        if (!imapClient.ExistFolder(serverFolder))
+                            imapClient.CreateFolder(serverFolder);
+                    }
                     else if (chilkatImap != null)
                         chilkatImap.CreateMailbox(serverFolder);
                     else if (mailBeeImap != null && mailBeeImap.DownloadFolders(false, null, serverFolder).Count == 0)

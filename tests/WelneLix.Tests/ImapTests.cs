@@ -1,0 +1,179 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace WelneLix.Tests
+{
+    /// <summary>
+    /// J17, the upload to an IMAP server, against the dovecot that .ci/dovecot.sh starts (its
+    /// host, port, account and maildir come from the WELNELIX_IMAP_* variables it prints).
+    /// </summary>
+    public class ImapTests
+    {
+        private static string Server(string name) =>
+            Environment.GetEnvironmentVariable("WELNELIX_IMAP_" + name)
+            ?? throw new InvalidOperationException("No IMAP server: start one with  eval \"$(bash .ci/dovecot.sh)\"");
+
+        /// <summary>A source folder with two mbox stores: Inbox (three messages, one with an attachment) and Sent (one).</summary>
+        private static string MakeSource()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "imap-src-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "Inbox"), Message("First", "Hello") + Message("Second", "Again") +
+                "From a@example.com Mon Jan  6 10:00:00 2025\nFrom: a@example.com\nTo: b@example.com\nSubject: Report\n" +
+                "Date: Mon, 6 Jan 2025 10:00:00 +0000\nMIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"XX\"\n\n" +
+                "--XX\nContent-Type: text/plain\n\nSee the file.\n--XX\nContent-Type: text/plain; name=\"notes.txt\"\n" +
+                "Content-Disposition: attachment; filename=\"notes.txt\"\nContent-Transfer-Encoding: base64\n\n" +
+                Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("attached notes")) + "\n--XX--\n\n");
+            File.WriteAllText(Path.Combine(dir, "Sent"), Message("Sent one", "Bye"));
+            return dir;
+        }
+
+        private static string Message(string subject, string body) =>
+            "From a@example.com Mon Jan  6 09:00:00 2025\nFrom: a@example.com\nTo: b@example.com\nSubject: " + subject +
+            "\nDate: Mon, 6 Jan 2025 09:00:00 +0000\n\n" + body + "\n\n";
+
+        /// <summary>
+        /// What step 4 leaves for ticked stores (both, unless named): each store's path (below the
+        /// source folder, with the backslash the tree's paths carry) and its tree node.
+        /// </summary>
+        private static void Select(Ui ui, string source, params string[] stores)
+        {
+            ui.Set("strSourceDirectory", source);
+            foreach (string store in stores.Length > 0 ? stores : new[] { "Inbox", "Sent" })
+            {
+                ui.Get<System.Collections.ArrayList>("srcMboxFiles").Add(source + "\\" + store);
+                ui.Get<System.Collections.Generic.List<TreeNode>>("srchItemDB").Add(new TreeNode(store));
+            }
+        }
+
+        /// <summary>The messages (their files in the maildir) of a server folder, or of every folder.</summary>
+        private static string[] OnServer(string folder = null)
+        {
+            string dir = folder == null ? Server("MAIL") : Path.Combine(Server("MAIL"), folder);
+            if (!Directory.Exists(dir))
+                return new string[0];
+            return Directory.GetFiles(dir, "*", SearchOption.AllDirectories)
+                .Where(f => { string d = Path.GetFileName(Path.GetDirectoryName(f)); return d == "cur" || d == "new"; }).ToArray();
+        }
+
+        /// <summary>
+        /// Lets the window handle what the run marshals to it (type_Lite, the reset, the message
+        /// boxes, which the helper answers) until the run's thread has ended.
+        /// </summary>
+        private static void WaitForRun(Ui ui)
+        {
+            Thread run = null;
+            Assert.True(Ui.WaitFor(() => (run = run ?? ui.Get<Thread>("workerThread2")) != null && !run.IsAlive, 60000));
+        }
+
+        /// <summary>The run's fields as GmailOption sets them once its checks pass (behind the licence gate).</summary>
+        private static void SignedIn(Ui ui, string password, int client)
+        {
+            ui.Set("cdeec3f781de14287ffb0b9db08f5d581", Server("HOST"));
+            ui.Set("c30b9012c0fd7a8559fd623cef8cae5de", int.Parse(Server("PORT")));
+            ui.Set("c8449151e3a7dda5bd0131e4910951461", Server("USER"));
+            ui.Set("c7161631cb9d2dafdcaeef4b721fed5e1", password);
+            ui.Set("c395513ff1b135cd27625b12930062b1b", client);
+        }
+
+        /// <summary>Run at step 5 with the server typed into the window's fields.</summary>
+        private static void RunFromWindow(Ui ui)
+        {
+            ui.Set("conversionType", 31);
+            ui.Get<TextBox>("emailTextBox").Text = Server("HOST");
+            ui.Get<TextBox>("pathTextBox").Text = Server("PORT");
+            ui.Get<TextBox>("serverTextBox").Text = Server("USER");
+            ui.Get<TextBox>("passwordTextBox").Text = Server("PASSWORD");
+            ui.Set("targetLabelIndex", 4);
+            ui.Click("WizardNext_Click");
+        }
+
+        [Theory]
+        [InlineData(0)] // Aspose ImapClient
+        [InlineData(1)] // MailBee Imap
+        public void TheTickedStoresMessagesAreUploadedToTheServer(int client)
+        {
+            string source = MakeSource();
+            string target = "Run" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var ui = new Ui(show: true))
+            {
+                Select(ui, source);
+                ui.Set("conversionType", 31);
+                ui.Get<TextBox>("infoTextBox").Text = target;
+                SignedIn(ui, Server("PASSWORD"), client);
+                ui.Call("type_Lite");
+                WaitForRun(ui);
+
+                // The folder is the destination text followed by the store's name (the separator
+                // between them is a hidden text, so empty).
+                string[] inbox = OnServer(target + "Inbox");
+                Assert.Equal(3, inbox.Length);
+                Assert.Contains(inbox, f => File.ReadAllText(f).Contains("filename=notes.txt") && File.ReadAllText(f).Contains("attached notes"));
+                Assert.Single(OnServer(target + "Sent"));
+                Assert.Contains("Subject: Sent one", File.ReadAllText(OnServer(target + "Sent")[0]));
+                Assert.False(ui.Get<bool>("showExtraMessage"));
+            }
+        }
+
+        [Fact]
+        public void UnregisteredTheRunTakesTheExpiredPathAndUploadsNothing()
+        {
+            string source = MakeSource();
+            int before = OnServer().Length;
+            using (var ui = new Ui(show: true))
+            {
+                Select(ui, source);
+                RunFromWindow(ui);
+                WaitForRun(ui);
+
+                // GmailOption passes the sign-in checks by, flags the other client and starts the
+                // run, which never got the server's address and so sends nothing.
+                Assert.Equal(1, ui.Get<int>("c395513ff1b135cd27625b12930062b1b"));
+                Assert.Null(ui.Get<string>("cdeec3f781de14287ffb0b9db08f5d581"));
+                Assert.Equal(before, OnServer().Length);
+                Assert.True(ui.Get<bool>("showExtraMessage"));
+            }
+        }
+
+        [Fact]
+        public void TheOtherClientStopsAtChilkatsUnlock()
+        {
+            string source = MakeSource();
+            int before = OnServer().Length;
+            using (var ui = new Ui(show: true))
+            {
+                Select(ui, source);
+                ui.Get<CheckBox>("cfb7492bb89460e68718bab36d301cc56").Checked = true;
+                RunFromWindow(ui);
+                // IMAPOption starts the run, whose Chilkat client refuses every unlock code: the
+                // run ends there, before any item is read.
+                WaitForRun(ui);
+                Assert.False(ui.Get<bool>("showExtraMessage"));
+                Assert.Equal(before, OnServer().Length);
+            }
+        }
+
+        [Fact]
+        public void ARefusedSignInFailsEveryItemAndSaysSo()
+        {
+            string source = MakeSource();
+            int before = OnServer().Length;
+            using (var ui = new Ui(show: true))
+            {
+                Select(ui, source, "Sent");
+                ui.Set("conversionType", 31);
+                ui.Get<TextBox>("infoTextBox").Text = "Refused";
+                SignedIn(ui, "wrong", 0);
+                ui.Call("type_Lite");
+                WaitForRun(ui);
+                // The summary is followed by the notice that some items could not be processed.
+                Assert.True(ui.Get<bool>("showExtraMessage"));
+                Assert.Equal(before, OnServer().Length);
+            }
+        }
+    }
+}
