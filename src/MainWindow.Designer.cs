@@ -345,6 +345,7 @@ namespace WelneLix
             connectionGroupBox.Visible = false;
             cancelButton = Place(connectionGroupBox, new Button(), 8, 18, 80, "Cancel");
             cancelButton.Visible = false;
+            cancelButton.Click += delegate { isCancelled2 = true; };
             cancelButton2 = Place(mainPanel, new Button(), 480, 444, 90, "Close");
             cancelButton2.Click += delegate { Close(); };
             actionButton = Place(mainPanel, new Button(), 578, 444, 90, "Next");

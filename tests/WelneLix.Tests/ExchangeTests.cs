@@ -20,7 +20,6 @@ using Xunit;
 
 // Windows made at the same time race inside Mono's file dialogs (a shared table of mounts), so the
 // test classes run one after another.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WelneLix.Tests
 {
