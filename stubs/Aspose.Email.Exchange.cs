@@ -96,10 +96,6 @@ namespace Aspose.Email.Clients.Exchange
 
         public string DisplayName { get; private set; }
     }
-
-    public class ExchangeFolderInfoCollection : List<ExchangeFolderInfo>
-    {
-    }
 }
 
 namespace Aspose.Email.Clients.Exchange.WebService
@@ -123,7 +119,6 @@ namespace Aspose.Email.Clients.Exchange.WebService
         bool FolderExists(string parentFolderUri, string folderPath, out ExchangeFolderInfo folder);
         ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderPath);
         ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderPath, ExchangeFolderType folderType);
-        ExchangeFolderInfoCollection ListSubFolders(string folderUri);
         string AppendMessage(string folderUri, MailMessage message);
     }
 
@@ -259,13 +254,6 @@ namespace Aspose.Email.Clients.Exchange.WebService
                     directory = existing ?? Directory.CreateDirectory(Path.Combine(directory, StandInNames.Escape(names[i]))).FullName;
                 }
                 return new ExchangeFolderInfo(directory);
-            }
-
-            public ExchangeFolderInfoCollection ListSubFolders(string folderUri)
-            {
-                var folders = new ExchangeFolderInfoCollection();
-                folders.AddRange(Directory.GetDirectories(GetFolderInfo(folderUri).Uri).Select(d => new ExchangeFolderInfo(d)));
-                return folders;
             }
 
             /// <summary>Stores the message as an .eml file in the folder and returns the file's path.</summary>

@@ -1,4 +1,4 @@
-// Stand-in for Aspose.Email's IMAP client (ImapClient, ImapFolderInfo, ImapFolderInfoCollection):
+// Stand-in for Aspose.Email's IMAP client (ImapClient, ImapFolderInfo):
 // over MailKit's ImapClient against a real IMAP server.
 
 using System;
@@ -20,7 +20,6 @@ namespace Aspose.Email.Clients.Imap
         private readonly int port;
         private readonly string userName;
         private readonly string password;
-        private IMailFolder selectedFolder;
 
         public ImapClient(string host, int port, string userName, string password)
         {
@@ -74,28 +73,6 @@ namespace Aspose.Email.Clients.Imap
                 else
                     folder = folder.Create(names[i], true);
             }
-        }
-
-        /// <summary>The folders at the top of the folder tree.</summary>
-        public ImapFolderInfoCollection ListFolders()
-        {
-            var folders = new ImapFolderInfoCollection();
-            folders.AddRange(Root().GetSubfolders(false).Select(f => new ImapFolderInfo(f)));
-            return folders;
-        }
-
-        public void SelectFolder(string folderName)
-        {
-            IMailFolder folder = GetFolder(folderName);
-            folder.Open(FolderAccess.ReadWrite);
-            selectedFolder = folder;
-        }
-
-        /// <summary>Appends the message to the selected folder (the Inbox when none is selected).</summary>
-        public string AppendMessage(MailMessage message)
-        {
-            Connect();
-            return Append(selectedFolder ?? client.Inbox, message);
         }
 
         /// <summary>Appends the message to the named folder and returns its UID ("" if the server gives none).</summary>
@@ -165,9 +142,5 @@ namespace Aspose.Email.Clients.Imap
 
         /// <summary>The folder's full name (the path from the top, with the server's separator).</summary>
         public string Name { get; private set; }
-    }
-
-    public class ImapFolderInfoCollection : System.Collections.Generic.List<ImapFolderInfo>
-    {
     }
 }

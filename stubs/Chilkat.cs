@@ -50,7 +50,6 @@ namespace Chilkat
             });
         }
 
-        public bool SelectMailbox(string mailbox) => Try(() => Folder(mailbox).Open(FolderAccess.ReadWrite));
 
         /// <summary>Appends one message, given as its MIME text, to the mailbox.</summary>
         public bool AppendMime(string mailbox, string mimeText)

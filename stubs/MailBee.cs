@@ -63,8 +63,6 @@ namespace MailBee.ImapMail
     {
         /// <summary>Full name, with the server's delimiter between levels.</summary>
         public string Name { get; internal set; }
-        public string ShortName { get; internal set; }
-        public string Delimiter { get; internal set; }
     }
 
     public class FolderCollection : List<Folder>
@@ -115,7 +113,7 @@ namespace MailBee.ImapMail
             foreach (IMailFolder folder in all)
             {
                 if (regex.IsMatch(folder.FullName))
-                    result.Add(new Folder { Name = folder.FullName, ShortName = folder.Name, Delimiter = delimiter.ToString() });
+                    result.Add(new Folder { Name = folder.FullName });
             }
             return result;
         }
@@ -126,12 +124,6 @@ namespace MailBee.ImapMail
             if (FindFolder(folderName) != null)
                 throw new InvalidOperationException("The folder already exists: " + folderName);
             GetOrCreateFolder(folderName);
-            return true;
-        }
-
-        public bool SelectFolder(string folderName)
-        {
-            Folder(folderName).Open(FolderAccess.ReadWrite);
             return true;
         }
 

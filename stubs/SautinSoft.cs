@@ -25,9 +25,6 @@ namespace SautinSoft
         public int ConvertHtmlFileToPDFFile(string htmlPath, string pdfPath) =>
             Wkhtmltopdf.Run(LocalPath.Of(htmlPath), LocalPath.Of(pdfPath)) ? 0 : 1;
 
-        public int ConvertHtmlStringToPDFFile(string html, string pdfPath) =>
-            Wkhtmltopdf.RunOnText(html, LocalPath.Of(pdfPath)) ? 0 : 1;
-
         public class PdfPageStyle
         {
             public PdfPageSize PageSize { get; } = new PdfPageSize();
