@@ -9,6 +9,7 @@ using System.Text;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Tar;
 using MailKit;
+using StandIns;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
@@ -44,9 +45,9 @@ namespace Chilkat
         {
             return Try(() =>
             {
-                if (FindFolder(mailbox) != null)
+                if (client.FindFolder(mailbox) != null)
                     throw new InvalidOperationException("Mailbox already exists: " + mailbox);
-                GetOrCreateFolder(mailbox);
+                client.GetOrCreateFolder(mailbox);
             });
         }
 
@@ -62,7 +63,7 @@ namespace Chilkat
                 var request = message.Date != DateTimeOffset.MinValue
                     ? new AppendRequest(message, MessageFlags.Seen, message.Date)
                     : new AppendRequest(message, MessageFlags.Seen);
-                Folder(mailbox).Append(request);
+                client.Folder(mailbox).Append(request);
             });
         }
 
@@ -74,32 +75,6 @@ namespace Chilkat
             client.Dispose();
             client = null;
             return ok;
-        }
-
-        private IMailFolder Folder(string path) =>
-            FindFolder(path) ?? throw new FolderNotFoundException(path);
-
-        private IMailFolder FindFolder(string path)
-        {
-            try
-            {
-                return client.GetFolder(path);
-            }
-            catch (FolderNotFoundException)
-            {
-                return null;
-            }
-        }
-
-        private IMailFolder GetOrCreateFolder(string path)
-        {
-            IMailFolder folder = FindFolder(path);
-            if (folder != null)
-                return folder;
-            FolderNamespace personal = client.PersonalNamespaces[0];
-            int cut = path.LastIndexOf(personal.DirectorySeparator);
-            IMailFolder parent = cut < 0 ? client.GetFolder(personal) : GetOrCreateFolder(path.Substring(0, cut));
-            return parent.Create(path.Substring(cut + 1), true);
         }
 
         private bool Try(Action action)

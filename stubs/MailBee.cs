@@ -6,6 +6,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using MailKit;
+using StandIns;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
@@ -121,9 +122,9 @@ namespace MailBee.ImapMail
         /// <summary>Creates the folder and any missing parents; throws if it already exists.</summary>
         public bool CreateFolder(string folderName)
         {
-            if (FindFolder(folderName) != null)
+            if (client.FindFolder(folderName) != null)
                 throw new InvalidOperationException("The folder already exists: " + folderName);
-            GetOrCreateFolder(folderName);
+            client.GetOrCreateFolder(folderName);
             return true;
         }
 
@@ -134,7 +135,7 @@ namespace MailBee.ImapMail
             var request = message.Date != DateTimeOffset.MinValue
                 ? new AppendRequest(message, MessageFlags.Seen, message.Date)
                 : new AppendRequest(message, MessageFlags.Seen);
-            Folder(folderName).Append(request);
+            client.Folder(folderName).Append(request);
             return true;
         }
 
@@ -153,32 +154,6 @@ namespace MailBee.ImapMail
                 client = null;
             }
             return true;
-        }
-
-        private IMailFolder Folder(string path) =>
-            FindFolder(path) ?? throw new FolderNotFoundException(path);
-
-        private IMailFolder FindFolder(string path)
-        {
-            try
-            {
-                return client.GetFolder(path);
-            }
-            catch (FolderNotFoundException)
-            {
-                return null;
-            }
-        }
-
-        private IMailFolder GetOrCreateFolder(string path)
-        {
-            IMailFolder folder = FindFolder(path);
-            if (folder != null)
-                return folder;
-            FolderNamespace personal = client.PersonalNamespaces[0];
-            int cut = path.LastIndexOf(personal.DirectorySeparator);
-            IMailFolder parent = cut < 0 ? client.GetFolder(personal) : GetOrCreateFolder(path.Substring(0, cut));
-            return parent.Create(path.Substring(cut + 1), true);
         }
 
         /// <summary>Feeds MailKit's protocol traffic to the session's Log, with login secrets masked.</summary>
