@@ -93,14 +93,14 @@ namespace WelneLix
                 if (srcStore.EndsWith(".pst", StringComparison.OrdinalIgnoreCase))
                 {
                     using (PersonalStorage store = PersonalStorage.FromFile(srcStore))
-                        ReadPstFolder(store, store.RootFolder, basePath, mode, pst, destDir, fileName, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
+                        ReadPstFolder(store, store.RootFolder, basePath, mode, pst, destDir, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
                 }
                 else
                 {
                     using (FileStream stream = File.OpenRead(srcStore))
                     using (var reader = new MboxrdStorageReader(stream, false))
                     {
-                        var writer = new FolderWriter(this, mode, pst, destDir, basePath, fileName, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
+                        var writer = new FolderWriter(this, mode, pst, destDir, basePath, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
                         MailMessage message;
                         while (!isCancelled && (message = reader.ReadNextMessage()) != null)
                             writer.WriteMessage(message, null);
@@ -115,11 +115,11 @@ namespace WelneLix
             }
         }
 
-        private void ReadPstFolder(PersonalStorage store, FolderInfo folder, string folderPath, int mode, FolderInfo pst, string destDir, string fileName, ExchangeFolderInfo exchangeFolder, ImapClient imapClient, Chilkat.Imap chilkatImap, MailBee.ImapMail.Imap mailBeeImap)
+        private void ReadPstFolder(PersonalStorage store, FolderInfo folder, string folderPath, int mode, FolderInfo pst, string destDir, ExchangeFolderInfo exchangeFolder, ImapClient imapClient, Chilkat.Imap chilkatImap, MailBee.ImapMail.Imap mailBeeImap)
         {
             if (folder != store.RootFolder)
             {
-                var writer = new FolderWriter(this, mode, pst, destDir, folderPath, fileName, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
+                var writer = new FolderWriter(this, mode, pst, destDir, folderPath, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
                 foreach (MessageInfo info in folder.GetContents())
                 {
                     if (isCancelled)
@@ -137,7 +137,7 @@ namespace WelneLix
                 if (isCancelled)
                     break;
                 string subPath = folderPath.Length == 0 ? sub.DisplayName : folderPath + "\\" + sub.DisplayName;
-                ReadPstFolder(store, sub, subPath, mode, pst, destDir, fileName, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
+                ReadPstFolder(store, sub, subPath, mode, pst, destDir, exchangeFolder, imapClient, chilkatImap, mailBeeImap);
             }
         }
 
@@ -174,7 +174,7 @@ namespace WelneLix
             private FolderInfo pstFolder;
             private StringBuilder csv;
 
-            public FolderWriter(MainWindow window, int mode, FolderInfo pst, string destDir, string folderPath, string fileName, ExchangeFolderInfo exchangeFolder, ImapClient imapClient, Chilkat.Imap chilkatImap, MailBee.ImapMail.Imap mailBeeImap)
+            public FolderWriter(MainWindow window, int mode, FolderInfo pst, string destDir, string folderPath, ExchangeFolderInfo exchangeFolder, ImapClient imapClient, Chilkat.Imap chilkatImap, MailBee.ImapMail.Imap mailBeeImap)
             {
                 this.window = window;
                 this.mode = mode;
