@@ -391,7 +391,16 @@ namespace WelneLix
                 try
                 {
                     if (mode == 2)
-                        new SautinSoft.UseOffice().ConvertFile(html, UniqueFilePath(outputFolder, name, ".docx"), SautinSoft.UseOffice.eDirection.HTML_to_DOCX);
+                    {
+                        var word = new SautinSoft.UseOffice();
+                        if (word.InitWord() == 0)
+                        {
+                            word.ConvertFile(html, UniqueFilePath(outputFolder, name, ".docx"), SautinSoft.UseOffice.eDirection.HTML_to_DOCX);
+                            word.CloseWord();
+                        }
+                        else
+                            window.WriteLog("The Word converter has no licence: " + name);
+                    }
                     else if (mode == (int)ConvertMode.ConvertToWordPDF || mode == (int)ConvertMode.ConvertInceptionMailToWordPDF)
                         window.wordConverter.ConvertFile(html, UniqueFilePath(outputFolder, name, ".pdf"), SautinSoft.UseOffice.eDirection.HTML_to_PDF);
                     else

@@ -15,12 +15,7 @@ namespace WelneLix
     /// </summary>
     public partial class MainWindow : Form
     {
-        // Registry key, under the company's, where the activation tool leaves the licence record
-        private const string LicenseKeyPath = @"Software\WelneLix\License";
-
         private readonly object logLock = new object();
-        private string registeredKey = string.Empty;
-        private DateTime licenseEndDate = DateTime.MinValue;
 
         /// <summary>Shows the page of the given step (0 is the first page).</summary>
         private void TabEnableDisable(int step)
@@ -70,36 +65,17 @@ namespace WelneLix
         #region Licence record
 
         /// <summary>
-        /// Reads the licence record the activation tool leaves: the key and its end date. Returns
-        /// true when a record was found.
+        /// Reads the licence record. The maker's key check is not part of this program, so no
+        /// record can be verified: the answer is always "no licence", whatever the registry holds.
         /// </summary>
-        private bool UpdateLicenseDetails()
-        {
-            registeredKey = string.Empty;
-            licenseEndDate = DateTime.MinValue;
-            try
-            {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LicenseKeyPath, false))
-                {
-                    if (key == null)
-                        return false;
-                    registeredKey = Convert.ToString(key.GetValue("Key", string.Empty));
-                    DateTime.TryParse(Convert.ToString(key.GetValue("EndDate", string.Empty)), out licenseEndDate);
-                    return registeredKey.Length > 0;
-                }
-            }
-            catch
-            {
-                return false;
-            }
-        }
+        private bool UpdateLicenseDetails() => false;
 
         private void RefreshRegistration() => UpdateLicenseDetails();
 
-        private bool CheckRegistration() => registeredKey.Length > 0 && !LicenseEndDateExpire();
+        private bool CheckRegistration() => !LicenseEndDateExpire();
 
-        /// <summary>True when there is no licence record or its end date has passed.</summary>
-        private bool LicenseEndDateExpire() => registeredKey.Length == 0 || licenseEndDate.Date < DateTime.Today;
+        /// <summary>True while no verified licence exists, which is always.</summary>
+        private bool LicenseEndDateExpire() => true;
 
         /// <summary>Returns the newest Office version listed in the registry, or an empty text.</summary>
         private string GetOfficeInstalled()

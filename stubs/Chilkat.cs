@@ -9,7 +9,6 @@ using System.Text;
 using ICSharpCode.SharpZipLib.GZip;
 using ICSharpCode.SharpZipLib.Tar;
 using MailKit;
-using StandIns;
 using MailKit.Net.Imap;
 using MailKit.Security;
 using MimeKit;
@@ -45,9 +44,9 @@ namespace Chilkat
         {
             return Try(() =>
             {
-                if (client.FindFolder(mailbox) != null)
+                if (FindFolder(mailbox) != null)
                     throw new InvalidOperationException("Mailbox already exists: " + mailbox);
-                client.GetOrCreateFolder(mailbox);
+                GetOrCreateFolder(mailbox);
             });
         }
 
@@ -63,8 +62,32 @@ namespace Chilkat
                 var request = message.Date != DateTimeOffset.MinValue
                     ? new AppendRequest(message, MessageFlags.Seen, message.Date)
                     : new AppendRequest(message, MessageFlags.Seen);
-                client.Folder(mailbox).Append(request);
+                (FindFolder(mailbox) ?? throw new FolderNotFoundException(mailbox)).Append(request);
             });
+        }
+
+        private IMailFolder FindFolder(string path)
+        {
+            try
+            {
+                return client.GetFolder(path);
+            }
+            catch (FolderNotFoundException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The folder, made with any missing parents when it does not exist.</summary>
+        private IMailFolder GetOrCreateFolder(string path)
+        {
+            IMailFolder folder = FindFolder(path);
+            if (folder != null)
+                return folder;
+            FolderNamespace personal = client.PersonalNamespaces[0];
+            int cut = path.LastIndexOf(personal.DirectorySeparator);
+            IMailFolder parent = cut < 0 ? client.GetFolder(personal) : GetOrCreateFolder(path.Substring(0, cut));
+            return parent.Create(path.Substring(cut + 1), true);
         }
 
         public bool Disconnect()

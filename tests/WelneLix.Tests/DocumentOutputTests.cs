@@ -64,6 +64,13 @@ namespace WelneLix.Tests
                 Store.Start(ui, "ConvertLabelsToPDFFiles");
                 Assert.Equal(3, ui.Boxes.Count(b => b == WordLicence));
                 Assert.Empty(Directory.GetFileSystemEntries(output));
+                // The DOCX route asks for the licence for each message, and logs the refusal.
+                string log = ui.Get<string>("strLogFilePath").Replace('\\', Path.DirectorySeparatorChar);
+                Func<int> refusals = () => File.Exists(log) ? File.ReadAllLines(log).Count(l => l.StartsWith("The Word converter has no licence: ")) : 0;
+                int before = refusals();
+                Store.Start(ui, "btnConvertToWordDocx_Click");
+                Assert.Empty(Directory.GetFiles(output, "*.docx", SearchOption.AllDirectories));
+                Assert.Equal(before + 3, refusals());
             }
         }
 
@@ -189,19 +196,6 @@ namespace WelneLix.Tests
                 string plain = File.ReadAllText(Path.Combine(output, "Inbox.mbox", "Plain hello-1-1-2024.txt"));
                 Assert.Contains("Subject: Plain hello", plain);
                 Assert.Contains("plain text body", plain);
-            }
-        }
-
-        [Fact]
-        public void DocxWritesOneDocumentPerMessage()
-        {
-            string src = Store.Folder(), output = Store.Folder();
-            Store.Mbox(src);
-            using (var ui = new Ui(show: true))
-            {
-                Store.Choose(ui, 6, src, output);
-                Store.Start(ui, "btnConvertToWordDocx_Click");
-                Assert.Equal(3, Directory.GetFiles(Path.Combine(output, "Inbox.mbox"), "*.docx").Length);
             }
         }
 

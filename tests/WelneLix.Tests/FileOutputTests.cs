@@ -145,10 +145,11 @@ namespace WelneLix.Tests
             return ui.Get<Thread>("workerThread2");
         }
 
+        // A run that has already ended has reset the window, which clears its thread.
         private static void Finish(Thread worker)
         {
-            Assert.NotNull(worker);
-            Assert.True(Ui.WaitFor(() => !worker.IsAlive, 60000));
+            if (worker != null)
+                Assert.True(Ui.WaitFor(() => !worker.IsAlive, 60000));
         }
 
         private static string[] Files(string folder, string pattern) =>

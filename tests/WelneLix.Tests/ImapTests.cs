@@ -80,6 +80,13 @@ namespace WelneLix.Tests
             ui.Set("c395513ff1b135cd27625b12930062b1b", client);
         }
 
+        /// <summary>Items the log says MailBee refused for want of a licence key.</summary>
+        private static int Refusals(Ui ui)
+        {
+            string log = ui.Get<string>("strLogFilePath").Replace('\\', Path.DirectorySeparatorChar);
+            return File.Exists(log) ? File.ReadAllLines(log).Count(l => l.StartsWith("Failed item") && l.EndsWith("MailBee has no valid licence key.")) : 0;
+        }
+
         /// <summary>Run at step 5 with the server typed into the window's fields.</summary>
         private static void RunFromWindow(Ui ui)
         {
@@ -92,10 +99,8 @@ namespace WelneLix.Tests
             ui.Click("WizardNext_Click");
         }
 
-        [Theory]
-        [InlineData(0)] // Aspose ImapClient
-        [InlineData(1)] // MailBee Imap
-        public void TheTickedStoresMessagesAreUploadedToTheServer(int client)
+        [Fact]
+        public void TheTickedStoresMessagesAreUploadedToTheServer()
         {
             string source = MakeSource();
             string target = "Run" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -104,7 +109,7 @@ namespace WelneLix.Tests
                 Select(ui, source);
                 ui.Set("conversionType", 31);
                 ui.Get<TextBox>("infoTextBox").Text = target;
-                SignedIn(ui, Server("PASSWORD"), client);
+                SignedIn(ui, Server("PASSWORD"), 0);
                 ui.Call("type_Lite");
                 WaitForRun(ui);
 
@@ -126,16 +131,17 @@ namespace WelneLix.Tests
             int before = OnServer().Length;
             using (var ui = new Ui(show: true))
             {
+                int refused = Refusals(ui);
                 Select(ui, source);
                 RunFromWindow(ui);
                 WaitForRun(ui);
 
-                // GmailOption passes the sign-in checks by, flags the other client and starts the
-                // run, which never got the server's address and so sends nothing.
+                // GmailOption passes the sign-in checks by, flags the MailBee client and starts
+                // the run, whose client has no licence key and refuses every item.
                 Assert.Equal(1, ui.Get<int>("c395513ff1b135cd27625b12930062b1b"));
-                Assert.Null(ui.Get<string>("cdeec3f781de14287ffb0b9db08f5d581"));
                 Assert.Equal(before, OnServer().Length);
                 Assert.True(ui.Get<bool>("showExtraMessage"));
+                Assert.Equal(refused + 4, Refusals(ui));
             }
         }
 

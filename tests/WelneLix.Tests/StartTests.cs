@@ -8,15 +8,13 @@ namespace WelneLix.Tests
     public class StartTests
     {
         [Fact]
-        public void ShownMakesTheTempFolderReadsTheLicenceAndSetsTheSource()
+        public void ShownMakesTheTempFolderAndSetsTheSource()
         {
             using (var ui = new Ui(show: true))
             {
                 Assert.True(Ui.WaitFor(() => ui.Get<string>("strTempDirectory") != null, 5000));
                 string temp = ui.Get<string>("strTempDirectory").Replace('\\', '/');
                 Assert.True(Directory.Exists(temp));
-                Assert.True((bool)ui.Call("LicenseEndDateExpire"));
-                Assert.False((bool)ui.Call("CheckRegistration"));
                 Assert.True(ui.Get<CheckBox>("chkReccursive").Checked);
             }
         }

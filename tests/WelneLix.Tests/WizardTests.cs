@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using Microsoft.Win32;
 using Xunit;
 
 namespace WelneLix.Tests
@@ -307,7 +306,7 @@ namespace WelneLix.Tests
         {
             string marker = Path.Combine(NewFolder(), "ran.txt");
             string tool = Path.Combine(Environment.CurrentDirectory, "Activation.exe");
-            using (var ui = new Ui())
+            using (var ui = new Ui(show: true))
             {
                 ui.Click("btnActivate_Click");
                 Assert.False(File.Exists(marker));
@@ -322,9 +321,11 @@ namespace WelneLix.Tests
                     File.Delete(tool);
                 }
                 Assert.True(File.Exists(marker));
-                Assert.False((bool)ui.Call("CheckRegistration"));
-                Assert.True((bool)ui.Call("LicenseEndDateExpire"));
-                Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\WelneLix\License"));
+                // Still unregistered: an upload takes the expired path.
+                ui.Call("GmailOption");
+                Assert.Equal(1, ui.Get<int>("c395513ff1b135cd27625b12930062b1b"));
+                Thread run = ui.Get<Thread>("workerThread2");
+                Assert.True(Ui.WaitFor(() => !run.IsAlive));
             }
         }
 
