@@ -28,9 +28,9 @@ namespace WelneLix
                 {
                     try
                     {
-                        // Once GENERATEZIP is set, the loop ends before the next file, even if
-                        // this is the first file. The same flag later picks the "Completed" text
-                        // over "Cancelled".
+                        // GENERATEZIP is the run's stop flag: once set, the loop ends before the
+                        // next file, even if this is the first file, and the summary says
+                        // "Cancelled" instead of "Completed".
                         if (GENERATEZIP)
                             break;
                         string strDestinationDirectory = "";
@@ -93,7 +93,7 @@ namespace WelneLix
                 // The wording depends only on GENERATEZIP, not on how many files succeeded,
                 // because failures inside the loop are swallowed.
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
@@ -215,7 +215,7 @@ namespace WelneLix
                     }
                 }
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
@@ -324,7 +324,7 @@ namespace WelneLix
                     }
                 }
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
@@ -433,7 +433,7 @@ namespace WelneLix
                     }
                 }
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
@@ -538,7 +538,7 @@ namespace WelneLix
                     }
                 }
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
@@ -645,7 +645,7 @@ namespace WelneLix
                     }
                 }
                 string strMessage;
-                if (GENERATEZIP)
+                if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";

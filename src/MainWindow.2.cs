@@ -26,8 +26,10 @@ namespace WelneLix
                 }
 
                 strText = "Are you sure you want to stop the current conversion process?";
-                messageBoxButtons = MessageBoxButtons.OK;
+                messageBoxButtons = MessageBoxButtons.YesNo;
                 DialogResult result = MessageBox.Show(strText, ExecutableNameWithoutExtension, messageBoxButtons, MessageBoxIcon.Warning);
+                if (result == DialogResult.Yes)
+                    isConversionCancelled = true;
 
                 if (thrStartProcess != null)
                 {

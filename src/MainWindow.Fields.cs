@@ -87,7 +87,6 @@ namespace WelneLix
         private Thread thConn;
 
         // Flags of a run that no control sets
-        private bool GENERATEZIP;
         private bool APPENDATTACHMENT;
         private bool isMePrivate;
         private bool isPrivateItemCopied;
@@ -206,6 +205,7 @@ namespace WelneLix
         private bool cbRunProgram => includeAllFiles;
         private bool isBasedOnCategory => includeAllFiles;
         private bool c04bab1e3ef40a2429bde80fb14fbd41c => isCancelled;
+        private bool GENERATEZIP => isCancelled;
         private bool c6e3b4818b25d12174302b20c3fed2992 => isCancelled2;
         private string c5c533f48dd4112b1c2d7a2f0f1ea9c82 => reportFilePath;
         private string strWelneLixLOGDirectory => reportFilePath;

@@ -205,8 +205,14 @@ namespace WelneLix
                 }
                 else if (mode == 11 || mode == 24)
                 {
+                    // ResolveExchangeFolder signs in again through the Office 365 app; a password
+                    // sign-in finds or makes the folder below the given one on its own client.
                     ExchangeFolderInfo target = exchangeFolder;
-                    window.ResolveExchangeFolder(mode, window.cc221bc3d788cc530bacbcd15de953c5d ?? string.Empty, ref target, "/" + folderPath, "/" + folderPath, false, false, false, false, false, false);
+                    string path = string.Join("/", parts);
+                    if (window.publicClientApp != null)
+                        window.ResolveExchangeFolder(mode, window.cc221bc3d788cc530bacbcd15de953c5d ?? string.Empty, ref target, "/" + folderPath, "/" + folderPath, false, false, false, false, false, false);
+                    else if (path.Length > 0 && !window.Client.FolderExists(exchangeFolder.Uri, path, out target))
+                        target = window.Client.CreateFolder(exchangeFolder.Uri, path);
                     this.exchangeFolder = target ?? exchangeFolder;
                 }
                 else if (mode != 10 && mode != (int)ApplicationMode.EXPORT_MBOX)

@@ -60,19 +60,22 @@ namespace WelneLix.Tests
         }
 
         [Fact]
-        public void ExchangeUploadPutsTheTickedStoresMessagesIntoTheMailbox()
+        public void ExchangeUploadPutsEachTickedStoreIntoItsOwnFolderOfTheMailbox()
         {
             Mbox(@"archive\inbox.mbox", "First", "Second");
+            Mbox(@"archive\sent.mbox", "Third");
             using (var ui = new Ui(show: true))
             {
-                Run(ui, 26, @"archive\inbox.mbox");
+                // What step 3 reads from "All folders", ticked by default: the stores keep their layout.
+                ui.Set("includeAllFiles", true);
+                Run(ui, 26, @"archive\inbox.mbox", @"archive\sent.mbox");
                 Assert.Contains(ui.Boxes, b => b.StartsWith("Migration complete."));
                 string mailbox = Path.Combine(root, Admin);
                 Assert.True(Directory.Exists(Path.Combine(mailbox, "Inbox")));
-                // The folder is named by the start time (hidden date format: the default one) and the store.
-                string folder = Directory.GetDirectories(mailbox, "*_inbox.mbox", SearchOption.AllDirectories).Single();
-                Assert.Equal(new[] { "First", "Second" }, Subjects(folder));
-                Assert.Equal(2, Directory.GetFiles(mailbox, "*.eml", SearchOption.AllDirectories).Length);
+                string folder = Directory.GetDirectories(mailbox, "archive", SearchOption.AllDirectories).Single();
+                Assert.Equal(new[] { "First", "Second" }, Subjects(Path.Combine(folder, "inbox.mbox")));
+                Assert.Equal(new[] { "Third" }, Subjects(Path.Combine(folder, "sent.mbox")));
+                Assert.Equal(3, Directory.GetFiles(mailbox, "*.eml", SearchOption.AllDirectories).Length);
                 Assert.True(ui.Get<TextBox>("serverTextBox").Enabled);
             }
         }

@@ -266,6 +266,7 @@ namespace WelneLix.Tests
                 MimeMessage launch = MimeMessage.Load(Path.Combine(dest, "mail.pst", "Inbox", "Projects", "Launch-3-3-2025.eml"));
                 Assert.Equal("grace@example.com", launch.From.Mailboxes.Single().Address);
                 Assert.Single(MimeMessage.Load(Path.Combine(dest, "a.mbox", "Report-3-3-2025.eml")).Attachments);
+                Assert.Contains("Completed  and Saved to the directory " + dest, ui.Boxes);
             }
         }
 

@@ -66,8 +66,12 @@ namespace WelneLix.Tests
         /// </summary>
         private static void WaitForRun(Ui ui)
         {
+            // A quick run can start and reset the window (which clears its thread) within one
+            // pump of messages, so its thread is looked for on a thread of its own.
             Thread run = null;
-            Assert.True(Ui.WaitFor(() => (run = run ?? ui.Get<Thread>("workerThread2")) != null && !run.IsAlive, 60000));
+            DateTime end = DateTime.Now.AddSeconds(60);
+            new Thread(() => { while (run == null && DateTime.Now < end) run = ui.Get<Thread>("workerThread2"); }) { IsBackground = true }.Start();
+            Assert.True(Ui.WaitFor(() => run != null && !run.IsAlive, 60000));
         }
 
         /// <summary>The run's fields as GmailOption sets them once its checks pass (behind the licence gate).</summary>

@@ -266,18 +266,18 @@ namespace WelneLix.Tests
         }
 
         [Fact]
-        public void StopWhileRunningOnlyWarnsAndWhileIdleGoesBackAPage()
+        public void StopWhileRunningStopsTheRunAndWhileIdleGoesBackAPage()
         {
             string output = NewFolder();
             using (var ui = new Ui(show: true))
             {
-                StartRun(ui, Source(100), output);
+                StartRun(ui, Source(400), output);
+                ui.Answer = DialogResult.Yes;
                 ui.Click("StopConversion_Click");
-                Assert.True(Ui.WaitFor(() => ui.Boxes.Any(b => b.StartsWith("The process has been completed.")), 30000));
-                Assert.Equal(102, Written(output));
+                Assert.True(Ui.WaitFor(() => ui.Boxes.Any(b => b.StartsWith("The process has been stopped.")), 30000));
+                Assert.InRange(Written(output), 0, 399);
                 Assert.True(Ui.WaitFor(() => ui.Get<Thread>("workerThread2") == null, 5000));
 
-                ui.Answer = DialogResult.Yes;
                 ui.Click("StopConversion_Click");
                 Assert.Equal(3, ui.Get<int>("targetLabelIndex"));
                 Assert.Equal(3, ui.Get<TabControl>("tabs").SelectedIndex);
