@@ -12,8 +12,8 @@ using Microsoft.Identity.Client;
 namespace WelneLix
 {
     /// <summary>
-    /// Fields the other parts read, and the other names they use for one control or field
-    /// (see the names list in the design notes): each alias reads and writes the one member.
+    /// Fields the other parts read, and the other names they use for one control or field:
+    /// each alias reads and writes the one member.
     /// </summary>
     public partial class MainWindow : Form
     {

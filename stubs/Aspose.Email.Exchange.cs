@@ -16,15 +16,12 @@ using Aspose.Email.PersonalInfo;
 
 namespace Aspose.Email.Clients
 {
-    /// <summary>Credentials made of an OAuth access token.</summary>
+    /// <summary>Credentials made of an OAuth access token, which the stand-in server does not check.</summary>
     public class OAuthNetworkCredential : NetworkCredential
     {
         public OAuthNetworkCredential(string accessToken)
         {
-            AccessToken = accessToken;
         }
-
-        public string AccessToken { get; private set; }
     }
 }
 
@@ -34,9 +31,7 @@ namespace Aspose.Email.Clients.Exchange
     {
         Mail,
         Appointment,
-        Contact,
-        Task,
-        Note
+        Contact
     }
 
     /// <summary>A mailbox's address and the URIs of its well-known folders.</summary>
@@ -44,7 +39,6 @@ namespace Aspose.Email.Clients.Exchange
     {
         internal ExchangeMailboxInfo(string address, string rootUri)
         {
-            MailboxAddress = address;
             RootUri = rootUri;
             InboxUri = Path.Combine(rootUri, "Inbox");
             DeletedItemsUri = Path.Combine(rootUri, "Deleted Items");
@@ -59,7 +53,6 @@ namespace Aspose.Email.Clients.Exchange
             JournalUri = Path.Combine(rootUri, "Journal");
         }
 
-        public string MailboxAddress { get; private set; }
         public string RootUri { get; private set; }
         public string InboxUri { get; private set; }
         public string DeletedItemsUri { get; private set; }
@@ -88,13 +81,10 @@ namespace Aspose.Email.Clients.Exchange
         internal ExchangeFolderInfo(string uri)
         {
             Uri = uri;
-            DisplayName = StandInNames.Unescape(Path.GetFileName(uri));
         }
 
         /// <summary>The folder's directory.</summary>
         public string Uri { get; private set; }
-
-        public string DisplayName { get; private set; }
     }
 }
 
@@ -102,8 +92,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 {
     public enum ItemChoice
     {
-        SmtpAddress,
-        PrincipalName
+        SmtpAddress
     }
 
     public interface IEWSClient : IDisposable

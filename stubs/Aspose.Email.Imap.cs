@@ -33,10 +33,11 @@ namespace Aspose.Email.Clients.Imap
         /// <summary>Time-out of each server operation in milliseconds.</summary>
         public int Timeout { get; set; }
 
-        /// <summary>The folder of that full name; an empty name gives the top of the folder tree.</summary>
+        /// <summary>Throws when no folder has that full name; an empty name gives the top of the folder tree.</summary>
         public ImapFolderInfo GetFolderInfo(string folderName)
         {
-            return new ImapFolderInfo(GetFolder(folderName));
+            GetFolder(folderName);
+            return new ImapFolderInfo();
         }
 
         public bool ExistFolder(string folderName)
@@ -133,14 +134,8 @@ namespace Aspose.Email.Clients.Imap
         }
     }
 
+    /// <summary>A folder that exists on the server.</summary>
     public class ImapFolderInfo
     {
-        internal ImapFolderInfo(IMailFolder folder)
-        {
-            Name = folder.FullName;
-        }
-
-        /// <summary>The folder's full name (the path from the top, with the server's separator).</summary>
-        public string Name { get; private set; }
     }
 }

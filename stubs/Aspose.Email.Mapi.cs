@@ -14,8 +14,7 @@ namespace Aspose.Email.Mapi
     public enum BodyContentType
     {
         PlainText,
-        Html,
-        Rtf
+        Html
     }
 
     /// <summary>MAPI property tags the stand-in fills (values as in the MAPI specification).</summary>

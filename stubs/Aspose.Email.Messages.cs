@@ -52,12 +52,6 @@ namespace Aspose.Email
         /// <summary>Inline parts (images etc.) the HTML body refers to.</summary>
         internal List<Attachment> LinkedResources { get; private set; }
 
-        public static MailMessage Load(string path)
-        {
-            using (var stream = File.OpenRead(path))
-                return Load(stream);
-        }
-
         public static MailMessage Load(Stream stream)
         {
             return FromMime(MimeMessage.Load(stream));

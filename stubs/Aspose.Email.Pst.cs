@@ -11,13 +11,11 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using Aspose.Email.Mapi;
-using MimeKit;
 
 namespace Aspose.Email.Storage.Pst
 {
     public enum FileFormatVersion
     {
-        Ansi,
         Unicode
     }
 
@@ -62,7 +60,6 @@ namespace Aspose.Email.Storage.Pst
 
         internal string DisplayName
         {
-            get { return displayName; }
             set
             {
                 displayName = value ?? string.Empty;
@@ -163,11 +160,7 @@ namespace Aspose.Email.Storage.Pst
             {
                 string name = entry.FullName;
                 if (name == NameEntry)
-                {
-                    using (var reader = new StreamReader(entry.Open(), Encoding.UTF8))
-                        displayName = reader.ReadToEnd();
                     continue;
-                }
                 int slash = name.LastIndexOf('/');
                 FolderInfo folder = RootFolder.FindOrAdd(slash == -1 ? string.Empty : name.Substring(0, slash));
                 if (name.EndsWith(".eml", StringComparison.OrdinalIgnoreCase) || IsContactEntry(name))
@@ -184,11 +177,6 @@ namespace Aspose.Email.Storage.Pst
         internal MessageStore(PersonalStorage storage)
         {
             this.storage = storage;
-        }
-
-        public string DisplayName
-        {
-            get { return storage.DisplayName; }
         }
 
         public void ChangeDisplayName(string displayName)
@@ -280,25 +268,12 @@ namespace Aspose.Email.Storage.Pst
             return name;
         }
 
-        /// <summary>The folder's items; a contact's subject is its display name.</summary>
+        /// <summary>The folder's items.</summary>
         public MessageInfoCollection GetContents()
         {
             var contents = new MessageInfoCollection();
             foreach (string name in messages)
-            {
-                string subject;
-                using (var stream = storage.OpenForReading(name))
-                {
-                    if (PersonalStorage.IsContactEntry(name))
-                    {
-                        using (var reader = new StreamReader(stream, Encoding.UTF8))
-                            subject = VCard.Read(reader.ReadToEnd()).NameInfo.DisplayName;
-                    }
-                    else
-                        subject = HeaderList.Load(stream)[HeaderId.Subject];
-                }
-                contents.Add(new MessageInfo(name, subject ?? string.Empty));
-            }
+                contents.Add(new MessageInfo(name));
             return contents;
         }
 
@@ -340,15 +315,12 @@ namespace Aspose.Email.Storage.Pst
     /// <summary>One message of a folder as listed by FolderInfo.GetContents.</summary>
     public class MessageInfo
     {
-        internal MessageInfo(string entryId, string subject)
+        internal MessageInfo(string entryId)
         {
             EntryIdString = entryId;
-            Subject = subject;
         }
 
         public string EntryIdString { get; private set; }
-
-        public string Subject { get; private set; }
     }
 
     public class MessageInfoCollection : List<MessageInfo>

@@ -3,12 +3,9 @@
 // checked, and UseOffice.InitWord answers 4, the licence-failure code; the conversions still work
 // when called.
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
-using System.Globalization;
 using System.IO;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
@@ -46,10 +43,6 @@ namespace SautinSoft
         {
             HTML_to_DOCX,
             HTML_to_PDF,
-            RTF_to_DOCX,
-            RTF_to_PDF,
-            TXT_to_DOCX,
-            TXT_to_PDF,
         }
 
         public string Serial { get; set; }
@@ -70,18 +63,8 @@ namespace SautinSoft
                 {
                     case eDirection.HTML_to_PDF:
                         return Wkhtmltopdf.Run(input, output) ? 0 : 1;
-                    case eDirection.RTF_to_PDF:
-                        return Wkhtmltopdf.RunOnText(TextToHtml(RtfToText(source)), output) ? 0 : 1;
-                    case eDirection.TXT_to_PDF:
-                        return Wkhtmltopdf.RunOnText(TextToHtml(source), output) ? 0 : 1;
                     case eDirection.HTML_to_DOCX:
                         WriteDocx(HtmlToText(source), output);
-                        return 0;
-                    case eDirection.RTF_to_DOCX:
-                        WriteDocx(RtfToText(source), output);
-                        return 0;
-                    case eDirection.TXT_to_DOCX:
-                        WriteDocx(source, output);
                         return 0;
                 }
             }
@@ -102,10 +85,6 @@ namespace SautinSoft
             }
         }
 
-        private static string TextToHtml(string text) =>
-            "<html><head><meta charset=\"utf-8\"></head><body><pre style=\"white-space: pre-wrap; font-family: sans-serif\">"
-            + WebUtility.HtmlEncode(text) + "</pre></body></html>";
-
         private static string HtmlToText(string html)
         {
             string text = Regex.Replace(html, @"<(head|script|style)\b.*?</\1\s*>", "", RegexOptions.Singleline | RegexOptions.IgnoreCase);
@@ -117,103 +96,6 @@ namespace SautinSoft
             text = WebUtility.HtmlDecode(text);
             text = Regex.Replace(text, @"[ \t]*\n[ \t]*", "\n");
             return Regex.Replace(text, @"\n{3,}", "\n\n").Trim();
-        }
-
-        /// <summary>The plain text of an RTF document: destinations that hold no text are skipped.</summary>
-        private static string RtfToText(string rtf)
-        {
-            var skipped = new HashSet<string> { "fonttbl", "colortbl", "stylesheet", "info", "pict", "object", "header", "footer",
-                "headerl", "headerr", "footerl", "footerr", "themedata", "colorschememapping", "datastore", "latentstyles",
-                "listtable", "listoverridetable", "rsidtbl", "generator", "xmlnstbl", "filetbl", "revtbl", "fldinst" };
-            Encoding ansi;
-            try
-            {
-                ansi = Encoding.GetEncoding(1252);
-            }
-            catch (Exception)
-            {
-                ansi = Encoding.GetEncoding("iso-8859-1");
-            }
-            var text = new StringBuilder();
-            var groups = new Stack<(bool skip, int uc)>();
-            bool skip = false;
-            int uc = 1, fallback = 0;
-            for (int i = 0; i < rtf.Length; i++)
-            {
-                char c = rtf[i];
-                if (c == '{')
-                {
-                    groups.Push((skip, uc));
-                }
-                else if (c == '}')
-                {
-                    (skip, uc) = groups.Count > 0 ? groups.Pop() : (false, 1);
-                }
-                else if (c == '\\' && i + 1 < rtf.Length)
-                {
-                    char next = rtf[i + 1];
-                    if (next == '\'' && i + 3 < rtf.Length)
-                    {
-                        byte value = byte.Parse(rtf.Substring(i + 2, 2), NumberStyles.HexNumber);
-                        Emit(ansi.GetString(new[] { value }));
-                        i += 3;
-                    }
-                    else if (next == '*')
-                    {
-                        skip = true;
-                        i++;
-                    }
-                    else if (!char.IsLetter(next))
-                    {
-                        Emit(next == '~' ? "\u00a0" : next == '_' ? "-" : next == '-' ? "" : next == '\r' || next == '\n' ? "\n" : next.ToString());
-                        i++;
-                    }
-                    else
-                    {
-                        int end = i + 1;
-                        while (end < rtf.Length && char.IsLetter(rtf[end]))
-                            end++;
-                        string word = rtf.Substring(i + 1, end - i - 1);
-                        int paramEnd = end;
-                        if (paramEnd < rtf.Length && (rtf[paramEnd] == '-' || char.IsDigit(rtf[paramEnd])))
-                            paramEnd++;
-                        while (paramEnd < rtf.Length && char.IsDigit(rtf[paramEnd]))
-                            paramEnd++;
-                        int.TryParse(rtf.Substring(end, paramEnd - end), out int param);
-                        i = paramEnd < rtf.Length && rtf[paramEnd] == ' ' ? paramEnd : paramEnd - 1;
-                        if (skipped.Contains(word))
-                            skip = true;
-                        else if (word == "par" || word == "line" || word == "row" || word == "sect" || word == "page")
-                            Emit("\n");
-                        else if (word == "tab" || word == "cell")
-                            Emit("\t");
-                        else if (word == "uc")
-                            uc = param;
-                        else if (word == "u")
-                        {
-                            Emit(((char)(param < 0 ? param + 65536 : param)).ToString());
-                            fallback = uc;
-                        }
-                    }
-                }
-                else if (c != '\r' && c != '\n')
-                {
-                    Emit(c.ToString());
-                }
-            }
-            return text.ToString().Trim();
-
-            void Emit(string s)
-            {
-                if (skip)
-                    return;
-                if (fallback > 0 && s != "\n" && s != "\t")
-                {
-                    fallback--;
-                    return;
-                }
-                text.Append(s);
-            }
         }
     }
 
@@ -251,20 +133,6 @@ namespace SautinSoft
             }
             // wkhtmltopdf exits 1 when only a linked resource failed to load; the PDF is still made.
             return File.Exists(pdfPath) && new FileInfo(pdfPath).Length > 0;
-        }
-
-        public static bool RunOnText(string html, string pdfPath)
-        {
-            string htmlPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".html");
-            try
-            {
-                File.WriteAllText(htmlPath, html, new UTF8Encoding(true));
-                return Run(htmlPath, pdfPath);
-            }
-            finally
-            {
-                File.Delete(htmlPath);
-            }
         }
 
         private static string Quote(string path) => "\"" + Path.GetFullPath(path).Replace("\"", "\\\"") + "\"";

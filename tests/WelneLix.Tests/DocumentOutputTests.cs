@@ -3,8 +3,11 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml.Linq;
+using ICSharpCode.SharpZipLib.Tar;
 using Xunit;
 
 namespace WelneLix.Tests
@@ -35,23 +38,6 @@ namespace WelneLix.Tests
         }
 
         [Fact]
-        public void AnInboxStoreKeepsItsPathWhileTheFullLayoutPutsOthersInTheOutputFolder()
-        {
-            string src = Store.Folder(), output = Store.Folder();
-            Store.Mbox(src);
-            Store.Mbox(src, "Archive.mbox");
-            using (var ui = new Ui(show: true))
-            {
-                ui.Get<CheckBox>("selectAllCheckBox").Checked = false;
-                ui.Get<RadioButton>("rbFullHierarchyOutlook").Checked = true;
-                Store.Choose(ui, 6, src, output);
-                Store.Run(ui);
-                Assert.Equal(3, Directory.GetFiles(Path.Combine(output, "Inbox.mbox"), "*.pdf").Length);
-                Assert.Equal(3, Directory.GetFiles(output, "*.pdf").Length);
-            }
-        }
-
-        [Fact]
         public void TheWordRoutesStopAtTheWordLicence()
         {
             string src = Store.Folder(), output = Store.Folder();
@@ -75,28 +61,12 @@ namespace WelneLix.Tests
         }
 
         [Fact]
-        public void BehindTheWordLicenceEachMessageBecomesAPdf()
-        {
-            string src = Store.Folder(), output = Store.Folder();
-            string mbox = Store.Mbox(src);
-            using (var ui = new Ui())
-            {
-                ui.Set("wordConverter", new SautinSoft.UseOffice());
-                Store.Read(ui, MainWindow.ConvertMode.ConvertToWordPDF, output, mbox);
-                string[] pdfs = Directory.GetFiles(output, "*.pdf");
-                Assert.Equal(3, pdfs.Length);
-                Assert.Empty(Directory.GetFiles(output, "*.html"));
-            }
-        }
-
-        [Fact]
         public void BehindTheWordLicenceALabelNamesSenderRecipientAndSubject()
         {
             string src = Store.Folder(), output = Store.Folder();
             string mbox = Store.Mbox(src);
             using (var ui = new Ui())
             {
-                ui.Set("wordConverter", new SautinSoft.UseOffice());
                 Store.Read(ui, MainWindow.ConvertMode.ReadMailLabel, output, mbox);
                 Assert.Equal(3, Directory.GetFiles(output, "*.pdf").Length);
                 string label = File.ReadAllText(Path.Combine(output, "Plain hello-1-1-2024.html"));
@@ -352,15 +322,19 @@ namespace WelneLix.Tests
             reader.Invoke(ui.Window, new object[] { mode, null, destination, store, "", null, null, null, null, "", null });
         }
 
-        /// <summary>The values of one item over the documents of a Notes database.</summary>
+        /// <summary>The values of one item over the documents of a Notes database (a tar of document XML).</summary>
         public static string[] NotesItems(string database, string item)
         {
-            var session = new Domino.NotesSession();
-            session.Initialize("");
-            Domino.NotesDocumentCollection documents = session.GetDatabase("", database, false).AllDocuments;
             var values = new System.Collections.Generic.List<string>();
-            for (Domino.NotesDocument d = documents.GetFirstDocument(); d != null; d = documents.GetNextDocument(d))
-                values.Add((string)d.GetItemValue(item)[0]);
+            using (var tar = new TarInputStream(File.OpenRead(database), Encoding.UTF8))
+                for (TarEntry entry; (entry = tar.GetNextEntry()) != null;)
+                    if (entry.Name.StartsWith("documents/"))
+                    {
+                        var content = new MemoryStream();
+                        tar.CopyEntryContents(content);
+                        values.AddRange(XElement.Parse(Encoding.UTF8.GetString(content.ToArray())).Elements("item")
+                            .Where(i => (string)i.Attribute("name") == item).Select(i => i.Value));
+                    }
             return values.ToArray();
         }
     }

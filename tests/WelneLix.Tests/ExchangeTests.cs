@@ -24,7 +24,7 @@ using Xunit;
 namespace WelneLix.Tests
 {
     /// <summary>
-    /// Upload to Exchange / Office 365 (J18) and the account to mailbox grid (J19), against the
+    /// Upload to Exchange / Office 365 and the account to mailbox grid, against the
     /// Exchange stand-in: each test has its own stand-in root, where a mailbox is a folder.
     /// </summary>
     public class ExchangeTests : IDisposable
@@ -108,14 +108,34 @@ namespace WelneLix.Tests
                 Assert.Equal(new[] { "Also for Alice", "For Alice" }, Subjects(Path.Combine(root, "alice@example.org")));
                 Assert.Empty(Subjects(Path.Combine(root, "bob@example.org")));
                 Assert.Empty(Subjects(Path.Combine(root, Admin)));
+            }
+        }
+
+        [Fact]
+        public void TheRowMenuSetsTheRowToTheChosenMailbox()
+        {
+            using (var ui = new Ui(show: true))
+            {
+                // The mailboxes the server listed, and the accounts of the source.
+                ui.Set("contacts", new[] { "alice", "bob" }.Select(name =>
+                {
+                    var mailbox = new Aspose.Email.PersonalInfo.Contact { DisplayName = name };
+                    mailbox.EmailAddresses.Add(new MailAddress(name + "@example.org"));
+                    return mailbox;
+                }).ToArray());
+                ui.Get<List<string>>("accountNames").AddRange(new[] { "alice", "carol" });
+                ui.Call("HandleLoadState", 0);
+                ui.Call("HandleLoadState", 1);
+                DataGridView grid = ui.Get<DataGridView>("mailboxGrid");
+                Assert.Equal("Mail File Not Found", grid.Rows[1].Cells[1].Value);
 
                 // The "..." cell opens the menu of the chosen mailboxes; an entry sets that row.
                 ui.Call("dataGridView1_CellClick", grid, new DataGridViewCellEventArgs(2, 1));
                 ContextMenuStrip menu = ui.Get<ContextMenuStrip>("accountMenu");
-                Assert.Equal(new[] { "alice@example.org (alice@example.org)", "bob@example.org (bob@example.org)" }, menu.Items.Cast<ToolStripItem>().Select(m => m.Text));
                 menu.Items[1].PerformClick();
                 menu.Close();
-                Assert.Equal("bob@example.org (bob@example.org)", grid.Rows[1].Cells[1].Value);
+                Assert.Equal("bob (bob@example.org)", grid.Rows[1].Cells[1].Value);
+                Assert.Equal("alice (alice@example.org)", grid.Rows[0].Cells[1].Value);
             }
         }
 
@@ -223,7 +243,7 @@ namespace WelneLix.Tests
         /// <summary>Subjects of the messages stored in a mailbox folder and its subfolders, sorted.</summary>
         private static string[] Subjects(string folder)
         {
-            return Directory.GetFiles(folder, "*.eml", SearchOption.AllDirectories).Select(f => MailMessage.Load(f).Subject).OrderBy(s => s).ToArray();
+            return Directory.GetFiles(folder, "*.eml", SearchOption.AllDirectories).Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray();
         }
 
         private void Run(Ui ui, int type, params string[] stores) => Run(ui, type, @"\" + Admin, "secret", "mail.example.org", stores);

@@ -170,7 +170,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J7 PST ----
+        // ---- PST ----
 
         [Fact]
         public void PstRunCopiesTheTickedStoresIntoOnePstInTheDestinationFolder()
@@ -185,10 +185,10 @@ namespace WelneLix.Tests
                 using (var store = PersonalStorage.FromFile(output))
                 {
                     FolderInfo fromMbox = store.RootFolder.GetSubFolder("a.mbox");
-                    Assert.Equal(new[] { "Lunch", "Report", "Plans" }, fromMbox.GetContents().Select(i => i.Subject));
+                    Assert.Equal(new[] { "Lunch", "Report", "Plans" }, fromMbox.GetContents().Select(i => store.ExtractMessage(i).Subject));
                     FolderInfo inbox = store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Inbox");
-                    Assert.Equal(new[] { "Budget", "Meeting" }, inbox.GetContents().Select(i => i.Subject));
-                    Assert.Equal("Launch", inbox.GetSubFolder("Projects").GetContents().Single().Subject);
+                    Assert.Equal(new[] { "Budget", "Meeting" }, inbox.GetContents().Select(i => store.ExtractMessage(i).Subject));
+                    Assert.Equal("Launch", store.ExtractMessage(inbox.GetSubFolder("Projects").GetContents().Single()).Subject);
                     MessageInfo contact = store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Contacts").GetContents().Single();
                     Assert.Equal("IPM.Contact", store.ExtractMessage(contact).MessageClass);
                     Assert.Single(store.ExtractMessage(inbox.GetContents()[0]).Attachments);
@@ -238,20 +238,22 @@ namespace WelneLix.Tests
                 Assert.Equal(second, ui.Get<string>("pstFilePath"));
                 Assert.False(File.Exists(Path.Combine(root, "out_2.pst")));
                 using (var store = PersonalStorage.FromFile(first))
-                    Assert.Equal("Budget", store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Inbox").GetContents().Single().Subject);
+                    Assert.Equal("Budget", store.ExtractMessage(store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Inbox").GetContents().Single()).Subject);
+                // The stand-in keeps the store's display name in its "store.name" entry.
+                using (var zip = new ZipFile(second))
+                    Assert.Equal("out_1", new StreamReader(zip.GetInputStream(zip.GetEntry("store.name"))).ReadToEnd());
                 using (var store = PersonalStorage.FromFile(second))
                 {
-                    Assert.Equal("out_1", store.Store.DisplayName);
                     FolderInfo inbox = store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Inbox");
-                    Assert.Equal("Meeting", inbox.GetContents().Single().Subject);
-                    Assert.Equal("Launch", inbox.GetSubFolder("Projects").GetContents().Single().Subject);
+                    Assert.Equal("Meeting", store.ExtractMessage(inbox.GetContents().Single()).Subject);
+                    Assert.Equal("Launch", store.ExtractMessage(inbox.GetSubFolder("Projects").GetContents().Single()).Subject);
                     Assert.Single(store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Contacts").GetContents());
                     Assert.Single(store.RootFolder.GetSubFolders());
                 }
             }
         }
 
-        // ---- J8 EML ----
+        // ---- EML ----
 
         [Fact]
         public void EmlRunWritesOneEmlPerMessageInTheStoresFolders()
@@ -299,7 +301,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J9 MBOX ----
+        // ---- MBOX ----
 
         [Fact]
         public void MboxRunWritesOneMboxPerStore()
@@ -329,7 +331,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J11 HTML ----
+        // ---- HTML ----
 
         [Fact]
         public void HtmlRunWritesAPagePerMessageWithTheAttachmentsBesideIt()
@@ -351,7 +353,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J12 MHTML ----
+        // ---- MHTML ----
 
         [Fact]
         public void MhtmlRunWritesAnMhtmlPerMessage()
@@ -368,7 +370,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J13 CSV ----
+        // ---- CSV ----
 
         [Fact]
         public void CsvRunStopsAtItsOutputPathWhichRestsOnHiddenTexts()
@@ -415,7 +417,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J15 OLM ----
+        // ---- OLM ----
 
         [Fact]
         public void OlmRunWritesTheMailTreeButItsArchivePathRestsOnAHiddenFormat()
@@ -460,7 +462,7 @@ namespace WelneLix.Tests
             }
         }
 
-        // ---- J23 vCard ----
+        // ---- vCard ----
 
         [Fact]
         public void ContactsOfAPstBecomeVcardFiles()

@@ -8,7 +8,7 @@ using Xunit;
 namespace WelneLix.Tests
 {
     /// <summary>
-    /// J17, the upload to an IMAP server, against the dovecot that .ci/dovecot.sh starts (its
+    /// The upload to an IMAP server, against the dovecot that .ci/dovecot.sh starts (its
     /// host, port, account and maildir come from the WELNELIX_IMAP_* variables it prints).
     /// </summary>
     public class ImapTests
@@ -158,11 +158,15 @@ namespace WelneLix.Tests
             {
                 Select(ui, source);
                 ui.Get<CheckBox>("cfb7492bb89460e68718bab36d301cc56").Checked = true;
-                RunFromWindow(ui);
-                // IMAPOption starts the run, whose Chilkat client refuses every unlock code: the
-                // run ends there, before any item is read.
+                ui.Set("conversionType", 31);
+                ui.Get<TextBox>("infoTextBox").Text = "Chilkat";
+                SignedIn(ui, Server("PASSWORD"), 0);
+                ui.Set("c30b9012c0fd7a8559fd623cef8cae5de", int.Parse(Server("SSL_PORT")));
+                ui.Call("type_Lite");
                 WaitForRun(ui);
-                Assert.False(ui.Get<bool>("showExtraMessage"));
+                // The Chilkat client refuses every unlock code: the run ends there with its one
+                // message, before it signs in to the server.
+                Assert.Single(ui.Boxes);
                 Assert.Equal(before, OnServer().Length);
             }
         }
