@@ -141,15 +141,23 @@ namespace WelneLix.Tests
             }
             ui.Get<TextBox>("infoTextBox").Text = destination;
             ui.Set("targetLabelIndex", 4);
+            // Without a handle the window resets on the run's own thread, which clears the
+            // thread's field, so a quick run can do so before the click returns: the thread is
+            // looked for on a thread of its own while the click runs.
+            Thread run = null;
+            bool clicked = false;
+            var look = new Thread(() => { while (run == null && !clicked) run = ui.Get<Thread>("workerThread2"); });
+            look.Start();
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            return ui.Get<Thread>("workerThread2");
+            clicked = true;
+            look.Join();
+            return run ?? ui.Get<Thread>("workerThread2");
         }
 
-        // A run that has already ended has reset the window, which clears its thread.
         private static void Finish(Thread worker)
         {
-            if (worker != null)
-                Assert.True(Ui.WaitFor(() => !worker.IsAlive, 60000));
+            Assert.NotNull(worker);
+            Assert.True(Ui.WaitFor(() => !worker.IsAlive, 60000));
         }
 
         private static string[] Files(string folder, string pattern) =>

@@ -3,6 +3,10 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using Xunit;
+
+// Each Ui answers every message box of the process, so test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace WelneLix.Tests
 {
