@@ -211,6 +211,7 @@ namespace WelneLix
                 isFirstLoop = true;
                 currentFileName = "";
                 str_i = 0;
+                isAuto_Conv_SW_Checked = false;
 
                 // Main loop
                 while (str_i < srcMboxFiles.Count)
@@ -260,10 +261,9 @@ namespace WelneLix
                                             try
                                             {
                                                 folderTreePath = srcMboxFiles[str_i].ToString().Substring(index);
-                                                // Replace removes every occurrence of the folder
-                                                // name, including any inside deeper segments, and
-                                                // not only the leading one.
-                                                folderTreePath = folderTreePath.Replace(fileName, "");
+                                                // Only the matched name at the start is removed,
+                                                // whatever its case; deeper segments keep theirs.
+                                                folderTreePath = folderTreePath.Substring(fileName.Length);
 
                                                 if (folderTreePath.IndexOf("\\") == 0)
                                                 {
@@ -336,8 +336,12 @@ namespace WelneLix
                                     else
                                         folderInfo_Write = writedPSTFile.RootFolder;
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
+                                    // A PST that can't be made or switched to takes no folder.
+                                    skipFile = true;
+                                    isAuto_Conv_SW_Checked = true;
+                                    AppendToLogFile("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                                 }
                             }
                             else
@@ -365,11 +369,13 @@ namespace WelneLix
                         if (!skipFile)
                             ReadFolderStructure(0, folderInfo_Write, "", srcMboxFiles[str_i].ToString(), strPath, null, null, null, null, folderTreePath, srchItemDB[str_i]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        isAuto_Conv_SW_Checked = true;
+                        AppendToLogFile("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                     }
-                    // The index advances after each folder. The empty catch lets a failing folder
-                    // be passed over without stopping the remaining ones.
+                    // The index advances after each folder. The catch logs a failing folder and
+                    // passes over it without stopping the remaining ones.
                     str_i++;
                 } // end of main loop
 
@@ -378,10 +384,12 @@ namespace WelneLix
                 if (writedPSTFile != null)
                     writedPSTFile.Dispose();
 
-                if (isConversionCancelled)
-                    strOutFileLogNotification = "Outlook Express to Outlook PST conversion completed successfully." + Environment.NewLine + "PST files are generated, ";
+                // A stopped run, or one with a failed folder or item (see the log), is no success.
+                string strRunEnd = isConversionCancelled ? "was stopped." : isAuto_Conv_SW_Checked ? "ended with errors, see the log file." : "completed successfully.";
+                if (FolderPerPst.Checked)
+                    strOutFileLogNotification = "Outlook Express to Outlook PST conversion " + strRunEnd + Environment.NewLine + "PST files are generated, ";
                 else
-                    strOutFileLogNotification = "Outlook Express to Outlook PST conversion completed successfully." + Environment.NewLine + "PST file is generated, ";
+                    strOutFileLogNotification = "Outlook Express to Outlook PST conversion " + strRunEnd + Environment.NewLine + "PST file is generated, ";
 
                 string strLtxtName = objTextBox1.Text.Trim();
 
@@ -514,6 +522,9 @@ namespace WelneLix
                     }
                     catch
                     {
+                        // Without that folder the path is rebuilt below the new PST's root, so no
+                        // item goes to the closed one.
+                        folderInfo_Write = writedPSTFile.RootFolder;
                     }
 
                     // This recreates the current folder path below the new folder

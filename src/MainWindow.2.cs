@@ -190,6 +190,7 @@ namespace WelneLix
                         catch
                         {
                         }
+                        Key.Close();
                     }
 
                 }

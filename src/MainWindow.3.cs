@@ -28,7 +28,6 @@ namespace WelneLix
 			txtLotusNotesMailIDPassword.Visible = false;
 			txtDestinationPath.Text = "";
 			btnDestinationPath.Enabled = true;
-			chkPreview.Checked = false;
 			chkLMOfflineOption.Visible = false;
 			tabPgRefine.Visible = false;
 			lblAdditionalOption.Visible = false;

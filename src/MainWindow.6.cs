@@ -429,14 +429,13 @@ namespace WelneLix
                     // The timestamp keeps the name unique per run, as long as no two runs share
                     // the same formatted time.
                     outputFilePath = outputFilePath + DataReader.listMessages(15494) + dateTime;
-                    // For types 18 and 19 a file is created at the base path, and a subfolder with
-                    // a suffixed name becomes the output folder. The FileStream returned by
-                    // File.Create is never closed here, so the file stays open for the life of
-                    // that stream.
+                    // For types 18 and 19 a file is created at the base path (and closed), and a
+                    // subfolder with a suffixed name becomes the output folder.
                     if (c6c296a97cfa039092061f6d0129f78e5 == 18 || c6c296a97cfa039092061f6d0129f78e5 == 19)
                     {
                         c231b3f762e7248ff4f1a09a09d951081 = outputFilePath;
                         FileStream fileStream = File.Create(c231b3f762e7248ff4f1a09a09d951081);
+                        fileStream.Dispose();
                         c231b3f762e7248ff4f1a09a09d951081 = outputFilePath + DataReader.listMessages(5259);
                         DirectoryInfo directory = Directory.CreateDirectory(c231b3f762e7248ff4f1a09a09d951081);
                         c8fdbd4adcd1693fc6fac9cfc9810342c.Text = c231b3f762e7248ff4f1a09a09d951081;

@@ -455,7 +455,7 @@ namespace WelneLix
                             // A file is created at the path without the 5259 suffix, and a
                             // directory at the path with it. infoTextBox then points at the
                             // directory.
-                            File.Create(csvOutputPath);
+                            File.Create(csvOutputPath).Dispose();
                             csvOutputPath = string.Concat(new string[] { csvRootFolder, ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), strStopTime, ResourceStrings.GetString(5259) });
                             Directory.CreateDirectory(csvOutputPath);
                             infoTextBox.Text = csvOutputPath;

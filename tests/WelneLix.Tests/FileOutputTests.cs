@@ -205,6 +205,59 @@ namespace WelneLix.Tests
             }
         }
 
+        [Theory]
+        [InlineData("inbox", "a.mbox")]
+        [InlineData("Inbox\\Inbox2019", "Inbox2019")]
+        public void OnePstPerFolderNameKeepsThePathBelowThatName(string folder, string top)
+        {
+            Directory.CreateDirectory(Path.Combine(src, folder.Replace('\\', '/')));
+            string mbox = MakeMbox(folder + "\\a.mbox");
+            using (var ui = new Ui())
+            {
+                ui.Get<CheckBox>("FolderPerPst").Checked = true;
+                ui.Set("strSpecialDirNames", new List<string> { "Inbox" });
+                ui.Set("includeAllFiles", true);
+                Finish(Run(ui, 1, src, dest, mbox));
+                using (var store = PersonalStorage.FromFile(Path.Combine(dest, "out_Inbox.pst")))
+                    Assert.Equal(top, store.RootFolder.GetSubFolders().Single().DisplayName);
+                Assert.Contains(ui.Boxes, b => b.Contains("completed successfully") && b.Contains("PST files are generated"));
+            }
+        }
+
+        [Fact]
+        public void AStoppedPstRunIsNotReportedAsCompleted()
+        {
+            string mbox = MakeMbox();
+            using (var ui = new Ui())
+            {
+                ui.Set("isCancelled", true);
+                Finish(Run(ui, 1, src, dest, mbox));
+                Assert.Contains(ui.Boxes, b => b.Contains("conversion was stopped"));
+                Assert.DoesNotContain(ui.Boxes, b => b.Contains("successfully"));
+            }
+        }
+
+        [Fact]
+        public void APerFolderPstThatCannotBeMadeIsLoggedAndTheRunNotReportedAsASuccess()
+        {
+            Directory.CreateDirectory(Path.Combine(src, "Inbox"));
+            string mbox = MakeMbox("Inbox\\a.mbox");
+            using (var ui = new Ui())
+            {
+                ui.Set("reportFilePath", root);
+                ui.Set("strLogFilePath", root + "\\Log.txt");
+                ui.Get<CheckBox>("FolderPerPst").Checked = true;
+                ui.Set("strSpecialDirNames", new List<string> { "Inbox" });
+                ui.Set("includeAllFiles", true);
+                ui.Get<ArrayList>("srcMboxFiles").Add(mbox);
+                ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("a.mbox"));
+                ui.Get<TextBox>("infoTextBox").Text = root + "\\missing\\out.pst";
+                ui.Call("AsposeConversion");
+                Assert.Contains(File.ReadAllLines(Path.Combine(root, "Log.txt")), l => l.StartsWith("Failed to convert " + mbox + ": "));
+                Assert.DoesNotContain(ui.Boxes, b => b.Contains("successfully"));
+            }
+        }
+
         [Fact]
         public void TypeZeroStartsNothingBecauseBothDestinationKindsReadEmpty()
         {
@@ -258,6 +311,32 @@ namespace WelneLix.Tests
                     Assert.Single(store.RootFolder.GetSubFolder("mail.pst").GetSubFolder("Contacts").GetContents());
                     Assert.Single(store.RootFolder.GetSubFolders());
                 }
+            }
+        }
+
+        [Fact]
+        public void PastTheSizeLimitAStorePathWithoutBackslashesGoesOnInTheNextFile()
+        {
+            // Its top folder, named after the store path's last backslash segment, can't be made.
+            MakePst();
+            string pst = Path.Combine(src, "mail.pst");
+            string big = Path.Combine(root, "big.pst");
+            using (var stream = File.Create(big))
+                stream.SetLength(2147483648L + 1);
+            using (var ui = new Ui())
+            {
+                var output = PersonalStorage.Create(Path.Combine(root, "out.pst"), FileFormatVersion.Unicode);
+                ui.Set("writedPSTFile", output);
+                ui.Set("newPstFolderPath", Path.Combine(root, "out.pst"));
+                ui.Set("newPstName", "out");
+                ui.Set("pstFilePath", big);
+                typeof(MainWindow).GetMethod("ReadFolderStructure", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null,
+                    new[] { typeof(int), typeof(FolderInfo), typeof(string), typeof(string), typeof(string), typeof(Aspose.Email.Clients.Exchange.ExchangeFolderInfo),
+                        typeof(Aspose.Email.Clients.Imap.ImapClient), typeof(Chilkat.Imap), typeof(MailBee.ImapMail.Imap), typeof(string), typeof(TreeNode) }, null)
+                    .Invoke(ui.Window, new object[] { 0, output.RootFolder, "", pst, "", null, null, null, null, "", new TreeNode("mail.pst") });
+                ui.Get<PersonalStorage>("writedPSTFile").Dispose();
+                using (var store = PersonalStorage.FromFile(Path.Combine(root, "out_1.pst")))
+                    Assert.Equal("Meeting", store.ExtractMessage(store.RootFolder.GetSubFolder("Inbox").GetContents().Single()).Subject);
             }
         }
 

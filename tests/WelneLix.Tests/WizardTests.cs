@@ -99,6 +99,20 @@ namespace WelneLix.Tests
         }
 
         [Fact]
+        public void ChoosingATypeWithTheBesideTheSourceBoxTickedPutsTheDestinationBesideTheSource()
+        {
+            string parent = NewFolder();
+            using (var ui = new Ui())
+            {
+                ui.Set("strSourceDirectory", parent + "\\src");
+                ui.Get<CheckBox>("chkPreview").Checked = true;
+                ui.Get<ComboBox>("formatComboBox").SelectedIndex = 12;
+                Assert.Equal(parent, ui.Get<TextBox>("infoTextBox").Text);
+                Assert.False(ui.Get<Button>("btnDestinationPath").Enabled);
+            }
+        }
+
+        [Fact]
         public void NextAtTheSourceStepListsTheStoresOfTheFolder()
         {
             string src = Source();
