@@ -15,7 +15,8 @@ namespace WelneLix
 	{
 	/// <summary>
 	/// Recursively adds mail files and mail-bearing subfolders of strFullFolder under
-	/// objMailFolder. Any exception ends the walk silently, leaving the nodes added so far.
+	/// objMailFolder. An exception on one subfolder (one that cannot be read, or a path too long)
+	/// passes over that subfolder only; one listing strFullFolder itself ends this level silently.
 	/// </summary>
 	private void FillNodeTree(string strFullFolder, TreeNode objMailFolder){
 	try{
@@ -69,6 +70,7 @@ namespace WelneLix
 	string[] strDirectories = System.IO.Directory.GetDirectories(strFullFolder, "*", SearchOption.TopDirectoryOnly);
 	for (int i=0;i<strDirectories.Length;i++){
 	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	try{
 	strdecrytFilename = strDirectories[i];
 	string strFoldername = string.Empty ;
 	index = strdecrytFilename.ToString().LastIndexOf('\\');
@@ -81,9 +83,9 @@ namespace WelneLix
 	{
 	string strFullPath = strdecrytFilename;
 	int Length = strdecrytFilename.IndexOf("DB Resources", 0, StringComparison.OrdinalIgnoreCase);
-	// Skips past "DB Resources" by 9 characters, which lands inside the marker rather than after
-	// its 12 characters.
-	strFullPath = strFullPath.Substring(Length + 9);
+	// Skips the 12 characters of "DB Resources" and the backslash after them, so the marker folder
+	// itself leaves an empty remainder.
+	strFullPath = strFullPath.Substring(Length + 12).TrimStart('\\');
 	Length = strFullPath.IndexOf("\\",0);	
 	// No further backslash means the directory sits directly at the marker level, so it becomes a
 	// leaf node and is not recursed into.
@@ -139,6 +141,8 @@ namespace WelneLix
 	FillNodeTree(strdecrytFilename, objNewNode);
 	}
 	}
+	}
+	} catch {
 	}
 	}
 	} 	catch {

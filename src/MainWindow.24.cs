@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Data.SQLite;
+using System.Security;
 using System.Windows.Forms;
 namespace WelneLix
 {
@@ -262,61 +263,61 @@ namespace WelneLix
                                     // the container name is used instead, if there is one.
                                     if (strSecondarySMTP.Length > 0 || strPrimarySMTP.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:Email1DisplayName\r\n      type=\"string\">" + strSecondarySMTP;
-                                        strContacts = strContacts + ";" + strPrimarySMTP;
+                                        strContacts = strContacts + "<n0000:Email1DisplayName\r\n      type=\"string\">" + SecurityElement.Escape(strSecondarySMTP);
+                                        strContacts = strContacts + ";" + SecurityElement.Escape(strPrimarySMTP);
                                         strContacts = strContacts + ";" + ";" + ";";
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "</n0000:Email1DisplayName>\r\n";
                                     }
                                     else if (strContainerName.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:Email1DisplayName\r\n      type=\"string\">" + strContainerName;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:Email1DisplayName\r\n      type=\"string\">" + SecurityElement.Escape(strContainerName);
+                                        strContacts = strContacts + "</n0000:Email1DisplayName>\r\n";
                                     }
                                     if (strSecondarySMTP.Length > 0 || strPrimarySMTP.Length > 0)
                                     {
                                         strContacts = strContacts + "<n0000:Email1OriginalDisplayName\r\n      type=\"string\">";
                                         // Each part is preceded by a space and a trailing space
                                         // ends it. For example, "a@x" and "b@x" give " a@x b@x ".
-                                        strContacts = strContacts + " " + strPrimarySMTP;
-                                        strContacts = strContacts + " " + strSecondarySMTP;
-                                        strContacts = strContacts + " " + "\r\n";
+                                        strContacts = strContacts + " " + SecurityElement.Escape(strPrimarySMTP);
+                                        strContacts = strContacts + " " + SecurityElement.Escape(strSecondarySMTP);
+                                        strContacts = strContacts + " " + "</n0000:Email1OriginalDisplayName>\r\n";
                                     }
                                     // Optional fields are written only when non-empty, so a
                                     // missing value leaves its element out of the record.
                                     if (strFirstName.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:FirstName\r\n      type=\"string\">" + strFirstName;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:FirstName\r\n      type=\"string\">" + SecurityElement.Escape(strFirstName);
+                                        strContacts = strContacts + "</n0000:FirstName>\r\n";
                                     }
                                     if (strLastName.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:YomiLastName\r\n      type=\"string\">" + strLastName;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:YomiLastName\r\n      type=\"string\">" + SecurityElement.Escape(strLastName);
+                                        strContacts = strContacts + "</n0000:YomiLastName>\r\n";
                                     }
                                     if (strJobTitle.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:JobTitle\r\n      type=\"string\">" + strJobTitle;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:JobTitle\r\n      type=\"string\">" + SecurityElement.Escape(strJobTitle);
+                                        strContacts = strContacts + "</n0000:JobTitle>\r\n";
                                     }
                                     if (strComment.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:Body\r\n      type=\"string\">" + strComment;
-                                        strContacts = strContacts + ";" + "\r\n";
+                                        strContacts = strContacts + "<n0000:Body\r\n      type=\"string\">" + SecurityElement.Escape(strComment);
+                                        strContacts = strContacts + ";" + "</n0000:Body>\r\n";
                                     }
                                     if (strCompany.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:CompanyName\r\n      type=\"string\">" + strCompany;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:CompanyName\r\n      type=\"string\">" + SecurityElement.Escape(strCompany);
+                                        strContacts = strContacts + "</n0000:CompanyName>\r\n";
                                     }
                                     if (strMailboxName.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:Surname\r\n      type=\"string\">" + strMailboxName;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:Surname\r\n      type=\"string\">" + SecurityElement.Escape(strMailboxName);
+                                        strContacts = strContacts + "</n0000:Surname>\r\n";
                                     }
                                     if (strEntryID.Length > 0)
                                     {
-                                        strContacts = strContacts + "<n0000:EntryID\r\n      type=\"string\">" + strEntryID;
-                                        strContacts = strContacts + "\r\n";
+                                        strContacts = strContacts + "<n0000:EntryID\r\n      type=\"string\">" + SecurityElement.Escape(strEntryID);
+                                        strContacts = strContacts + "</n0000:EntryID>\r\n";
                                     }
                                     // Only the day of the month is taken, as two digits. The
                                     // seventh gives "07".
@@ -324,7 +325,7 @@ namespace WelneLix
                                     string day = dateTime.ToString("dd");
                                     strContacts = strContacts + "<n0000:ReminderTime type=\"dateTime\">";
                                     strContacts = strContacts + day;
-                                    strContacts = strContacts + "\r\n";
+                                    strContacts = strContacts + "</n0000:ReminderTime>\r\n";
                                     strContacts = strContacts + "</Item>";
                                     strContacts = strContacts + "\r\n";
                                     // The whole record is built in memory first and then written
@@ -618,11 +619,12 @@ namespace WelneLix
                                                             ce666d9c3f21f6f52dbac111f3d42dbbe.Add(iMsgStoreID);
                                                             break;
                                                         case 1:
-                                                            // Columns 1 and 2 are stored as 64-bit values in
-                                                            // their own lists.
+                                                            // Columns 1 and 3 (Root_ID and Parent_ID) are stored
+                                                            // as 64-bit values in their own lists; column 2 is
+                                                            // the name text.
                                                             cf3d4cbee21b0ee585c1f1a80562f3fbd.Add(iBase64EntryId);
                                                             break;
-                                                        case 2:
+                                                        case 3:
                                                             c45e689e2c22ecfd62cc8856050ea4711.Add(iBase64EntryId);
                                                             break;
                                                     }

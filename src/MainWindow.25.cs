@@ -230,9 +230,9 @@ namespace WelneLix
                         // The first selected file is remembered as the returned source, and it
                         // replaces the directory that Refresh_TreeView would otherwise report.
                         ofd.FileName = strSelectedFiles[0];
-                        strRetSourceDirectory = ofd.FileName;
 
                         Refresh_TreeView();
+                        strRetSourceDirectory = ofd.FileName;
                     }
                 }
             }

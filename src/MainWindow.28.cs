@@ -134,6 +134,7 @@ namespace WelneLix
                 // The BinaryReader and the mbox reader share this read-only stream, so seeking for
                 // the header check also moves the stream the mbox reader uses.
                 var hFileStream = new FileStream(FilePath, FileMode.Open, FileAccess.Read);
+                using (hFileStream)
                 {
                     BinaryReader binaryReader = new BinaryReader(hFileStream);
                     MboxrdStorageReader mboxReader = new MboxrdStorageReader(hFileStream, false);
@@ -176,6 +177,9 @@ namespace WelneLix
                                     if (Length > 1000) Length = 1000;
 
                                     buffer = binaryReader.ReadBytes(Length);
+                                    // The mbox reader goes on from the end of the message, not
+                                    // from the end of a capped read.
+                                    hFileStream.Seek(NewOffset, SeekOrigin.Begin);
 
                                     // The next region starts where this one ended, whatever number
                                     // of bytes was actually read.
@@ -260,7 +264,7 @@ namespace WelneLix
 
                                     iNumberOfMails++;
                                     // A failed read is tried once more. If that also throws, the
-                                    // outer catch swallows it.
+                                    // catch below ends the scan.
                                     try
                                     {
                                         msg = mboxReader.ReadNextMessage();
@@ -271,7 +275,7 @@ namespace WelneLix
                                     }
                                 }
                             }
-                            catch { }
+                            catch { msg = null; }
                         }
 
                         // Controls are reset and the stream and reader closed on both normal end

@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using System.Xml.Linq;
 using Xunit;
 
 namespace WelneLix.Tests
@@ -67,9 +69,40 @@ namespace WelneLix.Tests
                 ((StreamWriter)args[1]).Close();
             }
             string record = File.ReadAllText(output);
-            Assert.Contains("type=\"string\">Team list\r\n", record);
-            Assert.Contains("<n0000:Surname\r\n      type=\"string\">Alice Example\r\n", record);
-            Assert.Contains("<n0000:EntryID\r\n      type=\"string\">00AB12\r\n", record);
+            Assert.Contains("type=\"string\">Team list</n0000:Email1DisplayName>\r\n", record);
+            Assert.Contains("<n0000:Surname\r\n      type=\"string\">Alice Example</n0000:Surname>\r\n", record);
+            Assert.Contains("<n0000:EntryID\r\n      type=\"string\">00AB12</n0000:EntryID>\r\n", record);
+        }
+
+        [Fact]
+        public void ContactRecordsAreWellFormedXmlWithTheirValuesEscaped()
+        {
+            string src = Store.Folder();
+            string list = StoreDb(src, contacts: true);
+            Sql(list, "UPDATE Folders SET Name = 'R&D <team>'");
+            string output = Path.Combine(src, "contacts.xml");
+            using (var ui = new Ui())
+            {
+                var args = new object[] { list, new StreamWriter(output), "", false, list, -1, -1, true, false, 1 };
+                ui.Call("ConnectDB", args);
+                ((StreamWriter)args[1]).Close();
+            }
+            var item = XElement.Parse("<r xmlns:n0000=\"urn:n\">" + File.ReadAllText(output) + "</r>").Element("Item");
+            Assert.Equal("R&D <team>", item.Element(XName.Get("Email1DisplayName", "urn:n")).Value);
+        }
+
+        [Fact]
+        public void HeaderDataTakesANumberFromEachFolderRowIntoEachList()
+        {
+            string src = Store.Folder();
+            StoreDb(src, contacts: false);
+            string db = Path.Combine(src, "Main Identity", "StoreDB.sqlite");
+            using (var ui = new Ui())
+            {
+                Assert.True((bool)ui.Call("ConnectDB", db, null, "", true, db, -1, -1, false, false, -1));
+                Assert.Equal(new[] { 10, 11, 12, 20 }, ui.Get<List<int>>("ce666d9c3f21f6f52dbac111f3d42dbbe").OrderBy(n => n));
+                Assert.Equal(new long[] { 0, 0, 0, 10 }, ui.Get<List<long>>("c45e689e2c22ecfd62cc8856050ea4711").OrderBy(n => n));
+            }
         }
 
         /// <summary>Step 3 on the source folder: returns the source node of the tree.</summary>
