@@ -46,7 +46,7 @@ namespace WelneLix
 					{
 						MapiAttachment mapiAttachment = mapiMessage.Attachments[index];
 						// only the attchments that are referenced by the html body are handled here.
-						if (mapiMessage.BodyHtml.Contains(mapiAttachment.DisplayName))
+						if (mapiMessage.BodyHtml != null && mapiAttachment.DisplayName != null && mapiMessage.BodyHtml.Contains(mapiAttachment.DisplayName))
 						{
 							try
 							{
@@ -95,23 +95,23 @@ namespace WelneLix
 											extension = attachmentFileName.Substring(separatorIndex + 1);
 										}
 									}
-									link += ResourceStrings.GetString(30011) + ResourceStrings.GetString(27159) + extension + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+									link += ResourceStrings.GetString(30011) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(extension) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 									string lengthFormat = ResourceStrings.GetString(30072);
 									string lengthText = attachmentLength.ToString(lengthFormat);
 									link += ResourceStrings.GetString(30077) + ResourceStrings.GetString(27159) + lengthText + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 									if (contentId.Length > 0)
 									{
-										link += ResourceStrings.GetString(30136) + ResourceStrings.GetString(27159) + contentId + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+										link += ResourceStrings.GetString(30136) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(contentId) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 									}
 									link += ResourceStrings.GetString(30183) + ResourceStrings.GetString(27159) + mapiAttachment.MimeTag.ToString() + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
-									link += ResourceStrings.GetString(30234) + ResourceStrings.GetString(27159) + attachmentFileName + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+									link += ResourceStrings.GetString(30234) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(attachmentFileName) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 									#endregion
 									// add the attchment html link to the attachments section.
 									string relativePath = string.Empty;
 									string currentPath = attachmentPath;
 									relativePath = currentPath.Remove(0, infoTextBox.Text.ToString().Length + 1);
 									relativePath = relativePath.Replace("\\", "/");
-									link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + relativePath + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
+									link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 									attachmentsHtml += link;
 								}
 							}
@@ -140,18 +140,18 @@ namespace WelneLix
 									extension = attachment.Name.Substring(separatorIndex + 1);
 								}
 								// start constructing the html link attchment.
-								link += ResourceStrings.GetString(30011) + ResourceStrings.GetString(27159) + extension + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+								link += ResourceStrings.GetString(30011) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(extension) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 								string lengthFormat = ResourceStrings.GetString(30072);
 								string lengthText = attachmentLength.ToString(lengthFormat);
 								link += ResourceStrings.GetString(30077) + ResourceStrings.GetString(27159) + lengthText + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 								link += ResourceStrings.GetString(30183) + ResourceStrings.GetString(27159) + attachment.ContentType.MediaType.ToString() + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
-								link += ResourceStrings.GetString(30234) + ResourceStrings.GetString(27159) + attachment.Name + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+								link += ResourceStrings.GetString(30234) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(attachment.Name) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 								// add the attchment html link to the attachments section.
 								string relativePath = string.Empty;
 								string currentPath = attachmentPath;
 								relativePath = currentPath.Remove(0, infoTextBox.Text.ToString().Length + 1);
 								relativePath = relativePath.Replace("\\", "/");
-								link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + relativePath + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
+								link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 								attachmentsHtml += link;
 							}
 						}
@@ -213,8 +213,8 @@ namespace WelneLix
 						string name = mailMessage.CC[index].User;
 						string address = mailMessage.CC[index].Address;
 						section += ResourceStrings.GetString(30626);
-						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + address + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
-						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + name + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(address) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(name) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 						section += ResourceStrings.GetString(30752);
 					}
 					if (mailMessage.CC.Count > 0)
@@ -245,8 +245,8 @@ namespace WelneLix
 						string name = mailMessage.From[index].User;
 						string address = mailMessage.From[index].Address;
 						section += ResourceStrings.GetString(30626);
-						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + address + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
-						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + name + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(address) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(name) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 						section += ResourceStrings.GetString(30752);
 					}
 					section += endTag;
@@ -270,8 +270,8 @@ namespace WelneLix
 						string name = mailMessage.To[index].User;
 						string address = mailMessage.To[index].Address;
 						section += ResourceStrings.GetString(30626);
-						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + address + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
-						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + name + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(29089) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(address) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
+						section += ResourceStrings.GetString(30697) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(name) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 						section += ResourceStrings.GetString(30752);
 					}
 					section += endTag;
@@ -290,7 +290,7 @@ namespace WelneLix
 					content = content.Remove(start, end - start);
 					// fill the subject template with the detail of the email.
 					string section = string.Empty;
-					section = startTag + ResourceStrings.GetString(27492) + mapiMessage.Subject + endTag;
+					section = startTag + ResourceStrings.GetString(27492) + System.Net.WebUtility.HtmlEncode(mapiMessage.Subject) + endTag;
 					content = content.Insert(start, section);
 				}
 				catch {}
@@ -361,7 +361,7 @@ namespace WelneLix
 				System.IO.File.WriteAllBytes(htmlFilePath, System.Text.Encoding.UTF8.GetBytes(content));
 				#endregion
 			}
-			catch {}
+			catch { throw; }
 		}
 
 		private static bool IsPathInsideFolder(string path, string folder)

@@ -361,6 +361,37 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void HtmlPageShowsTheMessagesMarkupAsText()
+        {
+            File.WriteAllText(Path.Combine(src, "a.mbox"), "From sender@example.com Mon Mar  3 10:15:00 2025\n"
+                + Mime("\"<i>al</i>\"@example.com", "<b>Hi</b>", "Hello.", true).Replace("notes.txt", "<s>n.txt") + "\n");
+            using (var ui = new Ui())
+            {
+                Finish(Run(ui, 12, src, dest, src + "\\a.mbox"));
+                string page = File.ReadAllText(Directory.GetFiles(Path.Combine(dest, "a.mbox"), "*.html").Single());
+                Assert.DoesNotContain("<b>", page);
+                Assert.DoesNotContain("<i>", page);
+                Assert.DoesNotContain("<s>", page);
+                Assert.Contains("&lt;b&gt;Hi&lt;/b&gt;", page);
+                Assert.Contains("&lt;i&gt;al&lt;/i&gt;", page);
+                Assert.Contains("&lt;s&gt;n.txt", page);
+            }
+        }
+
+        [Fact]
+        public void HtmlRunReportsAPageItCouldNotWrite()
+        {
+            string mbox = MakeMbox();
+            using (var ui = new Ui())
+            {
+                ui.Set("strInstallationPath", root);
+                Finish(Run(ui, 12, src, dest, mbox));
+                Assert.Empty(Directory.GetFiles(Path.Combine(dest, "a.mbox"), "*.html"));
+                Assert.True(ui.Get<bool>("showExtraMessage"));
+            }
+        }
+
         // ---- MHTML ----
 
         [Fact]
