@@ -114,6 +114,7 @@ namespace WelneLix
                         }
                         catch
                         {
+                            throw;
                         }
 
                         // Compressed and uncompressed sizes of 0xFFFFFFFF tell readers to take the
@@ -177,6 +178,7 @@ namespace WelneLix
                     }
                     catch
                     {
+                        throw;
                     }
                 }
 
@@ -263,6 +265,7 @@ namespace WelneLix
                         }
                         catch
                         {
+                            throw;
                         }
 
                         byte[] sizePlaceholder = { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF };
@@ -333,6 +336,7 @@ namespace WelneLix
                     }
                     catch
                     {
+                        throw;
                     }
 
                 }
@@ -458,9 +462,10 @@ namespace WelneLix
                 }
                 zipStream.Close();
             }
-            catch
+            catch (Exception ex)
             {
-
+                showExtraMessage = true;
+                WriteLog("Failed archive \"" + zipFilePath + "\": " + ex.Message);
             }
         }
     }

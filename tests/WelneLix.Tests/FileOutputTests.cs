@@ -501,6 +501,24 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void OlmWorkerReportsAnArchiveWithAFileItCannotRead()
+        {
+            string mbox = MakeMbox();
+            Directory.CreateDirectory(dest);
+            using (new FileStream(Path.Combine(dest, "locked.txt"), FileMode.Create, FileAccess.Write, FileShare.None))
+            using (var ui = new Ui())
+            {
+                ui.Set("strSourceDirectory", src);
+                ui.Get<ArrayList>("srcMboxFiles").Add(mbox);
+                ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("a.mbox"));
+                ui.Get<TextBox>("infoTextBox").Text = dest;
+                ui.Set("olmOutputFile", Path.Combine(root, "mail.olm"));
+                ui.Call("WorkerForPST2OLM");
+                Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);
+            }
+        }
+
         // ---- vCard ----
 
         [Fact]
