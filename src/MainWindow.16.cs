@@ -57,9 +57,9 @@ namespace WelneLix {
                 // FileShare.None keeps other processes out of the merged file while it is being
                 // written.
                 FileStream fs = new FileStream(mergedFile, FileMode.Create, FileAccess.Write, FileShare.None);
-                // The ASCII encoder writes any character above 127 as '?', so one char counts as
-                // exactly one byte in the offsets below.
-                StreamWriter sw = new StreamWriter(fs, Encoding.ASCII);
+                // Latin-1 writes each char 0-255 as one byte, so the message bytes read below come
+                // out unchanged and one char counts as exactly one byte in the offsets below.
+                StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding(28591));
                 bool fexists = true;
                 bool fisfile = false;
                 FileAttributes fattr = 0;
@@ -113,27 +113,26 @@ namespace WelneLix {
                                         // the outer catch.
                                         if (ext == ".pst" && File.Exists(path)) {
                                             // Embedded PST file - do a straight binary merge!
-                                            sw.Close(); fs.Close();
-                                            // Copying a PST replaces everything merged so far with
-                                            // that PST. The stream is then reopened, and the seek
-                                            // to the end makes later messages append after it.
-                                            File.Copy(path, mergedFile, true);
-                                            fs = new FileStream(mergedFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                                            sw = new StreamWriter(fs, Encoding.ASCII);
-                                            fs.Seek(0L, SeekOrigin.End);
+                                            // The PST is appended after everything merged so far,
+                                            // and fCount counts its bytes for the later offsets.
+                                            sw.Flush();
+                                            using (FileStream pst = File.OpenRead(path)) {
+                                                pst.CopyTo(fs);
+                                                fCount = fCount + pst.Length;
+                                            }
                                             k++;
                                             continue;
                                         }
                                     }
 
                                     FileStream fstream = File.OpenRead(path);
-                                    using (BinaryReader br1 = new BinaryReader(fstream)) {
+                                    using (BinaryReader br1 = new BinaryReader(fstream, Encoding.GetEncoding(28591))) {
                                         try {
                                             fLen = fstream.Length;
                                             // 1000 spare chars allow the padding that is stripped
                                             // later from the rebuilt string. The Read into chars
-                                            // decodes bytes, so fLen is the byte length, not
-                                            // necessarily the char count.
+                                            // decodes Latin-1, one char per byte, so fLen is both
+                                            // the byte length and the char count.
                                             FileBuff = new char[fLen + 1000];
                                             br1.Read(FileBuff, 0, (int)fLen);
                                             strFileBuff = new string(FileBuff);
@@ -226,7 +225,7 @@ namespace WelneLix {
 
                                             sw.Write(prefix);
                                             // fCount tracks bytes written. This holds only because
-                                            // ASCII writes one byte per char.
+                                            // Latin-1 writes one byte per char.
                                             fCount = fCount + prefix.Length;
                                             sw.Write(sufix);
                                             fCount = fCount + sufix.Length;
@@ -285,7 +284,7 @@ namespace WelneLix {
                                                 sw.Close(); fs.Close();
                                                 File.Copy(path, mergedFile, true);
                                                 fs = new FileStream(mergedFile, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None);
-                                                // This reopened writer uses UTF8, unlike the ASCII
+                                                // This reopened writer uses UTF8, unlike the Latin-1
                                                 // writers elsewhere, so chars above 127 take several
                                                 // bytes and fCount no longer equals the byte
                                                 // position.
@@ -296,7 +295,7 @@ namespace WelneLix {
                                         }
 
                                         FileStream fstream = File.OpenRead(path);
-                                        using (BinaryReader br1 = new BinaryReader(fstream)) {
+                                        using (BinaryReader br1 = new BinaryReader(fstream, Encoding.GetEncoding(28591))) {
                                             try {
                                                 fLen = fstream.Length;
                                                 FileBuff = new char[fLen + 1000];
