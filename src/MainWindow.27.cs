@@ -153,11 +153,9 @@ namespace WelneLix {
                         }
                     }
                     else {
-                        // This branch runs only when the marker is found after the first
-                        // character. IndexOf returns the first match, so text whose first
-                        // occurrence of the marker is at index 0 is left unchanged, even if the
-                        // marker appears again later.
-                        if (text.IndexOf(ResourceStrings.GetString(27371), 0) > 0) {
+                        // This branch runs when the marker is found anywhere in the text,
+                        // the very start included.
+                        if (text.IndexOf(ResourceStrings.GetString(27371), 0) >= 0) {
                             // Most targets in this table use the same resource ids as the targets
                             // in the table above. That way both escape forms end up as the same
                             // readable characters. If a target id changes in one table, the
