@@ -440,6 +440,37 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void HtmlPageShowsTheMessagesMarkupAsText()
+        {
+            File.WriteAllText(Path.Combine(src, "a.mbox"), "From sender@example.com Mon Mar  3 10:15:00 2025\n"
+                + Mime("\"<i>al</i>\"@example.com", "<b>Hi</b>", "Hello.", true).Replace("notes.txt", "<s>n.txt") + "\n");
+            using (var ui = new Ui())
+            {
+                Finish(Run(ui, 12, src, dest, src + "\\a.mbox"));
+                string page = File.ReadAllText(Directory.GetFiles(Path.Combine(dest, "a.mbox"), "*.html").Single());
+                Assert.DoesNotContain("<b>", page);
+                Assert.DoesNotContain("<i>", page);
+                Assert.DoesNotContain("<s>", page);
+                Assert.Contains("&lt;b&gt;Hi&lt;/b&gt;", page);
+                Assert.Contains("&lt;i&gt;al&lt;/i&gt;", page);
+                Assert.Contains("&lt;s&gt;n.txt", page);
+            }
+        }
+
+        [Fact]
+        public void HtmlRunReportsAPageItCouldNotWrite()
+        {
+            string mbox = MakeMbox();
+            using (var ui = new Ui())
+            {
+                ui.Set("strInstallationPath", root);
+                Finish(Run(ui, 12, src, dest, mbox));
+                Assert.Empty(Directory.GetFiles(Path.Combine(dest, "a.mbox"), "*.html"));
+                Assert.True(ui.Get<bool>("showExtraMessage"));
+            }
+        }
+
         // ---- MHTML ----
 
         [Fact]
@@ -546,6 +577,24 @@ namespace WelneLix.Tests
                     Assert.Contains("mail.pst/Inbox/Manifest.opim", names);
                     Assert.Contains("mail.pst/Contacts/Ann Lee.vcf", names);
                 }
+            }
+        }
+
+        [Fact]
+        public void OlmWorkerReportsAnArchiveWithAFileItCannotRead()
+        {
+            string mbox = MakeMbox();
+            Directory.CreateDirectory(dest);
+            using (new FileStream(Path.Combine(dest, "locked.txt"), FileMode.Create, FileAccess.Write, FileShare.None))
+            using (var ui = new Ui())
+            {
+                ui.Set("strSourceDirectory", src);
+                ui.Get<ArrayList>("srcMboxFiles").Add(mbox);
+                ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("a.mbox"));
+                ui.Get<TextBox>("infoTextBox").Text = dest;
+                ui.Set("olmOutputFile", Path.Combine(root, "mail.olm"));
+                ui.Call("WorkerForPST2OLM");
+                Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);
             }
         }
 
