@@ -19,7 +19,7 @@ namespace WelneLix
     {
         /// <summary>
         /// Runs the scan over every entry of srcMboxFiles, paired by index with srchItemDB, so both
-        /// lists must stay the same length and order. A failure on one source is swallowed and the
+        /// lists must stay the same length and order. A failure on one source is logged and the
         /// loop moves on to the next.
         /// </summary>
         void ScanFilesProcess()
@@ -75,8 +75,10 @@ namespace WelneLix
                                                 srcMboxFiles[i].ToString(), "", null, null,
                                                 null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[i]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[i] + ": " + ex.Message);
                     }
                 }
 
@@ -177,30 +179,22 @@ namespace WelneLix
                             if (Pos1 != -1)
                             {
                                 strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
-                                // The ".nsf" folder works as a per-source marker. If it already
-                                // exists the writer is neither created nor replaced, so the
-                                // previous writer field stays in place.
+                                // The ".nsf" folder works as a per-source marker. CreateDirectory
+                                // does nothing if it already exists.
                                 strDestinationDirectory = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName + ".nsf";
-                                if (Directory.Exists(strDestinationDirectory) == false)
+                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                c231b3f762e7248ff4f1a09a09d951081 = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName;
+                                // Only one writer is open at a time. The previous one is
+                                // disposed before a new one is made for this source.
+                                if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
                                 {
-                                    DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
-                                    c231b3f762e7248ff4f1a09a09d951081 = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName;
-                                    if (File.Exists(c231b3f762e7248ff4f1a09a09d951081) == false)
-                                    {
-                                        // Only one writer is open at a time. The previous one is
-                                        // disposed before a new one is made for this source.
-                                        if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
-                                        {
-                                            c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
-                                            c5071d0f5e3e6d973c166ce6e702c9087 = null;
-                                        }
-
-                                        // The writer is created only when no file by that name
-                                        // already exists, so an existing mbox is never overwritten
-                                        // here.
-                                        c5071d0f5e3e6d973c166ce6e702c9087 = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(c231b3f762e7248ff4f1a09a09d951081, false);
-                                    }
+                                    c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
+                                    c5071d0f5e3e6d973c166ce6e702c9087 = null;
                                 }
+
+                                // An mbox that already exists by that name is added to, never
+                                // overwritten.
+                                c5071d0f5e3e6d973c166ce6e702c9087 = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(c231b3f762e7248ff4f1a09a09d951081, File.Exists(c231b3f762e7248ff4f1a09a09d951081));
                             }
                         }
 
@@ -208,9 +202,17 @@ namespace WelneLix
                                                 srcMboxFiles[i].ToString(), "", null, null,
                                                 null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[i]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[i] + ": " + ex.Message);
                     }
+                }
+                // The last source's writer is closed, so its mbox is not left open after the run.
+                if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
+                {
+                    c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
+                    c5071d0f5e3e6d973c166ce6e702c9087 = null;
                 }
 
                 string strMessage;
@@ -551,8 +553,16 @@ namespace WelneLix
                     {
                         // Searches the whole subtree, so an index file at any depth makes this
                         // folder valid. This can be slow for deep folders and runs again at each
-                        // level of the recursion.
-                        string[] strFileList = Directory.GetFiles(fullObjectFileName, "*", SearchOption.AllDirectories);
+                        // level of the recursion. A subtree that can't be read cuts off
+                        // only this folder.
+                        string[] strFileList = new string[0];
+                        try
+                        {
+                            strFileList = Directory.GetFiles(fullObjectFileName, "*", SearchOption.AllDirectories);
+                        }
+                        catch
+                        {
+                        }
                         if (strFileList.Length > 0)
                         {
                             string strFileNameWithSubFolders = string.Empty;

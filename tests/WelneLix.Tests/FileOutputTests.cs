@@ -327,6 +327,22 @@ namespace WelneLix.Tests
         }
 
         [Fact]
+        public void MboxRunAgainIntoTheSameFolderAddsEachStoreToItsOwnMbox()
+        {
+            string mbox = MakeMbox();
+            string pst = MakePst();
+            using (var ui = new Ui())
+                Finish(Run(ui, 5, src, dest, mbox, pst));
+            using (var ui = new Ui())
+            {
+                Finish(Run(ui, 5, src, dest, mbox, pst));
+                // An mbox already there is added to, not overwritten.
+                Assert.Equal(6, MboxCount(Path.Combine(dest, "a.mbox")));
+                Assert.Equal(6, MboxCount(Path.Combine(dest, "mail.pst")));
+            }
+        }
+
+        [Fact]
         public void MboxRunKeepingTheLayoutWritesEachStoreAtItsRelativePath()
         {
             Directory.CreateDirectory(Path.Combine(src, "team"));
@@ -359,6 +375,22 @@ namespace WelneLix.Tests
                 Assert.DoesNotContain("The report is attached.", page);
                 Assert.Equal("attached notes", File.ReadAllText(Path.Combine(folder, "Convertor_Attchments", "notes.txt")));
             }
+        }
+
+        [Fact]
+        public void HtmlRunTellsOfAStoreItCouldNotConvert()
+        {
+            // A store the reader can't open, and one whose output folder's name a file holds.
+            File.WriteAllText(Path.Combine(src, "bad.pst"), "not a store");
+            string mbox = MakeMbox();
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "a.mbox"), "");
+            foreach (string store in new[] { src + "\\bad.pst", mbox })
+                using (var ui = new Ui())
+                {
+                    Finish(Run(ui, 12, src, dest, store));
+                    Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);
+                }
         }
 
         // ---- MHTML ----
