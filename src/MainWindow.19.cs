@@ -22,7 +22,7 @@ namespace WelneLix
             {
                 // srcMboxFiles and srchItemDB are read with the same index, so srchItemDB needs at
                 // least as many entries as srcMboxFiles. If it has fewer, the lookup throws, the
-                // inner catch swallows it, and that file is skipped. An empty list skips the loop
+                // inner catch logs it, and that file is skipped. An empty list skips the loop
                 // but still shows the summary and opens the folders.
                 for (int lp = 0; lp <= srcMboxFiles.Count - 1; lp++)
                 {
@@ -86,12 +86,14 @@ namespace WelneLix
                         // other methods pass 17, 18, 19, 2 and 1.
                         ReadFolderStructure(16, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
-                // The wording depends only on GENERATEZIP, not on how many files succeeded,
-                // because failures inside the loop are swallowed.
+                // The wording depends only on GENERATEZIP, not on how many files succeeded;
+                // failures inside the loop are logged and noted in a box after the summary.
                 string strMessage;
                 if (!GENERATEZIP)
                     strMessage = "Completed  and Saved to the directory ";
@@ -131,6 +133,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
                 // The log is looked up under strResultFolderName, not the output text box. It
                 // opens only if the file exists, so a run that wrote no log opens just the output
@@ -210,8 +216,10 @@ namespace WelneLix
                         // with srcMboxFiles.
                         ReadFolderStructure(17, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
@@ -247,6 +255,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
                 string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
@@ -316,11 +328,13 @@ namespace WelneLix
                             }
                         }
                         // Code 18 selects this method's output. Any exception from this call is
-                        // swallowed, and the loop moves to the next file.
+                        // logged, and the loop moves to the next file.
                         ReadFolderStructure(18, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
@@ -354,6 +368,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
 
                 // The log path comes from strResultFolderName and may differ from the output
@@ -428,8 +446,10 @@ namespace WelneLix
                         // index as the file.
                         ReadFolderStructure(19, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
@@ -463,6 +483,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
                 string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
@@ -533,8 +557,10 @@ namespace WelneLix
                         // current file.
                         ReadFolderStructure(2, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
@@ -568,6 +594,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
                     // Both the log and the output folder open only after the summary boxes are
                     // dismissed.
@@ -636,12 +666,14 @@ namespace WelneLix
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
-                        // Code 1 selects this method's output. Errors are swallowed per file, so
+                        // Code 1 selects this method's output. Errors are logged per file, so
                         // the summary still appears when every file fails.
                         ReadFolderStructure(1, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
@@ -677,6 +709,10 @@ namespace WelneLix
                 if (APPENDATTACHMENT)
                 {
                     System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                }
+                if (showExtraMessage)
+                {
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
                 }
                 string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))

@@ -85,9 +85,10 @@ namespace WelneLix
 
 						ReadFolderStructure(MainWindow.ConvertMode.ConvertToHTML, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						showExtraMessage = true;
+						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				string strMessage;
@@ -133,6 +134,11 @@ namespace WelneLix
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
 					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				}
+				if (showExtraMessage)
+				{
+					strMessage = "Some items could not be processed. Please check the log file.";
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
 				}
 
 				// The zip path is built by plain concatenation, so the separator must come from
@@ -219,9 +225,10 @@ namespace WelneLix
 						}
 						ReadFolderStructure(ConvertMode.ConvertToPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						showExtraMessage = true;
+						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 
@@ -259,6 +266,11 @@ namespace WelneLix
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
 					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				}
+				if (showExtraMessage)
+				{
+					strMessage = "Some items could not be processed. Please check the log file.";
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -361,9 +373,10 @@ namespace WelneLix
 
 						ReadFolderStructure(ConvertMode.ConvertToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						showExtraMessage = true;
+						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -411,6 +424,11 @@ namespace WelneLix
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
 					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				}
+				if (showExtraMessage)
+				{
+					strMessage = "Some items could not be processed. Please check the log file.";
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -512,9 +530,10 @@ namespace WelneLix
 
 						ReadFolderStructure(MainWindow.ConvertMode.ConvertInceptionMailToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						showExtraMessage = true;
+						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -562,6 +581,11 @@ namespace WelneLix
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
 					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				}
+				if (showExtraMessage)
+				{
+					strMessage = "Some items could not be processed. Please check the log file.";
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -663,9 +687,10 @@ namespace WelneLix
 
 						ReadFolderStructure(ConvertMode.ReadMailLabel, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
 					}
-					catch
+					catch (Exception ex)
 					{
-
+						showExtraMessage = true;
+						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -714,6 +739,11 @@ namespace WelneLix
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
 					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				}
+				if (showExtraMessage)
+				{
+					strMessage = "Some items could not be processed. Please check the log file.";
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;

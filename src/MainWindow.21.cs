@@ -18,8 +18,8 @@ namespace WelneLix
         {
             try
             {
-                // Each source file is processed in its own try with an empty catch, so a failure
-                // on one file skips only that file and the loop goes on to the next.
+                // Each source file is processed in its own try whose catch logs the failure, so a
+                // failure on one file skips only that file and the loop goes on to the next.
                 for (int x = 0; x < srcMboxFiles.Count; x++)
                 {
                     try
@@ -81,8 +81,10 @@ namespace WelneLix
                         ReadFolderStructure((int)FunctionType.BDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
 
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[x] + ": " + ex.Message);
                     }
                 }
 
@@ -256,8 +258,10 @@ namespace WelneLix
 
                         ReadFolderStructure((int)FunctionType.MDir, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[x] + ": " + ex.Message);
                     }
                 }
 
@@ -281,9 +285,10 @@ namespace WelneLix
                             if (success)
                                 bZipped = true;
                         }
-                        // Written and closed even when AppendFiles fails; only bZipped decides
-                        // whether the source folder is deleted.
+                        // Written and closed even when AppendFiles fails; the source folder is
+                        // deleted only when both the append and the write succeed.
                         success = zip.WriteZipAndClose();
+                        bZipped = bZipped && success;
                         if (bZipped)
                         {
                             SetProgressStatus(-2);
@@ -434,8 +439,10 @@ namespace WelneLix
 
                         ReadFolderStructure((int)FunctionType.FolderBDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[x] + ": " + ex.Message);
                     }
                 }
 
@@ -579,8 +586,10 @@ namespace WelneLix
 
                         ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
                     }
-                    catch
+                    catch (Exception ex)
                     {
+                        showExtraMessage = true;
+                        WriteLog(srcMboxFiles[x] + ": " + ex.Message);
                     }
                 }
 
@@ -609,7 +618,10 @@ namespace WelneLix
                         }
                     }
                 }
-                catch { }
+                catch
+                {
+                    MessageBox.Show("Error while creating the tar.gz file.");
+                }
 
                 string final_msg = string.Empty;
 

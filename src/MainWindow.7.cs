@@ -290,8 +290,10 @@ namespace WelneLix
               // entries.
               this.ReadFolderStructure(10, null, "", this.srcMboxFiles[index].ToString(), fileName, null, null, null, null, this.relativePath, this.srchItemDB[index]);
             }
-            catch
+            catch (Exception ex)
             {
+              this.showExtraMessage = true;
+              this.AddInformation(this.srcMboxFiles[index] + ": " + ex.Message);
             }
           }
           catch

@@ -108,6 +108,21 @@ namespace WelneLix.Tests
         }
 
         [Fact]
+        public void AStoreDatabaseThatCannotBeMadeIsReported()
+        {
+            string src = Store.Folder(), output = Store.Folder();
+            Store.Mbox(src);
+            File.WriteAllText(Path.Combine(output, "Inbox.mbox-mboxmail.nsf"), "");
+            using (var ui = new Ui(show: true))
+            {
+                ui.Get<CheckBox>("selectAllCheckBox").Checked = false;
+                Store.Choose(ui, 17, src, output);
+                Store.Run(ui);
+                Assert.Contains(ui.Boxes, b => b.StartsWith("Customer Support Services"));
+            }
+        }
+
+        [Fact]
         public void NotesTypeFifteenStartsNothingAsBothDestinationTextsReadEmpty()
         {
             string src = Store.Folder(), output = Store.Folder();
