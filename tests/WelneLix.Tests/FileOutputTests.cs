@@ -406,6 +406,22 @@ namespace WelneLix.Tests
         }
 
         [Fact]
+        public void MboxRunAgainIntoTheSameFolderAddsEachStoreToItsOwnMbox()
+        {
+            string mbox = MakeMbox();
+            string pst = MakePst();
+            using (var ui = new Ui())
+                Finish(Run(ui, 5, src, dest, mbox, pst));
+            using (var ui = new Ui())
+            {
+                Finish(Run(ui, 5, src, dest, mbox, pst));
+                // An mbox already there is added to, not overwritten.
+                Assert.Equal(6, MboxCount(Path.Combine(dest, "a.mbox")));
+                Assert.Equal(6, MboxCount(Path.Combine(dest, "mail.pst")));
+            }
+        }
+
+        [Fact]
         public void MboxRunKeepingTheLayoutWritesEachStoreAtItsRelativePath()
         {
             Directory.CreateDirectory(Path.Combine(src, "team"));
@@ -469,6 +485,22 @@ namespace WelneLix.Tests
                 Assert.Empty(Directory.GetFiles(Path.Combine(dest, "a.mbox"), "*.html"));
                 Assert.True(ui.Get<bool>("showExtraMessage"));
             }
+        }
+
+        [Fact]
+        public void HtmlRunTellsOfAStoreItCouldNotConvert()
+        {
+            // A store the reader can't open, and one whose output folder's name a file holds.
+            File.WriteAllText(Path.Combine(src, "bad.pst"), "not a store");
+            string mbox = MakeMbox();
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "a.mbox"), "");
+            foreach (string store in new[] { src + "\\bad.pst", mbox })
+                using (var ui = new Ui())
+                {
+                    Finish(Run(ui, 12, src, dest, store));
+                    Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);
+                }
         }
 
         // ---- MHTML ----
