@@ -93,8 +93,9 @@ namespace WelneLix
                     serviceUrls.Add(ResourceStore.ResourceStrings.GetString(54469));
                     serviceUrls.Add(ResourceStore.ResourceStrings.GetString(54562));
 
-                    // If every endpoint throws, Client keeps whatever value it held before this
-                    // click.
+                    // A client of an earlier click is dropped first, so if every endpoint throws,
+                    // Client stays null.
+                    Client = null;
                     for (int i = 0; i < serviceUrls.Count; i++)
                     {
                         try
@@ -111,8 +112,6 @@ namespace WelneLix
                         }
                     }
 
-                    Client.UseSlashAsFolderSeparator = true;
-                    currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
                     if (Client == null)
                     {
                         message = ResourceStore.ResourceStrings.GetString(54647);
@@ -121,6 +120,8 @@ namespace WelneLix
                         ResetControls();
                         return;
                     }
+                    Client.UseSlashAsFolderSeparator = true;
+                    currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
                     selectedMailboxInfo = currentMailboxInfo;
                     // A successful listing fills the grid, whose mapping the upload started by
                     // StartConnecting then reads. If GetMailboxes throws, control falls through to
@@ -142,15 +143,12 @@ namespace WelneLix
                 }
                 catch
                 {
-                    // Once a client exists, errors are swallowed and StartConnecting still runs.
-                    if (Client == null)
-                    {
-                        message = ResourceStore.ResourceStrings.GetString(54647);
-                        buttons = MessageBoxButtons.OK;
-                        MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
-                        ResetControls();
-                        return;
-                    }
+                    // A failed sign-in or mailbox lookup stops here, even once a client exists.
+                    message = ResourceStore.ResourceStrings.GetString(54647);
+                    buttons = MessageBoxButtons.OK;
+                    MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                    ResetControls();
+                    return;
                 }
 
                 StartConnecting();

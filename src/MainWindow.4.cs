@@ -115,6 +115,7 @@ namespace WelneLix
                                         catch { }
                                     }
                                 }
+                                frmSearchMails.Dispose();
                             }
 
                             // This runs when the dialog was cancelled or there were fewer than 100
@@ -230,15 +231,15 @@ namespace WelneLix
 
                                                     if (iIndex != -1)
                                                     {
-                                                        strFullName = strFullName.Substring(0, iIndex);
+                                                        string strShortName = strFullName.Substring(0, iIndex);
 
-                                                        if (strItem.Contains(strFullName))
+                                                        if (strItem.Contains(strShortName))
                                                         {
                                                             mailboxGrid.Rows[i].Cells[1].Value = strItem;
                                                         }
                                                         else
                                                         {
-                                                            if (strItem.IndexOf(strFullName, 0, StringComparison.OrdinalIgnoreCase) != -1)
+                                                            if (strItem.IndexOf(strShortName, 0, StringComparison.OrdinalIgnoreCase) != -1)
                                                             {
                                                                 mailboxGrid.Rows[i].Cells[1].Value = strItem;
                                                             }

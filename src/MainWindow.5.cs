@@ -307,14 +307,12 @@ namespace WelneLix
                     }
                     catch (Exception)
                     {
-                        if (this.Client == null)
-                        {
-                            string text5 = ResourceStore.ResourceStrings.GetString(19590);
-                            MessageBoxButtons buttons4 = MessageBoxButtons.OK;
-                            MessageBox.Show(text5, this.caption, buttons4, MessageBoxIcon.Exclamation);
-                            this.ResetControls();
-                            return;
-                        }
+                        // A failed sign-in or mailbox lookup stops here, even once a client exists.
+                        string text5 = ResourceStore.ResourceStrings.GetString(19590);
+                        MessageBoxButtons buttons4 = MessageBoxButtons.OK;
+                        MessageBox.Show(text5, this.caption, buttons4, MessageBoxIcon.Exclamation);
+                        this.ResetControls();
+                        return;
                     }
                     this.StartMailboxLoading();
                     return;

@@ -239,6 +239,7 @@ namespace WelneLix
                             {
                                 result = MessageBox.Show(DataReader.listMessages(22090), c25119f163043f0132cb3fee469b946a2, buttons, MessageBoxIcon.Warning);
                             }
+                            client?.Dispose();
                             Btn_Lite_StatusChanges();
                             return;
                         }
@@ -286,6 +287,7 @@ namespace WelneLix
                             {
                                 result = MessageBox.Show(DataReader.listMessages(22090), c25119f163043f0132cb3fee469b946a2, buttons, MessageBoxIcon.Warning);
                             }
+                            client?.Dispose();
                             Btn_Lite_StatusChanges();
                             return;
                         }

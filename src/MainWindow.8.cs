@@ -347,7 +347,9 @@ namespace WelneLix
 					catch (Exception ex)
 					{
 						// Any other error for a file shows its message and ends the whole run,
-						// with no summary and no log opened.
+						// with no summary and no log opened; a Chilkat session left open by the
+						// upload is closed first.
+						c86f9a57258f7ff9f9470de1bcf2751c9?.Disconnect();
 						DialogResult dialogResult = MessageBox.Show(ex.Message);
 						ResumeInActivity();
 						return;

@@ -164,9 +164,9 @@ namespace WelneLix
                                 }
 
                                 // "NOTFOUND" acts as a sentinel value in the address list. If
-                                // nothing matched at all, superuser stays empty and is still
-                                // passed on to impersonation.
-                                if (superuser == "NOTFOUND")
+                                // nothing matched at all, superuser stays empty and the file is
+                                // skipped the same way.
+                                if (superuser == "NOTFOUND" || superuser == "")
                                     continue;
 
                                 try
@@ -228,9 +228,8 @@ namespace WelneLix
                                     continue;
                                 }
 
-                                // Any failure while resolving or creating the folder is swallowed,
-                                // and the copy then runs into whatever folder the previous file
-                                // left in ccd7....
+                                // A failure while resolving or creating the folder skips this file
+                                // through the catch below.
                                 if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
                                 {
                                     ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.GetFolderInfo(c2551427e3940aeeda4e7b72a42dccf09.RootUri);
@@ -247,6 +246,7 @@ namespace WelneLix
                             }
                             catch
                             {
+                                continue;
                             }
 
                         }
@@ -338,8 +338,7 @@ namespace WelneLix
 
         /// <summary>
         /// This works the same way as ConvertPstMail for mbox files, passing mode 24 to the reader.
-        /// One difference: a failed impersonation is swallowed without a retry or wait, so the
-        /// mailbox lookup then runs under whatever identity was already set.
+        /// One difference: a failed impersonation skips the file without a retry or wait.
         /// </summary>
         private void ConvertMboxMail()
         {
@@ -438,7 +437,7 @@ namespace WelneLix
                                 string tmpuser = srcMboxFiles[pst_loop].ToString();
                                 // The user key is again the second segment under the source
                                 // directory. A path shorter than the directory throws and, through
-                                // the catch below, leaves the previous folder as the target.
+                                // the catch below, skips the file.
                                 tmpuser = tmpuser.Substring(strSourceDirectory.Length + 1);
                                 int idxuser = tmpuser.IndexOf('\\');
                                 if (idxuser != -1)
@@ -475,19 +474,20 @@ namespace WelneLix
 
 
                                 }
-                                if (superuser == "NOTFOUND")
+                                if (superuser == "NOTFOUND" || superuser == "")
                                     continue;
 
                                 try
                                 {
                                     try
                                     {
-                                        // Errors are ignored here, unlike in ConvertPstMail. If
-                                        // GetMailboxInfo then fails, the file is skipped.
+                                        // Unlike in ConvertPstMail there is no retry: a failed
+                                        // impersonation skips the file.
                                         Client.ImpersonateUser(Aspose.Email.Clients.Exchange.WebService.ItemChoice.SmtpAddress, superuser);
                                     }
                                     catch (Exception)
                                     {
+                                        continue;
                                     }
                                     c2551427e3940aeeda4e7b72a42dccf09 = Client.GetMailboxInfo(superuser);
                                     string ss = superuser;
@@ -532,6 +532,7 @@ namespace WelneLix
                             }
                             catch
                             {
+                                continue;
                             }
                         }
 

@@ -51,7 +51,7 @@ namespace WelneLix
                 string[] scopes = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" };
                 var accounts = c9e82aff1eca98b4cb70ee2bfcc0ac070.GetAccountsAsync().Result;
                 // With no cached account FirstOrDefault passes null, and the silent call then
-                // fails into the outer catch, leaving Client unchanged after disposal.
+                // fails into the outer catch, which leaves no client (null) for the caller to see.
                 var result = c9e82aff1eca98b4cb70ee2bfcc0ac070.AcquireTokenSilent(scopes, accounts.FirstOrDefault())
                   .WithForceRefresh(true)
                   .ExecuteAsync().Result;
@@ -74,6 +74,7 @@ namespace WelneLix
             }
             catch
             {
+                Client = null;
             }
 
             return;

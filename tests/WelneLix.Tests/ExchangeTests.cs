@@ -139,6 +139,27 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void AnAccountNameIsShortenedOnlyOnceWhenMatchedToTheMailboxes()
+        {
+            using (var ui = new Ui(show: true))
+            {
+                ui.Set("contacts", new[] { "alice", "bob", "jim" }.Select(name =>
+                {
+                    var mailbox = new Aspose.Email.PersonalInfo.Contact { DisplayName = name };
+                    mailbox.EmailAddresses.Add(new MailAddress(name + "@example.org"));
+                    return mailbox;
+                }).ToArray());
+                ui.Get<List<string>>("accountNames").AddRange(new[] { "bob.smith", "j.doe@corp.example" });
+                ui.Call("HandleLoadState", 0);
+                ui.Call("HandleLoadState", 1);
+                DataGridView grid = ui.Get<DataGridView>("mailboxGrid");
+                // "bob.smith" cut at '.' finds bob; "j.doe" (cut at '@') is in no entry, and cut once more to "j" it would take jim's.
+                Assert.Equal("bob (bob@example.org)", grid.Rows[0].Cells[1].Value);
+                Assert.Equal("Mail File Not Found", grid.Rows[1].Cells[1].Value);
+            }
+        }
+
         [Theory]
         [InlineData(26, @"\" + Admin, "secret", "")]
         [InlineData(23, Admin, "", "")]
@@ -171,16 +192,21 @@ namespace WelneLix.Tests
             }
         }
 
-        [Fact]
-        public void ASignInWithoutAUserStopsTheUploadAtTheFirstStoreWithItsError()
+        [Theory]
+        [InlineData(26, @"\")]
+        [InlineData(23, "blocked@example.org")]
+        public void AFailedMailboxLookupIsRefusedWithAWarningAndUploadsNothingIntoThePreviousMailbox(int type, string account)
         {
             Mbox(@"archive\inbox.mbox", "First");
+            // A mailbox the server cannot open.
+            File.WriteAllText(Path.Combine(root, "blocked@example.org"), "");
             using (var ui = new Ui(show: true))
             {
-                // The account field is split at the (hidden, empty) separator: "\" leaves no user name.
-                Run(ui, 26, @"\", "secret", "mail.example.org", @"archive\inbox.mbox");
-                Assert.DoesNotContain(ui.Boxes, b => b.StartsWith("Migration complete."));
-                Assert.NotEmpty(ui.Boxes);
+                // What an earlier sign-in in this window left behind.
+                ui.Set("currentMailboxInfo", EWSClient.GetEWSClient("", Admin, "secret").GetMailboxInfo());
+                // Type 26 splits the account field at the (hidden, empty) separator: "\" leaves no user name.
+                Run(ui, type, account, "secret", "mail.example.org", @"archive\inbox.mbox");
+                Assert.Equal(new[] { "" }, ui.Boxes);
                 Assert.Empty(Directory.GetFiles(root, "*.eml", SearchOption.AllDirectories));
                 Assert.True(ui.Get<TextBox>("serverTextBox").Enabled);
             }
