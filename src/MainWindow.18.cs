@@ -10,9 +10,8 @@ namespace WelneLix {
     public partial class MainWindow : Form {
         /// <summary>
         /// Finds or creates the destination folder for one source folder and returns it through the
-        /// ref parameter. Every exception is swallowed, so after a failure the ref holds whatever
-        /// was last assigned before the throw. That can be null, because FolderExists writes its
-        /// out argument even when nothing is found.
+        /// ref parameter. A failure (sign-in, delegate mailbox, lookup or creation) is passed on to
+        /// the caller, so no item goes to a wrong or stale folder.
         /// </summary>
         private void ResolveExchangeFolder(int operationType, string delegateMailbox, ref ExchangeFolderInfo ExchangeDestinationFolder, string SourceParentFolderPath, string SourceCurrentFolderPath, bool AllFoldersInOnePrimary, bool IsContactsFolder, bool IsCalendarFolder, bool SkipContacts, bool SkipCalendar, bool NestedApp) {
             try {
@@ -29,7 +28,7 @@ namespace WelneLix {
                 string[] s = new string[] { ResourceStrings.GetString(32944) };
                 // A fresh token is taken on every call by forcing a refresh for the first cached
                 // account. .Result blocks the calling thread until the request finishes. If the
-                // silent request fails, the outer catch ends the method with nothing resolved.
+                // silent request fails, the failure is passed on to the caller.
                 IEnumerable<Microsoft.Identity.Client.IAccount> accts = PublicClientApplication.GetAccountsAsync().Result;
                 string accessToken = PublicClientApplication.AcquireTokenSilent(s, accts.FirstOrDefault()).WithForceRefresh(true).ExecuteAsync().Result.AccessToken;
                 OAuthCredentials = new OAuthNetworkCredential(accessToken);
@@ -57,19 +56,19 @@ namespace WelneLix {
                             catch {
                             }
                             ExchangeMailboxInfo SourceDelegateExchangeMailboxInfo = Client.GetMailboxInfo(delegateMailbox);
-                            // Assigned only after the lookup succeeds. Any failure leaves
-                            // currentMailboxInfo on the signed-in mailbox, and folders then
-                            // resolve there.
+                            // Assigned only after the lookup succeeds. A failure is passed on,
+                            // so no folder resolves in the signed-in mailbox instead.
                             currentMailboxInfo = SourceDelegateExchangeMailboxInfo;
                         }
                         catch {
+                            throw;
                         }
                 }
                 try {
                     string sExchangeDestinationFolderPath = string.Empty;
                     int j = SourceCurrentFolderPath.LastIndexOf("IPF.Note");
                     if (j != -1) {
-                        sExchangeDestinationFolderPath = SourceCurrentFolderPath.Substring(j + 12);
+                        sExchangeDestinationFolderPath = SourceCurrentFolderPath.Substring(j + 8);
                     }
                     else {
                         sExchangeDestinationFolderPath = SourceParentFolderPath;
@@ -276,12 +275,9 @@ namespace WelneLix {
                                     Client.FolderExists(currentMailboxInfo.CalendarUri, CreatingFolderPath, out ExchangeDestinationFolder);
                                     if (ExchangeDestinationFolder == null) {
                                         // Appointment folders are created with slash separation
-                                        // switched off, and it is switched back on straight after.
-                                        // If CreateFolder throws, the flag stays off, but the next
-                                        // call builds a new client and sets it again at the top.
-                                        Client.UseSlashAsFolderSeparator = false;
+                                        // on, so a nested path makes nested folders that the
+                                        // lookup above finds again.
                                         ExchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.CalendarUri, CreatingFolderPath, ExchangeFolderType.Appointment);
-                                        Client.UseSlashAsFolderSeparator = true;
                                     }
                                 }
                                 else if (sExchangeDestinationFolderPath.IndexOf(@"Contacts\", StringComparison.OrdinalIgnoreCase) != -1 || sExchangeDestinationFolderPath.IndexOf(ContactsInfo + "\\", StringComparison.OrdinalIgnoreCase) != -1) {
@@ -296,12 +292,10 @@ namespace WelneLix {
                                     sExchangeDestinationFolderPath = sExchangeDestinationFolderPath.Replace(@"Contacts\", "");
                                     string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
                                     Client.FolderExists(currentMailboxInfo.ContactsUri, CreatingFolderPath, out ExchangeDestinationFolder);
-                                    // Contact folders are created with the separator flag off and
-                                    // restored immediately, the same way as calendars.
+                                    // Contact folders are created with slash separation on, the
+                                    // same way as calendars.
                                     if (ExchangeDestinationFolder == null) {
-                                        Client.UseSlashAsFolderSeparator = false;
                                         ExchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.ContactsUri, CreatingFolderPath, ExchangeFolderType.Contact);
-                                        Client.UseSlashAsFolderSeparator = true;
                                     }
                                 }
                                 else {
@@ -334,9 +328,7 @@ namespace WelneLix {
                                                 string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
                                                 Client.FolderExists(currentMailboxInfo.RootUri, CreatingFolderPath, out ExchangeDestinationFolder);
                                                 if (ExchangeDestinationFolder == null) {
-                                                    Client.UseSlashAsFolderSeparator = false;
                                                     ExchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, CreatingFolderPath, ExchangeFolderType.Contact);
-                                                    Client.UseSlashAsFolderSeparator = true;
                                                 }
                                             }
                                             catch {
@@ -356,9 +348,7 @@ namespace WelneLix {
                                                 string CreatingFolderPath = sExchangeDestinationFolderPath.Replace("\\", "/");
                                                 Client.FolderExists(currentMailboxInfo.RootUri, CreatingFolderPath, out ExchangeDestinationFolder);
                                                 if (ExchangeDestinationFolder == null) {
-                                                    Client.UseSlashAsFolderSeparator = false;
                                                     ExchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, CreatingFolderPath, ExchangeFolderType.Appointment);
-                                                    Client.UseSlashAsFolderSeparator = true;
                                                 }
                                             }
                                             catch {
@@ -375,6 +365,7 @@ namespace WelneLix {
                             }
                         }
                         catch {
+                            throw;
                         }
                     }
                     else {
@@ -495,9 +486,11 @@ namespace WelneLix {
                     }
                 }
                 catch (Exception) {
+                    throw;
                 }
             }
             catch {
+                throw;
             }
         }
     }

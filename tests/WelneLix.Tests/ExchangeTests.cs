@@ -220,6 +220,55 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void RecoveryLayoutKeepsTheFoldersAfterTheTypeMarkersAndNestsCalendarSubfolders()
+        {
+            string pst = Path.Combine(source, "archive", "mail.pst");
+            Directory.CreateDirectory(Path.GetDirectoryName(pst));
+            using (PersonalStorage store = PersonalStorage.Create(pst, FileFormatVersion.Unicode))
+            {
+                store.RootFolder.AddSubFolder("IPF.Note").AddSubFolder("Inbox").AddSubFolder("Projects").AddMessage(Message("Plan"));
+                store.RootFolder.AddSubFolder("Calendar").AddSubFolder("Work").AddSubFolder("Team").AddMessage(Message("Meeting"));
+                FolderInfo marker = store.RootFolder.AddSubFolder("IPF");
+                marker.AddSubFolder("Note").AddSubFolder("Ideas").AddMessage(Message("Idea"));
+                marker.AddSubFolder("Task").AddSubFolder("Chores").AddMessage(Message("Chore"));
+            }
+            using (var ui = new Ui(show: true))
+            {
+                Prepare(ui, 25, Admin, "", "", @"archive\mail.pst");
+                ui.Get<CheckBox>("RecoveringMode").Checked = true;
+                ui.Get<CheckBox>("skipPrivateFoldersRltoRecovery").Checked = true;
+                SignIn(ui, new TokenService());
+                ui.Call("StartConnecting");
+                Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("serverTextBox").Enabled, 30000));
+
+                string mailbox = Path.Combine(root, Admin);
+                Assert.Equal(new[] { "Plan" }, Subjects(Path.Combine(mailbox, "Inbox", "Projects")));
+                Assert.Equal(new[] { "Meeting" }, Subjects(Path.Combine(mailbox, "Calendar", "Work", "Team")));
+                Assert.Equal(new[] { "Idea" }, Subjects(Path.Combine(mailbox, "Notes", "Ideas")));
+                Assert.Equal(new[] { "Chore" }, Subjects(Path.Combine(mailbox, "Tasks", "Chores")));
+            }
+        }
+
+        [Fact]
+        public void AFolderThatCannotBeResolvedInTheRightMailboxIsAnErrorForTheReader()
+        {
+            var service = new TokenService();
+            using (var ui = new Ui())
+            {
+                ui.Get<TextBox>("serverTextBox").Text = Admin;
+                SignIn(ui, service);
+                // A delegate mailbox that cannot be read: nothing may go to the signed-in mailbox.
+                ui.Get<CheckBox>("getMailboxesCheckBox").Checked = true;
+                Exception error = Assert.ThrowsAny<Exception>(() => ui.Call("ResolveExchangeFolder", 11, "nobody@example.org", null, "/Projects", "/Projects", false, false, false, false, false, false));
+                Assert.Contains("nobody@example.org", error.Message);
+                Assert.False(Directory.Exists(Path.Combine(root, Admin, "Projects")));
+                // The token can no longer be refreshed.
+                service.RefusesRefresh = true;
+                Assert.ThrowsAny<Exception>(() => ui.Call("ResolveExchangeFolder", 11, "", null, "/Projects", "/Projects", false, false, false, false, false, false));
+            }
+        }
+
         /// <summary>Writes an mbox file under the source folder, one message per subject.</summary>
         private void Mbox(string relative, params string[] subjects)
         {
@@ -244,6 +293,16 @@ namespace WelneLix.Tests
         private static string[] Subjects(string folder)
         {
             return Directory.GetFiles(folder, "*.eml", SearchOption.AllDirectories).Select(f => MimeKit.MimeMessage.Load(f).Subject).OrderBy(s => s).ToArray();
+        }
+
+        /// <summary>What the interactive sign-in leaves behind (Office365Option_Click), from the given service.</summary>
+        private static void SignIn(Ui ui, TokenService service)
+        {
+            ui.Set("publicClientApp", service.SignIn(out string token));
+            ui.Set("oauthCredential", new OAuthNetworkCredential(token));
+            ui.Set("Client", EWSClient.GetEWSClient("", new OAuthNetworkCredential(token)));
+            ui.Get<IEWSClient>("Client").UseSlashAsFolderSeparator = true;
+            ui.Set("currentMailboxInfo", ui.Get<IEWSClient>("Client").GetMailboxInfo(Admin));
         }
 
         private void Run(Ui ui, int type, params string[] stores) => Run(ui, type, @"\" + Admin, "secret", "mail.example.org", stores);
@@ -330,6 +389,7 @@ namespace WelneLix.Tests
             private const string Tenant = "7d1c3b5a-0000-4000-8000-00000000abcd";
             private const string ClientId = "5a2f4c1e-0000-4000-8000-000000000001";
             public int Refreshes;
+            public bool RefusesRefresh;
 
             public HttpClient GetHttpClient() => new HttpClient(this, false);
 
@@ -351,7 +411,11 @@ namespace WelneLix.Tests
                 else if (url.Contains("/oauth2/v2.0/token"))
                 {
                     if (request.Content.ReadAsStringAsync().Result.Contains("grant_type=refresh_token"))
+                    {
+                        if (RefusesRefresh)
+                            return Task.FromResult(new HttpResponseMessage(HttpStatusCode.BadRequest) { Content = new StringContent("{\"error\":\"invalid_grant\"}", Encoding.UTF8, "application/json") });
                         Interlocked.Increment(ref Refreshes);
+                    }
                     string idToken = Base64("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64("{\"aud\":\"" + ClientId + "\",\"iss\":\"https://login.microsoftonline.com/"
                         + Tenant + "/v2.0\",\"iat\":1700000000,\"nbf\":1700000000,\"exp\":4100000000,\"name\":\"Admin\",\"oid\":\"00000000-0000-0000-0000-00000000aaaa\",\"preferred_username\":\""
                         + Admin + "\",\"sub\":\"admin\",\"tid\":\"" + Tenant + "\",\"ver\":\"2.0\"}") + ".";
