@@ -163,21 +163,23 @@ namespace WelneLix
 		}
 
 		/// <summary>
-		/// On an exception, one empty quoted value is appended per field passed. Values appended
-		/// before the throw are kept.
+		/// On an exception, one empty quoted value is appended per field not yet appended. Values
+		/// appended before the throw are kept.
 		/// </summary>
 		private static string AppendContactFields(string text, MapiContact contact, params Func<MapiContact, string>[] fields)
 		{
+			int appended = 0;
 			try
 			{
 				foreach (Func<MapiContact, string> field in fields)
 				{
 					text = AppendQuotedValue(text, field(contact));
+					appended++;
 				}
 			}
 			catch
 			{
-				text = AppendEmptyQuotedValues(text, fields.Length);
+				text = AppendEmptyQuotedValues(text, fields.Length - appended);
 			}
 			return text;
 		}

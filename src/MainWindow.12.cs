@@ -19,46 +19,48 @@ string d = ",";
 try {
 // A throw inside a group sends it to its catch, which appends as many empty quoted columns as the
 // group writes.
-try{hold += s + contact.NameInfo.DisplayNamePrefix + s + d;hold += s + contact.NameInfo.GivenName + s + d;hold += s + contact.NameInfo.MiddleName + s + d;hold += s + contact.NameInfo.Surname + s + d;
-hold += s + contact.NameInfo.Generation + s + d;}
+try{hold = AppendQuotedValue(hold, contact.NameInfo.DisplayNamePrefix);hold = AppendQuotedValue(hold, contact.NameInfo.GivenName);hold = AppendQuotedValue(hold, contact.NameInfo.MiddleName);hold = AppendQuotedValue(hold, contact.NameInfo.Surname);
+hold = AppendQuotedValue(hold, contact.NameInfo.Generation);}
 catch{hold += s + s + d;hold += s + s + d;hold += s + s + d;hold += s + s + d;hold += s + s + d;}
-try{hold += s + contact.ProfessionalInfo.CompanyName + s + d;hold += s + contact.ProfessionalInfo.DepartmentName + s + d;
-hold += s + contact.ProfessionalInfo.Title + s + d;}
+try{hold = AppendQuotedValue(hold, contact.ProfessionalInfo.CompanyName);hold = AppendQuotedValue(hold, contact.ProfessionalInfo.DepartmentName);
+hold = AppendQuotedValue(hold, contact.ProfessionalInfo.Title);}
 catch{hold += s + s + d;hold += s + s + d;hold += s + s + d;}
-try{hold += s + contact.PhysicalAddresses.WorkAddress.Street + s + d;}
+try{hold = AppendQuotedValue(hold, contact.PhysicalAddresses.WorkAddress.Street);}
 catch{hold += s + s + d;}
 hold += d;hold += d;
-try{hold += s + contact.PhysicalAddresses.WorkAddress.City + s + d;hold += s + contact.PhysicalAddresses.WorkAddress.StateOrProvince + s + d;hold += s + contact.PhysicalAddresses.WorkAddress.PostalCode + s + d;
-hold += s + contact.PhysicalAddresses.WorkAddress.Country + s + d;}
+try{hold = AppendQuotedValue(hold, contact.PhysicalAddresses.WorkAddress.City);hold = AppendQuotedValue(hold, contact.PhysicalAddresses.WorkAddress.StateOrProvince);hold = AppendQuotedValue(hold, contact.PhysicalAddresses.WorkAddress.PostalCode);
+hold = AppendQuotedValue(hold, contact.PhysicalAddresses.WorkAddress.Country);}
 catch{hold += s + s + d;hold += s + s + d;hold += s + s + d;hold += s + s + d;}
-try{hold += s + contact.PhysicalAddresses.HomeAddress.Street + s + d;}
+try{hold = AppendQuotedValue(hold, contact.PhysicalAddresses.HomeAddress.Street);}
 catch{hold += s + s + d;}
 hold += d;hold += d;
-try{hold += s + contact.PhysicalAddresses.HomeAddress.City + s + d;hold += s + contact.PhysicalAddresses.HomeAddress.StateOrProvince + s + d;hold += s + contact.PhysicalAddresses.HomeAddress.PostalCode + s + d;
-hold += s + contact.PhysicalAddresses.HomeAddress.Country + s + d;}
+try{hold = AppendQuotedValue(hold, contact.PhysicalAddresses.HomeAddress.City);hold = AppendQuotedValue(hold, contact.PhysicalAddresses.HomeAddress.StateOrProvince);hold = AppendQuotedValue(hold, contact.PhysicalAddresses.HomeAddress.PostalCode);
+hold = AppendQuotedValue(hold, contact.PhysicalAddresses.HomeAddress.Country);}
 catch{hold += s + s + d;hold += s + s + d;hold += s + s + d;hold += s + s + d;}
 hold += d;hold += d;hold += d;hold += d;
 hold += d;hold += d;hold += d;hold += d;
-try{hold += s + contact.ElectronicAddresses.BusinessFax.FaxNumber + s + d;hold += s + contact.Telephones.BusinessTelephoneNumber + s + d;}
-catch{hold += s + s + d;hold += s + s + d;}
+try{hold = AppendQuotedValue(hold, contact.ElectronicAddresses.BusinessFax.FaxNumber);}
+catch{hold += s + s + d;}
+try{hold = AppendQuotedValue(hold, contact.Telephones.BusinessTelephoneNumber);}
+catch{hold += s + s + d;}
 hold += d;hold += d;hold += d;
 hold += d;hold += d;
-try{hold += s + contact.Telephones.HomeTelephoneNumber + s + d;}
+try{hold = AppendQuotedValue(hold, contact.Telephones.HomeTelephoneNumber);}
 catch{hold += s + s + d;}
 hold += d;hold += d;
-try{hold += s + contact.Telephones.MobileTelephoneNumber + s + d;}
+try{hold = AppendQuotedValue(hold, contact.Telephones.MobileTelephoneNumber);}
 catch{hold += s + s + d;}
 hold += d;hold += d;hold += d;hold += d;hold += d;
 hold += d;hold += d;hold += s + s + d;
 hold += s + ResourceStore.ResourceStrings.GetString(27205) + s + d;hold += d;hold += d;
 hold += s + ResourceStore.ResourceStrings.GetString(27205) + s + d;hold += d;hold += d;hold += d;hold += d;
-try{hold += s + contact.ElectronicAddresses.Email1.EmailAddress + s + d;}
+try{hold = AppendQuotedValue(hold, contact.ElectronicAddresses.Email1.EmailAddress);}
 catch{hold += s + s + d;}
 hold += s + ResourceStore.ResourceStrings.GetString(27218) + s + d;hold += s + s + d;hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;
 try{hold += s + contact.PersonalInfo.Gender + s + d;}
 catch{hold += s + s + d;}
 hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;hold += d;
-try{hold += s + contact.PersonalInfo.Notes + s + d;}
+try{hold = AppendQuotedValue(hold, contact.PersonalInfo.Notes);}
 catch{hold += s + s + d;}}
 catch{}
 // The row ends with a trailing comma and has no line break.

@@ -425,6 +425,21 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void ContactLineDoublesQuotesAndKeepsThePhoneOfAContactWithoutAFax()
+        {
+            var contact = Contact();
+            contact.ElectronicAddresses.BusinessFax = null;
+            contact.PersonalInfo.Notes = "Said \"hi\"\r\nthen left";
+            using (var ui = new Ui())
+            {
+                string line = (string)ui.Call("BuildContactLine", contact);
+                Assert.StartsWith("\"\",\"Ann\",\"\",\"Lee\",\"\",\"Acme\",\"Sales\",\"Manager\",\"1 Main St\",,,\"Springfield\",", line);
+                Assert.Contains(",,\"\",\"555-0101\",,", line);
+                Assert.EndsWith(",\"Said \"\"hi\"\"\r\nthen left\",", line);
+            }
+        }
+
         // ---- OLM ----
 
         [Fact]
