@@ -103,8 +103,10 @@ namespace WelneLix
                     }
                     ReadFolderStructure(Convert.ToInt32(mode), null, target, store, "", null, null, null, null, relativePath, srchItemDB[i]);
                 }
-                catch
+                catch (Exception ex)
                 {
+                    showExtraMessage = true;
+                    WriteLog(srcMboxFiles[i] + ": " + ex.Message);
                 }
             }
         }

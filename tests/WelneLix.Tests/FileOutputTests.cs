@@ -520,6 +520,20 @@ namespace WelneLix.Tests
             }
         }
 
+        [Fact]
+        public void MhtmlRunTellsOfAStoreItCouldNotConvert()
+        {
+            // A file holds the name of the store's output folder.
+            string mbox = MakeMbox();
+            Directory.CreateDirectory(dest);
+            File.WriteAllText(Path.Combine(dest, "a.mbox"), "");
+            using (var ui = new Ui())
+            {
+                Finish(Run(ui, 13, src, dest, mbox));
+                Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);
+            }
+        }
+
         // ---- CSV ----
 
         [Fact]
