@@ -621,6 +621,8 @@ namespace WelneLix
                 catch
                 {
                     MessageBox.Show("Error while creating the tar.gz file.");
+                    ClearConversionState();
+                    return;
                 }
 
                 string final_msg = string.Empty;

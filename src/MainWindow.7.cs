@@ -311,7 +311,8 @@ namespace WelneLix
         catch
         {
         }
-        string message = !this.isCancelled ? "Mboxes Copied Successfully" : "MboxItems Copied Successfully";
+        // A mailbox that failed (see the log) is no success.
+        string message = this.showExtraMessage ? "Mboxes Copied With Errors" : !this.isCancelled ? "Mboxes Copied Successfully" : "MboxItems Copied Successfully";
         string destination = this.infoTextBox.Text.Trim();
         string resultText = message + "\nDestination File [" + destination;
         try

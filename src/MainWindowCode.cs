@@ -51,7 +51,8 @@ namespace WelneLix
                 string[] scopes = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" };
                 var accounts = c9e82aff1eca98b4cb70ee2bfcc0ac070.GetAccountsAsync().Result;
                 // With no cached account FirstOrDefault passes null, and the silent call then
-                // fails into the outer catch, which leaves no client (null) for the caller to see.
+                // fails into the outer catch, which drops the client and its mailbox info and
+                // passes the error on to the caller.
                 var result = c9e82aff1eca98b4cb70ee2bfcc0ac070.AcquireTokenSilent(scopes, accounts.FirstOrDefault())
                   .WithForceRefresh(true)
                   .ExecuteAsync().Result;
@@ -75,6 +76,8 @@ namespace WelneLix
             catch
             {
                 Client = null;
+                c2551427e3940aeeda4e7b72a42dccf09 = null;
+                throw;
             }
 
             return;

@@ -119,6 +119,7 @@ namespace WelneLix.Tests
                 Store.Choose(ui, 17, src, output);
                 Store.Run(ui);
                 Assert.Contains(ui.Boxes, b => b.StartsWith("Customer Support Services"));
+                Assert.DoesNotContain(ui.Boxes, b => b.Contains("Successfully"));
             }
         }
 

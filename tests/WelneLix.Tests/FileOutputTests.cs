@@ -231,7 +231,9 @@ namespace WelneLix.Tests
             using (var ui = new Ui())
             {
                 ui.Set("isCancelled", true);
-                Finish(Run(ui, 1, src, dest, mbox));
+                // A stopped run can end before its thread is seen, so its box is waited for.
+                Run(ui, 1, src, dest, mbox);
+                Assert.True(Ui.WaitFor(() => { lock (ui.Boxes) return ui.Boxes.Count > 0; }));
                 Assert.Contains(ui.Boxes, b => b.Contains("conversion was stopped"));
                 Assert.DoesNotContain(ui.Boxes, b => b.Contains("successfully"));
             }
