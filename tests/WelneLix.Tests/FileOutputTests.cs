@@ -141,17 +141,11 @@ namespace WelneLix.Tests
             }
             ui.Get<TextBox>("infoTextBox").Text = destination;
             ui.Set("targetLabelIndex", 4);
-            // Without a handle the window resets on the run's own thread, which clears the
-            // thread's field, so a quick run can do so before the click returns: the thread is
-            // looked for on a thread of its own while the click runs.
-            Thread run = null;
-            bool clicked = false;
-            var look = new Thread(() => { while (run == null && !clicked) run = ui.Get<Thread>("workerThread2"); });
-            look.Start();
+            // With the panel's handle the run resets through the window's queue, which only this
+            // thread empties, so the run's thread is still in its field when the click returns.
+            IntPtr handle = ui.Get<Panel>("mainPanel").Handle;
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            clicked = true;
-            look.Join();
-            return run ?? ui.Get<Thread>("workerThread2");
+            return ui.Get<Thread>("workerThread2");
         }
 
         private static void Finish(Thread worker)
@@ -231,9 +225,7 @@ namespace WelneLix.Tests
             using (var ui = new Ui())
             {
                 ui.Set("isCancelled", true);
-                // A stopped run can end before its thread is seen, so its box is waited for.
-                Run(ui, 1, src, dest, mbox);
-                Assert.True(Ui.WaitFor(() => { lock (ui.Boxes) return ui.Boxes.Count > 0; }));
+                Finish(Run(ui, 1, src, dest, mbox));
                 Assert.Contains(ui.Boxes, b => b.Contains("conversion was stopped"));
                 Assert.DoesNotContain(ui.Boxes, b => b.Contains("successfully"));
             }
