@@ -1,5 +1,6 @@
 using System;
 using Aspose.Email.Mapi;
+using ResourceStore;
 
 namespace WelneLix
 {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Windows.Forms;
 using Aspose.Email.Mapi;
+using ResourceStore;
 
 namespace WelneLix
 {

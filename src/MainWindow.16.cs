@@ -16,7 +16,7 @@ namespace WelneLix {
                 FileStream fs = null;
                 // The log name is added straight onto this prefix, so the prefix must already end
                 // with a path separator if it names a folder.
-                string fname = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + "DebugError.txt";
+                string fname = reportFilePath + "DebugError.txt";
                 FileInfo finfo = new FileInfo(fname);
                 if (!finfo.Exists) fs = finfo.Create();
                 else fs = new FileStream(fname, FileMode.Append);
@@ -82,7 +82,7 @@ namespace WelneLix {
                     // A missing path or a directory uses the path list. An existing plain file
                     // falls to the else branch, which searches for subfolders.
                     if (!fexists || fisfile) {
-                        if (c2e1252ab12f6f720d81ba8ed67be8a44.Count > 0) {
+                        if (sourceFilePaths.Count > 0) {
                             long fLen;
                             char[] FileBuff;
                             string strFileBuff;
@@ -90,16 +90,16 @@ namespace WelneLix {
                             long fCount = 0;
                             int k = 0, n;
                             string path;
-                            while (k < c2e1252ab12f6f720d81ba8ed67be8a44.Count) {
+                            while (k < sourceFilePaths.Count) {
                                 // The cancel flag stops the loop between messages. The streams are
                                 // still closed at the end, so the output keeps what was written so
                                 // far.
-                                if (c04bab1e3ef40a2429bde80fb14fbd41c) break;
+                                if (isCancelled) break;
                                 try {
                                     msgfinal = "End_Processed_" + (k + 1).ToString();
-                                    cbc861868d1f9374daf0ab09d4274b006(msgfinal, true);
+                                    SetStatusText(msgfinal, true);
 
-                                    path = (string)(c2e1252ab12f6f720d81ba8ed67be8a44[k]).ToString();
+                                    path = (string)(sourceFilePaths[k]).ToString();
                                     n = path.LastIndexOf('\\');
                                     if (n != -1) // Should always be TRUE - If we don't have a path at all something is messy!
                                     {
@@ -215,11 +215,11 @@ namespace WelneLix {
                                             // The start offset is recorded before the marker. It
                                             // assumes the file was empty when counting began,
                                             // because fCount starts at 0.
-                                            c45e689e2c22ecfd62cc8856050ea4711.Add((long)fCount);
+                                            folderParentIds.Add((long)fCount);
                                             // The recorded length is the content length plus 47.
                                             // The markers written below are 12 + 2 + 2 = 16 chars,
                                             // so this figure is not the exact span in the file.
-                                            cf3d4cbee21b0ee585c1f1a80562f3fbd.Add((long)(fLen + 43 + 2 + 2));
+                                            folderRootIds.Add((long)(fLen + 43 + 2 + 2));
                                             string prefix = "<MsgBegin>\r\n";
                                             string sufix = "\r\n";
 
@@ -255,7 +255,7 @@ namespace WelneLix {
                             int elem;
 
                             for (elem = 0; elem < fileEntries.Length; elem++) {
-                                if (c04bab1e3ef40a2429bde80fb14fbd41c) break;
+                                if (isCancelled) break;
                                 string path = fileEntries[elem] + "\\0000000.eml";
                                 // errpath becomes the folder's own name. It is used later to find
                                 // that folder's {Attachments} directory.
@@ -271,7 +271,7 @@ namespace WelneLix {
                                         // file, so progress numbers skip missing ones.
                                         k++;
                                         msgfinal = "End_Processed_" + k.ToString();
-                                        cbc861868d1f9374daf0ab09d4274b006(msgfinal, true);
+                                        SetStatusText(msgfinal, true);
 
                                         n = path.LastIndexOf('\\');
                                         if (n != -1) // Should always be TRUE - If we don't have a path at all something is messy!
@@ -406,8 +406,8 @@ namespace WelneLix {
                                                     }
                                                 } catch { ;}
 
-                                                c45e689e2c22ecfd62cc8856050ea4711.Add((long)fCount);
-                                                cf3d4cbee21b0ee585c1f1a80562f3fbd.Add((long)(fLen + 43 + 2 + 2));
+                                                folderParentIds.Add((long)fCount);
+                                                folderRootIds.Add((long)(fLen + 43 + 2 + 2));
                                                 string prefix = "<MsgBegin>\r\n";
                                                 string sufix = "\r\n";
 

@@ -26,7 +26,7 @@ namespace WelneLix
                     {
                         // When this flag is set the loop stops before the next source file, and
                         // the closing message changes to the migration wording.
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                             break;
                         string strOutlookStoreName = string.Empty;
                         // The store name is the text after the last backslash of the source path;
@@ -39,13 +39,13 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+                        string DESTINATION = infoTextBox.Text;
+                        relativePath = string.Empty;
 
                         // IndexOf(...) == 0 means the file name starts with "Archive.pst",
                         // case-insensitive, so "archive.pst.bak" matches too; such sources keep
                         // their path relative to the source directory.
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -54,8 +54,8 @@ namespace WelneLix
                                 // Skips the source directory and its trailing separator: a source
                                 // directory "C:\in" and path "C:\in\a\b.pst" give "a\b.pst". A
                                 // path shorter than that throws, and the continue skips the file.
-                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                                relativePath = path.Substring(lengh + 1);
+                                DESTINATION = infoTextBox.Text;
                             }
                             catch (Exception ex)
                             {
@@ -67,8 +67,8 @@ namespace WelneLix
                             // Unchecked, every store writes straight into the output folder;
                             // checked, each store gets a subfolder named after its file so the
                             // stores' folder trees stay apart.
-                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                            if (!folderPerStoreCheckBox.Checked)
+                                DESTINATION = infoTextBox.Text;
                             else
                             {
                                 DESTINATION = DESTINATION + "\\" + strOutlookStoreName;
@@ -78,7 +78,7 @@ namespace WelneLix
 
                         // srchItemDB is indexed by the same x, so it must hold one entry per
                         // source file, in the same order.
-                        ReadFolderStructure((int)FunctionType.BDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.BDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
 
                     }
                     catch (Exception ex)
@@ -90,38 +90,38 @@ namespace WelneLix
 
                 string strPDFInBDL = "Export completed successfully,\nPDF path ";
 
-                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                if (isCancelled)
                     strPDFInBDL = "Migration completed successfully,\nPDF path ";
 
                 // The opening parenthesis is never closed in this message.
-                strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                strPDFInBDL += "(" + infoTextBox.Text.Trim();
 
                 try
                 {
-                    WriteLog("Output location: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim());
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    WriteLog("Output location: " + infoTextBox.Text.Trim());
+                    if (isCancelled)
                         WriteLog("Migration completed");
                     else
                         WriteLog("Conversion completed");
                 }
                 catch { }
 
-                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string mydocpath = infoTextBox.Text;
 
                 // The conversion state is cleared before the dialogs are shown, so the modal
                 // message boxes appear only after the run has been reset.
                 ClearConversionState();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
                 }
 
                 // The config file path is this prefix joined directly to the resource name, with
                 // no separator added, so the prefix must end with its own separator.
-                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
                 if (File.Exists(Location))
                 {
@@ -147,7 +147,7 @@ namespace WelneLix
         {
             try
             {
-                string strMailDirPath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string strMailDirPath = infoTextBox.Text;
 
                 // Each descriptor is written and registered only when it is absent, so running
                 // again into the same folder keeps the existing descriptor files.
@@ -196,7 +196,7 @@ namespace WelneLix
                     RGE.WriteOPIM(strMailDirPath + "\\PackageInfo.opim", OPIMType.PkgInfo);
                 }
 
-                string strArchiveDir = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string strArchiveDir = infoTextBox.Text;
                 strArchiveDir = strArchiveDir + "\\Archive";
                 if (!Directory.Exists(strArchiveDir))
                 {
@@ -209,7 +209,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                             break;
                         string strOutlookStoreName = string.Empty;
                         int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
@@ -218,19 +218,19 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+                        string DESTINATION = infoTextBox.Text;
+                        relativePath = string.Empty;
 
                         // Archive.pst-style sources and flagged runs go to the output root with a
                         // relative path; all others go under Archive.
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                                relativePath = path.Substring(lengh + 1);
+                                DESTINATION = infoTextBox.Text;
 
                             }
                             catch (Exception ex)
@@ -243,7 +243,7 @@ namespace WelneLix
                         {
                             // Each new store subfolder is registered with RGE only when this step
                             // creates it, matching how the info and Archive folders are handled.
-                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
+                            if (!folderPerStoreCheckBox.Checked)
                                 DESTINATION = strArchiveDir;
                             else
                             {
@@ -256,7 +256,7 @@ namespace WelneLix
                             }
                         }
 
-                        ReadFolderStructure((int)FunctionType.MDir, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.MDir, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -268,7 +268,7 @@ namespace WelneLix
                 bool bZipped = false;
                 // The zip sits beside the output folder rather than inside it, so AppendFiles on
                 // "<output>\*" does not pick up the zip itself.
-                string strZipFile = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + ".zip";
+                string strZipFile = infoTextBox.Text + ".zip";
                 try
                 {
                     SetProgressStatus(-1);
@@ -280,7 +280,7 @@ namespace WelneLix
                         if (success)
                         {
                             bool recurse = true;
-                            string filePattern = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\*";
+                            string filePattern = infoTextBox.Text + "\\*";
                             success = zip.AppendFiles(filePattern, recurse);
                             if (success)
                                 bZipped = true;
@@ -296,7 +296,7 @@ namespace WelneLix
                             {
                                 // The output folder is removed only after a successful append, so
                                 // a failed zip leaves the unzipped tree in place.
-                                Directory.Delete(c8fdbd4adcd1693fc6fac9cfc9810342c.Text, true);
+                                Directory.Delete(infoTextBox.Text, true);
                             }
                             catch
                             {
@@ -311,13 +311,13 @@ namespace WelneLix
 
                 string strPDFInBDL = "Export completed successfully,\nPDF path ";
 
-                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                if (isCancelled)
                     strPDFInBDL = "Migration completed successfully,\nPDF path ";
 
                 if (bZipped)
                     strPDFInBDL += "(" + strZipFile;
                 else
-                    strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                    strPDFInBDL += "(" + infoTextBox.Text.Trim();
 
                 string mydocpath = string.Empty;
                 if (bZipped)
@@ -325,19 +325,19 @@ namespace WelneLix
                     // After zipping, the folder opened is the parent of the deleted output folder,
                     // including its trailing backslash, where the zip now sits; with no backslash
                     // mydocpath stays empty and nothing is opened.
-                    int u = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.LastIndexOf('\\');
+                    int u = infoTextBox.Text.LastIndexOf('\\');
                     if (u != -1)
-                        mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Remove(u + 1);
+                        mydocpath = infoTextBox.Text.Remove(u + 1);
                 }
                 else
                 {
-                    mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                    mydocpath = infoTextBox.Text;
                 }
 
                 try
                 {
                     WriteLog("Output location: " + mydocpath);
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    if (isCancelled)
                         WriteLog("Migration completed");
                     else
                         WriteLog("Conversion completed");
@@ -345,15 +345,15 @@ namespace WelneLix
                 catch { }
 
                 ClearConversionState();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
                 }
 
-                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
                 if (File.Exists(Location))
                 {
@@ -382,7 +382,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                             break;
                         string strOutlookStoreName = string.Empty;
                         int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
@@ -395,16 +395,16 @@ namespace WelneLix
                         // DESTINATION starts empty here. On the relative-path branch it is set to
                         // "<output>\Archive" without that branch creating the folder.
                         string DESTINATION = string.Empty;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+                        relativePath = string.Empty;
 
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+                                relativePath = path.Substring(lengh + 1);
+                                DESTINATION = infoTextBox.Text + '\\' + "Archive";
 
                             }
                             catch (Exception ex)
@@ -414,9 +414,9 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (!cc54f10148f233df1b84ab9628ae2859b.Checked)
+                            if (!folderPerStoreCheckBox.Checked)
                             {
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+                                DESTINATION = infoTextBox.Text + '\\' + "Archive";
 
                                 if (!Directory.Exists(DESTINATION))
                                 {
@@ -426,7 +426,7 @@ namespace WelneLix
                             }
                             else
                             {
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive\\" + strOutlookStoreName;
+                                DESTINATION = infoTextBox.Text + '\\' + "Archive\\" + strOutlookStoreName;
 
                                 if (!Directory.Exists(DESTINATION))
                                 {
@@ -437,7 +437,7 @@ namespace WelneLix
 
                         }
 
-                        ReadFolderStructure((int)FunctionType.FolderBDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.FolderBDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -451,9 +451,9 @@ namespace WelneLix
                 try
                 {
                     SetProgressStatus(-3);
-                    string makeItZIP = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive";
+                    string makeItZIP = infoTextBox.Text + '\\' + "Archive";
 
-                    string zipped = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + '\\' + "Archive.bdl";
+                    string zipped = infoTextBox.Text + '\\' + "Archive.bdl";
 
                     FMove(makeItZIP, zipped);
                 }
@@ -469,11 +469,11 @@ namespace WelneLix
 
                     string bakName = "Archive_contents" + strSysTime + "_OEC-Migrator";
 
-                    string strBakFullPath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "\\" + bakName;
+                    string strBakFullPath = infoTextBox.Text.ToString() + "\\" + bakName;
 
                     // The target lies inside the folder being moved, so this relies on MoveFolder
                     // handling a destination nested within its own source.
-                    MoveFolder(c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString(), strBakFullPath);
+                    MoveFolder(infoTextBox.Text.ToString(), strBakFullPath);
                 }
                 catch { }
 
@@ -481,7 +481,7 @@ namespace WelneLix
                 {
                     // Deletes the working Archive folder if it is still there after the move; it
                     // is already gone if FMove or MoveFolder took it away.
-                    string makeIt_Archive = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "\\" + "Archive";
+                    string makeIt_Archive = infoTextBox.Text.ToString() + "\\" + "Archive";
                     SetProgressStatus(-2);
                     Directory.Delete(makeIt_Archive, true);
                 }
@@ -489,33 +489,33 @@ namespace WelneLix
 
                 string strPDFInBDL = "Export completed successfully,\nPDF path ";
 
-                if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                if (isCancelled)
                     strPDFInBDL = "Migration completed successfully,\nPDF path ";
 
-                strPDFInBDL += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                strPDFInBDL += "(" + infoTextBox.Text.Trim();
 
                 try
                 {
-                    WriteLog("Output location: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim());
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    WriteLog("Output location: " + infoTextBox.Text.Trim());
+                    if (isCancelled)
                         WriteLog("Migration completed");
                     else
                         WriteLog("Conversion completed");
                 }
                 catch { }
 
-                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string mydocpath = infoTextBox.Text;
 
                 ClearConversionState();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, c25119f163043f0132cb3fee469b946a2);
+                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
                 }
 
-                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
                 if (File.Exists(Location))
                 {
@@ -544,7 +544,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                             break;
                         string strOutlookStoreName = string.Empty;
                         int i = srcMboxFiles[x].ToString().LastIndexOf('\\');
@@ -554,17 +554,17 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+                        string DESTINATION = infoTextBox.Text;
+                        relativePath = string.Empty;
 
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = path.Substring(lengh + 1);
-                                DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                                relativePath = path.Substring(lengh + 1);
+                                DESTINATION = infoTextBox.Text;
 
 
                             }
@@ -580,11 +580,11 @@ namespace WelneLix
                             // This variant always makes a per-store subfolder for non-archive
                             // sources, whatever the state of the checkbox used by the other
                             // exports.
-                            DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strOutlookStoreName;
+                            DESTINATION = infoTextBox.Text + "\\" + strOutlookStoreName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
                         }
 
-                        ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -595,7 +595,7 @@ namespace WelneLix
 
                 try
                 {
-                    string DESTINATION = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                    string DESTINATION = infoTextBox.Text;
                     SetProgressStatus(-1);
                     Chilkat.Tar tar = new Chilkat.Tar();
                     bool success = tar.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
@@ -609,7 +609,7 @@ namespace WelneLix
                         {
                             // The output folder is deleted only after WriteTarGz succeeds, so any
                             // failed step leaves the converted tree on disk.
-                            success = tar.WriteTarGz(cc674612b2bcdbc6b87c5b46f0086bc77);
+                            success = tar.WriteTarGz(tarGzFilePath);
                             if (success)
                             {
                                 SetProgressStatus(-2);
@@ -627,14 +627,14 @@ namespace WelneLix
 
                 string final_msg = string.Empty;
 
-                if (!c04bab1e3ef40a2429bde80fb14fbd41c)
+                if (!isCancelled)
                     final_msg = "Export completed successfully,\nPDF path ";
                 else
                     final_msg = "Migration completed successfully,\nPDF path ";
 
-                final_msg += "(" + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                final_msg += "(" + infoTextBox.Text.Trim();
 
-                string mydocpath = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string mydocpath = infoTextBox.Text;
                 // The location logged and opened is the parent of the output folder, since the
                 // folder itself is deleted after a successful tar.
                 int u = mydocpath.LastIndexOf('\\');
@@ -644,7 +644,7 @@ namespace WelneLix
                 try
                 {
                     WriteLog("Output location: " + mydocpath);
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    if (isCancelled)
                         WriteLog("Migration completed");
                     else
                         WriteLog("Conversion completed");
@@ -652,15 +652,15 @@ namespace WelneLix
                 catch { }
 
                 ClearConversionState();
-                MainWindow.TopMostMessageBox.Show(final_msg, c25119f163043f0132cb3fee469b946a2);
+                MainWindow.TopMostMessageBox.Show(final_msg, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     final_msg = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(final_msg, c25119f163043f0132cb3fee469b946a2);
+                    MainWindow.TopMostMessageBox.Show(final_msg, caption);
                 }
 
-                string Location = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
                 if (File.Exists(Location))
                 {

@@ -30,7 +30,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                        if (isCancelled == true)
                             break;
 
                         string strSourceFileName = string.Empty;
@@ -38,14 +38,14 @@ namespace WelneLix
                         if (Pos1 != -1)
                         {
                             strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
-                            c12b594439d42dd054724927a09cd8814 = strSourceFileName;
+                            currentSourceFileName = strSourceFileName;
                         }
 
-                        string strDestinationDirectory = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
+                        string strDestinationDirectory = infoTextBox.Text;
+                        relativePath = string.Empty;
                         // The OLM prefix test is ordinal and case-insensitive and matches only at
                         // position 0, so "olmail" counts but "myOLM" does not.
-                        if ((cb6f0a15932f22e4e4c1bb6ce0433bb1e == true) || strSourceFileName.IndexOf("OLM", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if ((includeAllFiles == true) || strSourceFileName.IndexOf("OLM", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -56,7 +56,7 @@ namespace WelneLix
                                 // source is skipped.
                                 int iSourceDirLength = strSourceDirectory.Length;
                                 string strFullSourceFileName = srcMboxFiles[i].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = strFullSourceFileName.Substring(iSourceDirLength + 1);
+                                relativePath = strFullSourceFileName.Substring(iSourceDirLength + 1);
                             }
                             catch (Exception ex)
                             {
@@ -67,13 +67,13 @@ namespace WelneLix
                         {
                             // Otherwise each source gets its own output subfolder named after the
                             // file. CreateDirectory does nothing if the folder already exists.
-                            strDestinationDirectory = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName;
+                            strDestinationDirectory = infoTextBox.Text + "\\" + strSourceFileName;
                             DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                         }
 
                         ReadFolderStructure(MainWindow.ApplicationMode.SCAN_NSF, null, strDestinationDirectory,
                                                 srcMboxFiles[i].ToString(), "", null, null,
-                                                null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[i]);
+                                                null, null, relativePath, srchItemDB[i]);
                     }
                     catch (Exception ex)
                     {
@@ -85,17 +85,17 @@ namespace WelneLix
                 // The completion message and log entries still come after a stop, so a stop is
                 // reported rather than treated as an error.
                 string strMessage;
-                if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                if (isCancelled == true)
                     strMessage = "The process has been stopped.";
                 else
                     strMessage = "The process has been completed.";
-                strMessage += "\r\nOutput folder: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                strMessage += "\r\nOutput folder: " + infoTextBox.Text.Trim();
 
                 try
                 {
-                    string strLogLine = "Output folder: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                    string strLogLine = "Output folder: " + infoTextBox.Text.Trim();
                     WriteLog(strLogLine);
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                    if (isCancelled == true)
                         WriteLog("Process stopped.");
                     else
                         WriteLog("Process completed.");
@@ -104,20 +104,20 @@ namespace WelneLix
                 {
                 }
 
-                string strOutputFolder = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string strOutputFolder = infoTextBox.Text;
                 // Controls are enabled again before the modal boxes appear, so the window is
                 // usable once the user dismisses them.
                 EnableControls();
-                MainWindow.TopMostMessageBox.Show(strMessage, c25119f163043f0132cb3fee469b946a2);
-                if (c721707ea0309798d92a7f2e816906b5d == true)
+                MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, c25119f163043f0132cb3fee469b946a2);
+                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
                 // The log and the output folder are opened only if they exist, so an empty run
                 // opens nothing.
-                string strLogFile = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + "\\Log.txt";
+                string strLogFile = reportFilePath + "\\Log.txt";
                 if (File.Exists(strLogFile))
                     Process.Start("explorer.exe", "\"" + strLogFile + "\"");
                 if (Directory.Exists(strOutputFolder))
@@ -143,7 +143,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                        if (isCancelled == true)
                             break;
 
                         string strSourceFileName = string.Empty;
@@ -154,15 +154,15 @@ namespace WelneLix
                         }
 
                         string strDestinationDirectory = string.Empty;
-                        ce759e623d00b318b74053b885a90eb56 = string.Empty;
-                        if ((cb6f0a15932f22e4e4c1bb6ce0433bb1e == true) || strSourceFileName.IndexOf("OLM", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        relativePath = string.Empty;
+                        if ((includeAllFiles == true) || strSourceFileName.IndexOf("OLM", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int iSourceDirLength = strSourceDirectory.Length;
                                 string strFullSourceFileName = srcMboxFiles[i].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = strFullSourceFileName.Substring(iSourceDirLength + 1);
-                                strDestinationDirectory = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                                relativePath = strFullSourceFileName.Substring(iSourceDirLength + 1);
+                                strDestinationDirectory = infoTextBox.Text;
                             }
                             catch (Exception ex)
                             {
@@ -181,26 +181,26 @@ namespace WelneLix
                                 strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
                                 // The ".nsf" folder works as a per-source marker. CreateDirectory
                                 // does nothing if it already exists.
-                                strDestinationDirectory = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName + ".nsf";
+                                strDestinationDirectory = infoTextBox.Text + "\\" + strSourceFileName + ".nsf";
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
-                                c231b3f762e7248ff4f1a09a09d951081 = c8fdbd4adcd1693fc6fac9cfc9810342c.Text + "\\" + strSourceFileName;
+                                mboxFilePath = infoTextBox.Text + "\\" + strSourceFileName;
                                 // Only one writer is open at a time. The previous one is
                                 // disposed before a new one is made for this source.
-                                if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
+                                if (mboxWriter != null)
                                 {
-                                    c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
-                                    c5071d0f5e3e6d973c166ce6e702c9087 = null;
+                                    mboxWriter.Dispose();
+                                    mboxWriter = null;
                                 }
 
                                 // An mbox that already exists by that name is added to, never
                                 // overwritten.
-                                c5071d0f5e3e6d973c166ce6e702c9087 = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(c231b3f762e7248ff4f1a09a09d951081, File.Exists(c231b3f762e7248ff4f1a09a09d951081));
+                                mboxWriter = new Aspose.Email.Storage.Mbox.MboxrdStorageWriter(mboxFilePath, File.Exists(mboxFilePath));
                             }
                         }
 
                         ReadFolderStructure(MainWindow.ApplicationMode.EXPORT_MBOX, null, strDestinationDirectory,
                                                 srcMboxFiles[i].ToString(), "", null, null,
-                                                null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[i]);
+                                                null, null, relativePath, srchItemDB[i]);
                     }
                     catch (Exception ex)
                     {
@@ -209,30 +209,30 @@ namespace WelneLix
                     }
                 }
                 // The last source's writer is closed, so its mbox is not left open after the run.
-                if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
+                if (mboxWriter != null)
                 {
-                    c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
-                    c5071d0f5e3e6d973c166ce6e702c9087 = null;
+                    mboxWriter.Dispose();
+                    mboxWriter = null;
                 }
 
                 string strMessage;
-                if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                if (isCancelled == true)
                     strMessage = "The process has been stopped.";
                 else
                     strMessage = "The process has been completed.";
-                string strOutput = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                string strOutput = infoTextBox.Text.Trim();
                 // Only mode value 18 changes the wording of the message. The log line stays the
                 // same in every case.
-                if (c6c296a97cfa039092061f6d0129f78e5 == 18)
+                if (conversionType == 18)
                     strMessage += "\r\nExported files are saved in: " + strOutput;
                 else
                     strMessage += "\r\nOutput folder: " + strOutput;
 
                 try
                 {
-                    string strLogLine = "Output folder: " + c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                    string strLogLine = "Output folder: " + infoTextBox.Text.Trim();
                     WriteLog(strLogLine);
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c == true)
+                    if (isCancelled == true)
                         WriteLog("Process stopped.");
                     else
                         WriteLog("Process completed.");
@@ -241,16 +241,16 @@ namespace WelneLix
                 {
                 }
 
-                string strOutputFolder = c8fdbd4adcd1693fc6fac9cfc9810342c.Text;
+                string strOutputFolder = infoTextBox.Text;
                 EnableControls();
-                MainWindow.TopMostMessageBox.Show(strMessage, c25119f163043f0132cb3fee469b946a2);
-                if (c721707ea0309798d92a7f2e816906b5d == true)
+                MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, c25119f163043f0132cb3fee469b946a2);
+                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
-                string strLogFile = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + "\\Log.txt";
+                string strLogFile = reportFilePath + "\\Log.txt";
                 if (File.Exists(strLogFile))
                 {
                     Process procLog = Process.Start("explorer.exe", "\"" + strLogFile + "\"");
@@ -291,17 +291,17 @@ namespace WelneLix
                 // While the worker field is set, closing is always refused. The thread is
                 // suspended only while the notice is on screen, and the box offers only OK, so the
                 // user cannot cancel a scan from here.
-                if (cd1687de7dbcd2c037d3a2e66fff50f00 != null)
+                if (workerThread2 != null)
                 {
-                    if (cd1687de7dbcd2c037d3a2e66fff50f00 != null)
-                        cd1687de7dbcd2c037d3a2e66fff50f00.Suspend();
+                    if (workerThread2 != null)
+                        workerThread2.Suspend();
 
                     pCaption = "Do you want to cancel scanning";
                     messageButtons = MessageBoxButtons.OK;
-                    MessageBox.Show(pCaption, c25119f163043f0132cb3fee469b946a2, messageButtons, MessageBoxIcon.Warning);
+                    MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Warning);
 
-                    if (cd1687de7dbcd2c037d3a2e66fff50f00 != null)
-                        cd1687de7dbcd2c037d3a2e66fff50f00.Resume();
+                    if (workerThread2 != null)
+                        workerThread2.Resume();
 
                     e.Cancel = true;
                     return;
@@ -310,7 +310,7 @@ namespace WelneLix
                 {
                     pCaption = "Do you want to exit?";
                     messageButtons = MessageBoxButtons.YesNo;
-                    dr = MessageBox.Show(pCaption, c25119f163043f0132cb3fee469b946a2, messageButtons, MessageBoxIcon.Question);
+                    dr = MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Question);
                 }
 
                 if (dr == DialogResult.Yes)
@@ -321,7 +321,7 @@ namespace WelneLix
                     {
                         // Deleting the working directory is best effort. Any failure is ignored so
                         // that exit still goes ahead.
-                        Directory.Delete(c9759e01837eec3d593aea8451a942d6e, true);
+                        Directory.Delete(strTempDirectory, true);
                     }
                     catch
                     {
@@ -361,19 +361,19 @@ namespace WelneLix
             string strFileName;
             String st1;
             
-            if (cdce19bd304b081d5abd8e4ff0f10ccc5.Visible == true)
+            if (chkPreview.Visible == true)
             {
-                if (cdce19bd304b081d5abd8e4ff0f10ccc5.Checked == true)
+                if (chkPreview.Checked == true)
                 {
                     Pos1 = strSourceDirectory.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (Pos1 != -1)
                     {
-                        c8fdbd4adcd1693fc6fac9cfc9810342c.Text = strSourceDirectory.Substring(0, Pos1);
+                        infoTextBox.Text = strSourceDirectory.Substring(0, Pos1);
                     }
                     else
-                        c8fdbd4adcd1693fc6fac9cfc9810342c.Text = strSourceDirectory;
-                    ca0157c630354396c80d2634b796b85b8 = string.Empty;
-                    c8da0e4955578e8f18438c2c858f02532.Enabled = false;
+                        infoTextBox.Text = strSourceDirectory;
+                    statusText = string.Empty;
+                    btnDestinationPath.Enabled = false;
                 }
                 else
                 {
@@ -382,9 +382,9 @@ namespace WelneLix
                     st1 = DateTime.Now.ToString("MMdd_HHmm");
                     strMachineName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     strFileName = strMachineName + @"\MSGFormat_" + st1;
-                    c8fdbd4adcd1693fc6fac9cfc9810342c.Text = strFileName;
-                    ca0157c630354396c80d2634b796b85b8 = string.Empty;
-                    c8da0e4955578e8f18438c2c858f02532.Enabled = true;
+                    infoTextBox.Text = strFileName;
+                    statusText = string.Empty;
+                    btnDestinationPath.Enabled = true;
                 }
             }
             return;
@@ -399,7 +399,7 @@ namespace WelneLix
                 // tool closes, and registration is read again only after that.
                 if (File.Exists("Activation.exe"))
                 {
-                    Process procActivation = Process.Start("Activation.exe", cf6bbbd69cfed7a25f5f250a5c0ed1d90);
+                    Process procActivation = Process.Start("Activation.exe", activationArguments);
                     procActivation.WaitForExit();
                     RefreshRegistration();
                     bool bRegistered = CheckRegistration();
@@ -417,26 +417,26 @@ namespace WelneLix
 
         /// <summary>
         /// Must run on the UI thread (SetupFolders calls it through Invoke). The new node is handed
-        /// back through the c9afb075050b184981f71ebaa9f9c4b36 field, not a return value, so callers
+        /// back through the tnLastAdded field, not a return value, so callers
         /// read that field right after the call.
         /// </summary>
         public void Add1(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
         {
-            c85c665a1dc14e73a63cbb86e39ace227.Text = strSource + " is adding, please wait...";
+            progressLabel.Text = strSource + " is adding, please wait...";
             // The first node always goes to the tree root, ignoring treeNodes, and it is selected
             // and focused. Later nodes go under treeNodes. The node key equals its text, and
             // ContainsKey lookups depend on that.
-            if (cc4d90a816022fc93ac32aa5446b09124.Nodes.Count == 0)
+            if (folderTree.Nodes.Count == 0)
             {
-                c9afb075050b184981f71ebaa9f9c4b36 = cc4d90a816022fc93ac32aa5446b09124.Nodes.Add(strSource, strSource, iImage, yImage);
-                c9afb075050b184981f71ebaa9f9c4b36.Checked = true;
-                cc4d90a816022fc93ac32aa5446b09124.SelectedNode = cc4d90a816022fc93ac32aa5446b09124.Nodes[0];
-                bool Result = cc4d90a816022fc93ac32aa5446b09124.Focus();                
+                tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded.Checked = true;
+                folderTree.SelectedNode = folderTree.Nodes[0];
+                bool Result = folderTree.Focus();                
             }
             else
             {
-                c9afb075050b184981f71ebaa9f9c4b36 = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
-                c9afb075050b184981f71ebaa9f9c4b36.Checked = true;
+                tnLastAdded = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded.Checked = true;
             }
         }
 
@@ -455,7 +455,7 @@ namespace WelneLix
 
                 // This flag is checked at entry and in each loop, so setting it stops the whole
                 // recursion.
-                if (c6e3b4818b25d12174302b20c3fed2992 == true) return;
+                if (isScanCancelled == true) return;
 
                 strSource = d;
 
@@ -467,14 +467,14 @@ namespace WelneLix
                     fullObjectFileName = fullObjectFileName + "\\StoreDB.sqlite";
                     if (File.Exists(fullObjectFileName) == true)
                     {
-                        c6bb8ca0862830576716a0b450454ead6 = 1;
+                        bOverwrite_Existing = 1;
                         bool bResult = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, true, -1);
 
                         // The containers are copied first because ConnectDB, called inside the
-                        // loop, refills c7791af20314b446789609554c0be3a46. Looping over that
+                        // loop, refills lltStoreDBContainersTable. Looping over that
                         // collection directly would run into the change.
                         LinkedList<StoreDBContainersTable> m_dbStoreContainersTmp = new LinkedList<StoreDBContainersTable>();
-                        foreach (StoreDBContainersTable Container in c7791af20314b446789609554c0be3a46)
+                        foreach (StoreDBContainersTable Container in lltStoreDBContainersTable)
                         {
                             m_dbStoreContainersTmp.AddLast(Container);
                         }
@@ -493,16 +493,16 @@ namespace WelneLix
 
                                     int inActiveImage = 21;
                                     String strActiveImageValue = Container.szIdentityFolderName;
-                                    object objOut = cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
+                                    object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
 
-                                    Container.hItemDB = c9afb075050b184981f71ebaa9f9c4b36;
+                                    Container.hItemDB = tnLastAdded;
 
                                     if (File.Exists(fullObjectFileName) == true)
                                     {
-                                        c6bb8ca0862830576716a0b450454ead6 = 1;
+                                        bOverwrite_Existing = 1;
                                         bool bConnected = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
 
-                                        foreach (StoreDBContainersTable ChlCtnr in c7791af20314b446789609554c0be3a46)
+                                        foreach (StoreDBContainersTable ChlCtnr in lltStoreDBContainersTable)
                                         {
                                             // Links only top-level containers of this identity
                                             // that have no node yet, so a repeat pass does not add
@@ -529,7 +529,7 @@ namespace WelneLix
                 string[] strDirList = Directory.GetDirectories(d, "*", SearchOption.TopDirectoryOnly);
                 for (int i = 0; (i < strDirList.Length); i++)
                 {
-                    if (c6e3b4818b25d12174302b20c3fed2992 == true) break;
+                    if (isScanCancelled == true) break;
 
                     
                     fullObjectFileName = strDirList[i];
@@ -569,7 +569,7 @@ namespace WelneLix
                             bool bValidFileName = false;
                             for (int cnt = 0; cnt < strFileList.Length; cnt++)
                             {
-                                if (c6e3b4818b25d12174302b20c3fed2992 == true) break;
+                                if (isScanCancelled == true) break;
 
                                 strFileNameWithSubFolders = strFileList[cnt];
 
@@ -589,14 +589,14 @@ namespace WelneLix
                                 {
                                     if (strFileNameWithSubFolders.ToLower().EndsWith(@"index.dat"))
                                     {
-                                        object objOut = cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
+                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
                                     }
                                     else
                                     {
-                                        object objOut = cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
+                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
                                     }
 
-                                    FolderAdded = c9afb075050b184981f71ebaa9f9c4b36;
+                                    FolderAdded = tnLastAdded;
                                 }
                                 else
                                 {

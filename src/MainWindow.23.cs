@@ -34,14 +34,14 @@ namespace WelneLix
 	bIscontainsDatabse = true;
 	}
 	}
-	string strFolderpath = c9759e01837eec3d593aea8451a942d6e;
+	string strFolderpath = strTempDirectory;
 	strFolderpath = strFolderpath +  "\\database.dat";
 	string strdecrytFilename = string.Empty;
 	string[] strFiles = System.IO.Directory.GetFiles(strFullFolder, "*", SearchOption.TopDirectoryOnly);
 	for (int i=0;i<strFiles.Length;i++){
 	// Checked before each entry so a raised flag stops the listing early; the same check guards
 	// every loop below.
-	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	if (isScanCancelled) break;
 	strdecrytFilename = strFiles[i];
 	if ((strdecrytFilename.ToLower().EndsWith(".eml")) || (strdecrytFilename.ToLower().EndsWith(".dat")) || ((strdecrytFilename.ToLower().EndsWith(".msg"))))
 	{
@@ -54,22 +54,22 @@ namespace WelneLix
 	if (strdecrytFilename.ToLower().EndsWith(".msg"))
 	{
 	// Nodes are added through Invoke so the TreeView is changed on its own UI thread; Add1 leaves
-	// the new node in c9afb075050b184981f71ebaa9f9c4b36, which is read right after.
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strIcon, 3, 3);
+	// the new node in tnLastAdded, which is read right after.
+	folderTree.Invoke(new Add(Add1), objMailFolder, strIcon, 3, 3);
 
 	}
 	else
 	{
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strIcon, 19, 20);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strIcon, 19, 20);
 
 	}
-	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	objNewNode = tnLastAdded;
 	}
 	}
 	strdecrytFilename = string.Empty;
 	string[] strDirectories = System.IO.Directory.GetDirectories(strFullFolder, "*", SearchOption.TopDirectoryOnly);
 	for (int i=0;i<strDirectories.Length;i++){
-	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	if (isScanCancelled) break;
 	try{
 	strdecrytFilename = strDirectories[i];
 	string strFoldername = string.Empty ;
@@ -92,9 +92,9 @@ namespace WelneLix
 	if (Length == -1 && strFullPath.Length > 0)
 	{
 	bWrite = false;
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
 
-	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	objNewNode = tnLastAdded;
 	}
 	}
 	if (bWrite)
@@ -107,7 +107,7 @@ namespace WelneLix
 	string m_strMailFileName = string.Empty;
 	bool bFlagSubFolder = false;
 	for (int j=0; j<strEmlFiles.Length;j++){
-	if (c6e3b4818b25d12174302b20c3fed2992) break;
+	if (isScanCancelled) break;
 	m_strMailFileName = strEmlFiles[j];
 	if (m_strMailFileName.ToLower().EndsWith(".eml")  || (m_strMailFileName.ToLower().EndsWith(".dat")) || m_strMailFileName.ToLower().EndsWith(".msg"))
 	{
@@ -121,23 +121,23 @@ namespace WelneLix
 	// takes the icon of whichever comes first.
 	if (m_strMailFileName.ToLower().EndsWith(".msg"))
 	{
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 3, 3);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 3, 3);
 
 	}
 	else
 	{
 	if (strFoldername.IndexOf("Mail Attachment", 0, StringComparison.OrdinalIgnoreCase) != -1)
 	{
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
 
 	}
 	else
 	{
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), objMailFolder, strFoldername, 19, 20);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 19, 20);
 
 	}
 	}
-	objNewNode = c9afb075050b184981f71ebaa9f9c4b36;
+	objNewNode = tnLastAdded;
 	FillNodeTree(strdecrytFilename, objNewNode);
 	}
 	}
@@ -212,8 +212,8 @@ namespace WelneLix
 	// Lookup is by node key, so this only finds nodes whose key was set to the folder name.
 	if (!node.Nodes.ContainsKey(strRootFoldername))
 	{
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), node, strRootFoldername, iImage, iImage);
-	objFolderNode = c9afb075050b184981f71ebaa9f9c4b36;
+	folderTree.Invoke(new Add(Add1), node, strRootFoldername, iImage, iImage);
+	objFolderNode = tnLastAdded;
 	}
 	else objFolderNode = node.Nodes[strRootFoldername];
 	if (bFlag)
@@ -242,7 +242,7 @@ namespace WelneLix
 	int iIndex =  -1;
 	// Finds the first container with no tree node yet for this account and identity; the second
 	// pass starts from there. With no match iIndex ends at the last entry.
-	foreach (StoreDBContainersTable t in c7791af20314b446789609554c0be3a46)
+	foreach (StoreDBContainersTable t in lltStoreDBContainersTable)
 	{
 	iIndex++;
 	if (t.hItemDB == null)
@@ -256,7 +256,7 @@ namespace WelneLix
 	}
 	bool bFlag = false;
 	int iCount=-1;
-	foreach (StoreDBContainersTable t in c7791af20314b446789609554c0be3a46)
+	foreach (StoreDBContainersTable t in lltStoreDBContainersTable)
 	{
 	iCount++;
 	// Once the start entry is reached bFlag stays true, so every later entry is also checked.
@@ -324,8 +324,8 @@ namespace WelneLix
 	// Top-level containers of an account always take image 22, whatever their label.
 	if(nParentContainerID == -1 && nAccountID != -1)
 	iImage = 22;
-	cc4d90a816022fc93ac32aa5446b09124.Invoke(new Add(Add1), node, strLable, iImage, iImage);
-	objFolderNode = c9afb075050b184981f71ebaa9f9c4b36;
+	folderTree.Invoke(new Add(Add1), node, strLable, iImage, iImage);
+	objFolderNode = tnLastAdded;
 	// Storing the node marks the container as shown, so the start search above skips it next time.
 	t.hItemDB = objFolderNode;
 	callExpandAllNode(objFolderNode, icolContainerID, icolAccountID,nIdentityID);

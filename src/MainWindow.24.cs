@@ -60,11 +60,11 @@ namespace WelneLix
                             // Both flags are checked before each row and again before each field.
                             // While either is true, rows are still read from the reader but
                             // nothing is taken from them.
-                            if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                            if (isCancelled == false && isScanCancelled == false)
                             {
                                 for (int i = 0; i < rd.FieldCount; i++)
                                 {
-                                    if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                    if (isCancelled == false && isScanCancelled == false)
                                     {
                                         try
                                         {
@@ -103,7 +103,7 @@ namespace WelneLix
                                     hTable.iIdentityID = iMBoxId;
                                     hTable.szIdentityFolderName = strMBoxName;
                                     hTable.hItemDB = null;
-                                    c7791af20314b446789609554c0be3a46.AddLast(hTable);
+                                    lltStoreDBContainersTable.AddLast(hTable);
                                 }
                             }
                         }
@@ -130,7 +130,7 @@ namespace WelneLix
                 WriteLog("Found Contacts DB!", true);
                 // The container counter restarts for each contacts database, so log numbering
                 // starts again at 1.
-                cd606243359cb4ec8c36c3f2c4b14b43f = 0;
+                containerCount = 0;
                 SQLiteConnection connection = null;
                 try
                 {
@@ -168,11 +168,11 @@ namespace WelneLix
                         SQLiteDataReader rd = cmd.ExecuteReader();
                         while (rd.Read())
                         {
-                            if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                            if (isCancelled == false && isScanCancelled == false)
                             {
                                 for (int i = 0; i < rd.FieldCount; i++)
                                 {
-                                    if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                    if (isCancelled == false && isScanCancelled == false)
                                     {
                                         try
                                         {
@@ -231,7 +231,7 @@ namespace WelneLix
                                     SQLiteDataReader rd2 = cmd2.ExecuteReader();
                                     while (rd2.Read())
                                     {
-                                        if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                        if (isCancelled == false && isScanCancelled == false)
                                         {
                                             strMailboxName = rd2.GetString(0);
                                         }
@@ -250,9 +250,9 @@ namespace WelneLix
                                 {
                                     // The log shows the count before the increment, so the first
                                     // record logs "Found Container:1".
-                                    string strEntry = "Found Container:" + (cd606243359cb4ec8c36c3f2c4b14b43f + 1);
+                                    string strEntry = "Found Container:" + (containerCount + 1);
                                     WriteLog(strEntry, true);
-                                    cd606243359cb4ec8c36c3f2c4b14b43f++;
+                                    containerCount++;
                                     string strContacts = "<Item>";
                                     strContacts = strContacts + "\r\n";
                                     strContacts = strContacts + "<n0000:Email1AddressType\r\n      type=\"string\">SMTP</n0000:Email1AddressType>";
@@ -370,7 +370,7 @@ namespace WelneLix
                     hTable.szLabel = "Email Store";
                     hTable.hItemDB = null;
                     hTable.iIdentityID = iParentIdentityId;
-                    c7791af20314b446789609554c0be3a46.AddLast(hTable);
+                    lltStoreDBContainersTable.AddLast(hTable);
                 }
                 catch
                 {
@@ -397,11 +397,11 @@ namespace WelneLix
                         {
                             int iMailBoxID = 0;
                             string strMailBoxName = "";
-                            if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                            if (isCancelled == false && isScanCancelled == false)
                             {
                                 for (int i = 0; i < rd.FieldCount; i++)
                                 {
-                                    if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                    if (isCancelled == false && isScanCancelled == false)
                                     {
                                         try
                                         {
@@ -432,7 +432,7 @@ namespace WelneLix
                                     hTable.szLabel = strMailBoxName;
                                     hTable.hItemDB = null;
                                     hTable.iIdentityID = iParentIdentityId;
-                                    c7791af20314b446789609554c0be3a46.AddLast(hTable);
+                                    lltStoreDBContainersTable.AddLast(hTable);
                                     string strDatabasePath = strDBPath;
                                     // Walks two directory levels up from the database file and
                                     // looks for the combined list there. For example, C:\A\B\x.db
@@ -466,7 +466,7 @@ namespace WelneLix
                                         hTableContacts.szLabel = "Contacts";
                                         hTableContacts.hItemDB = null;
                                         hTableContacts.iIdentityID = iParentIdentityId;
-                                        c7791af20314b446789609554c0be3a46.AddLast(hTableContacts);
+                                        lltStoreDBContainersTable.AddLast(hTableContacts);
                                     }
                                 }
                             }
@@ -490,11 +490,11 @@ namespace WelneLix
                             int iParentContainerID = 0;
                             string strContainerName = "";
                             string strFileName = "";
-                            if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                            if (isCancelled == false && isScanCancelled == false)
                             {
                                 for (int i = 0; i < rd.FieldCount; i++)
                                 {
-                                    if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                    if (isCancelled == false && isScanCancelled == false)
                                     {
                                         try
                                         {
@@ -535,7 +535,7 @@ namespace WelneLix
                                     hTable.szFileName = strFileName;
                                     hTable.hItemDB = null;
                                     hTable.iIdentityID = iParentIdentityId;
-                                    c7791af20314b446789609554c0be3a46.AddLast(hTable);
+                                    lltStoreDBContainersTable.AddLast(hTable);
                                 }
                             }
                         }
@@ -562,9 +562,9 @@ namespace WelneLix
             {
                 // The three id lists are cleared on every call that reaches this branch, so they
                 // only hold ids from this database. A file that does not exist leaves them empty.
-                c45e689e2c22ecfd62cc8856050ea4711.Clear();
-                cf3d4cbee21b0ee585c1f1a80562f3fbd.Clear();
-                ce666d9c3f21f6f52dbac111f3d42dbbe.Clear();
+                folderParentIds.Clear();
+                folderRootIds.Clear();
+                folderMailboxIds.Clear();
                 // Drops the "\IPM_Subtree" part from the selected file name.
                 strSelectedFileName = strSelectedFileName.Replace("\\IPM_Subtree", "");
                 string strCombinedDBPath = strDBPath;
@@ -596,13 +596,13 @@ namespace WelneLix
                                 SQLiteDataReader rd = cmd.ExecuteReader();
                                 while (rd.Read())
                                 {
-                                    if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                    if (isCancelled == false && isScanCancelled == false)
                                     {
                                         int iMsgStoreID = 0;
                                         long iBase64EntryId = 0;
                                         for (int i = 0; i < rd.FieldCount; i++)
                                         {
-                                            if (c04bab1e3ef40a2429bde80fb14fbd41c == false && c6e3b4818b25d12174302b20c3fed2992 == false)
+                                            if (isCancelled == false && isScanCancelled == false)
                                             {
                                                 try
                                                 {
@@ -616,16 +616,16 @@ namespace WelneLix
                                                     {
                                                         case 0:
                                                             // The list filled from column 0 holds int ids.
-                                                            ce666d9c3f21f6f52dbac111f3d42dbbe.Add(iMsgStoreID);
+                                                            folderMailboxIds.Add(iMsgStoreID);
                                                             break;
                                                         case 1:
                                                             // Columns 1 and 3 (Root_ID and Parent_ID) are stored
                                                             // as 64-bit values in their own lists; column 2 is
                                                             // the name text.
-                                                            cf3d4cbee21b0ee585c1f1a80562f3fbd.Add(iBase64EntryId);
+                                                            folderRootIds.Add(iBase64EntryId);
                                                             break;
                                                         case 3:
-                                                            c45e689e2c22ecfd62cc8856050ea4711.Add(iBase64EntryId);
+                                                            folderParentIds.Add(iBase64EntryId);
                                                             break;
                                                     }
                                                 }

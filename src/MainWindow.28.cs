@@ -157,8 +157,8 @@ namespace WelneLix
 
                     {
                         // The loop ends at the end of the file, when the reader returns null, or
-                        // when isCancelled2 is set.
-                        while (msg != null && isCancelled2 == false)
+                        // when isScanCancelled is set.
+                        while (msg != null && isScanCancelled == false)
                         {
                             // There is the MIME type you need to look for, but this is just a quick cheat version that allows us to
                             // find the needed sender information.
@@ -284,7 +284,7 @@ namespace WelneLix
                         hFileStream.Close();
                         mboxReader.Dispose();
 
-                        if ((isCancelled2 == false) && (isAddFolders == false))
+                        if ((isScanCancelled == false) && (isAddFolders == false))
                         {
                             for (var x = 0; x < addedNodes.Count; x++)
                                 if (ToCheck == addedNodes[x])

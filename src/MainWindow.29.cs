@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Data;
 using System.Data.SQLite;
 using Microsoft.Identity.Client;
+using ResourceStore;
 
 namespace WelneLix
 {

@@ -5,6 +5,7 @@ using Aspose.Email.PersonalInfo;
 using Aspose.Email.Clients.Exchange.WebService;
 using System.Net;
 using System.Threading;
+using ResourceStore;
 
 namespace WelneLix
 {
@@ -44,7 +45,7 @@ namespace WelneLix
         private int ExportId;
         private bool isCancelled3;
         private string statusText;
-        private bool isCancelled2;
+        private bool isScanCancelled;
         private string caption;
         /// <summary>
         /// Returns the form to its idle state after a run. It can be called from worker threads,
@@ -66,7 +67,7 @@ namespace WelneLix
                     this.attachmentSaved = false;
                     this.connectionGroupBox.Visible = false;
                     this.cancelButton.Visible = false;
-                    this.isCancelled2 = false;
+                    this.isScanCancelled = false;
                     this.workerThread2 = null;
                     this.actionButton.Enabled = true;
                     this.progressBar.Visible = false;

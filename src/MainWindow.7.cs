@@ -7,6 +7,7 @@ namespace WelneLix
   using System.Runtime.InteropServices;
   using System.Windows.Forms;
   using Domino;
+  using ResourceStore;
 
   public partial class MainWindow : Form
   {

@@ -23,7 +23,7 @@ namespace WelneLix
                         // This flag is checked before each file, so setting it stops the run
                         // between files and never in the middle of one. It also picks the
                         // "Synchroniztion" wording of the closing notice and log lines.
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                         {
                             break;
                         }
@@ -36,19 +36,19 @@ namespace WelneLix
                         if (i1 != -1)
                         {
                             usel = srcMboxFiles[pst_loop].ToString().Substring(i1 + 1);
-                            c12b594439d42dd054724927a09cd8814 = usel;
+                            currentSourceFileName = usel;
                         }
 
                         // The default destination folder is the text of the mailbox box, an
                         // underscore and the file name. For example, a box holding "jsmith" and a
                         // file "archive.pst" give "jsmith_archive.pst".
-                        string destfoldername = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "_" + usel;
-                        ce759e623d00b318b74053b885a90eb56 = String.Empty;
+                        string destfoldername = infoTextBox.Text.ToString() + "_" + usel;
+                        relativePath = String.Empty;
                         // Folder-tree mode applies when the flag is set or when the file name
                         // starts with "Folders", compared case-insensitively. It keeps the path
                         // relative to the source directory and drops the file-name suffix from the
                         // destination folder.
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || usel.IndexOf("Folders", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || usel.IndexOf("Folders", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -58,21 +58,21 @@ namespace WelneLix
                                 // followed by one separator. For example, "C:\src" and
                                 // "C:\src\a\b\x.pst" leave "a\b\x.pst". A shorter path throws here
                                 // and the catch below skips the file.
-                                ce759e623d00b318b74053b885a90eb56 = usel1.Substring(i13 + 1);
-                                destfoldername = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString();
+                                relativePath = usel1.Substring(i13 + 1);
+                                destfoldername = infoTextBox.Text.ToString();
                                 // When this box is checked, the first two segments of the relative
                                 // path are removed, so "a\b\x.pst" becomes "x.pst". A path with no
                                 // backslash at all is skipped.
-                                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                                if (accountFoldersCheckBox.Checked)
                                 {
-                                    int i14 = ce759e623d00b318b74053b885a90eb56.IndexOf('\\');
+                                    int i14 = relativePath.IndexOf('\\');
                                     if (i14 != -1)
                                     {
-                                        ce759e623d00b318b74053b885a90eb56 = ce759e623d00b318b74053b885a90eb56.Substring(i14 + 1);
-                                        i14 = ce759e623d00b318b74053b885a90eb56.IndexOf('\\');
+                                        relativePath = relativePath.Substring(i14 + 1);
+                                        i14 = relativePath.IndexOf('\\');
                                         if (i14 != -1)
                                         {
-                                            ce759e623d00b318b74053b885a90eb56 = ce759e623d00b318b74053b885a90eb56.Substring(i14 + 1);
+                                            relativePath = relativePath.Substring(i14 + 1);
                                         }
 
                                     }
@@ -93,26 +93,26 @@ namespace WelneLix
 
 
                         // The chosen folder name is stored on the form before any Exchange call.
-                        c66c18abcfe532c71793e8666d6a478eb = destfoldername;
+                        exchangeDestinationFolderName = destfoldername;
 
 
                         // When the per-user box is unchecked, every file goes into the mailbox
-                        // already loaded in c2551427e3940aeeda4e7b72a42dccf09. The mailbox root is
+                        // already loaded in currentMailboxInfo. The mailbox root is
                         // used when c97b... is checked. Otherwise a folder with the chosen name is
                         // looked up and created if it is missing.
-                        if (c67e92cba6c0972ba6b185d457223bef8.Checked == false)
+                        if (existingFoldersCheckBox.Checked == false)
                         {
-                            if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                            if (accountFoldersCheckBox.Checked)
                             {
-                                ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.GetFolderInfo(c2551427e3940aeeda4e7b72a42dccf09.RootUri);
+                                exchangeDestinationFolder = Client.GetFolderInfo(currentMailboxInfo.RootUri);
                             }
                             else
                             {
-                                Client.FolderExists(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername, out ccd7b2b2ae9ae1f3c037bc3a921b9464d);
+                                Client.FolderExists(currentMailboxInfo.RootUri, destfoldername, out exchangeDestinationFolder);
 
-                                if (ccd7b2b2ae9ae1f3c037bc3a921b9464d == null)
+                                if (exchangeDestinationFolder == null)
                                 {
-                                    ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.CreateFolder(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername);
+                                    exchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, destfoldername);
                                 }
                             }
                         }
@@ -148,13 +148,13 @@ namespace WelneLix
                                 // and the first hit wins. The name list and the address list are
                                 // read with the same index, so they must stay aligned. A failing
                                 // entry is ignored and the loop goes on.
-                                for (int li = 0; li < cdfa65a9b7a053db80633815a3081932c.Count; li++)
+                                for (int li = 0; li < gridAccountNames.Count; li++)
                                 {
                                     try
                                     {
-                                        if (tmpuser.IndexOf(cdfa65a9b7a053db80633815a3081932c[li], 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0 || cdfa65a9b7a053db80633815a3081932c[li].IndexOf(tmpuser, 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                                        if (tmpuser.IndexOf(gridAccountNames[li], 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0 || gridAccountNames[li].IndexOf(tmpuser, 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0)
                                         {
-                                            superuser = cc182d4f5b2ab4556daa867da68b790f0[li];
+                                            superuser = gridMailboxAddresses[li];
                                             break;
                                         }
                                     }
@@ -174,16 +174,16 @@ namespace WelneLix
                                     try
                                     {
                                         Client.ImpersonateUser(Aspose.Email.Clients.Exchange.WebService.ItemChoice.SmtpAddress, superuser);
-                                        cc221bc3d788cc530bacbcd15de953c5d = superuser;
+                                        currentDelegateMailbox = superuser;
                                     }
                                     catch (Exception ex)
                                     {
                                         // The && binds tighter than ||. The "does not exist" text
-                                        // only counts when c6c296a97cfa039092061f6d0129f78e5 is
+                                        // only counts when conversionType is
                                         // 25, while the permission text always counts. Any other
                                         // error waits 5 seconds first.
                                         if (ex.Message.IndexOf("You do not have the permission to impersonate the specified user.", 0) != -1 ||
-                                            ex.Message.IndexOf("The user you are trying to impersonate does not exist", 0) != -1 && c6c296a97cfa039092061f6d0129f78e5 == 25)
+                                            ex.Message.IndexOf("The user you are trying to impersonate does not exist", 0) != -1 && conversionType == 25)
                                         {
                                             ShowImpersonationError();
                                         }
@@ -194,12 +194,12 @@ namespace WelneLix
                                         // There is exactly one retry. If it throws, the outer
                                         // catch skips this file.
                                         Client.ImpersonateUser(Aspose.Email.Clients.Exchange.WebService.ItemChoice.SmtpAddress, superuser);
-                                        cc221bc3d788cc530bacbcd15de953c5d = superuser;
+                                        currentDelegateMailbox = superuser;
                                     }
                                     // The mailbox info is replaced with the impersonated user's
                                     // mailbox, so the folder lookup below and later files in the
                                     // run target that mailbox.
-                                    c2551427e3940aeeda4e7b72a42dccf09 = Client.GetMailboxInfo(superuser);
+                                    currentMailboxInfo = Client.GetMailboxInfo(superuser);
                                     string ss = superuser;
                                     // The start and stop log pair is written only when the
                                     // resolved address differs from the previous file's.
@@ -230,17 +230,17 @@ namespace WelneLix
 
                                 // A failure while resolving or creating the folder skips this file
                                 // through the catch below.
-                                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                                if (accountFoldersCheckBox.Checked)
                                 {
-                                    ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.GetFolderInfo(c2551427e3940aeeda4e7b72a42dccf09.RootUri);
+                                    exchangeDestinationFolder = Client.GetFolderInfo(currentMailboxInfo.RootUri);
                                 }
                                 else
                                 {
-                                    Client.FolderExists(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername, out ccd7b2b2ae9ae1f3c037bc3a921b9464d);
+                                    Client.FolderExists(currentMailboxInfo.RootUri, destfoldername, out exchangeDestinationFolder);
 
-                                    if (ccd7b2b2ae9ae1f3c037bc3a921b9464d == null)
+                                    if (exchangeDestinationFolder == null)
                                     {
-                                        ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.CreateFolder(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername);
+                                        exchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, destfoldername);
                                     }
                                 }
                             }
@@ -253,10 +253,10 @@ namespace WelneLix
 
                         // The current source path is kept on the form before the tree copy reads
                         // it.
-                        ca5bdfb6645dc5d7d0d7791d27d584286 = srcMboxFiles[pst_loop].ToString();
+                        currentSourceStore = srcMboxFiles[pst_loop].ToString();
                         // Mode 11 selects the personal-store reader. srchItemDB is indexed in step
                         // with srcMboxFiles, so both lists must have the same length and order.
-                        ReadFolderStructure(11, null, "", srcMboxFiles[pst_loop].ToString(), "", ccd7b2b2ae9ae1f3c037bc3a921b9464d, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[pst_loop]);
+                        ReadFolderStructure(11, null, "", srcMboxFiles[pst_loop].ToString(), "", exchangeDestinationFolder, null, null, null, relativePath, srchItemDB[pst_loop]);
                     }
                     catch (Exception Msg)
                     {
@@ -269,14 +269,14 @@ namespace WelneLix
 
                 // This disposes the object once, after all files are done, whether the loop
                 // finished or was stopped.
-                if (!(c2fc1d209dfbc6b2741247ce9085355dd == null)) c2fc1d209dfbc6b2741247ce9085355dd.Dispose();
+                if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
 
                 string s;
-                if (c04bab1e3ef40a2429bde80fb14fbd41c) s = "Synchroniztion complete.\n"; else s = "Migration complete.\n";
-                string mbox = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
+                if (isCancelled) s = "Synchroniztion complete.\n"; else s = "Migration complete.\n";
+                string mbox = infoTextBox.Text.Trim();
                 // With the root-folder option checked, the notice shows an empty destination
                 // mailbox name.
-                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked) mbox = string.Empty;
+                if (accountFoldersCheckBox.Checked) mbox = string.Empty;
                 s = s + "Destination mailbox : " + mbox;
 
                 try
@@ -284,7 +284,7 @@ namespace WelneLix
                     string s1 = " :: MIGRATION FINISHED :: " + mbox;
                     writeloginfo(s1);
                     // The stop flag picks between the two closing log lines.
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    if (isCancelled)
                     {
                         s1 = "Synchroniztion sucessful....";
                         writeloginfo(s1);
@@ -303,18 +303,18 @@ namespace WelneLix
                 // The logs are saved before the modal notice, so they are on disk even while the
                 // dialog is still open.
                 SaveMigrationLogs();
-                MainWindow.TopMostMessageBox.Show(s, c25119f163043f0132cb3fee469b946a2);
+                MainWindow.TopMostMessageBox.Show(s, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     s = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s, c25119f163043f0132cb3fee469b946a2);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s, caption);
                 }
                 // The status log opens only if it exists in the c5c5... directory.
-                string statusfile = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + "\\statusfile.txt";
+                string statusfile = reportFilePath + "\\statusfile.txt";
 
                 if (System.IO.File.Exists(statusfile))
                     System.Diagnostics.Process.Start("NOTEPAD.EXE", statusfile);
@@ -355,7 +355,7 @@ namespace WelneLix
                     try
                     {
 
-                        if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                        if (isCancelled)
                         {
                             break;
                         }
@@ -365,32 +365,32 @@ namespace WelneLix
                         if (i2 != -1)
                         {
                             usel = srcMboxFiles[pst_loop].ToString().Substring(i2 + 1);
-                            c12b594439d42dd054724927a09cd8814 = usel;
+                            currentSourceFileName = usel;
                         }
 
-                        string destfoldername = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString() + "_" + usel;
-                        ce759e623d00b318b74053b885a90eb56 = String.Empty;
+                        string destfoldername = infoTextBox.Text.ToString() + "_" + usel;
+                        relativePath = String.Empty;
                         // This uses the same folder-tree rule as the personal-store path: the
                         // flag, or a file name starting with "Folders".
-                        if (cb6f0a15932f22e4e4c1bb6ce0433bb1e || usel.IndexOf("Folders", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || usel.IndexOf("Folders", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int i15 = strSourceDirectory.Length + 1;
                                 string usel2 = srcMboxFiles[pst_loop].ToString();
-                                ce759e623d00b318b74053b885a90eb56 = usel2.Substring(i15);
-                                destfoldername = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.ToString();
-                                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                                relativePath = usel2.Substring(i15);
+                                destfoldername = infoTextBox.Text.ToString();
+                                if (accountFoldersCheckBox.Checked)
                                 {
 
-                                    int i16 = ce759e623d00b318b74053b885a90eb56.IndexOf('\\');
+                                    int i16 = relativePath.IndexOf('\\');
                                     if (i16 != -1)
                                     {
-                                        ce759e623d00b318b74053b885a90eb56 = ce759e623d00b318b74053b885a90eb56.Substring(i16 + 1);
-                                        i16 = ce759e623d00b318b74053b885a90eb56.IndexOf('\\');
+                                        relativePath = relativePath.Substring(i16 + 1);
+                                        i16 = relativePath.IndexOf('\\');
                                         if (i16 != -1)
                                         {
-                                            ce759e623d00b318b74053b885a90eb56 = ce759e623d00b318b74053b885a90eb56.Substring(i16 + 1);
+                                            relativePath = relativePath.Substring(i16 + 1);
 
                                         }
 
@@ -410,22 +410,22 @@ namespace WelneLix
                         }
 
 
-                        c66c18abcfe532c71793e8666d6a478eb = destfoldername;
+                        exchangeDestinationFolderName = destfoldername;
 
 
-                        if (c67e92cba6c0972ba6b185d457223bef8.Checked == false)
+                        if (existingFoldersCheckBox.Checked == false)
                         {
-                            if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                            if (accountFoldersCheckBox.Checked)
                             {
-                                ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.GetFolderInfo(c2551427e3940aeeda4e7b72a42dccf09.RootUri);
+                                exchangeDestinationFolder = Client.GetFolderInfo(currentMailboxInfo.RootUri);
                             }
                             else
                             {
-                                Client.FolderExists(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername, out ccd7b2b2ae9ae1f3c037bc3a921b9464d);
+                                Client.FolderExists(currentMailboxInfo.RootUri, destfoldername, out exchangeDestinationFolder);
 
-                                if (ccd7b2b2ae9ae1f3c037bc3a921b9464d == null)
+                                if (exchangeDestinationFolder == null)
                                 {
-                                    ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.CreateFolder(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername);
+                                    exchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, destfoldername);
                                 }
                             }
                         }
@@ -455,16 +455,16 @@ namespace WelneLix
                                 if (tmpuser == "")
                                     continue;
 
-                                for (int li = 0; li < cdfa65a9b7a053db80633815a3081932c.Count; li++)
+                                for (int li = 0; li < gridAccountNames.Count; li++)
                                 {
                                     try
                                     {
                                         // The prefix match works in either direction, the first
                                         // entry wins, and the two lists are read by the same
                                         // index.
-                                        if (tmpuser.IndexOf(cdfa65a9b7a053db80633815a3081932c[li], 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0 || cdfa65a9b7a053db80633815a3081932c[li].IndexOf(tmpuser, 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0)
+                                        if (tmpuser.IndexOf(gridAccountNames[li], 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0 || gridAccountNames[li].IndexOf(tmpuser, 0, tmpuser.Length, StringComparison.OrdinalIgnoreCase) == 0)
                                         {
-                                            superuser = cc182d4f5b2ab4556daa867da68b790f0[li];
+                                            superuser = gridMailboxAddresses[li];
                                             break;
                                         }
                                     }
@@ -489,7 +489,7 @@ namespace WelneLix
                                     {
                                         continue;
                                     }
-                                    c2551427e3940aeeda4e7b72a42dccf09 = Client.GetMailboxInfo(superuser);
+                                    currentMailboxInfo = Client.GetMailboxInfo(superuser);
                                     string ss = superuser;
                                     if (ss != saveuser)
                                     {
@@ -515,18 +515,18 @@ namespace WelneLix
                                     continue;
                                 }
 
-                                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked)
+                                if (accountFoldersCheckBox.Checked)
                                 {
-                                    ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.GetFolderInfo(c2551427e3940aeeda4e7b72a42dccf09.RootUri);
+                                    exchangeDestinationFolder = Client.GetFolderInfo(currentMailboxInfo.RootUri);
 
                                 }
                                 else
                                 {
-                                    Client.FolderExists(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername, out ccd7b2b2ae9ae1f3c037bc3a921b9464d);
+                                    Client.FolderExists(currentMailboxInfo.RootUri, destfoldername, out exchangeDestinationFolder);
 
-                                    if (ccd7b2b2ae9ae1f3c037bc3a921b9464d == null)
+                                    if (exchangeDestinationFolder == null)
                                     {
-                                        ccd7b2b2ae9ae1f3c037bc3a921b9464d = Client.CreateFolder(c2551427e3940aeeda4e7b72a42dccf09.RootUri, destfoldername);
+                                        exchangeDestinationFolder = Client.CreateFolder(currentMailboxInfo.RootUri, destfoldername);
                                     }
                                 }
                             }
@@ -536,10 +536,10 @@ namespace WelneLix
                             }
                         }
 
-                        ca5bdfb6645dc5d7d0d7791d27d584286 = srcMboxFiles[pst_loop].ToString();
+                        currentSourceStore = srcMboxFiles[pst_loop].ToString();
                         // Mode 24 selects the mbox reader. The srchItemDB entry must line up with
                         // the same index in srcMboxFiles.
-                        ReadFolderStructure(24, null, "", srcMboxFiles[pst_loop].ToString(), "", ccd7b2b2ae9ae1f3c037bc3a921b9464d, null, null, null, ce759e623d00b318b74053b885a90eb56, srchItemDB[pst_loop]);
+                        ReadFolderStructure(24, null, "", srcMboxFiles[pst_loop].ToString(), "", exchangeDestinationFolder, null, null, null, relativePath, srchItemDB[pst_loop]);
                     }
                     catch (Exception Msg)
                     {
@@ -550,12 +550,12 @@ namespace WelneLix
 
                 }
 
-                if (!(c2fc1d209dfbc6b2741247ce9085355dd == null)) c2fc1d209dfbc6b2741247ce9085355dd.Dispose();
+                if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
                 string s2;
-                if (c04bab1e3ef40a2429bde80fb14fbd41c) s2 = "Synchroniztion complete.\n"; else s2 = "Migration complete.\n";
+                if (isCancelled) s2 = "Synchroniztion complete.\n"; else s2 = "Migration complete.\n";
                 DialogResult dr5;
-                string mbox = c8fdbd4adcd1693fc6fac9cfc9810342c.Text.Trim();
-                if (c97b0da02823e5bdb7fadc8822da6b5dc.Checked) mbox = string.Empty;
+                string mbox = infoTextBox.Text.Trim();
+                if (accountFoldersCheckBox.Checked) mbox = string.Empty;
                 s2 = s2 + "Destination mailbox : " + mbox;
 
 
@@ -563,7 +563,7 @@ namespace WelneLix
                 {
                     string s10 = " :: MIGRATION FINISHED :: " + mbox;
                     writeloginfo(s10);
-                    if (c04bab1e3ef40a2429bde80fb14fbd41c)
+                    if (isCancelled)
                     {
                         s10 = "Synchroniztion sucessful....";
                         writeloginfo(s10);
@@ -582,17 +582,17 @@ namespace WelneLix
                 SaveMigrationLogs();
                 // The logs are saved before this notice, so the status file below reflects the
                 // finished run.
-                dr5 = MainWindow.TopMostMessageBox.Show(s2, c25119f163043f0132cb3fee469b946a2);
+                dr5 = MainWindow.TopMostMessageBox.Show(s2, caption);
 
-                if (c721707ea0309798d92a7f2e816906b5d)
+                if (showExtraMessage)
                 {
                     string s12 = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s12, c25119f163043f0132cb3fee469b946a2);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s12, caption);
                 }
-                string statusfile = c5c533f48dd4112b1c2d7a2f0f1ea9c82 + "\\statusfile.txt";
+                string statusfile = reportFilePath + "\\statusfile.txt";
 
                 if (System.IO.File.Exists(statusfile))
                 {

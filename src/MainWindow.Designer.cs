@@ -77,10 +77,10 @@ namespace WelneLix
         private CheckBox chkAlternateMode;
         private CheckBox chkCreateSubdirectory;
         private RadioButton rbFullHierarchyOutlook;
-        private CheckBox c97b0da02823e5bdb7fadc8822da6b5dc;
-        private CheckBox cfb7492bb89460e68718bab36d301cc56;
-        private CheckBox c67e92cba6c0972ba6b185d457223bef8;
-        private CheckBox cc54f10148f233df1b84ab9628ae2859b;
+        private CheckBox accountFoldersCheckBox;
+        private CheckBox otherImapClientCheckBox;
+        private CheckBox existingFoldersCheckBox;
+        private CheckBox folderPerStoreCheckBox;
         private CheckBox skipPrivateFoldersRltoRecovery;
         private CheckBox RecoveringMode;
         private TabControl tabCtrlOptions;
@@ -109,7 +109,6 @@ namespace WelneLix
         private System.ComponentModel.BackgroundWorker bgrndWrkEnumerateFolder;
         private System.ComponentModel.BackgroundWorker bgrndWrkOffice365;
 
-        private FolderBrowserDialog c957cd01f3fa058f30c1d117b8848c04c => folderBrowserDialog;
 
         public MainWindow()
         {
@@ -294,7 +293,7 @@ namespace WelneLix
             btnSourceServer = Place(tabPgGeneral, new Button(), 548, 4, 70, "Find");
             chkCreateSubdirectory = Place(tabPgGeneral, new CheckBox(), 8, 84, 200, "All into one folder");
             rbFullHierarchyOutlook = Place(tabPgGeneral, new RadioButton(), 220, 84, 200, "Full folder layout");
-            cc54f10148f233df1b84ab9628ae2859b = Place(tabPgGeneral, new CheckBox(), 8, 108, 200, "One folder per store");
+            folderPerStoreCheckBox = Place(tabPgGeneral, new CheckBox(), 8, 108, 200, "One folder per store");
             FolderPerPst = Place(tabPgGeneral, new CheckBox(), 440, 84, 190, "One PST per folder name");
             objWithNamesCheckBox = Place(tabPgGeneral, new CheckBox(), 440, 108, 190, "Display names");
             getMailboxesCheckBox = Place(tabPgGeneral, new CheckBox(), 220, 108, 200, "Map to mailboxes");
@@ -313,9 +312,9 @@ namespace WelneLix
             chkLMOfflineOption = Place(tabPgRefine, new CheckBox(), 8, 8, 200, "Only new items");
             chkServerOption = Place(tabPgRefine, new CheckBox(), 8, 32, 200, "Keep labels");
             chkAlternateMode = Place(tabPgRefine, new CheckBox(), 8, 56, 200, "Alternate sign-in");
-            c97b0da02823e5bdb7fadc8822da6b5dc = Place(tabPgRefine, new CheckBox(), 220, 8, 220, "Into the account's folders");
-            cfb7492bb89460e68718bab36d301cc56 = Place(tabPgRefine, new CheckBox(), 220, 32, 220, "Other IMAP client");
-            c67e92cba6c0972ba6b185d457223bef8 = Place(tabPgRefine, new CheckBox(), 220, 56, 220, "Into existing folders");
+            accountFoldersCheckBox = Place(tabPgRefine, new CheckBox(), 220, 8, 220, "Into the account's folders");
+            otherImapClientCheckBox = Place(tabPgRefine, new CheckBox(), 220, 32, 220, "Other IMAP client");
+            existingFoldersCheckBox = Place(tabPgRefine, new CheckBox(), 220, 56, 220, "Into existing folders");
             skipPrivateFoldersRltoRecovery = Place(tabPgRefine, new CheckBox(), 440, 8, 190, "Skip private folders");
             RecoveringMode = Place(tabPgRefine, new CheckBox(), 440, 32, 190, "Recovery layout");
             lblEmailAccountTitle = Place(tabLotusEmailAccountPage, new Label(), 8, 8, 300);
@@ -345,7 +344,7 @@ namespace WelneLix
             connectionGroupBox.Visible = false;
             cancelButton = Place(connectionGroupBox, new Button(), 8, 18, 80, "Cancel");
             cancelButton.Visible = false;
-            cancelButton.Click += delegate { isCancelled2 = true; };
+            cancelButton.Click += delegate { isScanCancelled = true; };
             cancelButton2 = Place(mainPanel, new Button(), 480, 444, 90, "Close");
             cancelButton2.Click += delegate { Close(); };
             actionButton = Place(mainPanel, new Button(), 578, 444, 90, "Next");

@@ -13,16 +13,16 @@ namespace WelneLix
         /// </summary>
         private void ConnectWorker()
         {
-            cdfa65a9b7a053db80633815a3081932c.Clear();
-            cc182d4f5b2ab4556daa867da68b790f0.Clear();
+            gridAccountNames.Clear();
+            gridMailboxAddresses.Clear();
             foreach (DataGridViewRow row in mailboxGrid.Rows)
             {
                 // A chosen entry reads "Name (address)"; any other cell maps to no mailbox.
                 string entry = Convert.ToString(row.Cells[1].Value);
                 int open = entry.LastIndexOf('(');
                 int close = entry.LastIndexOf(')');
-                cdfa65a9b7a053db80633815a3081932c.Add(Convert.ToString(row.Cells[0].Value));
-                cc182d4f5b2ab4556daa867da68b790f0.Add(open != -1 && close > open ? entry.Substring(open + 1, close - open - 1) : "NOTFOUND");
+                gridAccountNames.Add(Convert.ToString(row.Cells[0].Value));
+                gridMailboxAddresses.Add(open != -1 && close > open ? entry.Substring(open + 1, close - open - 1) : "NOTFOUND");
             }
             foreach (object store in srcMboxFiles)
             {

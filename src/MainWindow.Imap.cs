@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using ResourceStore;
 
 namespace WelneLix
 {
@@ -14,28 +15,28 @@ namespace WelneLix
         {
             if (LicenseEndDateExpire())
             {
-                c395513ff1b135cd27625b12930062b1b = 1;
+                imapClientChoice = 1;
                 type_Lite();
                 return;
             }
-            c395513ff1b135cd27625b12930062b1b = 0;
+            imapClientChoice = 0;
             string message = string.Empty;
-            if (c5cd83dddbbcfddccdfc7c32c1a5b2197.Text.Trim() == String.Empty || c9effdbf166c14fefdf1a712afda8189d.Text.Trim() == String.Empty)
-                message = DataReader.listMessages(20287);
-            else if (c7d33814af34045bd452b73daa38145a3.Text.Trim() == String.Empty)
-                message = DataReader.listMessages(20754);
-            else if (c5bc5f660d3103f428ead98687f5bd072.Text.Trim() == String.Empty)
-                message = DataReader.listMessages(20811);
+            if (serverTextBox.Text.Trim() == String.Empty || passwordTextBox.Text.Trim() == String.Empty)
+                message = ResourceStrings.GetString(20287);
+            else if (emailTextBox.Text.Trim() == String.Empty)
+                message = ResourceStrings.GetString(20754);
+            else if (pathTextBox.Text.Trim() == String.Empty)
+                message = ResourceStrings.GetString(20811);
             else
             {
-                cdeec3f781de14287ffb0b9db08f5d581 = c7d33814af34045bd452b73daa38145a3.Text.Trim();
-                int.TryParse(c5bc5f660d3103f428ead98687f5bd072.Text, out c30b9012c0fd7a8559fd623cef8cae5de);
-                c8449151e3a7dda5bd0131e4910951461 = c5cd83dddbbcfddccdfc7c32c1a5b2197.Text;
-                c7161631cb9d2dafdcaeef4b721fed5e1 = c9effdbf166c14fefdf1a712afda8189d.Text;
+                imapHost = emailTextBox.Text.Trim();
+                int.TryParse(pathTextBox.Text, out imapPort);
+                imapUser = serverTextBox.Text;
+                imapPassword = passwordTextBox.Text;
                 type_Lite();
                 return;
             }
-            MessageBox.Show(message, c25119f163043f0132cb3fee469b946a2, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             Btn_Lite_StatusChanges();
         }
     }

@@ -86,9 +86,9 @@ namespace WelneLix
                 {
                     string mboxPath = Path.Combine(destDir, basePath).Replace('\\', Path.DirectorySeparatorChar);
                     Directory.CreateDirectory(Path.GetDirectoryName(mboxPath));
-                    if (c5071d0f5e3e6d973c166ce6e702c9087 != null)
-                        c5071d0f5e3e6d973c166ce6e702c9087.Dispose();
-                    c5071d0f5e3e6d973c166ce6e702c9087 = new MboxrdStorageWriter(mboxPath, false);
+                    if (mboxWriter != null)
+                        mboxWriter.Dispose();
+                    mboxWriter = new MboxrdStorageWriter(mboxPath, false);
                 }
                 if (srcStore.EndsWith(".pst", StringComparison.OrdinalIgnoreCase))
                 {
@@ -210,7 +210,7 @@ namespace WelneLix
                     ExchangeFolderInfo target = exchangeFolder;
                     string path = string.Join("/", parts);
                     if (window.publicClientApp != null)
-                        window.ResolveExchangeFolder(mode, window.cc221bc3d788cc530bacbcd15de953c5d ?? string.Empty, ref target, "/" + folderPath, "/" + folderPath, false, false, false, false, false, false);
+                        window.ResolveExchangeFolder(mode, window.currentDelegateMailbox ?? string.Empty, ref target, "/" + folderPath, "/" + folderPath, false, false, false, false, false, false);
                     else if (path.Length > 0 && !window.Client.FolderExists(exchangeFolder.Uri, path, out target))
                         target = window.Client.CreateFolder(exchangeFolder.Uri, path);
                     this.exchangeFolder = target ?? exchangeFolder;
@@ -319,7 +319,7 @@ namespace WelneLix
                                 message.Date.ToString("yyyy-MM-dd HH:mm") + "\t" + message.From + "\t" + message.Subject + Environment.NewLine);
                             break;
                         case (int)ApplicationMode.EXPORT_MBOX:
-                            window.c5071d0f5e3e6d973c166ce6e702c9087.WriteMessage(message);
+                            window.mboxWriter.WriteMessage(message);
                             break;
                     }
                 }

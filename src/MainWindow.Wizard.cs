@@ -116,7 +116,7 @@ namespace WelneLix
                 SearchOption option = chkReccursive.Checked ? SearchOption.AllDirectories : SearchOption.TopDirectoryOnly;
                 foreach (string file in Directory.GetFiles(directory, "*", option))
                 {
-                    if (isCancelled2)
+                    if (isScanCancelled)
                         break;
                     TreeNode parent = node;
                     string relative = file.Substring(directory.Length).TrimStart('\\', '/');
@@ -227,7 +227,6 @@ namespace WelneLix
         private void ResumeInActivity() => ResetControls();
         private void SetProgressState(int iControl) => UpdateProgressBar(iControl);
         private void SetProgressStatus(int iControl) => UpdateProgressBar(iControl);
-        private void cbc861868d1f9374daf0ab09d4274b006(string strMessage, bool bFlag) => SetStatusText(strMessage, bFlag);
         private void SetImportFolder(string strFolder) => SetInfoText(strFolder);
         private void RegisterCreatedFolder(string strFolder) => SetInfoText(strFolder);
         private List<string> CheckFolder(TreeNodeCollection nodes, ref List<TreeNode> srcNode) => GetCheckedDirectories(nodes, ref srcNode);

@@ -517,7 +517,7 @@ namespace WelneLix
                 includeAllFiles = false;
                 if (selectAllCheckBox.Checked == true)
                     includeAllFiles = true;
-                isCancelled2 = false;
+                isScanCancelled = false;
                 // The old tree and account names are cleared before the background enumeration
                 // fills them again.
                 if (rootNode != null)

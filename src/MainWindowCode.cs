@@ -49,34 +49,34 @@ namespace WelneLix
                 // reconnecting.
                 try { Client?.Dispose(); } catch { }
                 string[] scopes = new string[] { "https://outlook.office365.com/EWS.AccessAsUser.All" };
-                var accounts = c9e82aff1eca98b4cb70ee2bfcc0ac070.GetAccountsAsync().Result;
+                var accounts = publicClientApp.GetAccountsAsync().Result;
                 // With no cached account FirstOrDefault passes null, and the silent call then
                 // fails into the outer catch, which drops the client and its mailbox info and
                 // passes the error on to the caller.
-                var result = c9e82aff1eca98b4cb70ee2bfcc0ac070.AcquireTokenSilent(scopes, accounts.FirstOrDefault())
+                var result = publicClientApp.AcquireTokenSilent(scopes, accounts.FirstOrDefault())
                   .WithForceRefresh(true)
                   .ExecuteAsync().Result;
 
                 var strToken = result.AccessToken;
 
-                c7d3953920b722d21c2bc639cd4d5020d = new OAuthNetworkCredential(strToken);
-                if (c7d3953920b722d21c2bc639cd4d5020d != null)
+                oauthCredential = new OAuthNetworkCredential(strToken);
+                if (oauthCredential != null)
                 {
-                    Client = EWSClient.GetEWSClient(c8d973668c18838cfb9b2a7061403e476, (System.Net.ICredentials)c7d3953920b722d21c2bc639cd4d5020d);
+                    Client = EWSClient.GetEWSClient(ewsUrl, (System.Net.ICredentials)oauthCredential);
                 }
                 else
                 {
-                    Client = EWSClient.GetEWSClient(c8d973668c18838cfb9b2a7061403e476, c5cd83dddbbcfddccdfc7c32c1a5b2197.Text, c9effdbf166c14fefdf1a712afda8189d.Text);
+                    Client = EWSClient.GetEWSClient(ewsUrl, serverTextBox.Text, passwordTextBox.Text);
                 }
 
                 // Folder paths given to this client are expected to use '/' between levels.
                 Client.UseSlashAsFolderSeparator = true;
-                c2551427e3940aeeda4e7b72a42dccf09 = Client.GetMailboxInfo(c5cd83dddbbcfddccdfc7c32c1a5b2197.Text);
+                currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
             }
             catch
             {
                 Client = null;
-                c2551427e3940aeeda4e7b72a42dccf09 = null;
+                currentMailboxInfo = null;
                 throw;
             }
 

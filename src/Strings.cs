@@ -69,18 +69,4 @@ namespace WelneLix
         internal const string cnsLogDirInfo = "Folder of the log files";
         internal const string cnsNotesProfilesInfo = "Folder of the Notes profiles";
     }
-
-    /// <summary>Other names of ResourceStrings.GetString.</summary>
-    internal static class DataReader
-    {
-        internal static string listMessages(int offset) => ResourceStrings.GetString(offset);
-    }
-
-    internal static class A
-    {
-        internal static class cd44fb10a93d46a27f949830c1abc0854
-        {
-            internal static string cbe7787607476c2627c3960f85c5e502f(int offset) => ResourceStrings.GetString(offset);
-        }
-    }
 }

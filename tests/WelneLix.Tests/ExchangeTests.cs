@@ -92,7 +92,7 @@ namespace WelneLix.Tests
             using (var ui = new Ui(show: true))
             {
                 ui.Get<CheckBox>("getMailboxesCheckBox").Checked = true;
-                ui.Get<CheckBox>("c67e92cba6c0972ba6b185d457223bef8").Checked = true;
+                ui.Get<CheckBox>("existingFoldersCheckBox").Checked = true;
                 int listed = 0;
                 var dialog = new Thread(() => listed = ChooseInSearchDialog("alice", "bob")) { IsBackground = true };
                 dialog.Start();

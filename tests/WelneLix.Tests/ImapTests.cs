@@ -77,11 +77,11 @@ namespace WelneLix.Tests
         /// <summary>The run's fields as GmailOption sets them once its checks pass (behind the licence gate).</summary>
         private static void SignedIn(Ui ui, string password, int client)
         {
-            ui.Set("cdeec3f781de14287ffb0b9db08f5d581", Server("HOST"));
-            ui.Set("c30b9012c0fd7a8559fd623cef8cae5de", int.Parse(Server("PORT")));
-            ui.Set("c8449151e3a7dda5bd0131e4910951461", Server("USER"));
-            ui.Set("c7161631cb9d2dafdcaeef4b721fed5e1", password);
-            ui.Set("c395513ff1b135cd27625b12930062b1b", client);
+            ui.Set("imapHost", Server("HOST"));
+            ui.Set("imapPort", int.Parse(Server("PORT")));
+            ui.Set("imapUser", Server("USER"));
+            ui.Set("imapPassword", password);
+            ui.Set("imapClientChoice", client);
         }
 
         /// <summary>Items the log says MailBee refused for want of a licence key.</summary>
@@ -142,7 +142,7 @@ namespace WelneLix.Tests
 
                 // GmailOption passes the sign-in checks by, flags the MailBee client and starts
                 // the run, whose client has no licence key and refuses every item.
-                Assert.Equal(1, ui.Get<int>("c395513ff1b135cd27625b12930062b1b"));
+                Assert.Equal(1, ui.Get<int>("imapClientChoice"));
                 Assert.Equal(before, OnServer().Length);
                 Assert.True(ui.Get<bool>("showExtraMessage"));
                 Assert.Equal(refused + 4, Refusals(ui));
@@ -157,11 +157,11 @@ namespace WelneLix.Tests
             using (var ui = new Ui(show: true))
             {
                 Select(ui, source);
-                ui.Get<CheckBox>("cfb7492bb89460e68718bab36d301cc56").Checked = true;
+                ui.Get<CheckBox>("otherImapClientCheckBox").Checked = true;
                 ui.Set("conversionType", 31);
                 ui.Get<TextBox>("infoTextBox").Text = "Chilkat";
                 SignedIn(ui, Server("PASSWORD"), 0);
-                ui.Set("c30b9012c0fd7a8559fd623cef8cae5de", int.Parse(Server("SSL_PORT")));
+                ui.Set("imapPort", int.Parse(Server("SSL_PORT")));
                 ui.Call("type_Lite");
                 WaitForRun(ui);
                 // The Chilkat client refuses every unlock code: the run ends there with its one

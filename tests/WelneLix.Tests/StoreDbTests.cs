@@ -100,8 +100,8 @@ namespace WelneLix.Tests
             using (var ui = new Ui())
             {
                 Assert.True((bool)ui.Call("ConnectDB", db, null, "", true, db, -1, -1, false, false, -1));
-                Assert.Equal(new[] { 10, 11, 12, 20 }, ui.Get<List<int>>("ce666d9c3f21f6f52dbac111f3d42dbbe").OrderBy(n => n));
-                Assert.Equal(new long[] { 0, 0, 0, 10 }, ui.Get<List<long>>("c45e689e2c22ecfd62cc8856050ea4711").OrderBy(n => n));
+                Assert.Equal(new[] { 10, 11, 12, 20 }, ui.Get<List<int>>("folderMailboxIds").OrderBy(n => n));
+                Assert.Equal(new long[] { 0, 0, 0, 10 }, ui.Get<List<long>>("folderParentIds").OrderBy(n => n));
             }
         }
 

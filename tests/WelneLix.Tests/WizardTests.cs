@@ -353,7 +353,7 @@ namespace WelneLix.Tests
                 Assert.True(File.Exists(marker));
                 // Still unregistered: an upload takes the expired path.
                 ui.Call("GmailOption");
-                Assert.Equal(1, ui.Get<int>("c395513ff1b135cd27625b12930062b1b"));
+                Assert.Equal(1, ui.Get<int>("imapClientChoice"));
                 Thread run = ui.Get<Thread>("workerThread2");
                 Assert.True(Ui.WaitFor(() => !run.IsAlive));
             }
