@@ -42,7 +42,7 @@ namespace WelneLix
         private SaveFileDialog objSaveFileDialog => saveFileDialog;
 
         // Destination File
-        private TextBox objTextBox1 => infoTextBox;
+        private TextBox objTextBox1 => destinationTextBox;
 
         // Display Names?
         private CheckBox objWithNamesCheckBox;
@@ -341,7 +341,7 @@ namespace WelneLix
                                     // A PST that can't be made or switched to takes no folder.
                                     skipFile = true;
                                     isAuto_Conv_SW_Checked = true;
-                                    AppendToLogFile("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
+                                    WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                                 }
                             }
                             else
@@ -372,7 +372,7 @@ namespace WelneLix
                     catch (Exception ex)
                     {
                         isAuto_Conv_SW_Checked = true;
-                        AppendToLogFile("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
+                        WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                     }
                     // The index advances after each folder. The catch logs a failing folder and
                     // passes over it without stopping the remaining ones.
@@ -406,12 +406,12 @@ namespace WelneLix
                 try
                 {
                     var strOutputFileLogLine = "Output file: " + strLtxtName;
-                    AppendToLogFile(strOutputFileLogLine);
+                    WriteLog(strOutputFileLogLine);
 
                     if (isConversionCancelled)
-                        AppendToLogFile("***Conversion Cancelled***");
+                        WriteLog("***Conversion Cancelled***");
                     else
-                        AppendToLogFile("***Conversion End***");
+                        WriteLog("***Conversion End***");
                 }
                 catch
                 {
@@ -427,7 +427,7 @@ namespace WelneLix
                     strPstDirectory = objTextBox1.Text.Remove(lastSlashIndex + 1);
                 }
 
-                EnableControls();
+                ResetControls();
 
                 DialogResult result1 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, strMessageBoxTitle);
 
@@ -453,7 +453,7 @@ namespace WelneLix
             catch (Exception ep)
             {
                 MessageBox.Show(ep.Message);
-                EnableControls();
+                ResetControls();
             }
         }
 

@@ -109,7 +109,7 @@ namespace WelneLix
 									// add the attchment html link to the attachments section.
 									string relativePath = string.Empty;
 									string currentPath = attachmentPath;
-									relativePath = currentPath.Remove(0, infoTextBox.Text.ToString().Length + 1);
+									relativePath = currentPath.Remove(0, destinationTextBox.Text.ToString().Length + 1);
 									relativePath = relativePath.Replace("\\", "/");
 									link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 									attachmentsHtml += link;
@@ -149,7 +149,7 @@ namespace WelneLix
 								// add the attchment html link to the attachments section.
 								string relativePath = string.Empty;
 								string currentPath = attachmentPath;
-								relativePath = currentPath.Remove(0, infoTextBox.Text.ToString().Length + 1);
+								relativePath = currentPath.Remove(0, destinationTextBox.Text.ToString().Length + 1);
 								relativePath = relativePath.Replace("\\", "/");
 								link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 								attachmentsHtml += link;

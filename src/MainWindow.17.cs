@@ -17,7 +17,7 @@ namespace WelneLix
 			int[] normalizedIds = { 32315, 22457, 32342, 32355, 32368, 32389, 32406, 32434, 32462 };
 			int[] modeIds;
 
-			switch (conversionMode)
+			switch (intGeneralOption)
 			{
 				case 1:
 					modeIds = new[] { 26120, 26155, 26176, 26199, 26218, 26262, 26249, 32423, 32445 };

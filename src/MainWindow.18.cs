@@ -29,20 +29,20 @@ namespace WelneLix {
                 // A fresh token is taken on every call by forcing a refresh for the first cached
                 // account. .Result blocks the calling thread until the request finishes. If the
                 // silent request fails, the failure is passed on to the caller.
-                IEnumerable<Microsoft.Identity.Client.IAccount> accts = PublicClientApplication.GetAccountsAsync().Result;
-                string accessToken = PublicClientApplication.AcquireTokenSilent(s, accts.FirstOrDefault()).WithForceRefresh(true).ExecuteAsync().Result.AccessToken;
-                OAuthCredentials = new OAuthNetworkCredential(accessToken);
-                if (OAuthCredentials != null)
-                    Client = EWSClient.GetEWSClient(ewsServiceUrl, OAuthCredentials);
+                IEnumerable<Microsoft.Identity.Client.IAccount> accts = publicClientApp.GetAccountsAsync().Result;
+                string accessToken = publicClientApp.AcquireTokenSilent(s, accts.FirstOrDefault()).WithForceRefresh(true).ExecuteAsync().Result.AccessToken;
+                oauthCredential = new OAuthNetworkCredential(accessToken);
+                if (oauthCredential != null)
+                    Client = EWSClient.GetEWSClient(ewsUrl, oauthCredential);
                 else
-                    Client = EWSClient.GetEWSClient(ewsServiceUrl, serverTextBox.Text, passwordTextBox.Text);
+                    Client = EWSClient.GetEWSClient(ewsUrl, accountTextBox.Text, passwordTextBox.Text);
                 // Paths below are converted from backslashes to slashes before they are passed to
                 // FolderExists and CreateFolder. Slash must therefore be the separator except
                 // around the typed lookups and creates that switch it off briefly.
                 Client.UseSlashAsFolderSeparator = true;
                 // These are the signed-in mailbox's well-known folder URIs. They are used for
                 // every lookup unless a delegate mailbox replaces them.
-                currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
+                currentMailboxInfo = Client.GetMailboxInfo(accountTextBox.Text);
                 // Delegate mailboxes are honoured only when the checkbox is on and the operation
                 // type is 11 or 23. An empty delegate address keeps the signed-in mailbox.
                 if (getMailboxesCheckBox.Checked && (operationType == 11 || operationType == 23)) {

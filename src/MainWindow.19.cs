@@ -28,10 +28,10 @@ namespace WelneLix
                 {
                     try
                     {
-                        // GENERATEZIP is the run's stop flag: once set, the loop ends before the
+                        // isCancelled is the run's stop flag: once set, the loop ends before the
                         // next file, even if this is the first file, and the summary says
                         // "Cancelled" instead of "Completed".
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -44,12 +44,12 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // This branch keeps the source layout. It runs when cbRunProgram is set or
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // This branch keeps the source layout. It runs when includeAllFiles is set or
                         // when the file name starts with "~". The ordinal ignore-case comparison
                         // makes no difference for "~".
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -60,7 +60,7 @@ namespace WelneLix
                                 // file with no log entry.
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -74,48 +74,48 @@ namespace WelneLix
                             // file name. CreateDirectory does nothing if the folder already
                             // exists, so running again reuses it.
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
-                        // strResultFileName is reset for each file and is only non-empty on the
+                        // relativePath is reset for each file and is only non-empty on the
                         // layout-keeping branch. The value 16 selects this method's output; the
                         // other methods pass 17, 18, 19, 2 and 1.
-                        ReadFolderStructure(16, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(16, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
-                // The wording depends only on GENERATEZIP, not on how many files succeeded;
+                // The wording depends only on isCancelled, not on how many files succeeded;
                 // failures inside the loop are logged and noted in a box after the summary.
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 // The status lines sit in their own try, so a failure while writing them never
                 // stops the CSV, the summary or the folder opening.
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
@@ -123,25 +123,25 @@ namespace WelneLix
                 }
                 // The folder path is read before the modal boxes are shown, so the folder that
                 // opens is the one used for this run.
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 // The CSV is built before the summary, so it exists when the user is told the run
                 // is finished.
                 CreateCSV();
                 // The box is modal. The log file and the output folder open only after the user
                 // closes it, and after the second box when APPENDATTACHMENT is set.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
-                // The log is looked up under strResultFolderName, not the output text box. It
+                // The log is looked up under reportFilePath, not the output text box. It
                 // opens only if the file exists, so a run that wrote no log opens just the output
                 // folder.
-                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
@@ -173,7 +173,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -182,18 +182,18 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". It relies on the path beginning with
                         // strSourceDirectory plus a separator.
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -205,62 +205,62 @@ namespace WelneLix
                         else
                         {
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 17 selects this method's output. srchItemDB must line up by index
                         // with srcMboxFiles.
-                        ReadFolderStructure(17, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(17, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
                 {
                 }
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 // The CSV is created before the summary, and Explorer starts only after the modal
                 // boxes are closed.
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
-                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
@@ -288,7 +288,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -297,18 +297,18 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Otherwise the output goes flat or into a per-file
                         // folder, depending on the checkbox.
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -320,63 +320,63 @@ namespace WelneLix
                         else
                         {
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 18 selects this method's output. Any exception from this call is
                         // logged, and the loop moves to the next file.
-                        ReadFolderStructure(18, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(18, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
                 {
                 }
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
 
-                // The log path comes from strResultFolderName and may differ from the output
+                // The log path comes from reportFilePath and may differ from the output
                 // folder that opens next.
-                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
@@ -404,7 +404,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -413,17 +413,17 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Other files follow chkCreateSubdirectory.
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -435,60 +435,60 @@ namespace WelneLix
                         else
                         {
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 19 selects this method's output. srchItemDB is read at the same
                         // index as the file.
-                        ReadFolderStructure(19, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(19, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
                 {
                 }
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
-                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
@@ -514,7 +514,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -523,18 +523,18 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Unchecked chkCreateSubdirectory gives each file
                         // its own subfolder.
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -546,62 +546,62 @@ namespace WelneLix
                         else
                             {
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 2 selects this method's output. A failure here affects only the
                         // current file.
-                        ReadFolderStructure(2, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(2, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
                 {
                 }
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                     // Both the log and the output folder open only after the summary boxes are
                     // dismissed.
-                    string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                    string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                     if (System.IO.File.Exists(LogfilePathName))
                         Process.Start("explorer.exe", LogfilePathName);
 
@@ -627,7 +627,7 @@ namespace WelneLix
                 {
                     try
                     {
-                        if (GENERATEZIP)
+                        if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
                         string strExt = string.Empty;
@@ -636,18 +636,18 @@ namespace WelneLix
                         {
                             strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
-                        strDestinationDirectory = txtBrowseOutputDIrectory.Text;
-                        strResultFileName = string.Empty;
-                        // The layout-keeping branch is taken when cbRunProgram is set or the file
+                        strDestinationDirectory = destinationTextBox.Text;
+                        relativePath = string.Empty;
+                        // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". The relative name is cut after strSourceDirectory
                         // and one separator.
-                        if (cbRunProgram || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
                                 string emlfilepathname = srcMboxFiles[lp].ToString();
-                                strResultFileName = emlfilepathname.Substring(startindex + 1);
+                                relativePath = emlfilepathname.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -659,62 +659,62 @@ namespace WelneLix
                         else
                         {
                             if (chkCreateSubdirectory.Checked)
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = txtBrowseOutputDIrectory.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 1 selects this method's output. Errors are logged per file, so
                         // the summary still appears when every file fails.
-                        ReadFolderStructure(1, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, strResultFileName, srchItemDB[lp]);
+                        ReadFolderStructure(1, null, strDestinationDirectory, srcMboxFiles[lp].ToString(), "", null, null, null, null, relativePath, srchItemDB[lp]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLine(srcMboxFiles[lp] + ": " + ex.Message);
+                        WriteLog(srcMboxFiles[lp] + ": " + ex.Message);
                     }
                 }
                 string strMessage;
-                if (!GENERATEZIP)
+                if (!isCancelled)
                     strMessage = "Completed  and Saved to the directory ";
                 else
                     strMessage = "Cancelled  and Saved to the directory ";
-                strMessage += (txtBrowseOutputDIrectory.Text.Trim());
+                strMessage += (destinationTextBox.Text.Trim());
                 try
                 {
                     string strLine;
-                    strLine = Path.DirectorySeparatorChar.ToString() + txtBrowseOutputDIrectory.Text.Trim();
-                    WriteLine(strLine);
-                    if (GENERATEZIP)
+                    strLine = Path.DirectorySeparatorChar.ToString() + destinationTextBox.Text.Trim();
+                    WriteLog(strLine);
+                    if (isCancelled)
                     {
                         strLine = "Generating ZIP file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                     else
                     {
                         strLine = "Generating RAR file  ";
-                        WriteLine(strLine);
+                        WriteLog(strLine);
                     }
                 }
                 catch
                 {
                 }
-                string SOURCEDIR = txtBrowseOutputDIrectory.Text;
+                string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                // The summary text depends only on GENERATEZIP and says nothing about how many
+                // The summary text depends only on isCancelled and says nothing about how many
                 // files converted.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.strBlockTitle);
+                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.strBlockTitle);
+                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
-                string LogfilePathName = strResultFolderName + "\\ConversionLog.txt";
+                string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 

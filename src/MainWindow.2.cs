@@ -17,35 +17,35 @@ namespace WelneLix
             MessageBoxButtons messageBoxButtons;
             DialogResult dialogResult;
 
-            if (thrStartProcess != null)
+            if (workerThread2 != null)
             {
-                if (thrStartProcess != null)
+                if (workerThread2 != null)
                 {
-                    if (thrStartProcess.IsAlive)
-                        thrStartProcess.Suspend();
+                    if (workerThread2.IsAlive)
+                        workerThread2.Suspend();
                 }
 
                 strText = "Are you sure you want to stop the current conversion process?";
                 messageBoxButtons = MessageBoxButtons.YesNo;
-                DialogResult result = MessageBox.Show(strText, ExecutableNameWithoutExtension, messageBoxButtons, MessageBoxIcon.Warning);
+                DialogResult result = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                     isConversionCancelled = true;
 
-                if (thrStartProcess != null)
+                if (workerThread2 != null)
                 {
-                    if (thrStartProcess.IsAlive)
-                        thrStartProcess.Resume();
+                    if (workerThread2.IsAlive)
+                        workerThread2.Resume();
                 }
             }
             else
             {
                 strText = "Are you sure you want to stop the current conversion process?";
                 messageBoxButtons = MessageBoxButtons.YesNo;
-                dialogResult = MessageBox.Show(strText, ExecutableNameWithoutExtension, messageBoxButtons, MessageBoxIcon.Question);
+                dialogResult = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Question);
                 if (dialogResult == System.Windows.Forms.DialogResult.Yes)
                 {
-                    gintCurrentPageNumber -= 1;
-                    RefreshPagination(gintCurrentPageNumber);
+                    targetLabelIndex -= 1;
+                    TabEnableDisable(targetLabelIndex);
                 }
             }
         }
@@ -60,12 +60,12 @@ namespace WelneLix
         /// </summary>
         private void GetMainDirectory()
         {
-            MyRootNode = new TreeNode(System.Environment.MachineName, 0, 0);
-            TreeNode docNode = new TreeNode(txtCustomPath.Text, 2, 2) { Tag = txtCustomPath.Text };
-            docNode.Text = txtCustomPath.Text;
+            rootNode = new TreeNode(System.Environment.MachineName, 0, 0);
+            TreeNode docNode = new TreeNode(sourcePathTextBox.Text, 2, 2) { Tag = sourcePathTextBox.Text };
+            docNode.Text = sourcePathTextBox.Text;
             docNode.Nodes.Add("temp");
-            MyRootNode.Nodes.Add(docNode);
-            this.Invoke(new MethodInvoker(PopulateDirectories));
+            rootNode.Nodes.Add(docNode);
+            this.Invoke(new MethodInvoker(AddRootNode));
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace WelneLix
                         {
                             string strTargetFolder = System.Environment.MachineName + @"\";
                             string strOriginalPath = node.FullPath.Replace(strTargetFolder, "");
-                            bool blnIsValid = blnIsActiveMailBoxApplicableForUser && strOriginalPath.IndexOf(@"\Active Mailboxes\", 0, StringComparison.OrdinalIgnoreCase) != -1 ? (isCustomPathSelected) : true;
+                            bool blnIsValid = blnIsActiveMailBoxApplicableForUser && strOriginalPath.IndexOf(@"\Active Mailboxes\", 0, StringComparison.OrdinalIgnoreCase) != -1 ? (useCustomSource) : true;
                             if (!blnIsValid)
                             {
                                 arrFolderList.Add(strOriginalPath + @"\");
@@ -126,7 +126,7 @@ namespace WelneLix
         {
             System.Net.Security.RemoteCertificateValidationCallback temp = ServicePointManager.ServerCertificateValidationCallback;
             if (rcvc == null)
-                rcvc = new System.Net.Security.RemoteCertificateValidationCallback(ValidateServerCertificate);
+                rcvc = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
             ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(temp, rcvc);
         }
 
@@ -167,9 +167,9 @@ namespace WelneLix
             try
             {
                 chkReccursive.Checked = true;
-                optDefault.Checked = true;
-                optPSTImport.Checked = false;
-                optPSTImport.Enabled = true;
+                defaultPathRadioButton.Checked = true;
+                customPathRadioButton.Checked = false;
+                customPathRadioButton.Enabled = true;
                 string strProfilePath = string.Empty;
                 string strProfileFilePath = strOlStoreKey;
                 RegistryKey Key = null;
@@ -209,20 +209,20 @@ namespace WelneLix
                     {
                         chkReccursive.Checked = true;
                     }
-                    txtDirectory.Text = strProfilePath;
-                    optDefault.Enabled = true;
+                    defaultPathLabel.Text = strProfilePath;
+                    defaultPathRadioButton.Enabled = true;
                     lstFolderInfo.Clear();
-                    txtCustomPath.Text = txtDirectory.Text;
-                    isCustomPathSelected = false;
-                    strSourceDirectory = txtDirectory.Text;
+                    sourcePathTextBox.Text = defaultPathLabel.Text;
+                    useCustomSource = false;
+                    strSourceDirectory = defaultPathLabel.Text;
                 }
                 else
                 {
-                    optDefault.Checked = false;
-                    optPSTImport.Checked = true;
-                    optDefault.Enabled = false;
-                    cmdSelectSource.Enabled = true;
-                    cmdSelectFolders.Enabled = true;
+                    defaultPathRadioButton.Checked = false;
+                    customPathRadioButton.Checked = true;
+                    defaultPathRadioButton.Enabled = false;
+                    browseButton.Enabled = true;
+                    loadButton.Enabled = true;
                 }
             }
             catch

@@ -44,14 +44,14 @@ namespace WelneLix
 						{
 							strPartitionName = srcMboxFiles[i].ToString().Substring(lastIndex + 1);
 						}
-						string targetFolderName = txtTargetFolder.Text;
+						string targetFolderName = destinationTextBox.Text;
 						// This is a shared field, so it is reset for every mailbox. Otherwise a
 						// relative name from an earlier Inbox would carry over into a later
 						// mailbox.
-						strCommonSavedFileName = string.Empty;
+						relativePath = string.Empty;
 						// Matching at index 0, ignoring case, means any name that starts with
 						// "Inbox" qualifies, such as "inbox-old".
-						if ((isBasedOnCategory == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0))
+						if ((includeAllFiles == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0))
 						{
 							try
 							{
@@ -61,7 +61,7 @@ namespace WelneLix
 								// the separator. For example, source "C:\Src" (length 6) and file
 								// "C:\Src\Inbox\Sub" give "Inbox\Sub". A path shorter than the
 								// source plus one character throws, and that mailbox is skipped.
-								strCommonSavedFileName = strInputPSTName.Substring(nLength + 1);
+								relativePath = strInputPSTName.Substring(nLength + 1);
 							}
 							catch (Exception)
 							{
@@ -72,23 +72,23 @@ namespace WelneLix
 						{
 							if (rbFullHierarchyOutlook.Checked == true)
 							{
-								targetFolderName = txtTargetFolder.Text;
+								targetFolderName = destinationTextBox.Text;
 							}
 							else
 							{
 								// Each mailbox gets its own subfolder unless the full hierarchy is
 								// kept. CreateDirectory does nothing if the folder already exists.
-								targetFolderName = txtTargetFolder.Text + "\\" + strPartitionName;
+								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
 								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
-						ReadFolderStructure(MainWindow.ConvertMode.ConvertToHTML, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
+						ReadFolderStructure(MainWindow.ConvertMode.ConvertToHTML, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
 					}
 					catch (Exception ex)
 					{
 						showExtraMessage = true;
-						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
+						WriteLog(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				string strMessage;
@@ -102,12 +102,12 @@ namespace WelneLix
 				}
 				// The message always points at the chosen target folder, even when a mailbox wrote
 				// into a subfolder of it.
-				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + txtTargetFolder.Text.Trim();
+				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + destinationTextBox.Text.Trim();
 
 				try
 				{
-					string str = "Microsoft Outlook start at : " + txtTargetFolder.Text.Trim();
-					WriteInLogFile(str);
+					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
+					WriteLog(str);
 					if (isMePrivate == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
@@ -117,28 +117,28 @@ namespace WelneLix
 						str = "New Microsoft Outlook opened.";
 					}
 
-					WriteInLogFile(str);
+					WriteLog(str);
 				}
 				catch
 				{
 
 				}
 
-				// The path is read before ToggleControls and the dialogs. Explorer opens the
+				// The path is read before ResetControls and the dialogs. Explorer opens the
 				// folder that was current at the end of the loop.
-				string savedFolder = txtTargetFolder.Text;
-				ToggleControls();
+				string savedFolder = destinationTextBox.Text;
+				ResetControls();
 				// These boxes are modal, so Explorer opens only after the user dismisses them.
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				// The zip path is built by plain concatenation, so the separator must come from
@@ -196,15 +196,15 @@ namespace WelneLix
 						{
 							strPartitionName = srcMboxFiles[i].ToString().Substring(lastIndex + 1);
 						}
-						string targetFolderName = txtTargetFolder.Text;
-						strCommonSavedFileName = string.Empty;
-						if (isBasedOnCategory == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
+						string targetFolderName = destinationTextBox.Text;
+						relativePath = string.Empty;
+						if (includeAllFiles == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							try
 							{
 								int nLength = strSourceDirectory.Length;
 								string strInputPSTName = srcMboxFiles[i].ToString();
-								strCommonSavedFileName = strInputPSTName.Substring(nLength + 1);
+								relativePath = strInputPSTName.Substring(nLength + 1);
 							}
 							catch (Exception)
 							{
@@ -215,20 +215,20 @@ namespace WelneLix
 						{
 							if (rbFullHierarchyOutlook.Checked == true)
 							{
-								targetFolderName = txtTargetFolder.Text;
+								targetFolderName = destinationTextBox.Text;
 							}
 							else
 							{
-								targetFolderName = txtTargetFolder.Text + "\\" + strPartitionName;
+								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
 								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
-						ReadFolderStructure(ConvertMode.ConvertToPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
+						ReadFolderStructure(ConvertMode.ConvertToPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
 					}
 					catch (Exception ex)
 					{
 						showExtraMessage = true;
-						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
+						WriteLog(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 
@@ -238,11 +238,11 @@ namespace WelneLix
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
 
-				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + txtTargetFolder.Text.Trim();
+				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + destinationTextBox.Text.Trim();
 				try
 				{
-					string str = "Microsoft Outlook start at : " + txtTargetFolder.Text.Trim();
-					WriteInLogFile(str);
+					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
+					WriteLog(str);
 					if (isMePrivate == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
@@ -252,25 +252,25 @@ namespace WelneLix
 						str = "New Microsoft Outlook opened.";
 					}
 
-					WriteInLogFile(str);
+					WriteLog(str);
 				}
 				catch
 				{
 
 				}
 
-				string savedFolder = txtTargetFolder.Text;
-				ToggleControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				string savedFolder = destinationTextBox.Text;
+				ResetControls();
+				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -315,11 +315,11 @@ namespace WelneLix
 					int result = wordConverter.InitWord();
 
 					// A result of 4 shows the license message and returns at once. The loop,
-					// CloseWord, ToggleControls and the completion dialog are all skipped.
+					// CloseWord, ResetControls and the completion dialog are all skipped.
 					if (result == 4)
 					{
 						string strMessageOneEight = Constants.MSG_LICENSE_KEY_FILE;
-						MainWindow.TopMostMessageBox.Show(strMessageOneEight, clientNameStandard);
+						MainWindow.TopMostMessageBox.Show(strMessageOneEight, caption);
 						return;
 					}
 				}
@@ -343,15 +343,15 @@ namespace WelneLix
 						{
 							strPartitionName = srcMboxFiles[i].ToString().Substring(lastIndex + 1);
 						}
-						string targetFolderName = txtTargetFolder.Text;
-						strCommonSavedFileName = string.Empty;
-						if (isBasedOnCategory == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
+						string targetFolderName = destinationTextBox.Text;
+						relativePath = string.Empty;
+						if (includeAllFiles == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							try
 							{
 								int nLength = strSourceDirectory.Length;
 								string strInputPSTName = srcMboxFiles[i].ToString();
-								strCommonSavedFileName = strInputPSTName.Substring(nLength + 1);
+								relativePath = strInputPSTName.Substring(nLength + 1);
 							}
 							catch (Exception)
 							{
@@ -362,21 +362,21 @@ namespace WelneLix
 						{
 							if (rbFullHierarchyOutlook.Checked == true)
 							{
-								targetFolderName = txtTargetFolder.Text;
+								targetFolderName = destinationTextBox.Text;
 							}
 							else
 							{
-								targetFolderName = txtTargetFolder.Text + "\\" + strPartitionName;
+								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
 								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
-						ReadFolderStructure(ConvertMode.ConvertToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
+						ReadFolderStructure(ConvertMode.ConvertToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
 					}
 					catch (Exception ex)
 					{
 						showExtraMessage = true;
-						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
+						WriteLog(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -396,11 +396,11 @@ namespace WelneLix
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
 
-				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + txtTargetFolder.Text.Trim();
+				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + destinationTextBox.Text.Trim();
 				try
 				{
-					string str = "Microsoft Outlook start at : " + txtTargetFolder.Text.Trim();
-					WriteInLogFile(str);
+					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
+					WriteLog(str);
 					if (isMePrivate == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
@@ -410,25 +410,25 @@ namespace WelneLix
 						str = "New Microsoft Outlook opened.";
 					}
 
-					WriteInLogFile(str);
+					WriteLog(str);
 				}
 				catch
 				{
 
 				}
 
-				string savedFolder = txtTargetFolder.Text;
-				ToggleControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				string savedFolder = destinationTextBox.Text;
+				ResetControls();
+				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -471,12 +471,12 @@ namespace WelneLix
 					//Init Word and check the results.
 					int result = wordConverter.InitWord();
 
-					// A result of 4 returns before ToggleControls, so the controls are left as
+					// A result of 4 returns before ResetControls, so the controls are left as
 					// they were when the run began.
 					if (result == 4)
 					{
 						string strMessageOneEight = Constants.MSG_LICENSE_KEY_FILE;
-						DialogResult dlgResInit = MainWindow.TopMostMessageBox.Show(strMessageOneEight, clientNameStandard);
+						DialogResult dlgResInit = MainWindow.TopMostMessageBox.Show(strMessageOneEight, caption);
 						return;
 					}
 				}
@@ -500,15 +500,15 @@ namespace WelneLix
 						{
 							strPartitionName = srcMboxFiles[i].ToString().Substring(lastIndex + 1);
 						}
-						string targetFolderName = txtTargetFolder.Text;
-						strCommonSavedFileName = string.Empty;
-						if (isBasedOnCategory == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
+						string targetFolderName = destinationTextBox.Text;
+						relativePath = string.Empty;
+						if (includeAllFiles == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							try
 							{
 								int nLength = strSourceDirectory.Length;
 								string strInputPSTName = srcMboxFiles[i].ToString();
-								strCommonSavedFileName = strInputPSTName.Substring(nLength + 1);
+								relativePath = strInputPSTName.Substring(nLength + 1);
 							}
 							catch (Exception)
 							{
@@ -519,21 +519,21 @@ namespace WelneLix
 						{
 							if (rbFullHierarchyOutlook.Checked == true)
 							{
-								targetFolderName = txtTargetFolder.Text;
+								targetFolderName = destinationTextBox.Text;
 							}
 							else
 							{
-								targetFolderName = txtTargetFolder.Text + "\\" + strPartitionName;
+								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
 								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
-						ReadFolderStructure(MainWindow.ConvertMode.ConvertInceptionMailToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
+						ReadFolderStructure(MainWindow.ConvertMode.ConvertInceptionMailToWordPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
 					}
 					catch (Exception ex)
 					{
 						showExtraMessage = true;
-						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
+						WriteLog(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -552,12 +552,12 @@ namespace WelneLix
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
 
-				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + txtTargetFolder.Text.Trim();
+				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + destinationTextBox.Text.Trim();
 
 				try
 				{
-					string str = "Microsoft Outlook start at : " + txtTargetFolder.Text.Trim();
-					WriteInLogFile(str);
+					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
+					WriteLog(str);
 					if (isMePrivate == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
@@ -567,25 +567,25 @@ namespace WelneLix
 						str = "New Microsoft Outlook opened.";
 					}
 
-					WriteInLogFile(str);
+					WriteLog(str);
 				}
 				catch
 				{
 
 				}
 
-				string savedFolder = txtTargetFolder.Text;
-				ToggleControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				string savedFolder = destinationTextBox.Text;
+				ResetControls();
+				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -633,7 +633,7 @@ namespace WelneLix
 					if (result == 4)
 					{
 						string strMessageOneEight = Constants.MSG_LICENSE_KEY_FILE;
-						DialogResult dlgResInit = MainWindow.TopMostMessageBox.Show(strMessageOneEight, clientNameStandard);
+						DialogResult dlgResInit = MainWindow.TopMostMessageBox.Show(strMessageOneEight, caption);
 						return;
 					}
 				}
@@ -657,15 +657,15 @@ namespace WelneLix
 						{
 							strPartitionName = srcMboxFiles[i].ToString().Substring(lastIndex + 1);
 						}
-						string targetFolderName = txtTargetFolder.Text;
-						strCommonSavedFileName = string.Empty;
-						if (isBasedOnCategory == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
+						string targetFolderName = destinationTextBox.Text;
+						relativePath = string.Empty;
+						if (includeAllFiles == true || strPartitionName.IndexOf("Inbox", 0, StringComparison.OrdinalIgnoreCase) == 0)
 						{
 							try
 							{
 								int nLength = strSourceDirectory.Length;
 								string strInputPSTName = srcMboxFiles[i].ToString();
-								strCommonSavedFileName = strInputPSTName.Substring(nLength + 1);
+								relativePath = strInputPSTName.Substring(nLength + 1);
 							}
 							catch (Exception)
 							{
@@ -676,21 +676,21 @@ namespace WelneLix
 						{
 							if (rbFullHierarchyOutlook.Checked == true)
 							{
-								targetFolderName = txtTargetFolder.Text;
+								targetFolderName = destinationTextBox.Text;
 							}
 							else
 							{
-								targetFolderName = txtTargetFolder.Text + "\\" + strPartitionName;
+								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
 								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
-						ReadFolderStructure(ConvertMode.ReadMailLabel, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, strCommonSavedFileName, srchItemDB[i]);
+						ReadFolderStructure(ConvertMode.ReadMailLabel, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
 					}
 					catch (Exception ex)
 					{
 						showExtraMessage = true;
-						WriteInLogFile(srcMboxFiles[i] + ": " + ex.Message);
+						WriteLog(srcMboxFiles[i] + ": " + ex.Message);
 					}
 				}
 				try
@@ -709,11 +709,11 @@ namespace WelneLix
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
 
-				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + txtTargetFolder.Text.Trim();
+				strMessage = strMessage + Constants.MSG_CHECK_IN_LOCATION + destinationTextBox.Text.Trim();
 				try
 				{
-					string str = "Microsoft Outlook start at : " + txtTargetFolder.Text.Trim();
-					WriteInLogFile(str);
+					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
+					WriteLog(str);
 					if (isMePrivate == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
@@ -723,27 +723,27 @@ namespace WelneLix
 						str = "New Microsoft Outlook opened.";
 					}
 
-					WriteInLogFile(str);
+					WriteLog(str);
 				}
 				catch
 				{
 
 				}
 
-				string savedFolder = txtTargetFolder.Text;
-				ToggleControls();
+				string savedFolder = destinationTextBox.Text;
+				ResetControls();
 				// The first dialog's result is not used. The private-item notice follows only when
 				// isPrivateItemCopied is set.
-				MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, clientNameStandard);
+					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;

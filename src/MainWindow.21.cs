@@ -39,7 +39,7 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = infoTextBox.Text;
+                        string DESTINATION = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         // IndexOf(...) == 0 means the file name starts with "Archive.pst",
@@ -55,7 +55,7 @@ namespace WelneLix
                                 // directory "C:\in" and path "C:\in\a\b.pst" give "a\b.pst". A
                                 // path shorter than that throws, and the continue skips the file.
                                 relativePath = path.Substring(lengh + 1);
-                                DESTINATION = infoTextBox.Text;
+                                DESTINATION = destinationTextBox.Text;
                             }
                             catch (Exception ex)
                             {
@@ -68,7 +68,7 @@ namespace WelneLix
                             // checked, each store gets a subfolder named after its file so the
                             // stores' folder trees stay apart.
                             if (!folderPerStoreCheckBox.Checked)
-                                DESTINATION = infoTextBox.Text;
+                                DESTINATION = destinationTextBox.Text;
                             else
                             {
                                 DESTINATION = DESTINATION + "\\" + strOutlookStoreName;
@@ -94,11 +94,11 @@ namespace WelneLix
                     strPDFInBDL = "Migration completed successfully,\nPDF path ";
 
                 // The opening parenthesis is never closed in this message.
-                strPDFInBDL += "(" + infoTextBox.Text.Trim();
+                strPDFInBDL += "(" + destinationTextBox.Text.Trim();
 
                 try
                 {
-                    WriteLog("Output location: " + infoTextBox.Text.Trim());
+                    WriteLog("Output location: " + destinationTextBox.Text.Trim());
                     if (isCancelled)
                         WriteLog("Migration completed");
                     else
@@ -106,11 +106,11 @@ namespace WelneLix
                 }
                 catch { }
 
-                string mydocpath = infoTextBox.Text;
+                string mydocpath = destinationTextBox.Text;
 
                 // The conversion state is cleared before the dialogs are shown, so the modal
                 // message boxes appear only after the run has been reset.
-                ClearConversionState();
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
                 if (showExtraMessage)
@@ -147,7 +147,7 @@ namespace WelneLix
         {
             try
             {
-                string strMailDirPath = infoTextBox.Text;
+                string strMailDirPath = destinationTextBox.Text;
 
                 // Each descriptor is written and registered only when it is absent, so running
                 // again into the same folder keeps the existing descriptor files.
@@ -196,7 +196,7 @@ namespace WelneLix
                     RGE.WriteOPIM(strMailDirPath + "\\PackageInfo.opim", OPIMType.PkgInfo);
                 }
 
-                string strArchiveDir = infoTextBox.Text;
+                string strArchiveDir = destinationTextBox.Text;
                 strArchiveDir = strArchiveDir + "\\Archive";
                 if (!Directory.Exists(strArchiveDir))
                 {
@@ -218,7 +218,7 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = infoTextBox.Text;
+                        string DESTINATION = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         // Archive.pst-style sources and flagged runs go to the output root with a
@@ -230,7 +230,7 @@ namespace WelneLix
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
                                 relativePath = path.Substring(lengh + 1);
-                                DESTINATION = infoTextBox.Text;
+                                DESTINATION = destinationTextBox.Text;
 
                             }
                             catch (Exception ex)
@@ -268,10 +268,10 @@ namespace WelneLix
                 bool bZipped = false;
                 // The zip sits beside the output folder rather than inside it, so AppendFiles on
                 // "<output>\*" does not pick up the zip itself.
-                string strZipFile = infoTextBox.Text + ".zip";
+                string strZipFile = destinationTextBox.Text + ".zip";
                 try
                 {
-                    SetProgressStatus(-1);
+                    UpdateProgressBar(-1);
                     Chilkat.Zip zip = new Chilkat.Zip();
                     bool success = zip.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
                     if (success)
@@ -280,7 +280,7 @@ namespace WelneLix
                         if (success)
                         {
                             bool recurse = true;
-                            string filePattern = infoTextBox.Text + "\\*";
+                            string filePattern = destinationTextBox.Text + "\\*";
                             success = zip.AppendFiles(filePattern, recurse);
                             if (success)
                                 bZipped = true;
@@ -291,12 +291,12 @@ namespace WelneLix
                         bZipped = bZipped && success;
                         if (bZipped)
                         {
-                            SetProgressStatus(-2);
+                            UpdateProgressBar(-2);
                             try
                             {
                                 // The output folder is removed only after a successful append, so
                                 // a failed zip leaves the unzipped tree in place.
-                                Directory.Delete(infoTextBox.Text, true);
+                                Directory.Delete(destinationTextBox.Text, true);
                             }
                             catch
                             {
@@ -317,7 +317,7 @@ namespace WelneLix
                 if (bZipped)
                     strPDFInBDL += "(" + strZipFile;
                 else
-                    strPDFInBDL += "(" + infoTextBox.Text.Trim();
+                    strPDFInBDL += "(" + destinationTextBox.Text.Trim();
 
                 string mydocpath = string.Empty;
                 if (bZipped)
@@ -325,13 +325,13 @@ namespace WelneLix
                     // After zipping, the folder opened is the parent of the deleted output folder,
                     // including its trailing backslash, where the zip now sits; with no backslash
                     // mydocpath stays empty and nothing is opened.
-                    int u = infoTextBox.Text.LastIndexOf('\\');
+                    int u = destinationTextBox.Text.LastIndexOf('\\');
                     if (u != -1)
-                        mydocpath = infoTextBox.Text.Remove(u + 1);
+                        mydocpath = destinationTextBox.Text.Remove(u + 1);
                 }
                 else
                 {
-                    mydocpath = infoTextBox.Text;
+                    mydocpath = destinationTextBox.Text;
                 }
 
                 try
@@ -344,7 +344,7 @@ namespace WelneLix
                 }
                 catch { }
 
-                ClearConversionState();
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
                 if (showExtraMessage)
@@ -404,7 +404,7 @@ namespace WelneLix
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
                                 relativePath = path.Substring(lengh + 1);
-                                DESTINATION = infoTextBox.Text + '\\' + "Archive";
+                                DESTINATION = destinationTextBox.Text + '\\' + "Archive";
 
                             }
                             catch (Exception ex)
@@ -416,7 +416,7 @@ namespace WelneLix
                         {
                             if (!folderPerStoreCheckBox.Checked)
                             {
-                                DESTINATION = infoTextBox.Text + '\\' + "Archive";
+                                DESTINATION = destinationTextBox.Text + '\\' + "Archive";
 
                                 if (!Directory.Exists(DESTINATION))
                                 {
@@ -426,7 +426,7 @@ namespace WelneLix
                             }
                             else
                             {
-                                DESTINATION = infoTextBox.Text + '\\' + "Archive\\" + strOutlookStoreName;
+                                DESTINATION = destinationTextBox.Text + '\\' + "Archive\\" + strOutlookStoreName;
 
                                 if (!Directory.Exists(DESTINATION))
                                 {
@@ -450,10 +450,10 @@ namespace WelneLix
                 // not stop the ones after it.
                 try
                 {
-                    SetProgressStatus(-3);
-                    string makeItZIP = infoTextBox.Text + '\\' + "Archive";
+                    UpdateProgressBar(-3);
+                    string makeItZIP = destinationTextBox.Text + '\\' + "Archive";
 
-                    string zipped = infoTextBox.Text + '\\' + "Archive.bdl";
+                    string zipped = destinationTextBox.Text + '\\' + "Archive.bdl";
 
                     FMove(makeItZIP, zipped);
                 }
@@ -469,11 +469,11 @@ namespace WelneLix
 
                     string bakName = "Archive_contents" + strSysTime + "_OEC-Migrator";
 
-                    string strBakFullPath = infoTextBox.Text.ToString() + "\\" + bakName;
+                    string strBakFullPath = destinationTextBox.Text.ToString() + "\\" + bakName;
 
                     // The target lies inside the folder being moved, so this relies on MoveFolder
                     // handling a destination nested within its own source.
-                    MoveFolder(infoTextBox.Text.ToString(), strBakFullPath);
+                    MoveFolder(destinationTextBox.Text.ToString(), strBakFullPath);
                 }
                 catch { }
 
@@ -481,8 +481,8 @@ namespace WelneLix
                 {
                     // Deletes the working Archive folder if it is still there after the move; it
                     // is already gone if FMove or MoveFolder took it away.
-                    string makeIt_Archive = infoTextBox.Text.ToString() + "\\" + "Archive";
-                    SetProgressStatus(-2);
+                    string makeIt_Archive = destinationTextBox.Text.ToString() + "\\" + "Archive";
+                    UpdateProgressBar(-2);
                     Directory.Delete(makeIt_Archive, true);
                 }
                 catch { }
@@ -492,11 +492,11 @@ namespace WelneLix
                 if (isCancelled)
                     strPDFInBDL = "Migration completed successfully,\nPDF path ";
 
-                strPDFInBDL += "(" + infoTextBox.Text.Trim();
+                strPDFInBDL += "(" + destinationTextBox.Text.Trim();
 
                 try
                 {
-                    WriteLog("Output location: " + infoTextBox.Text.Trim());
+                    WriteLog("Output location: " + destinationTextBox.Text.Trim());
                     if (isCancelled)
                         WriteLog("Migration completed");
                     else
@@ -504,9 +504,9 @@ namespace WelneLix
                 }
                 catch { }
 
-                string mydocpath = infoTextBox.Text;
+                string mydocpath = destinationTextBox.Text;
 
-                ClearConversionState();
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
 
                 if (showExtraMessage)
@@ -554,7 +554,7 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = infoTextBox.Text;
+                        string DESTINATION = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
@@ -564,7 +564,7 @@ namespace WelneLix
                                 int lengh = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
                                 relativePath = path.Substring(lengh + 1);
-                                DESTINATION = infoTextBox.Text;
+                                DESTINATION = destinationTextBox.Text;
 
 
                             }
@@ -580,7 +580,7 @@ namespace WelneLix
                             // This variant always makes a per-store subfolder for non-archive
                             // sources, whatever the state of the checkbox used by the other
                             // exports.
-                            DESTINATION = infoTextBox.Text + "\\" + strOutlookStoreName;
+                            DESTINATION = destinationTextBox.Text + "\\" + strOutlookStoreName;
                             System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
                         }
 
@@ -595,8 +595,8 @@ namespace WelneLix
 
                 try
                 {
-                    string DESTINATION = infoTextBox.Text;
-                    SetProgressStatus(-1);
+                    string DESTINATION = destinationTextBox.Text;
+                    UpdateProgressBar(-1);
                     Chilkat.Tar tar = new Chilkat.Tar();
                     bool success = tar.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
                     if (success)
@@ -612,7 +612,7 @@ namespace WelneLix
                             success = tar.WriteTarGz(tarGzFilePath);
                             if (success)
                             {
-                                SetProgressStatus(-2);
+                                UpdateProgressBar(-2);
                                 Directory.Delete(DESTINATION, true);
                             }
                         }
@@ -621,7 +621,7 @@ namespace WelneLix
                 catch
                 {
                     MessageBox.Show("Error while creating the tar.gz file.");
-                    ClearConversionState();
+                    ResetControls();
                     return;
                 }
 
@@ -632,9 +632,9 @@ namespace WelneLix
                 else
                     final_msg = "Migration completed successfully,\nPDF path ";
 
-                final_msg += "(" + infoTextBox.Text.Trim();
+                final_msg += "(" + destinationTextBox.Text.Trim();
 
-                string mydocpath = infoTextBox.Text;
+                string mydocpath = destinationTextBox.Text;
                 // The location logged and opened is the parent of the output folder, since the
                 // folder itself is deleted after a successful tar.
                 int u = mydocpath.LastIndexOf('\\');
@@ -651,7 +651,7 @@ namespace WelneLix
                 }
                 catch { }
 
-                ClearConversionState();
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(final_msg, caption);
 
                 if (showExtraMessage)

@@ -41,7 +41,7 @@ namespace WelneLix
                             currentSourceFileName = strSourceFileName;
                         }
 
-                        string strDestinationDirectory = infoTextBox.Text;
+                        string strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The OLM prefix test is ordinal and case-insensitive and matches only at
                         // position 0, so "olmail" counts but "myOLM" does not.
@@ -67,7 +67,7 @@ namespace WelneLix
                         {
                             // Otherwise each source gets its own output subfolder named after the
                             // file. CreateDirectory does nothing if the folder already exists.
-                            strDestinationDirectory = infoTextBox.Text + "\\" + strSourceFileName;
+                            strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName;
                             DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
                         }
 
@@ -89,11 +89,11 @@ namespace WelneLix
                     strMessage = "The process has been stopped.";
                 else
                     strMessage = "The process has been completed.";
-                strMessage += "\r\nOutput folder: " + infoTextBox.Text.Trim();
+                strMessage += "\r\nOutput folder: " + destinationTextBox.Text.Trim();
 
                 try
                 {
-                    string strLogLine = "Output folder: " + infoTextBox.Text.Trim();
+                    string strLogLine = "Output folder: " + destinationTextBox.Text.Trim();
                     WriteLog(strLogLine);
                     if (isCancelled == true)
                         WriteLog("Process stopped.");
@@ -104,10 +104,10 @@ namespace WelneLix
                 {
                 }
 
-                string strOutputFolder = infoTextBox.Text;
+                string strOutputFolder = destinationTextBox.Text;
                 // Controls are enabled again before the modal boxes appear, so the window is
                 // usable once the user dismisses them.
-                EnableControls();
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 if (showExtraMessage == true)
                 {
@@ -126,7 +126,7 @@ namespace WelneLix
             catch(Exception ex)
             {
                 // Any failure outside the per-file loop ends the run here, and the summary, the
-                // log opening and EnableControls are skipped.
+                // log opening and ResetControls are skipped.
                 DialogResult dsResult = MessageBox.Show(ex.Message);
             }
         }
@@ -162,7 +162,7 @@ namespace WelneLix
                                 int iSourceDirLength = strSourceDirectory.Length;
                                 string strFullSourceFileName = srcMboxFiles[i].ToString();
                                 relativePath = strFullSourceFileName.Substring(iSourceDirLength + 1);
-                                strDestinationDirectory = infoTextBox.Text;
+                                strDestinationDirectory = destinationTextBox.Text;
                             }
                             catch (Exception ex)
                             {
@@ -181,9 +181,9 @@ namespace WelneLix
                                 strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
                                 // The ".nsf" folder works as a per-source marker. CreateDirectory
                                 // does nothing if it already exists.
-                                strDestinationDirectory = infoTextBox.Text + "\\" + strSourceFileName + ".nsf";
+                                strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName + ".nsf";
                                 DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
-                                mboxFilePath = infoTextBox.Text + "\\" + strSourceFileName;
+                                mboxFilePath = destinationTextBox.Text + "\\" + strSourceFileName;
                                 // Only one writer is open at a time. The previous one is
                                 // disposed before a new one is made for this source.
                                 if (mboxWriter != null)
@@ -220,7 +220,7 @@ namespace WelneLix
                     strMessage = "The process has been stopped.";
                 else
                     strMessage = "The process has been completed.";
-                string strOutput = infoTextBox.Text.Trim();
+                string strOutput = destinationTextBox.Text.Trim();
                 // Only mode value 18 changes the wording of the message. The log line stays the
                 // same in every case.
                 if (conversionType == 18)
@@ -230,7 +230,7 @@ namespace WelneLix
 
                 try
                 {
-                    string strLogLine = "Output folder: " + infoTextBox.Text.Trim();
+                    string strLogLine = "Output folder: " + destinationTextBox.Text.Trim();
                     WriteLog(strLogLine);
                     if (isCancelled == true)
                         WriteLog("Process stopped.");
@@ -241,8 +241,8 @@ namespace WelneLix
                 {
                 }
 
-                string strOutputFolder = infoTextBox.Text;
-                EnableControls();
+                string strOutputFolder = destinationTextBox.Text;
+                ResetControls();
                 MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 if (showExtraMessage == true)
                 {
@@ -368,10 +368,10 @@ namespace WelneLix
                     Pos1 = strSourceDirectory.ToString().LastIndexOf(Path.DirectorySeparatorChar);
                     if (Pos1 != -1)
                     {
-                        infoTextBox.Text = strSourceDirectory.Substring(0, Pos1);
+                        destinationTextBox.Text = strSourceDirectory.Substring(0, Pos1);
                     }
                     else
-                        infoTextBox.Text = strSourceDirectory;
+                        destinationTextBox.Text = strSourceDirectory;
                     statusText = string.Empty;
                     btnDestinationPath.Enabled = false;
                 }
@@ -382,7 +382,7 @@ namespace WelneLix
                     st1 = DateTime.Now.ToString("MMdd_HHmm");
                     strMachineName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                     strFileName = strMachineName + @"\MSGFormat_" + st1;
-                    infoTextBox.Text = strFileName;
+                    destinationTextBox.Text = strFileName;
                     statusText = string.Empty;
                     btnDestinationPath.Enabled = true;
                 }

@@ -14,7 +14,7 @@ namespace WelneLix
     {
         public void FillTree()
         {
-            string strPath = strWelneLixLOGDirectory;
+            string strPath = reportFilePath;
             strPath += @"\OutlookDataFileStructure.txt";
 
             try
@@ -42,7 +42,7 @@ namespace WelneLix
                 aryAcceptAccountList.Clear();
 
                 // bSelectDirectory is set by cmdBrowse_Click. When it is false, the whole
-                // directory in txtPSTDirectory is scanned through Share; otherwise only the files
+                // directory in sourcePathTextBox is scanned through Share; otherwise only the files
                 // picked in the dialog are shown.
                 if (!bSelectDirectory)
                 {
@@ -51,10 +51,10 @@ namespace WelneLix
                     // Add1 runs on the UI thread through Invoke, which blocks until it returns.
                     // Only after that does tnLastAdded hold the new node, so it must be read right
                     // after each Invoke and before the next one.
-                    tvw.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
+                    folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
                     Nodes = tnLastAdded;
 
-                    tvw.Invoke(new Add(this.Add1), Nodes, txtPSTDirectory.Text, 0, 0);
+                    folderTree.Invoke(new Add(this.Add1), Nodes, sourcePathTextBox.Text, 0, 0);
                     Nodes = tnLastAdded;
 
                     hashtabDBConatiner.Clear();
@@ -62,7 +62,7 @@ namespace WelneLix
                     hashtableMapLegacyDN.Clear();
                     lltStoreDBContainersTable.Clear();
 
-                    int ncnt3 = this.Share(txtPSTDirectory.Text, Nodes);
+                    int ncnt3 = this.Share(sourcePathTextBox.Text, Nodes);
 
                     Refresh_TreeView();
                 }
@@ -86,10 +86,10 @@ namespace WelneLix
                             strSourceDirectory = strSelectedFiles[0].ToString().Substring(0, nindex);
 
                             TreeNode Nodes;
-                            tvw.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
+                            folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
                             Nodes = tnLastAdded;
 
-                            tvw.Invoke(new Add(this.Add1), Nodes, strSourceDirectory, 0, 0);
+                            folderTree.Invoke(new Add(this.Add1), Nodes, strSourceDirectory, 0, 0);
                             Nodes = tnLastAdded;
 
                             for (int nloop = 0; nloop < nfile; nloop++)
@@ -172,7 +172,7 @@ namespace WelneLix
 
                                                         string szFolderNameIdentity = item.szIdentityFolderName;
 
-                                                        tvw.Invoke(new Add(this.Add1), Nodes, szFolderNameIdentity, nfillFolderImageIDSummand, nfillFolderImageIDSummand);
+                                                        folderTree.Invoke(new Add(this.Add1), Nodes, szFolderNameIdentity, nfillFolderImageIDSummand, nfillFolderImageIDSummand);
 
                                                         // The identity node is kept on the container before
                                                         // the file check. The identity still shows in the
@@ -221,7 +221,7 @@ namespace WelneLix
                                 }
                                 else
                                 {
-                                    tvw.Invoke(new Add(this.Add1), Nodes, Outfile, 19, 20);
+                                    folderTree.Invoke(new Add(this.Add1), Nodes, Outfile, 19, 20);
                                     TreeNode subNodes = tnLastAdded;
                                 }
 
@@ -333,7 +333,7 @@ namespace WelneLix
             {
                 // FillTree runs on a background worker, so the call is re-posted to the UI thread
                 // and this invocation returns without touching any controls.
-                if (tvw.InvokeRequired)
+                if (folderTree.InvokeRequired)
                 {
                     // We're not in the UI thread, so we need to call Invoke
                     this.Invoke(new MethodInvoker(Refresh_TreeView));
@@ -347,30 +347,30 @@ namespace WelneLix
                 cmdScan.Visible = false;
 
                 // display the directory tree
-                tvw.Sort();
-                if (tvw.Nodes.Count > 0)
+                folderTree.Sort();
+                if (folderTree.Nodes.Count > 0)
                 {
-                    strRetSourceDirectory = tvw.Nodes[0].FullPath;
-                    tvw.SelectedNode = tvw.Nodes[0];
-                    tvw.Focus();
+                    strRetSourceDirectory = folderTree.Nodes[0].FullPath;
+                    folderTree.SelectedNode = folderTree.Nodes[0];
+                    folderTree.Focus();
 
                     if (bDisplayOnlyDataContainerForStatistics)
                     {
                         // With 2, only the machine, source and store levels are opened for the
                         // statistics view.
-                        this.ExpandCheckedNodes((TreeNode)tvw.Nodes[0], 2);
+                        this.ExpandCheckedNodes((TreeNode)folderTree.Nodes[0], 2);
                     }
                     else
                     {
                         //expand
-                        tvw.ExpandAll();
+                        folderTree.ExpandAll();
                     }
                 }
                 else
                 {
                     strRetSourceDirectory = strSourceDirectory;
-                    tvw.ExpandAll();
-                    bool resss = tvw.Focus();
+                    folderTree.ExpandAll();
+                    bool resss = folderTree.Focus();
                 }
             }
             catch
@@ -415,7 +415,7 @@ namespace WelneLix
                     if (nindex != -1)
                     {
                         strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex);
-                        txtPSTDirectory.Text = strParentDir;
+                        sourcePathTextBox.Text = strParentDir;
                     }
                 }
             }
@@ -427,7 +427,7 @@ namespace WelneLix
 
         private void chkOneDrive_CheckedChanged(object sender, EventArgs e)
         {
-            DialogResult dlg_res = MessageBox.Show(cFormRemind.strInfoForPMFU, strMsgBoxCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dlg_res = MessageBox.Show(cFormRemind.strInfoForPMFU, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
             if (dlg_res == System.Windows.Forms.DialogResult.Yes)
                 bForPersonalMailFolderUser = true;
@@ -501,8 +501,8 @@ namespace WelneLix
             {
                 // The clicked row index travels with the menu. The menu's item handlers read it
                 // from Tag, because the grid selection can differ from the row that was clicked.
-                rowSelection.Tag = e.RowIndex; // so that handlers know which row
-                rowSelection.Show(Cursor.Position);
+                accountMenu.Tag = e.RowIndex; // so that handlers know which row
+                accountMenu.Show(Cursor.Position);
             }
         }
 
@@ -514,7 +514,7 @@ namespace WelneLix
             bool bisPST = true;
             foldernames.Clear();
 
-            foreach (DataGridViewRow row in dataGridView1.Rows)
+            foreach (DataGridViewRow row in mailboxGrid.Rows)
             {
                 try
                 {
@@ -550,28 +550,28 @@ namespace WelneLix
             if (bisPST)
             {
                 string strmsg1 = "#S2166";
-                DialogResult res = MessageBox.Show(strmsg1, strMsgBoxCaption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                DialogResult res = MessageBox.Show(strmsg1, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
             else
             {
                 cComnFiles.Enabled = false;
-                comboBox1.SelectedIndex = 0;
+                tabs.SelectedIndex = 0;
                 // Only Outlook and the two Notes client values rebuild a tree. Any other client
                 // value just disables cComnFiles and resets the tab.
                 if (i_current_mail_client == (int)current_mail_client.Outlook)
                 {
-                    FillTreeExchange();
+                    ReloadTree();
                 }
                 else if ((i_current_mail_client == (int)current_mail_client.notes9) || (i_current_mail_client == (int)current_mail_client.notes10))
                 {
-                    FillTreeNotms();
+                    ReloadTree();
                 }
             }
         }
 
         private void cmdStartOver_Click(object sender, EventArgs e)
         {
-            comboBox1.SelectedIndex = 0;
+            tabs.SelectedIndex = 0;
             targetLabelIndex = 0;
             lblWarning.Visible = false;
             txtWarning.Visible = false;
@@ -597,7 +597,7 @@ namespace WelneLix
             }
             cmdSource.Enabled = true;
             cboProfile.Enabled = true;
-            cmdNext.Enabled = true;
+            actionButton.Enabled = true;
             cmdOptions.Enabled = true;
             Notes_Domino_Info.Text = cFormRemind.cnsKeyDirInfo;
         }
@@ -606,7 +606,7 @@ namespace WelneLix
         {
             // The match is on the trimmed tab caption, so renaming that tab changes which branch
             // runs.
-            if (comboBox1.SelectedTab.Text.Trim() == "Profile Settings")
+            if (tabs.SelectedTab.Text.Trim() == "Profile Settings")
             {
                 Notes_Domino_Info.Text = cFormRemind.cnsLogDirInfo;
                 if ((i_current_mail_client == (int)current_mail_client.Outlook) ||

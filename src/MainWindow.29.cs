@@ -22,7 +22,7 @@ namespace WelneLix
             MessageBoxButtons buttons;
             try
             {
-                if (conversionType == 25 & serverTextBox.Text.Trim() == string.Empty)
+                if (conversionType == 25 & accountTextBox.Text.Trim() == string.Empty)
                 {
                     message = ResourceStore.ResourceStrings.GetString(54012);
                     buttons = MessageBoxButtons.OK;
@@ -30,7 +30,7 @@ namespace WelneLix
                     ResetControls();
                     return;
                 }
-                if (conversionType != 25 && (serverTextBox.Text.Trim() == string.Empty || passwordTextBox.Text.Trim() == string.Empty))
+                if (conversionType != 25 && (accountTextBox.Text.Trim() == string.Empty || passwordTextBox.Text.Trim() == string.Empty))
                 {
                     message = ResourceStore.ResourceStrings.GetString(54065);
                     buttons = MessageBoxButtons.OK;
@@ -79,7 +79,7 @@ namespace WelneLix
                     }
                     else
                     {
-                        string userName = serverTextBox.Text;
+                        string userName = accountTextBox.Text;
                         credential = new System.Net.NetworkCredential(userName, passwordTextBox.Text, "");
                     }
 
@@ -122,7 +122,7 @@ namespace WelneLix
                         return;
                     }
                     Client.UseSlashAsFolderSeparator = true;
-                    currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
+                    currentMailboxInfo = Client.GetMailboxInfo(accountTextBox.Text);
                     selectedMailboxInfo = currentMailboxInfo;
                     // A successful listing fills the grid, whose mapping the upload started by
                     // StartConnecting then reads. If GetMailboxes throws, control falls through to

@@ -20,13 +20,13 @@ namespace WelneLix
 			// The reset block must run before the branches because each branch only turns on what
 			// it needs and relies on these lines to hide what the previous selection left visible.
 			lblExportStatus.Text = Strings.GetLanguageForKeysConversionEnding;
-			lblLotusNotesProfile.Visible = false;
-			cboLotusNotesServers.Visible = false;
-			lblLotusNotesProfilePassword.Visible = false;
-			lblLotusNotesIDFile.Visible = false;
+			hostLabel.Visible = false;
+			hostTextBox.Visible = false;
+			portLabel.Visible = false;
+			portTextBox.Visible = false;
 			txtLotusNotesMailIDFileLocation.Visible = false;
 			txtLotusNotesMailIDPassword.Visible = false;
-			txtDestinationPath.Text = "";
+			destinationTextBox.Text = "";
 			btnDestinationPath.Enabled = true;
 			chkLMOfflineOption.Visible = false;
 			tabPgRefine.Visible = false;
@@ -38,20 +38,20 @@ namespace WelneLix
 			// back, so only its title text is set for options 25-27.
 			tabCtrlOptions.TabPages.Remove(tabLotusEmailAccountPage);
 
-			intExportOption = this.cboExportOption.SelectedIndex;
-            if (intExportOption == 0)
+			conversionType = this.formatComboBox.SelectedIndex;
+            if (conversionType == 0)
             {
                 lblDestinationPath.Visible = true;
-                txtDestinationPath.Visible = true;
+                destinationTextBox.Visible = true;
                 btnDestinationPath.Visible = true;
-                lblTargetServer.Visible = false;
-                txtTargetServer.Visible = false;
-                lblTargetAccount.Visible = false;
-                txtTargetAccount.Visible = false;
-                lblLotusNotesProfile.Visible = false;
-                lblLotusNotesProfilePassword.Visible = false;
-                cboLotusNotesServers.Visible = false;
-                lblLotusNotesIDFile.Visible = false;
+                accountLabel.Visible = false;
+                accountTextBox.Visible = false;
+                passwordLabel.Visible = false;
+                passwordTextBox.Visible = false;
+                hostLabel.Visible = false;
+                portLabel.Visible = false;
+                hostTextBox.Visible = false;
+                portTextBox.Visible = false;
                 chkCustomOption.Visible = true;
                 txtCustomOption.Visible = true;
                 chkCustomOption.Enabled = true;
@@ -61,18 +61,18 @@ namespace WelneLix
                 lblRetainPSTHierarchy.Visible = false;
                 // The default output is a timestamped PST on the desktop, built from the desktop
                 // folder, a separator and the timestamp plus the PST extension.
-                txtDestinationPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                dialogSaveFile.InitialDirectory = txtDestinationPath.Text;
-                errorMsg = Strings.LMOfflinePstfileName;
-                dialogSaveFile.Filter = Strings.PSTFileLMOfflineFilter;
+                destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                saveFileDialog.InitialDirectory = destinationTextBox.Text;
+                statusText = Strings.LMOfflinePstfileName;
+                saveFileDialog.Filter = Strings.PSTFileLMOfflineFilter;
                 dateTime = DateTime.Now;
                 strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
                 // strFileName already starts with a backslash and another one is added when it is
                 // joined below, so the path contains a doubled separator (desktop\\stamp.pst);
                 // Windows path handling normally accepts this.
                 strFileName = @"\" + strDateTime;
-                dialogSaveFile.FileName = strFileName;
-                txtDestinationPath.Text = txtDestinationPath.Text + @"\" + strFileName + Strings.PSTFormat;
+                saveFileDialog.FileName = strFileName;
+                destinationTextBox.Text = destinationTextBox.Text + @"\" + strFileName + Strings.PSTFormat;
                 lblSourceServer.Visible = true;
                 lblSourceServer.Enabled = true;
                 cboSourceServer.Enabled = true;
@@ -94,28 +94,28 @@ namespace WelneLix
 				// Indexes 32-34 fall through to the final else of this chain and get the option 31
 				// label, and the ">= 31" test further down also gives them the profile, password
 				// and ID-file controls.
-				if (intExportOption >= 22 && intExportOption <= 34)
+				if (conversionType >= 22 && conversionType <= 34)
 				{
-					if (intExportOption == 22)
+					if (conversionType == 22)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption22;
+						accountLabel.Text = Strings.ServerLabelOption22;
 						chkLMOfflineOption.Visible = true;
 						chkServerOption.Visible = true;
 					}
-					else if (intExportOption == 23)
+					else if (conversionType == 23)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption23;
+						accountLabel.Text = Strings.ServerLabelOption23;
 					}
-					else if (intExportOption == 24)
+					else if (conversionType == 24)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption24;
+						accountLabel.Text = Strings.ServerLabelOption24;
 						chkLMOfflineOption.Visible = true;
 					}
-					else if (intExportOption == 25)
+					else if (conversionType == 25)
 					{
 						tabLotusEmailAccountPage.Text = Strings.EmailAccountTabTitle;
 						lblEmailAccountTitle.Text = Strings.EmailAccountTitle;
-						lblTargetServer.Text = Strings.ServerLabelOption25;
+						accountLabel.Text = Strings.ServerLabelOption25;
 						chkLMOfflineOption.Visible = true;
 						chkCustomOption.Visible = true;
 						txtCustomOption.Visible = true;
@@ -132,11 +132,11 @@ namespace WelneLix
 							lblExportStatus.Text = Strings.ConversionStatusAlternateMode;
 						}
 					}
-					else if (intExportOption == 26)
+					else if (conversionType == 26)
 					{
 						tabLotusEmailAccountPage.Text = Strings.EmailAccountTabTitle;
 						lblEmailAccountTitle.Text = Strings.EmailAccountTitle;
-						lblTargetServer.Text = Strings.ServerLabelOption26;
+						accountLabel.Text = Strings.ServerLabelOption26;
 						chkLMOfflineOption.Visible = true;
 						chkCustomOption.Visible = true;
 						txtCustomOption.Visible = true;
@@ -150,11 +150,11 @@ namespace WelneLix
 							lblExportStatus.Text = Strings.ConversionStatusAlternateMode;
 						}
 					}
-					else if (intExportOption == 27)
+					else if (conversionType == 27)
 					{
 						tabLotusEmailAccountPage.Text = Strings.EmailAccountTabTitle;
 						lblEmailAccountTitle.Text = Strings.EmailAccountTitle;
-						lblTargetServer.Text = Strings.ServerLabelOption27;
+						accountLabel.Text = Strings.ServerLabelOption27;
 						chkLMOfflineOption.Visible = true;
 						chkCustomOption.Visible = true;
 						txtCustomOption.Visible = true;
@@ -168,36 +168,36 @@ namespace WelneLix
 							lblExportStatus.Text = Strings.ConversionStatusAlternateMode;
 						}
 					}
-					else if (intExportOption == 28)
+					else if (conversionType == 28)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption28;
+						accountLabel.Text = Strings.ServerLabelOption28;
 						chkLMOfflineOption.Visible = true;
 						chkServerOption.Visible = true;
 					}
-					else if (intExportOption == 29)
+					else if (conversionType == 29)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption29;
+						accountLabel.Text = Strings.ServerLabelOption29;
 						chkLMOfflineOption.Visible = true;
 					}
-					else if (intExportOption == 30)
+					else if (conversionType == 30)
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption30;
+						accountLabel.Text = Strings.ServerLabelOption30;
 						chkLMOfflineOption.Visible = true;
 					}
 					else
 					{
-						lblTargetServer.Text = Strings.ServerLabelOption31;
+						accountLabel.Text = Strings.ServerLabelOption31;
 						chkLMOfflineOption.Visible = true;
 					}
 
-					errorMsg = Strings.OutlookPSTFileName;
+					statusText = Strings.OutlookPSTFileName;
 					chkRetainPSTHierarchy.Enabled = false;
 					chkRetainPSTHierarchy.Visible = false;
 					lblRetainPSTHierarchy.Visible = false;
 					// The refine tab stays hidden for 23 and 25-27 and is shown for every other
 					// server option.
-					if ((intExportOption != 23) && (intExportOption != 25) 
-						&& (intExportOption != 26) && (intExportOption != 27))
+					if ((conversionType != 23) && (conversionType != 25) 
+						&& (conversionType != 26) && (conversionType != 27))
 					{
 						tabPgRefine.Visible = true;
 					}
@@ -206,80 +206,80 @@ namespace WelneLix
 						tabPgRefine.Visible = false;
 					}
 					lblDestinationPath.Visible = false;
-					txtDestinationPath.Visible = false;
+					destinationTextBox.Visible = false;
 					btnDestinationPath.Visible = false;
-					lblTargetServer.Visible = true;
-					txtTargetServer.Visible = true;
+					accountLabel.Visible = true;
+					accountTextBox.Visible = true;
 					// Option 25 is the only server option that hides the target account field.
-					if (intExportOption == 25)
+					if (conversionType == 25)
 					{
-						lblTargetAccount.Visible = false;
-						txtTargetAccount.Visible = false;
+						passwordLabel.Visible = false;
+						passwordTextBox.Visible = false;
 					}
 					else
 					{
-						lblTargetAccount.Visible = true;
-						txtTargetAccount.Visible = true;
+						passwordLabel.Visible = true;
+						passwordTextBox.Visible = true;
 					}
 					dateTime = DateTime.Now;
 					strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
 					// In server mode the destination path controls are hidden, and the field holds
 					// only the timestamp text instead of a file path.
-					txtDestinationPath.Text = strDateTime;
-					if (intExportOption == 25)
+					destinationTextBox.Text = strDateTime;
+					if (conversionType == 25)
 					{
 						chkAlternateMode.Enabled = true;
 					}
-					else if ((intExportOption == 26) || (intExportOption == 27))
+					else if ((conversionType == 26) || (conversionType == 27))
 					{
-						lblLotusNotesProfile.Visible = true;
-						lblLotusNotesProfile.Text = Strings.ProfileLabelOption26;
-						cboLotusNotesServers.Visible = true;
-						lblLotusNotesProfilePassword.Visible = false;
-						lblLotusNotesIDFile.Visible = false;
+						hostLabel.Visible = true;
+						hostLabel.Text = Strings.ProfileLabelOption26;
+						hostTextBox.Visible = true;
+						portLabel.Visible = false;
+						portTextBox.Visible = false;
 						chkAlternateMode.Enabled = true;
 					}
-					else if (intExportOption >= 31)
+					else if (conversionType >= 31)
 					{
-						lblLotusNotesProfile.Visible = true;
-						lblLotusNotesProfile.Text = Strings.ProfileLabelOption31;
-						lblLotusNotesProfilePassword.Visible = true;
-						cboLotusNotesServers.Visible = true;
-						lblLotusNotesIDFile.Visible = true;
+						hostLabel.Visible = true;
+						hostLabel.Text = Strings.ProfileLabelOption31;
+						portLabel.Visible = true;
+						hostTextBox.Visible = true;
+						portTextBox.Visible = true;
 					}
 					else
 					{
-						lblLotusNotesProfile.Visible = false;
-						lblLotusNotesProfilePassword.Visible = false;
-						cboLotusNotesServers.Visible = false;
-						lblLotusNotesIDFile.Visible = false;
+						hostLabel.Visible = false;
+						portLabel.Visible = false;
+						hostTextBox.Visible = false;
+						portTextBox.Visible = false;
 					}
 				}
-				else if (intExportOption == 15)
+				else if (conversionType == 15)
 				{
 					lblDestinationPath.Visible = true;
-					txtDestinationPath.Visible = true;
+					destinationTextBox.Visible = true;
 					btnDestinationPath.Visible = true;
-					lblTargetServer.Visible = false;
-					txtTargetServer.Visible = false;
-					lblTargetAccount.Visible = false;
-					txtTargetAccount.Visible = false;
-					lblLotusNotesProfile.Visible = false;
-					lblLotusNotesProfilePassword.Visible = false;
-					cboLotusNotesServers.Visible = false;
-					lblLotusNotesIDFile.Visible = false;
+					accountLabel.Visible = false;
+					accountTextBox.Visible = false;
+					passwordLabel.Visible = false;
+					passwordTextBox.Visible = false;
+					hostLabel.Visible = false;
+					portLabel.Visible = false;
+					hostTextBox.Visible = false;
+					portTextBox.Visible = false;
 					chkRetainPSTHierarchy.Enabled = false;
 					chkRetainPSTHierarchy.Visible = false;
 					lblRetainPSTHierarchy.Visible = false;
-					txtDestinationPath.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-					dialogSaveFile.InitialDirectory = txtDestinationPath.Text;
-					errorMsg = Strings.LMOfflinePstfileName;
+					destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+					saveFileDialog.InitialDirectory = destinationTextBox.Text;
+					statusText = Strings.LMOfflinePstfileName;
 					dateTime = DateTime.Now;
 					strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
 					strFileName = @"\" + strDateTime;
-					dialogSaveFile.FileName = strFileName;
-					dialogSaveFile.Filter = Strings.FileFilterOption15;
-					txtDestinationPath.Text = txtDestinationPath.Text + @"\" + strFileName + Strings.FileFormatOption15;
+					saveFileDialog.FileName = strFileName;
+					saveFileDialog.Filter = Strings.FileFilterOption15;
+					destinationTextBox.Text = destinationTextBox.Text + @"\" + strFileName + Strings.FileFormatOption15;
 				}
 				else
 				{
@@ -287,31 +287,31 @@ namespace WelneLix
 					chkRetainPSTHierarchy.Visible = true;
 					lblRetainPSTHierarchy.Visible = true;
 					lblDestinationPath.Visible = true;
-					txtDestinationPath.Visible = true;
+					destinationTextBox.Visible = true;
 					btnDestinationPath.Visible = true;
-					lblTargetServer.Visible = false;
-					txtTargetServer.Visible = false;
-					lblTargetAccount.Visible = false;
-					txtTargetAccount.Visible = false;
-					lblLotusNotesProfile.Visible = false;
-					lblLotusNotesProfilePassword.Visible = false;
-					cboLotusNotesServers.Visible = false;
-					lblLotusNotesIDFile.Visible = false;
+					accountLabel.Visible = false;
+					accountTextBox.Visible = false;
+					passwordLabel.Visible = false;
+					passwordTextBox.Visible = false;
+					hostLabel.Visible = false;
+					portLabel.Visible = false;
+					hostTextBox.Visible = false;
+					portTextBox.Visible = false;
 
-					if (intExportOption == 18)
+					if (conversionType == 18)
 					{
 						blnOEClassicDirectoryFound = false;
 						chkRetainPSTHierarchy.Enabled = false;
 						chkRetainPSTHierarchy.Visible = false;
 						lblRetainPSTHierarchy.Visible = false;
 						// The profile folder is looked up under the roaming application data
-						// folder. If it is missing, the handler returns at once, so errorMsg and
+						// folder. If it is missing, the handler returns at once, so statusText and
 						// the destination path keep the values set by the reset block.
 						string strProfileRoot = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
 						strProfileRoot += Strings.AppDataProfileFolder;
 						if (!Directory.Exists(strProfileRoot))
 						{
-							MessageBox.Show(Strings.ProfileFolderNotFound, strApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(Strings.ProfileFolderNotFound, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 							return;
 						}
 
@@ -335,7 +335,7 @@ namespace WelneLix
 						{
 						}
 
-						errorMsg = Strings.OutlookPSTFileName;
+						statusText = Strings.OutlookPSTFileName;
 						var profileRoot = new DirectoryInfo(strProfileRoot);
 						string strMailFolder = string.Empty;
 						// The named profile folder is used only when it exists and the name is not
@@ -364,14 +364,14 @@ namespace WelneLix
 							blnOEClassicDirectoryFound = true;
 							strMailFolder += Strings.MailFolderSubPath;
 							OEClassicDirectory = strMailFolder;
-							txtDestinationPath.Text = OEClassicDirectory;
+							destinationTextBox.Text = OEClassicDirectory;
 						}
 						else
 						{
-							MessageBox.Show(Strings.MailFolderNotFound, strApplicationTitle, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+							MessageBox.Show(Strings.MailFolderNotFound, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 						}
 					}
-					else if (intExportOption == 19)
+					else if (conversionType == 19)
 					{
 						// Option 19 uses local application data and gives no message on failure.
 						// The found flag stays false, and the destination field keeps the empty
@@ -384,13 +384,13 @@ namespace WelneLix
 						strProfileRoot += Strings.LocalAppDataProfileFolder;
 						if (Directory.Exists(strProfileRoot))
 						{
-							errorMsg = Strings.OutlookPSTFileName;
+							statusText = Strings.OutlookPSTFileName;
 							strProfileRoot += Strings.MailFolderSubPath;
 							if (Directory.Exists(strProfileRoot))
 							{
 								blnOEClassicDirectoryFound = true;
 								OEClassicDirectory = strProfileRoot;
-								txtDestinationPath.Text = OEClassicDirectory;
+								destinationTextBox.Text = OEClassicDirectory;
 							}
 						}
 					}
@@ -398,13 +398,13 @@ namespace WelneLix
 					{
 						// The 18 and 19 cases in this test can never match, because those indexes
 						// were handled by the branches above.
-						if ((intExportOption == 5) || (intExportOption == 12) || (intExportOption == 13) 
-							|| (intExportOption == 16) || (intExportOption == 18) || (intExportOption == 19))
+						if ((conversionType == 5) || (conversionType == 12) || (conversionType == 13) 
+							|| (conversionType == 16) || (conversionType == 18) || (conversionType == 19))
 						{
 							chkRetainPSTHierarchy.Enabled = false;
 							chkRetainPSTHierarchy.Visible = false;
 							lblRetainPSTHierarchy.Visible = false;
-							if (intExportOption == 12)
+							if (conversionType == 12)
 							{
 								lblAdditionalOption.Visible = true;
 								txtAdditionalOption.Visible = true;
@@ -428,13 +428,13 @@ namespace WelneLix
 							int intLastSeparator = strSourceDirectory.ToString().LastIndexOf('\\');
 							if (intLastSeparator != -1)
 							{
-								txtDestinationPath.Text = strSourceDirectory.Substring(0, intLastSeparator);
+								destinationTextBox.Text = strSourceDirectory.Substring(0, intLastSeparator);
 							}
 							else
 							{
-								txtDestinationPath.Text = strSourceDirectory;
+								destinationTextBox.Text = strSourceDirectory;
 							}
-							errorMsg = Strings.OutlookPSTFileName;
+							statusText = Strings.OutlookPSTFileName;
 							btnDestinationPath.Enabled = false;
 						}
 						else
@@ -444,7 +444,7 @@ namespace WelneLix
 							var strPreviewResults = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 							// Only option 20 gets the text-file extension on its log name; other
 							// options get a bare Process_Log_<timestamp> path on the desktop.
-							if (intExportOption == 20)
+							if (conversionType == 20)
 							{
 								strPreviewResults += @"\Process_Log_" + strDateTime + Strings.TXTFormat;
 							}
@@ -452,8 +452,8 @@ namespace WelneLix
 							{
 								strPreviewResults += @"\Process_Log_" + strDateTime;
 							}
-							txtDestinationPath.Text = strPreviewResults;
-							errorMsg = Strings.OutlookPSTFileName;
+							destinationTextBox.Text = strPreviewResults;
+							statusText = Strings.OutlookPSTFileName;
 						}
 					}
 				}

@@ -53,7 +53,7 @@ namespace WelneLix
                         {
                             progressLabel.Visible = true;
                             progressLabel.Text = ResourceStrings.GetString(15515);
-                            runButton.Enabled = false;
+                            actionButton.Enabled = false;
                             // The grid, entries and menu are emptied so the iControl 1 fill starts
                             // from index 0 and adds no duplicate menu items.
                             mailboxGrid.Rows.Clear();
@@ -158,7 +158,7 @@ namespace WelneLix
                             progressLabel.Text = "";
                             progressBar.Visible = false;
                             tabs.SelectedIndex = 1;
-                            runButton.Enabled = true;
+                            actionButton.Enabled = true;
 
                             for (int i = 0; i < accountNames.Count; i++)
                             {
@@ -627,7 +627,7 @@ namespace WelneLix
             {
                 if (mainPanel.InvokeRequired == false)
                 {
-                    infoTextBox.Text = strEmail;
+                    destinationTextBox.Text = strEmail;
                 }
                 else
                 {

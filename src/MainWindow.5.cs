@@ -23,18 +23,18 @@ namespace WelneLix
         private Panel mainPanel;
         private ComboBox accountComboBox;
         private Label optionLabel;
-        private Label serverLabel;
-        private TextBox serverTextBox;
+        private Label accountLabel;
+        private TextBox accountTextBox;
         private Label passwordLabel;
         private TextBox passwordTextBox;
         private Button cancelButton2;
         private Label hintLabel;
         private ComboBox formatComboBox;
-        private TextBox infoTextBox;
+        private TextBox destinationTextBox;
         private Label progressLabel;
         private ProgressBar progressBar;
-        private TextBox pathTextBox;
-        private TextBox emailTextBox;
+        private TextBox portTextBox;
+        private TextBox hostTextBox;
         private CheckBox getMailboxesCheckBox;
         private ContextMenuStrip accountMenu;
         private DataGridView mailboxGrid;
@@ -120,10 +120,10 @@ namespace WelneLix
                         this.accountComboBox.Visible = false;
                         this.optionLabel.Visible = false;
                         this.hintLabel.Visible = false;
-                        this.infoTextBox.Visible = false;
+                        this.destinationTextBox.Visible = false;
                         this.cancelButton2.Visible = false;
-                        this.serverLabel.Visible = true;
-                        this.serverTextBox.Visible = true;
+                        this.accountLabel.Visible = true;
+                        this.accountTextBox.Visible = true;
                         // Type 25 hides the password controls. All other server types show them.
                         if (this.conversionType == 25)
                         {
@@ -135,14 +135,14 @@ namespace WelneLix
                             this.passwordLabel.Visible = true;
                             this.passwordTextBox.Visible = true;
                         }
-                        this.serverTextBox.Enabled = true;
+                        this.accountTextBox.Enabled = true;
                         this.passwordTextBox.Enabled = true;
-                        this.emailTextBox.Enabled = true;
-                        this.pathTextBox.Enabled = true;
+                        this.hostTextBox.Enabled = true;
+                        this.portTextBox.Enabled = true;
                     }
-                    this.infoTextBox.Enabled = true;
+                    this.destinationTextBox.Enabled = true;
                     this.cancelButton2.Enabled = true;
-                    this.infoTextBox.Text = "";
+                    this.destinationTextBox.Text = "";
                     this.isCancelled3 = false;
                     this.ExportId = 0;
                 }
@@ -189,7 +189,7 @@ namespace WelneLix
                     {
                         this.actionButton.Text = ResourceStore.ResourceStrings.GetString(3193);
                         this.cancelButton2.Enabled = false;
-                        this.serverTextBox.Enabled = false;
+                        this.accountTextBox.Enabled = false;
                         this.passwordTextBox.Enabled = false;
                     }
                     // The thread is started outside the if, and any failure to start it falls to
@@ -208,7 +208,7 @@ namespace WelneLix
             {
                 // All three fields must be non-blank after trimming, or the user gets a message
                 // and the form is reset.
-                if (!(this.serverTextBox.Text.Trim() == string.Empty) && !(this.passwordTextBox.Text.Trim() == string.Empty) && !(this.emailTextBox.Text.Trim() == string.Empty))
+                if (!(this.accountTextBox.Text.Trim() == string.Empty) && !(this.passwordTextBox.Text.Trim() == string.Empty) && !(this.hostTextBox.Text.Trim() == string.Empty))
                 {
                     try
                     {
@@ -236,30 +236,30 @@ namespace WelneLix
                         }
                         // The service URL is the mailbox address field wrapped between two
                         // resource strings.
-                        string text = ResourceStore.ResourceStrings.GetString(19533) + this.emailTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
+                        string text = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
                         // The server field is split at the first occurrence of one separator, or
                         // of a second one if the first is absent. The part before it goes to email
                         // and the part after it to userName. For example, in a 7-character text
                         // with the separator at index 3, email gets characters 0–2 and userName
                         // gets 4–6. Only one character is skipped at num + 1, so both separators
                         // are taken to be one character long.
-                        int num = this.serverTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
+                        int num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
                         if (num == -1)
                         {
-                            num = this.serverTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
+                            num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
                         }
                         string userName = string.Empty;
                         string email = string.Empty;
                         if (num != -1)
                         {
-                            email = this.serverTextBox.Text.Substring(0, num);
-                            userName = this.serverTextBox.Text.Substring(num + 1);
+                            email = this.accountTextBox.Text.Substring(0, num);
+                            userName = this.accountTextBox.Text.Substring(num + 1);
                         }
                         else
                         {
                             // With no separator, the whole field becomes the user name and email
                             // stays empty.
-                            userName = this.serverTextBox.Text;
+                            userName = this.accountTextBox.Text;
                         }
                         try
                         {
@@ -351,9 +351,9 @@ namespace WelneLix
                     {
                         this.actionButton.Text = ResourceStore.ResourceStrings.GetString(3193);
                         this.cancelButton2.Enabled = false;
-                        this.serverTextBox.Enabled = false;
+                        this.accountTextBox.Enabled = false;
                         this.passwordTextBox.Enabled = false;
-                        this.emailTextBox.Enabled = false;
+                        this.hostTextBox.Enabled = false;
                     }
                     this.workerThread2.Start();
                 }

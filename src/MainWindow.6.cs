@@ -12,7 +12,7 @@ namespace WelneLix
         /// <summary>
         /// Validates the IMAP sign-in details and prepares the target folder on the server, then
         /// starts conversion through type_Lite. Every failure path shows a warning and calls
-        /// Btn_Lite_StatusChanges before returning, so the controls are restored whenever
+        /// ResetControls before returning, so the controls are restored whenever
         /// conversion does not start.
         /// </summary>
         public void GmailOption()
@@ -34,7 +34,7 @@ namespace WelneLix
                 // Both sign-in fields must hold more than whitespace. The warning text depends on
                 // the selected target type; a type outside the listed values leaves the message
                 // empty but still stops here.
-                if (serverTextBox.Text.Trim() == String.Empty || passwordTextBox.Text.Trim() == String.Empty)
+                if (accountTextBox.Text.Trim() == String.Empty || passwordTextBox.Text.Trim() == String.Empty)
                 {
                     message = String.Empty;
                     if (conversionType == 22)
@@ -64,14 +64,14 @@ namespace WelneLix
                     MessageBoxButtons buttons = MessageBoxButtons.OK;
                     DialogResult result;
                     result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
-                    Btn_Lite_StatusChanges();
+                    ResetControls();
                     return;
                 }
-                string folderToImport = infoTextBox.Text;
+                string folderToImport = destinationTextBox.Text;
                 try
                 {
-                    // A value of -1 is passed to SetProgressState before any network call.
-                    SetProgressState(-1);
+                    // A value of -1 is passed to UpdateProgressBar before any network call.
+                    UpdateProgressBar(-1);
                     string userNameIDSynch = String.Empty;
                     // Each preset target type fixes the host and port 993. For types 31 to 34 the
                     // host and port come from the user's fields instead. userNameIDSynch is a
@@ -105,18 +105,18 @@ namespace WelneLix
                         // Both the host and port fields must be filled. If the port text is not a
                         // number, int.TryParse leaves the port at 0, and the failure only appears
                         // later as a connection error.
-                        if (emailTextBox.Text.Trim() != String.Empty && pathTextBox.Text.Trim() != String.Empty)
+                        if (hostTextBox.Text.Trim() != String.Empty && portTextBox.Text.Trim() != String.Empty)
                         {
                             userNameIDSynch = "";
-                            imapHost = emailTextBox.Text;
-                            int.TryParse(pathTextBox.Text, out imapPort);
+                            imapHost = hostTextBox.Text;
+                            int.TryParse(portTextBox.Text, out imapPort);
                         }
                         else
                         {
                             message = String.Empty;
                             // The host field is checked first, so when both fields are empty only
                             // the host warning appears.
-                            if (emailTextBox.Text.Trim() == String.Empty)
+                            if (hostTextBox.Text.Trim() == String.Empty)
                             {
                                 message = ResourceStrings.GetString(20754);
                             }
@@ -128,13 +128,13 @@ namespace WelneLix
                             MessageBoxButtons buttons = MessageBoxButtons.OK;
                             DialogResult result;
                             result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
-                            Btn_Lite_StatusChanges();
+                            ResetControls();
                             return;
                         }
                     }
                     // The user name and password are copied into fields because the fallback
                     // connections in the catch block below reuse them.
-                    imapUser = serverTextBox.Text;
+                    imapUser = accountTextBox.Text;
                     imapPassword = passwordTextBox.Text;
                     string keepEmail = imapUser;
                     // When userNameIDSynch is empty, Contains is always true, so the name is used
@@ -159,7 +159,7 @@ namespace WelneLix
                     if (!client.ExistFolder(folderToImport))
                     {
                         // If creating the folder under its plain name fails, the code retries once
-                        // with a prefix. The prefixed name is then shown through SetImportFolder
+                        // with a prefix. The prefixed name is then shown through SetInfoText
                         // and recorded by setting the flag to true, so later steps use the same
                         // name. A second failure goes to the outer catch.
                         try
@@ -170,7 +170,7 @@ namespace WelneLix
                         {
                             folderToImport = ResourceStrings.GetString(22387) + folderToImport;
                             client.CreateFolder(folderToImport);
-                            SetImportFolder(folderToImport);
+                            SetInfoText(folderToImport);
                             usesFallbackTopFolder = true;
                         }
                     }
@@ -193,7 +193,7 @@ namespace WelneLix
                     }
                     try
                     {
-                        folderToImport = infoTextBox.Text;
+                        folderToImport = destinationTextBox.Text;
                         // client may still be null here if the constructor itself threw. In that
                         // case Dispose throws, and control goes straight to the inner catch.
                         client.Dispose();
@@ -211,7 +211,7 @@ namespace WelneLix
                             {
                                 folderToImport = ResourceStrings.GetString(22387) + folderToImport;
                                 client.CreateFolder(folderToImport);
-                                SetImportFolder(folderToImport);
+                                SetInfoText(folderToImport);
                                 usesFallbackTopFolder = true;
                             }
                         }
@@ -241,7 +241,7 @@ namespace WelneLix
                                 result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
-                            Btn_Lite_StatusChanges();
+                            ResetControls();
                             return;
                         }
 
@@ -249,7 +249,7 @@ namespace WelneLix
                         imapPort = 993;
                         try
                         {
-                            folderToImport = infoTextBox.Text;
+                            folderToImport = destinationTextBox.Text;
                             client.Dispose();
                             client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, imapUser, imapPassword);
                             client.Timeout = 15000;
@@ -265,7 +265,7 @@ namespace WelneLix
                                 {
                                     folderToImport = ResourceStrings.GetString(22387) + folderToImport;
                                     client.CreateFolder(folderToImport);
-                                    SetImportFolder(folderToImport);
+                                    SetInfoText(folderToImport);
                                     usesFallbackTopFolder = true;
                                 }
                             }
@@ -289,7 +289,7 @@ namespace WelneLix
                                 result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
-                            Btn_Lite_StatusChanges();
+                            ResetControls();
                             return;
                         }
                     }
@@ -307,7 +307,7 @@ namespace WelneLix
                 MessageBoxButtons buttons = MessageBoxButtons.OK;
                 DialogResult result;
                 result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
-                Btn_Lite_StatusChanges();
+                ResetControls();
             }
         }
         /// <summary>
@@ -333,10 +333,10 @@ namespace WelneLix
                     {
                         actionButton.Text = ResourceStrings.GetString(3193);
                         btnDestinationPath.Enabled = false;
-                        serverTextBox.Enabled = false;
+                        accountTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
-                        emailTextBox.Enabled = false;
-                        pathTextBox.Enabled = false;
+                        hostTextBox.Enabled = false;
+                        portTextBox.Enabled = false;
                     }
                     // The thread is started only after the inputs are disabled, so the user cannot
                     // edit them once the conversion is under way.
@@ -345,7 +345,7 @@ namespace WelneLix
             }
             catch
             {
-                Btn_Lite_StatusChanges();
+                ResetControls();
             }
         }
         /// <summary>
@@ -368,17 +368,17 @@ namespace WelneLix
                     {
                         actionButton.Text = ResourceStrings.GetString(3193);
                         btnDestinationPath.Enabled = false;
-                        serverTextBox.Enabled = false;
+                        accountTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
-                        emailTextBox.Enabled = false;
-                        pathTextBox.Enabled = false;
+                        hostTextBox.Enabled = false;
+                        portTextBox.Enabled = false;
                     }
                     workerThread2.Start();
                 }
             }
             catch
             {
-                Btn_Lite_StatusChanges();
+                ResetControls();
             }
         }
         /// <summary>
@@ -404,7 +404,7 @@ namespace WelneLix
                 }
                 else if (conversionType == 23 || conversionType == 25)
                 {
-                    Office365Option();
+                    Office365Option_Click(this, EventArgs.Empty);
                 }
                 else if (conversionType == 26 || conversionType == 27)
                 {
@@ -441,19 +441,19 @@ namespace WelneLix
                         fileStream.Dispose();
                         mboxFilePath = outputFilePath + ResourceStrings.GetString(5259);
                         DirectoryInfo directory = Directory.CreateDirectory(mboxFilePath);
-                        infoTextBox.Text = mboxFilePath;
+                        destinationTextBox.Text = mboxFilePath;
                     }
                     else
                     {
                         DirectoryInfo directory = Directory.CreateDirectory(outputFilePath);
-                        infoTextBox.Text = outputFilePath;
+                        destinationTextBox.Text = outputFilePath;
                         statusText = ResourceStrings.GetString(5197);
                     }
                     // For types 18 and 19 only, the chosen folder is also stored in a second
                     // field.
                     if (conversionType == 18 || conversionType == 19)
                     {
-                        csvOutputFolder = infoTextBox.Text;
+                        csvOutputFolder = destinationTextBox.Text;
                     }
                 }
 
@@ -466,7 +466,7 @@ namespace WelneLix
                 saveFileDialog.FileName = destinationFolder;
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    infoTextBox.Text = saveFileDialog.FileName;
+                    destinationTextBox.Text = saveFileDialog.FileName;
                     // The file name is reset to the suggested default so the dialog proposes it
                     // again next time. Type 15 does not reset it.
                     saveFileDialog.FileName = destinationFolder;
@@ -484,7 +484,7 @@ namespace WelneLix
                 saveFileDialog.Filter = ResourceStrings.GetString(14920);
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    infoTextBox.Text = saveFileDialog.FileName;
+                    destinationTextBox.Text = saveFileDialog.FileName;
                     statusText = ResourceStrings.GetString(5268);
                 }
             }

@@ -26,20 +26,20 @@ namespace WelneLix
         this.accountComboBox.Enabled = false;
         this.accountComboBox.Visible = false;
         this.optionLabel.Visible = false;
-        this.infoTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-        this.saveFileDialog.InitialDirectory = this.infoTextBox.Text;
+        this.destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+        this.saveFileDialog.InitialDirectory = this.destinationTextBox.Text;
         this.statusText = ResourceStore.ResourceStrings.GetString(5268);
         string dateText = DateTime.Now.ToString("dd-MM-yyyy");
         string fileName = "mboxmail-" + dateText;
         this.saveFileDialog.FileName = fileName;
         // The dialog gets the bare name, while the text box gets the full path with ".nsf", placed
         // on the Desktop.
-        this.infoTextBox.Text = this.infoTextBox.Text + "\\" + fileName + ".nsf";
+        this.destinationTextBox.Text = this.destinationTextBox.Text + "\\" + fileName + ".nsf";
         this.openResultCheckBox.Visible = true;
         this.openResultCheckBox.Enabled = true;
         this.convertCheckBox.Enabled = true;
         this.sourceComboBox.Enabled = true;
-        this.previewCheckBox.Enabled = false;
+        this.chkPreview.Enabled = false;
         if (this.isDominoFormat && !this.allowNotesFormat)
         {
           // Each RemoveAt shifts later items down, so ten removals at index 25 drop the run that
@@ -233,7 +233,7 @@ namespace WelneLix
           this.createdDatabase = null;
           // Types 4 and 17 hand in the output folder, which the Run step has made, and type 15 a
           // file. In a folder the shared database is document.nsf, the name the message below gives.
-          string text1 = Directory.Exists(this.infoTextBox.Text) ? this.infoTextBox.Text + "\\document.nsf" : this.infoTextBox.Text;
+          string text1 = Directory.Exists(this.destinationTextBox.Text) ? this.destinationTextBox.Text + "\\document.nsf" : this.destinationTextBox.Text;
           // The template to open is chosen by the version prefix taken above.
           string templatePath = "CN=Trash/O=" + version + ".nsf";
           _NotesDB = this.notesSession.GetDatabase("", templatePath, true);
@@ -280,8 +280,8 @@ namespace WelneLix
               }
               else
               {
-                this.targetFilePath = this.infoTextBox.Text + "\\" + fileName + "_PSTExporter.nsf";
-                string destMailFile = this.infoTextBox.Text + "\\" + fileName + "-mboxmail.nsf";
+                this.targetFilePath = this.destinationTextBox.Text + "\\" + fileName + "_PSTExporter.nsf";
+                string destMailFile = this.destinationTextBox.Text + "\\" + fileName + "-mboxmail.nsf";
                 string text = "CN=Trash/O=" + version + ".nsf";
                 _NotesDB = this.notesSession.GetDatabase("", text, true);
                 this.createdDatabase = _NotesDB.CreateFromTemplate("", destMailFile, true, 0);
@@ -294,7 +294,7 @@ namespace WelneLix
             catch (Exception ex)
             {
               this.showExtraMessage = true;
-              this.AddInformation(this.srcMboxFiles[index] + ": " + ex.Message);
+              this.WriteLog(this.srcMboxFiles[index] + ": " + ex.Message);
             }
           }
           catch
@@ -314,16 +314,16 @@ namespace WelneLix
         }
         // A mailbox that failed (see the log) is no success.
         string message = this.showExtraMessage ? "Mboxes Copied With Errors" : !this.isCancelled ? "Mboxes Copied Successfully" : "MboxItems Copied Successfully";
-        string destination = this.infoTextBox.Text.Trim();
+        string destination = this.destinationTextBox.Text.Trim();
         string resultText = message + "\nDestination File [" + destination;
         try
         {
-          string attachInfo = "Attachments DIR [" + this.infoTextBox.Text.Trim();
-          this.AddInformation(attachInfo);
+          string attachInfo = "Attachments DIR [" + this.destinationTextBox.Text.Trim();
+          this.WriteLog(attachInfo);
           if (this.isCancelled)
-            this.AddInformation(ResourceStore.ResourceStrings.GetString(23060));
+            this.WriteLog(ResourceStore.ResourceStrings.GetString(23060));
           else
-            this.AddInformation(ResourceStore.ResourceStrings.GetString(23115));
+            this.WriteLog(ResourceStore.ResourceStrings.GetString(23115));
         }
         catch
         {
@@ -331,10 +331,10 @@ namespace WelneLix
         string folderPath = string.Empty;
         // folderPath keeps the trailing backslash. With no backslash it stays empty, and the
         // folder is not opened.
-        int slashPos = this.infoTextBox.Text.LastIndexOf('\\');
+        int slashPos = this.destinationTextBox.Text.LastIndexOf('\\');
         if (slashPos != -1)
         {
-          folderPath = this.infoTextBox.Text.Substring(0);
+          folderPath = this.destinationTextBox.Text.Substring(0);
           folderPath = folderPath.Remove(slashPos + 1);
         }
         // Controls are reset before the blocking message box.

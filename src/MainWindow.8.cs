@@ -76,7 +76,7 @@ namespace WelneLix
 									{
 										text = srcMboxFiles[num].ToString().Substring(num3 + 1);
 									}
-									string text2 = infoTextBox.Text.ToString();
+									string text2 = destinationTextBox.Text.ToString();
 									try
 									{
 										if (!includeAllFiles)
@@ -94,11 +94,11 @@ namespace WelneLix
 														// same text box value. On success that folder is
 														// registered and the flag is set that changes how
 														// later files name their subfolders.
-														text2 = ResourceStrings.GetString(22387) + infoTextBox.Text.ToString();
+														text2 = ResourceStrings.GetString(22387) + destinationTextBox.Text.ToString();
 														flag = chilkatImap.CreateMailbox(text2);
 														if (flag)
 														{
-															RegisterCreatedFolder(text2);
+															SetInfoText(text2);
 															// This flag persists across loop iterations, so
 															// every later file on the Aspose or MailBee path
 															// also uses the 22491 separator and its Replace.
@@ -172,7 +172,7 @@ namespace WelneLix
 										{
 											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(22090), caption, okay3, MessageBoxIcon.Exclamation);
 										}
-										ResumeInActivity();
+										ResetControls();
 										return;
 									}
 								}
@@ -180,7 +180,7 @@ namespace WelneLix
 						}
 						else
 						{
-							string text4 = infoTextBox.Text.ToString();
+							string text4 = destinationTextBox.Text.ToString();
 							ImapClient imapClient = null;
 							// Created even when the Aspose path is used, so the disconnect in the
 							// else branch below always has an object.
@@ -352,12 +352,12 @@ namespace WelneLix
 						// upload is closed first.
 						currentChilkatImap?.Disconnect();
 						DialogResult dialogResult = MessageBox.Show(ex.Message);
-						ResumeInActivity();
+						ResetControls();
 						return;
 					}
 				}
 				string text9;
-				string text10 = infoTextBox.Text.Trim();
+				string text10 = destinationTextBox.Text.Trim();
 				// The summary prefix depends on whether the run was stopped; the suffix is chosen
 				// by the same code as the error messages. A code outside the listed cases leaves
 				// only the prefix.
@@ -460,14 +460,14 @@ namespace WelneLix
 						text11 = ResourceStrings.GetString(25468) + text10;
 						break;
 					}
-					logEntries(text11);
+					WriteLog(text11);
 					if (isCancelled)
 					{
 						string[] obj = new string[1]
 						{
 							ResourceStrings.GetString(23060)
 						};
-						logEntries(string.Concat(obj));
+						WriteLog(string.Concat(obj));
 					}
 					else
 					{
@@ -475,7 +475,7 @@ namespace WelneLix
 						{
 							ResourceStrings.GetString(23115)
 						};
-						logEntries(string.Concat(obj2));
+						WriteLog(string.Concat(obj2));
 					}
 				}
 				catch
@@ -483,7 +483,7 @@ namespace WelneLix
 				}
 				// Called before the summary boxes, so the form is reset even while the top-most
 				// message is showing.
-				ResumeInActivity();
+				ResetControls();
 				TopMostMessageBox.Show(text9, caption);
 				if (showExtraMessage)
 				{
@@ -501,7 +501,7 @@ namespace WelneLix
 			catch (Exception ex2)
 			{
 				DialogResult dialogResult = MessageBox.Show(ex2.Message);
-				ResumeInActivity();
+				ResetControls();
 			}
 		}
 	}

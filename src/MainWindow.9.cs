@@ -42,7 +42,7 @@ namespace WelneLix
                         // The default destination folder is the text of the mailbox box, an
                         // underscore and the file name. For example, a box holding "jsmith" and a
                         // file "archive.pst" give "jsmith_archive.pst".
-                        string destfoldername = infoTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
                         relativePath = String.Empty;
                         // Folder-tree mode applies when the flag is set or when the file name
                         // starts with "Folders", compared case-insensitively. It keeps the path
@@ -59,7 +59,7 @@ namespace WelneLix
                                 // "C:\src\a\b\x.pst" leave "a\b\x.pst". A shorter path throws here
                                 // and the catch below skips the file.
                                 relativePath = usel1.Substring(i13 + 1);
-                                destfoldername = infoTextBox.Text.ToString();
+                                destfoldername = destinationTextBox.Text.ToString();
                                 // When this box is checked, the first two segments of the relative
                                 // path are removed, so "a\b\x.pst" becomes "x.pst". A path with no
                                 // backslash at all is skipped.
@@ -212,9 +212,9 @@ namespace WelneLix
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
-                                                writeloginfo(dtname);
+                                                WriteLog(dtname);
                                                 dtname = "stop " + "destdisplayname :: " + ss;
-                                                writeloginfo(dtname);
+                                                WriteLog(dtname);
                                             }
                                             catch
                                             {
@@ -273,7 +273,7 @@ namespace WelneLix
 
                 string s;
                 if (isCancelled) s = "Synchroniztion complete.\n"; else s = "Migration complete.\n";
-                string mbox = infoTextBox.Text.Trim();
+                string mbox = destinationTextBox.Text.Trim();
                 // With the root-folder option checked, the notice shows an empty destination
                 // mailbox name.
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
@@ -282,17 +282,17 @@ namespace WelneLix
                 try
                 {
                     string s1 = " :: MIGRATION FINISHED :: " + mbox;
-                    writeloginfo(s1);
+                    WriteLog(s1);
                     // The stop flag picks between the two closing log lines.
                     if (isCancelled)
                     {
                         s1 = "Synchroniztion sucessful....";
-                        writeloginfo(s1);
+                        WriteLog(s1);
                     }
                     else
                     {
                         s1 = "Synchroniztion was not completed on older messages....";
-                        writeloginfo(s1);
+                        WriteLog(s1);
                     }
 
                 }
@@ -368,7 +368,7 @@ namespace WelneLix
                             currentSourceFileName = usel;
                         }
 
-                        string destfoldername = infoTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
                         relativePath = String.Empty;
                         // This uses the same folder-tree rule as the personal-store path: the
                         // flag, or a file name starting with "Folders".
@@ -379,7 +379,7 @@ namespace WelneLix
                                 int i15 = strSourceDirectory.Length + 1;
                                 string usel2 = srcMboxFiles[pst_loop].ToString();
                                 relativePath = usel2.Substring(i15);
-                                destfoldername = infoTextBox.Text.ToString();
+                                destfoldername = destinationTextBox.Text.ToString();
                                 if (accountFoldersCheckBox.Checked)
                                 {
 
@@ -499,9 +499,9 @@ namespace WelneLix
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
-                                                writeloginfo(dtname);
+                                                WriteLog(dtname);
                                                 dtname = "stop " + "destdisplayname :: " + ss;
-                                                writeloginfo(dtname);
+                                                WriteLog(dtname);
                                             }
                                             catch
                                             {
@@ -554,7 +554,7 @@ namespace WelneLix
                 string s2;
                 if (isCancelled) s2 = "Synchroniztion complete.\n"; else s2 = "Migration complete.\n";
                 DialogResult dr5;
-                string mbox = infoTextBox.Text.Trim();
+                string mbox = destinationTextBox.Text.Trim();
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
                 s2 = s2 + "Destination mailbox : " + mbox;
 
@@ -562,16 +562,16 @@ namespace WelneLix
                 try
                 {
                     string s10 = " :: MIGRATION FINISHED :: " + mbox;
-                    writeloginfo(s10);
+                    WriteLog(s10);
                     if (isCancelled)
                     {
                         s10 = "Synchroniztion sucessful....";
-                        writeloginfo(s10);
+                        WriteLog(s10);
                     }
                     else
                     {
                         s10 = "Synchroniztion was not completed on older messages....";
-                        writeloginfo(s10);
+                        WriteLog(s10);
                     }
 
                 }

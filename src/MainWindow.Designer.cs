@@ -87,8 +87,8 @@ namespace WelneLix
         private TabPage tabPgGeneral;
         private TabPage tabPgRefine;
         private TabPage tabLotusEmailAccountPage;
-        private Label lblLotusNotesProfile;
-        private Label lblLotusNotesProfilePassword;
+        private Label hostLabel;
+        private Label portLabel;
         private TextBox txtLotusNotesMailIDFileLocation;
         private TextBox txtLotusNotesMailIDPassword;
         private Label lblEmailAccountTitle;
@@ -258,22 +258,22 @@ namespace WelneLix
 
             // Step 5: destination, options and run
             lblDestinationPath = Place(tabPgRun, new Label(), 16, 12, 100, "Destination");
-            infoTextBox = Place(tabPgRun, new TextBox(), 120, 8, 400);
+            destinationTextBox = Place(tabPgRun, new TextBox(), 120, 8, 400);
             btnDestinationPath = Place(tabPgRun, new Button(), 528, 6, 80, "Browse");
             btnDestinationPath.Click += lblUploadExistingPST_Click;
             chkPreview = Place(tabPgRun, new CheckBox(), 120, 32, 300, "Save beside the source");
             chkPreview.Click += CheckDateToday_Click;
-            serverLabel = Place(tabPgRun, new Label(), 16, 60, 100, "Account");
-            serverTextBox = Place(tabPgRun, new TextBox(), 120, 56, 220);
+            accountLabel = Place(tabPgRun, new Label(), 16, 60, 100, "Account");
+            accountTextBox = Place(tabPgRun, new TextBox(), 120, 56, 220);
             passwordLabel = Place(tabPgRun, new Label(), 350, 60, 70, "Password");
             passwordTextBox = Place(tabPgRun, new TextBox(), 424, 56, 180);
             passwordTextBox.UseSystemPasswordChar = true;
-            lblLotusNotesProfile = Place(tabPgRun, new Label(), 16, 88, 100, "Server");
-            emailTextBox = Place(tabPgRun, new TextBox(), 120, 84, 220);
-            lblLotusNotesProfilePassword = Place(tabPgRun, new Label(), 350, 88, 70, "Port");
-            pathTextBox = Place(tabPgRun, new TextBox(), 424, 84, 80);
-            foreach (Control c in new Control[] { serverLabel, serverTextBox, passwordLabel, passwordTextBox,
-                lblLotusNotesProfile, emailTextBox, lblLotusNotesProfilePassword, pathTextBox })
+            hostLabel = Place(tabPgRun, new Label(), 16, 88, 100, "Server");
+            hostTextBox = Place(tabPgRun, new TextBox(), 120, 84, 220);
+            portLabel = Place(tabPgRun, new Label(), 350, 88, 70, "Port");
+            portTextBox = Place(tabPgRun, new TextBox(), 424, 84, 80);
+            foreach (Control c in new Control[] { accountLabel, accountTextBox, passwordLabel, passwordTextBox,
+                hostLabel, hostTextBox, portLabel, portTextBox })
                 c.Visible = false;
 
             tabCtrlOptions = Place(tabPgRun, new TabControl(), 8, 112, 640);

@@ -11,10 +11,7 @@ using Microsoft.Identity.Client;
 
 namespace WelneLix
 {
-    /// <summary>
-    /// Fields the other parts read, and the other names they use for one control or field:
-    /// each alias reads and writes the one member.
-    /// </summary>
+    /// <summary>Fields the other parts read.</summary>
     public partial class MainWindow : Form
     {
         #region Fields
@@ -143,57 +140,5 @@ namespace WelneLix
         private enum current_mail_client { Outlook, notes9, notes10 }
 
         #endregion Fields
-
-        #region Other names of one member
-
-        private int intExportOption { get => conversionType; set => conversionType = value; }
-        private int conversionMode { get => intGeneralOption; set => intGeneralOption = value; }
-        private int gintCurrentPageNumber { get => targetLabelIndex; set => targetLabelIndex = value; }
-        private TextBox txtBrowseOutputDIrectory => infoTextBox;
-        private TextBox txtTargetFolder => infoTextBox;
-        private TextBox txtDestinationPath => infoTextBox;
-        private CheckBox previewCheckBox => chkPreview;
-        private TreeView tvw => folderTree;
-        private TreeNode MyRootNode { get => rootNode; set => rootNode = value; }
-        private TextBox txtCustomPath => sourcePathTextBox;
-        private TextBox txtPSTDirectory => sourcePathTextBox;
-        private Label txtDirectory => defaultPathLabel;
-        private RadioButton optDefault => defaultPathRadioButton;
-        private RadioButton optPSTImport => customPathRadioButton;
-        private Button cmdSelectSource => browseButton;
-        private Button cmdSelectFolders => loadButton;
-        private bool isCustomPathSelected { get => useCustomSource; set => useCustomSource = value; }
-        private ComboBox cboExportOption => formatComboBox;
-        private TextBox txtTargetServer => serverTextBox;
-        private Label lblTargetServer => serverLabel;
-        private TextBox txtTargetAccount => passwordTextBox;
-        private Label lblTargetAccount => passwordLabel;
-        private TextBox cboLotusNotesServers => emailTextBox;
-        private TextBox lblLotusNotesIDFile => pathTextBox;
-        private DataGridView dataGridView1 => mailboxGrid;
-        private ContextMenuStrip rowSelection => accountMenu;
-        private Button cmdNext => actionButton;
-        private Button runButton => actionButton;
-        private TabControl comboBox1 => tabs;
-        private SaveFileDialog dialogSaveFile => saveFileDialog;
-        private string strBlockTitle => caption;
-        private string clientNameStandard => caption;
-        private string strMsgBoxCaption => caption;
-        private string strApplicationTitle => caption;
-        private string ExecutableNameWithoutExtension => caption;
-        private string errorMsg { get => statusText; set => statusText = value; }
-        private string strResultFileName { get => relativePath; set => relativePath = value; }
-        private string strCommonSavedFileName { get => relativePath; set => relativePath = value; }
-        private bool cbRunProgram => includeAllFiles;
-        private bool isBasedOnCategory => includeAllFiles;
-        private bool GENERATEZIP => isCancelled;
-        private string strWelneLixLOGDirectory => reportFilePath;
-        private string strResultFolderName => reportFilePath;
-        private Thread thrStartProcess => workerThread2;
-        private IPublicClientApplication PublicClientApplication => publicClientApp;
-        private OAuthNetworkCredential OAuthCredentials { get => oauthCredential; set => oauthCredential = value; }
-        private string ewsServiceUrl => ewsUrl;
-
-        #endregion Other names of one member
     }
 }

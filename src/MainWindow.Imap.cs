@@ -21,23 +21,23 @@ namespace WelneLix
             }
             imapClientChoice = 0;
             string message = string.Empty;
-            if (serverTextBox.Text.Trim() == String.Empty || passwordTextBox.Text.Trim() == String.Empty)
+            if (accountTextBox.Text.Trim() == String.Empty || passwordTextBox.Text.Trim() == String.Empty)
                 message = ResourceStrings.GetString(20287);
-            else if (emailTextBox.Text.Trim() == String.Empty)
+            else if (hostTextBox.Text.Trim() == String.Empty)
                 message = ResourceStrings.GetString(20754);
-            else if (pathTextBox.Text.Trim() == String.Empty)
+            else if (portTextBox.Text.Trim() == String.Empty)
                 message = ResourceStrings.GetString(20811);
             else
             {
-                imapHost = emailTextBox.Text.Trim();
-                int.TryParse(pathTextBox.Text, out imapPort);
-                imapUser = serverTextBox.Text;
+                imapHost = hostTextBox.Text.Trim();
+                int.TryParse(portTextBox.Text, out imapPort);
+                imapUser = accountTextBox.Text;
                 imapPassword = passwordTextBox.Text;
                 type_Lite();
                 return;
             }
             MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-            Btn_Lite_StatusChanges();
+            ResetControls();
         }
     }
 }

@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using Aspose.Email.Storage.Pst;
 using Microsoft.Win32;
@@ -11,7 +8,7 @@ namespace WelneLix
 {
     /// <summary>
     /// The wizard's own steps: page changes, the conversion log, the licence record, the store
-    /// list of the folder tree, and the other names the files call these by.
+    /// list of the folder tree.
     /// </summary>
     public partial class MainWindow : Form
     {
@@ -23,8 +20,6 @@ namespace WelneLix
             if (step >= 0 && step < tabs.TabPages.Count)
                 tabs.SelectedIndex = step;
         }
-
-        private void RefreshPagination(int step) => TabEnableDisable(step);
 
         #region Conversion log
 
@@ -51,14 +46,6 @@ namespace WelneLix
             {
             }
         }
-
-        private void StartupLogFileWriter(string strLine) => WriteLog(strLine);
-        private void WriteLine(string strLine) => WriteLog(strLine);
-        private void WriteInLogFile(string strLine) => WriteLog(strLine);
-        private void AppendToLogFile(string strLine) => WriteLog(strLine);
-        private void writeloginfo(string strLine) => WriteLog(strLine);
-        private void AddInformation(string strLine) => WriteLog(strLine);
-        private void logEntries(string strLine) => WriteLog(strLine);
 
         #endregion
 
@@ -198,9 +185,6 @@ namespace WelneLix
             bgrndWrkEnumerateFolder.RunWorkerAsync();
         }
 
-        private void FillTreeExchange() => ReloadTree();
-        private void FillTreeNotms() => ReloadTree();
-
         #endregion
 
         /// <summary>
@@ -217,23 +201,5 @@ namespace WelneLix
             foreach (string file in Directory.GetFiles(source))
                 File.Move(file, Path.Combine(destination, Path.GetFileName(file)));
         }
-
-        #region Other names of one method
-
-        private void EnableControls() => ResetControls();
-        private void ToggleControls() => ResetControls();
-        private void ClearConversionState() => ResetControls();
-        private void Btn_Lite_StatusChanges() => ResetControls();
-        private void ResumeInActivity() => ResetControls();
-        private void SetProgressState(int iControl) => UpdateProgressBar(iControl);
-        private void SetProgressStatus(int iControl) => UpdateProgressBar(iControl);
-        private void SetImportFolder(string strFolder) => SetInfoText(strFolder);
-        private void RegisterCreatedFolder(string strFolder) => SetInfoText(strFolder);
-        private List<string> CheckFolder(TreeNodeCollection nodes, ref List<TreeNode> srcNode) => GetCheckedDirectories(nodes, ref srcNode);
-        private void PopulateDirectories() => AddRootNode();
-        private static bool ValidateServerCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors errors) => AcceptAnyCertificate(sender, certificate, chain, errors);
-        private void Office365Option() => Office365Option_Click(this, EventArgs.Empty);
-
-        #endregion
     }
 }

@@ -20,7 +20,7 @@ namespace WelneLix
         private void WorkerForPST2IMAP() => GmailOption();
         private void WorkerForPST2Gmail() => GmailOption();
         private void WorkerForIMAPConversion() => IMAPOption();
-        private void WorkerForPST2Dynamic365() => Office365Option();
+        private void WorkerForPST2Dynamic365() => Office365Option_Click(this, EventArgs.Empty);
         private void WorkerForPST2EXWithIntune() => ExchangeServerOption();
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace WelneLix
         /// </summary>
         private void WorkerForPST2OST()
         {
-            MethodInvoker name = () => infoTextBox.Text += "\\" + Path.GetFileName(infoTextBox.Text.Replace('\\', '/').TrimEnd('/')) + ".pst";
+            MethodInvoker name = () => destinationTextBox.Text += "\\" + Path.GetFileName(destinationTextBox.Text.Replace('\\', '/').TrimEnd('/')) + ".pst";
             if (InvokeRequired)
                 Invoke(name);
             else
@@ -65,8 +65,8 @@ namespace WelneLix
         /// <summary>One .mhtml file per message, in the folder layout of each store.</summary>
         private void WorkerForPST2MHTML()
         {
-            ConvertEachStore(ConvertMode.ConvertToMHTML, infoTextBox.Text);
-            FinishRun(infoTextBox.Text, infoTextBox.Text);
+            ConvertEachStore(ConvertMode.ConvertToMHTML, destinationTextBox.Text);
+            FinishRun(destinationTextBox.Text, destinationTextBox.Text);
         }
 
         /// <summary>
@@ -75,10 +75,10 @@ namespace WelneLix
         /// </summary>
         private void WorkerForPST2OLM()
         {
-            ConvertEachStore(FunctionType.BDL, infoTextBox.Text);
+            ConvertEachStore(FunctionType.BDL, destinationTextBox.Text);
             if (!isCancelled)
-                ZipDirectory(infoTextBox.Text, olmOutputFile);
-            FinishRun(olmOutputFile, infoTextBox.Text);
+                ZipDirectory(destinationTextBox.Text, olmOutputFile);
+            FinishRun(olmOutputFile, destinationTextBox.Text);
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace WelneLix
         {
             try
             {
-                string folder = infoTextBox.Text.Replace('\\', Path.DirectorySeparatorChar);
+                string folder = destinationTextBox.Text.Replace('\\', Path.DirectorySeparatorChar);
                 var lines = new System.Text.StringBuilder("\"File\",\"Size\"\r\n");
                 foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
                     lines.Append("\"").Append(file.Replace("\"", "\"\"")).Append("\",").Append(new FileInfo(file).Length).Append("\r\n");

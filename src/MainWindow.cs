@@ -45,7 +45,7 @@ namespace WelneLix
 
                 actionButton.Enabled = false;
                 List<TreeNode> srcNode = new List<TreeNode>();
-                List<string> lSelectedPath = CheckFolder(folderTree.Nodes, ref srcNode);
+                List<string> lSelectedPath = GetCheckedDirectories(folderTree.Nodes, ref srcNode);
                 actionButton.Enabled = true;
                 // If nothing is selected, the wizard stays on this step.
                 if (lSelectedPath.Count <= 0)
@@ -119,7 +119,7 @@ namespace WelneLix
                         if (blnAddThisDB == false)
                         {
                             srcMboxFiles.Add(strSrc);
-                            // srcNode[ictrSrc] assumes CheckFolder fills srcNode in the same order
+                            // srcNode[ictrSrc] assumes GetCheckedDirectories fills srcNode in the same order
                             // and count as the paths it returns.
                             srchItemDB.Add(srcNode[ictrSrc]);
                         }
@@ -224,88 +224,88 @@ namespace WelneLix
                         // earlier content.
                         if (System.IO.File.Exists(logFiledir))
                         {
-                            StartupLogFileWriter("");
-                            StartupLogFileWriter("");
+                            WriteLog("");
+                            WriteLog("");
                         }
 
                         DateTime CurTime = DateTime.Now;
                         string str_date_fname = CurTime.ToString(ResourceStrings.GetString(3349));
                         string lo = ResourceStrings.GetString(3382) + str_date_fname;
-                        StartupLogFileWriter(ResourceStrings.GetString(3423));
-                        StartupLogFileWriter(lo);
-                        StartupLogFileWriter(ResourceStrings.GetString(3423));
+                        WriteLog(ResourceStrings.GetString(3423));
+                        WriteLog(lo);
+                        WriteLog(ResourceStrings.GetString(3423));
                         // One header line is written for each conversion type from 0 to 34. Any
                         // other value writes none.
                         if (conversionType == 0)
-                            StartupLogFileWriter(ResourceStrings.GetString(3581));
+                            WriteLog(ResourceStrings.GetString(3581));
                         else if (conversionType == 1)
-                            StartupLogFileWriter(ResourceStrings.GetString(3616));
+                            WriteLog(ResourceStrings.GetString(3616));
                         else if (conversionType == 2)
-                            StartupLogFileWriter(ResourceStrings.GetString(3651));
+                            WriteLog(ResourceStrings.GetString(3651));
                         else if (conversionType == 3)
-                            StartupLogFileWriter(ResourceStrings.GetString(3686));
+                            WriteLog(ResourceStrings.GetString(3686));
                         else if (conversionType == 4)
-                            StartupLogFileWriter(ResourceStrings.GetString(3723));
+                            WriteLog(ResourceStrings.GetString(3723));
                         else if (conversionType == 5)
-                            StartupLogFileWriter(ResourceStrings.GetString(3758));
+                            WriteLog(ResourceStrings.GetString(3758));
                         else if (conversionType == 6)
-                            StartupLogFileWriter(ResourceStrings.GetString(3795));
+                            WriteLog(ResourceStrings.GetString(3795));
                         else if (conversionType == 7)
-                            StartupLogFileWriter(ResourceStrings.GetString(3832));
+                            WriteLog(ResourceStrings.GetString(3832));
                         else if (conversionType == 8)
-                            StartupLogFileWriter(ResourceStrings.GetString(3867));
+                            WriteLog(ResourceStrings.GetString(3867));
                         else if (conversionType == 9)
-                            StartupLogFileWriter(ResourceStrings.GetString(3902));
+                            WriteLog(ResourceStrings.GetString(3902));
                         else if (conversionType == 10)
-                            StartupLogFileWriter(ResourceStrings.GetString(3937));
+                            WriteLog(ResourceStrings.GetString(3937));
                         else if (conversionType == 11)
-                            StartupLogFileWriter(ResourceStrings.GetString(3972));
+                            WriteLog(ResourceStrings.GetString(3972));
                         else if (conversionType == 12)
-                            StartupLogFileWriter(ResourceStrings.GetString(4035));
+                            WriteLog(ResourceStrings.GetString(4035));
                         else if (conversionType == 13)
-                            StartupLogFileWriter(ResourceStrings.GetString(4074));
+                            WriteLog(ResourceStrings.GetString(4074));
                         else if (conversionType == 14)
-                            StartupLogFileWriter(ResourceStrings.GetString(4109));
+                            WriteLog(ResourceStrings.GetString(4109));
                         else if (conversionType == 15)
-                            StartupLogFileWriter(ResourceStrings.GetString(4144));
+                            WriteLog(ResourceStrings.GetString(4144));
                         else if (conversionType == 16)
-                            StartupLogFileWriter(ResourceStrings.GetString(4195));
+                            WriteLog(ResourceStrings.GetString(4195));
                         else if (conversionType == 17)
-                            StartupLogFileWriter(ResourceStrings.GetString(4236));
+                            WriteLog(ResourceStrings.GetString(4236));
                         else if (conversionType == 18)
-                            StartupLogFileWriter(ResourceStrings.GetString(4279));
+                            WriteLog(ResourceStrings.GetString(4279));
                         else if (conversionType == 19)
-                            StartupLogFileWriter(ResourceStrings.GetString(4330));
+                            WriteLog(ResourceStrings.GetString(4330));
                         else if (conversionType == 20)
-                            StartupLogFileWriter(ResourceStrings.GetString(4417));
+                            WriteLog(ResourceStrings.GetString(4417));
                         else if (conversionType == 21)
-                            StartupLogFileWriter(ResourceStrings.GetString(4476));
+                            WriteLog(ResourceStrings.GetString(4476));
                         else if (conversionType == 22)
-                            StartupLogFileWriter(ResourceStrings.GetString(4547));
+                            WriteLog(ResourceStrings.GetString(4547));
                         else if (conversionType == 23)
-                            StartupLogFileWriter(ResourceStrings.GetString(4586));
+                            WriteLog(ResourceStrings.GetString(4586));
                         else if (conversionType == 24)
-                            StartupLogFileWriter(ResourceStrings.GetString(4637));
+                            WriteLog(ResourceStrings.GetString(4637));
                         else if (conversionType == 25)
-                            StartupLogFileWriter(ResourceStrings.GetString(4676));
+                            WriteLog(ResourceStrings.GetString(4676));
                         else if (conversionType == 26)
-                            StartupLogFileWriter(ResourceStrings.GetString(4725));
+                            WriteLog(ResourceStrings.GetString(4725));
                         else if (conversionType == 27)
-                            StartupLogFileWriter(ResourceStrings.GetString(4784));
+                            WriteLog(ResourceStrings.GetString(4784));
                         else if (conversionType == 28)
-                            StartupLogFileWriter(ResourceStrings.GetString(4857));
+                            WriteLog(ResourceStrings.GetString(4857));
                         else if (conversionType == 29)
-                            StartupLogFileWriter(ResourceStrings.GetString(4900));
+                            WriteLog(ResourceStrings.GetString(4900));
                         else if (conversionType == 30)
-                            StartupLogFileWriter(ResourceStrings.GetString(4947));
+                            WriteLog(ResourceStrings.GetString(4947));
                         else if (conversionType == 31)
-                            StartupLogFileWriter(ResourceStrings.GetString(5006));
+                            WriteLog(ResourceStrings.GetString(5006));
                         else if (conversionType == 32)
-                            StartupLogFileWriter(ResourceStrings.GetString(5045));
+                            WriteLog(ResourceStrings.GetString(5045));
                         else if (conversionType == 33)
-                            StartupLogFileWriter(ResourceStrings.GetString(5096));
+                            WriteLog(ResourceStrings.GetString(5096));
                         else if (conversionType == 34)
-                            StartupLogFileWriter(ResourceStrings.GetString(5141));
+                            WriteLog(ResourceStrings.GetString(5141));
 
                     }
                     catch { }
@@ -319,7 +319,7 @@ namespace WelneLix
                     outputFolder += string.Concat(ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), micDateTime);
 
                     // Types 22 to 34 run on bgrndWrkOffice365 and return before the output-folder
-                    // checks below. The start time replaces infoTextBox, and the server and
+                    // checks below. The start time replaces destinationTextBox, and the server and
                     // password are trimmed and locked for the run.
                     if (conversionType == 22 || conversionType == 23 || conversionType == 24 || conversionType == 25 || conversionType == 26
                         || conversionType == 27 || conversionType == 28 || conversionType == 29 || conversionType == 30 || conversionType == 31
@@ -328,14 +328,14 @@ namespace WelneLix
                     {
                         DateTime StartTime = DateTime.Now;
                         string EndTime = StartTime.ToString(ResourceStrings.GetString(3349));
-                        infoTextBox.Text = EndTime;
+                        destinationTextBox.Text = EndTime;
                         actionButton.Text = ResourceStrings.GetString(3193);
-                        serverTextBox.Enabled = false;
+                        accountTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
                         Client = null;
                         try
                         {
-                            serverTextBox.Text = serverTextBox.Text.Trim();
+                            accountTextBox.Text = accountTextBox.Text.Trim();
                             passwordTextBox.Text = passwordTextBox.Text.Trim();
                         }
                         catch { }
@@ -343,9 +343,9 @@ namespace WelneLix
                         return;
                     }
 
-                    // Every type below needs a destination in infoTextBox. If it is blank the
+                    // Every type below needs a destination in destinationTextBox. If it is blank the
                     // controls are reset and nothing starts.
-                    if (infoTextBox.Text.Trim() == string.Empty)
+                    if (destinationTextBox.Text.Trim() == string.Empty)
                     {
                         string message = ResourceStrings.GetString(5281);
                         MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
@@ -360,9 +360,9 @@ namespace WelneLix
                     {
                         // Type 18 skips this folder because its output goes under csvRootFolder in
                         // the 18/19 branch.
-                        if (!(Directory.Exists(infoTextBox.Text) || conversionType == 18))
+                        if (!(Directory.Exists(destinationTextBox.Text) || conversionType == 18))
                         {
-                            DirectoryInfo directoryInfo = Directory.CreateDirectory(infoTextBox.Text);
+                            DirectoryInfo directoryInfo = Directory.CreateDirectory(destinationTextBox.Text);
                         }
 
                         // There are two separate if chains. The first covers types 1 to 10 and the
@@ -421,12 +421,12 @@ namespace WelneLix
                         {
                             DateTime objCurTime1 = DateTime.Now;
                             string str_date_fname = objCurTime1.ToString(ResourceStrings.GetString(5214));
-                            olmOutputFile = infoTextBox.Text;
-                            // olmOutputFile is built from the folder before infoTextBox gets its
+                            olmOutputFile = destinationTextBox.Text;
+                            // olmOutputFile is built from the folder before destinationTextBox gets its
                             // 5244 suffix. Only the suffixed folder is created here.
                             olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + str_date_fname + ResourceStrings.GetString(5235);
-                            infoTextBox.Text = infoTextBox.Text + ResourceStrings.GetString(5244);
-                            System.IO.DirectoryInfo olmDirectory = Directory.CreateDirectory(infoTextBox.Text);
+                            destinationTextBox.Text = destinationTextBox.Text + ResourceStrings.GetString(5244);
+                            System.IO.DirectoryInfo olmDirectory = Directory.CreateDirectory(destinationTextBox.Text);
                             workerThread2 = new System.Threading.Thread(WorkerForPST2OLM);
                         }
                         else if (conversionType == 17)
@@ -453,12 +453,12 @@ namespace WelneLix
                             string strStopTime = objCurTime.ToString(ResourceStrings.GetString(3349));
                             csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + strStopTime;
                             // A file is created at the path without the 5259 suffix, and a
-                            // directory at the path with it. infoTextBox then points at the
+                            // directory at the path with it. destinationTextBox then points at the
                             // directory.
                             File.Create(csvOutputPath).Dispose();
                             csvOutputPath = string.Concat(new string[] { csvRootFolder, ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), strStopTime, ResourceStrings.GetString(5259) });
                             Directory.CreateDirectory(csvOutputPath);
-                            infoTextBox.Text = csvOutputPath;
+                            destinationTextBox.Text = csvOutputPath;
                             workerThread2 = new System.Threading.Thread(WorkerForPST2CSV);
                         }
                         else if (conversionType == 20)

@@ -66,12 +66,12 @@ namespace WelneLix
                 }
                 else
                 {
-                    Client = EWSClient.GetEWSClient(ewsUrl, serverTextBox.Text, passwordTextBox.Text);
+                    Client = EWSClient.GetEWSClient(ewsUrl, accountTextBox.Text, passwordTextBox.Text);
                 }
 
                 // Folder paths given to this client are expected to use '/' between levels.
                 Client.UseSlashAsFolderSeparator = true;
-                currentMailboxInfo = Client.GetMailboxInfo(serverTextBox.Text);
+                currentMailboxInfo = Client.GetMailboxInfo(accountTextBox.Text);
             }
             catch
             {

@@ -310,7 +310,7 @@ namespace WelneLix.Tests
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
             Assert.True(Ui.WaitFor(() => !ui.Get<BackgroundWorker>("bgrndWrkEnumerateFolder").IsBusy));
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            ui.Get<TextBox>("infoTextBox").Text = output;
+            ui.Get<TextBox>("destinationTextBox").Text = output;
         }
 
         /// <summary>Run at step 5, and wait for the run's thread to end.</summary>

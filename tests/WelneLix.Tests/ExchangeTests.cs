@@ -76,7 +76,7 @@ namespace WelneLix.Tests
                 Assert.Equal(new[] { "First", "Second" }, Subjects(Path.Combine(folder, "inbox.mbox")));
                 Assert.Equal(new[] { "Third" }, Subjects(Path.Combine(folder, "sent.mbox")));
                 Assert.Equal(3, Directory.GetFiles(mailbox, "*.eml", SearchOption.AllDirectories).Length);
-                Assert.True(ui.Get<TextBox>("serverTextBox").Enabled);
+                Assert.True(ui.Get<TextBox>("accountTextBox").Enabled);
             }
         }
 
@@ -208,7 +208,7 @@ namespace WelneLix.Tests
                 Run(ui, type, account, "secret", "mail.example.org", @"archive\inbox.mbox");
                 Assert.Equal(new[] { "" }, ui.Boxes);
                 Assert.Empty(Directory.GetFiles(root, "*.eml", SearchOption.AllDirectories));
-                Assert.True(ui.Get<TextBox>("serverTextBox").Enabled);
+                Assert.True(ui.Get<TextBox>("accountTextBox").Enabled);
             }
         }
 
@@ -236,7 +236,7 @@ namespace WelneLix.Tests
                 ui.Get<IEWSClient>("Client").UseSlashAsFolderSeparator = true;
                 ui.Set("currentMailboxInfo", ui.Get<IEWSClient>("Client").GetMailboxInfo(Admin));
                 ui.Call("StartConnecting");
-                Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("serverTextBox").Enabled, 30000));
+                Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("accountTextBox").Enabled, 30000));
 
                 Assert.Contains(ui.Boxes, b => b.StartsWith("Migration complete."));
                 Assert.True(service.Refreshes >= 2);
@@ -266,7 +266,7 @@ namespace WelneLix.Tests
                 ui.Get<CheckBox>("skipPrivateFoldersRltoRecovery").Checked = true;
                 SignIn(ui, new TokenService());
                 ui.Call("StartConnecting");
-                Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("serverTextBox").Enabled, 30000));
+                Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("accountTextBox").Enabled, 30000));
 
                 string mailbox = Path.Combine(root, Admin);
                 Assert.Equal(new[] { "Plan" }, Subjects(Path.Combine(mailbox, "Inbox", "Projects")));
@@ -282,7 +282,7 @@ namespace WelneLix.Tests
             var service = new TokenService();
             using (var ui = new Ui())
             {
-                ui.Get<TextBox>("serverTextBox").Text = Admin;
+                ui.Get<TextBox>("accountTextBox").Text = Admin;
                 SignIn(ui, service);
                 // A delegate mailbox that cannot be read: nothing may go to the signed-in mailbox.
                 ui.Get<CheckBox>("getMailboxesCheckBox").Checked = true;
@@ -338,7 +338,7 @@ namespace WelneLix.Tests
         {
             Prepare(ui, type, account, password, server, stores);
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("serverTextBox").Enabled && !ui.Get<System.ComponentModel.BackgroundWorker>("bgrndWrkOffice365").IsBusy, 30000));
+            Assert.True(Ui.WaitFor(() => ui.Get<TextBox>("accountTextBox").Enabled && !ui.Get<System.ComponentModel.BackgroundWorker>("bgrndWrkOffice365").IsBusy, 30000));
             Ui.Pump(200);
         }
 
@@ -362,9 +362,9 @@ namespace WelneLix.Tests
             ui.Set("targetLabelIndex", 3);
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
             Assert.Equal(4, ui.Get<int>("targetLabelIndex"));
-            ui.Get<TextBox>("serverTextBox").Text = account;
+            ui.Get<TextBox>("accountTextBox").Text = account;
             ui.Get<TextBox>("passwordTextBox").Text = password;
-            ui.Get<TextBox>("emailTextBox").Text = server;
+            ui.Get<TextBox>("hostTextBox").Text = server;
         }
 
         /// <summary>

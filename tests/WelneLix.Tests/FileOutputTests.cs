@@ -139,7 +139,7 @@ namespace WelneLix.Tests
                 files.Add(store);
                 nodes.Add(new TreeNode(store.Substring(store.LastIndexOf('\\') + 1)) { Checked = true });
             }
-            ui.Get<TextBox>("infoTextBox").Text = destination;
+            ui.Get<TextBox>("destinationTextBox").Text = destination;
             ui.Set("targetLabelIndex", 4);
             // With the panel's handle the run resets through the window's queue, which only this
             // thread empties, so the run's thread is still in its field when the click returns.
@@ -245,7 +245,7 @@ namespace WelneLix.Tests
                 ui.Set("includeAllFiles", true);
                 ui.Get<ArrayList>("srcMboxFiles").Add(mbox);
                 ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("a.mbox"));
-                ui.Get<TextBox>("infoTextBox").Text = root + "\\missing\\out.pst";
+                ui.Get<TextBox>("destinationTextBox").Text = root + "\\missing\\out.pst";
                 ui.Call("AsposeConversion");
                 Assert.Contains(File.ReadAllLines(Path.Combine(root, "Log.txt")), l => l.StartsWith("Failed to convert " + mbox + ": "));
                 Assert.DoesNotContain(ui.Boxes, b => b.Contains("successfully"));
@@ -558,7 +558,7 @@ namespace WelneLix.Tests
                 ui.Set("strSourceDirectory", src);
                 ui.Get<ArrayList>("srcMboxFiles").AddRange(new[] { mbox, pst });
                 ui.Get<List<TreeNode>>("srchItemDB").AddRange(new[] { new TreeNode("a.mbox"), new TreeNode("mail.pst") });
-                ui.Get<TextBox>("infoTextBox").Text = dest;
+                ui.Get<TextBox>("destinationTextBox").Text = dest;
                 ui.Call("WorkerForPST2CSV");
                 string date = new DateTimeOffset(2025, 3, 3, 10, 15, 0, TimeSpan.Zero).LocalDateTime.ToString("yyyy-MM-dd HH:mm:ss");
                 string[] rows = File.ReadAllText(Path.Combine(dest, "a.mbox", "Items.csv")).TrimStart('\uFEFF').Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
@@ -619,7 +619,7 @@ namespace WelneLix.Tests
                 ui.Set("strSourceDirectory", src);
                 ui.Get<ArrayList>("srcMboxFiles").Add(pst);
                 ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("mail.pst"));
-                ui.Get<TextBox>("infoTextBox").Text = dest;
+                ui.Get<TextBox>("destinationTextBox").Text = dest;
                 ui.Set("olmOutputFile", olm);
                 ui.Call("WorkerForPST2OLM");
                 using (var zip = new ZipFile(olm))
@@ -646,7 +646,7 @@ namespace WelneLix.Tests
                 ui.Set("strSourceDirectory", src);
                 ui.Get<ArrayList>("srcMboxFiles").Add(mbox);
                 ui.Get<List<TreeNode>>("srchItemDB").Add(new TreeNode("a.mbox"));
-                ui.Get<TextBox>("infoTextBox").Text = dest;
+                ui.Get<TextBox>("destinationTextBox").Text = dest;
                 ui.Set("olmOutputFile", Path.Combine(root, "mail.olm"));
                 ui.Call("WorkerForPST2OLM");
                 Assert.Contains("Some items could not be processed. Please check the log file.", ui.Boxes);

@@ -95,9 +95,9 @@ namespace WelneLix.Tests
         private static void RunFromWindow(Ui ui)
         {
             ui.Set("conversionType", 31);
-            ui.Get<TextBox>("emailTextBox").Text = Server("HOST");
-            ui.Get<TextBox>("pathTextBox").Text = Server("PORT");
-            ui.Get<TextBox>("serverTextBox").Text = Server("USER");
+            ui.Get<TextBox>("hostTextBox").Text = Server("HOST");
+            ui.Get<TextBox>("portTextBox").Text = Server("PORT");
+            ui.Get<TextBox>("accountTextBox").Text = Server("USER");
             ui.Get<TextBox>("passwordTextBox").Text = Server("PASSWORD");
             ui.Set("targetLabelIndex", 4);
             ui.Click("WizardNext_Click");
@@ -112,7 +112,7 @@ namespace WelneLix.Tests
             {
                 Select(ui, source);
                 ui.Set("conversionType", 31);
-                ui.Get<TextBox>("infoTextBox").Text = target;
+                ui.Get<TextBox>("destinationTextBox").Text = target;
                 SignedIn(ui, Server("PASSWORD"), 0);
                 ui.Call("type_Lite");
                 WaitForRun(ui);
@@ -159,7 +159,7 @@ namespace WelneLix.Tests
                 Select(ui, source);
                 ui.Get<CheckBox>("otherImapClientCheckBox").Checked = true;
                 ui.Set("conversionType", 31);
-                ui.Get<TextBox>("infoTextBox").Text = "Chilkat";
+                ui.Get<TextBox>("destinationTextBox").Text = "Chilkat";
                 SignedIn(ui, Server("PASSWORD"), 0);
                 ui.Set("imapPort", int.Parse(Server("SSL_PORT")));
                 ui.Call("type_Lite");
@@ -180,7 +180,7 @@ namespace WelneLix.Tests
             {
                 Select(ui, source, "Sent");
                 ui.Set("conversionType", 31);
-                ui.Get<TextBox>("infoTextBox").Text = "Refused";
+                ui.Get<TextBox>("destinationTextBox").Text = "Refused";
                 SignedIn(ui, "wrong", 0);
                 ui.Call("type_Lite");
                 WaitForRun(ui);

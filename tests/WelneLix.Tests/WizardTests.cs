@@ -70,7 +70,7 @@ namespace WelneLix.Tests
             Next(ui);
             ui.Set("reportFilePath", output);
             ui.Set("strLogFilePath", output + "\\Log.txt");
-            ui.Get<TextBox>("infoTextBox").Text = output;
+            ui.Get<TextBox>("destinationTextBox").Text = output;
             Next(ui);
         }
 
@@ -87,14 +87,14 @@ namespace WelneLix.Tests
                 types.SelectedIndex = 22;
                 ui.Get<TabControl>("tabs").SelectedIndex = 4;
                 Assert.Equal(22, ui.Get<int>("conversionType"));
-                Assert.True(ui.Get<TextBox>("serverTextBox").Visible);
-                Assert.False(ui.Get<TextBox>("infoTextBox").Visible);
+                Assert.True(ui.Get<TextBox>("accountTextBox").Visible);
+                Assert.False(ui.Get<TextBox>("destinationTextBox").Visible);
 
                 types.SelectedIndex = 12;
                 Assert.Equal(12, ui.Get<int>("conversionType"));
-                Assert.False(ui.Get<TextBox>("serverTextBox").Visible);
+                Assert.False(ui.Get<TextBox>("accountTextBox").Visible);
                 Assert.True(ui.Get<TextBox>("txtAdditionalOption").Visible);
-                Assert.Contains("Process_Log_", ui.Get<TextBox>("infoTextBox").Text);
+                Assert.Contains("Process_Log_", ui.Get<TextBox>("destinationTextBox").Text);
             }
         }
 
@@ -107,7 +107,7 @@ namespace WelneLix.Tests
                 ui.Set("strSourceDirectory", parent + "\\src");
                 ui.Get<CheckBox>("chkPreview").Checked = true;
                 ui.Get<ComboBox>("formatComboBox").SelectedIndex = 12;
-                Assert.Equal(parent, ui.Get<TextBox>("infoTextBox").Text);
+                Assert.Equal(parent, ui.Get<TextBox>("destinationTextBox").Text);
                 Assert.False(ui.Get<Button>("btnDestinationPath").Enabled);
             }
         }
@@ -206,7 +206,7 @@ namespace WelneLix.Tests
                 ui.Get<ComboBox>("formatComboBox").SelectedIndex = 12;
                 ui.Set("strSourceDirectory", parent + Path.DirectorySeparatorChar + "src");
                 var beside = ui.Get<CheckBox>("chkPreview");
-                var destination = ui.Get<TextBox>("infoTextBox");
+                var destination = ui.Get<TextBox>("destinationTextBox");
                 beside.Checked = true;
                 ui.Click("CheckDateToday_Click");
                 Assert.Equal(parent, destination.Text);
@@ -258,7 +258,7 @@ namespace WelneLix.Tests
                 Assert.Single(ui.Boxes);
 
                 ui.Get<ArrayList>("srcMboxFiles").Add(Path.Combine(Source(), "Inbox.mbox"));
-                ui.Get<TextBox>("infoTextBox").Text = " ";
+                ui.Get<TextBox>("destinationTextBox").Text = " ";
                 Next(ui);
                 Assert.Equal(2, ui.Boxes.Count);
                 Assert.Null(ui.Get<Thread>("workerThread2"));
