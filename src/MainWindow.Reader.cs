@@ -18,7 +18,7 @@ namespace WelneLix
     /// </summary>
     public partial class MainWindow : Form
     {
-        // Modes of the HTML, PDF and Word outputs (20.cs) and of MHTML
+        // Modes of the HTML, PDF and Word outputs (MainWindow.DocumentOutputs.cs) and of MHTML
         public enum ConvertMode
         {
             ConvertToHTML = 100,
@@ -29,7 +29,7 @@ namespace WelneLix
             ConvertToMHTML
         }
 
-        // Modes of the mail-directory package outputs (21.cs)
+        // Modes of the mail-directory package outputs (MainWindow.MailDirectory.cs)
         public enum FunctionType
         {
             BDL = 200,
@@ -38,7 +38,7 @@ namespace WelneLix
             TarGz
         }
 
-        // Modes of the scan and the MBOX export (22.cs)
+        // Modes of the scan and the MBOX export (MainWindow.MboxExport.cs)
         public enum ApplicationMode
         {
             SCAN_NSF = 300,

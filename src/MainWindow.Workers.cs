@@ -38,7 +38,7 @@ namespace WelneLix
         }
 
         /// <summary>
-        /// The EML and CSV outputs (19.cs) end their run without resetting the window, which
+        /// The EML and CSV outputs (MainWindow.MboxOutputs.cs) end their run without resetting the window, which
         /// would keep it from closing; the reset follows them here.
         /// </summary>
         private void WorkerForPst2EML()
