@@ -21,8 +21,6 @@ namespace WelneLix
                 // Create the ZIP file.
                 List<long> localHeaderOffsets = new List<long>();
 
-                string emptyText = string.Empty;
-
                 // This array is walked twice, once for the local entries and once for the central
                 // directory, so both passes see the same entries in the same order.
                 string[] entries = Directory.GetFileSystemEntries(sourceDirectory, @"*", SearchOption.AllDirectories);
@@ -42,11 +40,10 @@ namespace WelneLix
 
                         string entryName = string.Empty;
 
-                        string fullPath = entryPath;
                         // The +1 skips the separator after sourceDirectory, so sourceDirectory
                         // must not end with one. For example, "C:\src\a\b.txt" becomes "a\b.txt"
                         // and then "a/b.txt".
-                        entryName = fullPath.Remove(0, sourceDirectory.Length + 1);
+                        entryName = entryPath.Remove(0, sourceDirectory.Length + 1);
 
                         entryName = entryName.Replace(@"\", "/");
 
@@ -70,20 +67,16 @@ namespace WelneLix
                         }
                         catch (Exception ex)
                         {
-                            DialogResult result = MessageBox.Show(ex.Message);
+                            MessageBox.Show(ex.Message);
                         }
 
-
-                        string fileText = string.Empty;
 
                         int fileSize =  0;
                         try
                         {
                             if (!((entryInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory))
                             {
-                                string filePath = entryPath;
-
-                                byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
+                                byte[] fileBytes = System.IO.File.ReadAllBytes(entryPath);
 
                                 UInt32 crc = Crc32.Compute(fileBytes);
 
@@ -100,16 +93,12 @@ namespace WelneLix
 
 
                                 fileSize = fileBytes.Length;
-
-                                fileText = System.Text.Encoding.UTF8.GetString(fileBytes);
                             }
                             else
                             {
                                 byte[] zeroCrc = new byte[] { 0, 0, 0, 0 };
 
-                                byte[] emptyCrc = zeroCrc;
-
-                                zipStream.Write(emptyCrc, 0, 4);
+                                zipStream.Write(zeroCrc, 0, 4);
                             }
                         }
                         catch
@@ -123,10 +112,9 @@ namespace WelneLix
 
                         zipStream.Write(sizePlaceholder, 0, 8);
 
-                        String filenameBlue = entryName;
                         // Written as a 2-byte little-endian length. It counts UTF-8 bytes, not
                         // characters.
-                        short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(filenameBlue);
+                        short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(entryName);
                         byte filenameLength = (byte)(nameLength & 0xFF);
                         zipStream.WriteByte(filenameLength);
                         byte filenameLength_2 = (byte)((nameLength >> 8) & 0xFF);
@@ -136,7 +124,7 @@ namespace WelneLix
                         byte[] extraFieldLength = { 0x14, 0x00 };
                         zipStream.Write(extraFieldLength, 0, 2);
 
-                        byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(filenameBlue);
+                        byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(entryName);
                         zipStream.Write(nameBytes, 0, nameBytes.Length);
 
 
@@ -170,9 +158,7 @@ namespace WelneLix
 
                             // The data follows the name and extra field directly, because it is
                             // stored without compression.
-                            string filePath = entryPath;
-
-                            byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
+                            byte[] fileBytes = System.IO.File.ReadAllBytes(entryPath);
                             zipStream.Write(fileBytes, 0, fileBytes.Length);
                         }
                     }
@@ -204,8 +190,7 @@ namespace WelneLix
 
                         string entryName = string.Empty;
 
-                        string fullPath = entryPath;
-                        entryName = fullPath.Remove(0, sourceDirectory.Length + 1);
+                        entryName = entryPath.Remove(0, sourceDirectory.Length + 1);
 
                         entryName = entryName.Replace(@"\", "/");
 
@@ -227,16 +212,12 @@ namespace WelneLix
                         }
 
 
-                        string fileText = string.Empty;
-
                         int fileSize = 0;
                         try
                         {
                             if (!((entryInfo.Attributes & FileAttributes.Directory) == FileAttributes.Directory))
                             {
-                                string filePath = entryPath;
-
-                                byte[] fileBytes = System.IO.File.ReadAllBytes(filePath);
+                                byte[] fileBytes = System.IO.File.ReadAllBytes(entryPath);
 
                                 UInt32 crc = Crc32.Compute(fileBytes);
 
@@ -251,16 +232,12 @@ namespace WelneLix
 
 
                                 fileSize = fileBytes.Length;
-
-                                fileText = System.Text.Encoding.UTF8.GetString(fileBytes);
                             }
                             else
                             {
                                 byte[] zeroCrc = new byte[] { 0, 0, 0, 0 };
 
-                                byte[] emptyCrc = zeroCrc;
-
-                                zipStream.Write(emptyCrc, 0, 4);
+                                zipStream.Write(zeroCrc, 0, 4);
                             }
                         }
                         catch
@@ -272,8 +249,7 @@ namespace WelneLix
 
                         zipStream.Write(sizePlaceholder, 0, 8);
 
-                        String filenameBlue = entryName;
-                        short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(filenameBlue);
+                        short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(entryName);
                         byte filenameLength = (byte)(nameLength & 0xFF);
                         zipStream.WriteByte(filenameLength);
                         byte filenameLength_2 = (byte)((nameLength >> 8) & 0xFF);
@@ -296,7 +272,7 @@ namespace WelneLix
                         byte[] externalAttributes = { 0xED, 0x41, 0xFF, 0xFF, 0xFF, 0xFF };
                         zipStream.Write(externalAttributes, 0, 6);
 
-                        byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(filenameBlue);
+                        byte[] nameBytes = System.Text.Encoding.UTF8.GetBytes(entryName);
                         zipStream.Write(nameBytes, 0, nameBytes.Length);
 
 
