@@ -115,10 +115,10 @@ namespace WelneLix
                         // Written as a 2-byte little-endian length. It counts UTF-8 bytes, not
                         // characters.
                         short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(entryName);
-                        byte filenameLength = (byte)(nameLength & 0xFF);
-                        zipStream.WriteByte(filenameLength);
-                        byte filenameLength_2 = (byte)((nameLength >> 8) & 0xFF);
-                        zipStream.WriteByte(filenameLength_2);
+                        byte nameLengthLowByte = (byte)(nameLength & 0xFF);
+                        zipStream.WriteByte(nameLengthLowByte);
+                        byte nameLengthHighByte = (byte)((nameLength >> 8) & 0xFF);
+                        zipStream.WriteByte(nameLengthHighByte);
 
                         // 20 bytes of extra field: a 4-byte ZIP64 header plus two 8-byte sizes.
                         byte[] extraFieldLength = { 0x14, 0x00 };
@@ -250,10 +250,10 @@ namespace WelneLix
                         zipStream.Write(sizePlaceholder, 0, 8);
 
                         short nameLength = (short)System.Text.Encoding.UTF8.GetByteCount(entryName);
-                        byte filenameLength = (byte)(nameLength & 0xFF);
-                        zipStream.WriteByte(filenameLength);
-                        byte filenameLength_2 = (byte)((nameLength >> 8) & 0xFF);
-                        zipStream.WriteByte(filenameLength_2);
+                        byte nameLengthLowByte = (byte)(nameLength & 0xFF);
+                        zipStream.WriteByte(nameLengthLowByte);
+                        byte nameLengthHighByte = (byte)((nameLength >> 8) & 0xFF);
+                        zipStream.WriteByte(nameLengthHighByte);
 
                         // 28 bytes: a 4-byte ZIP64 header plus two 8-byte sizes and an 8-byte
                         // local-header offset.
