@@ -31,13 +31,11 @@ namespace WelneLix
 						// create a new directory saving the attchments then link it in the html.
 						if (!Directory.Exists(attachmentsFolder))
 						{
-							DirectoryInfo di = Directory.CreateDirectory(attachmentsFolder);
+							Directory.CreateDirectory(attachmentsFolder);
 						}
 						try
 						{
-							string divStart = "<div> ";
-							string divEnd = "</Div> ";
-							attachmentsHtml = divStart + ResourceStrings.GetString(27492);
+							attachmentsHtml = "<div> " + ResourceStrings.GetString(27492);
 						}
 						catch {}
 					}
@@ -108,8 +106,7 @@ namespace WelneLix
 									#endregion
 									// add the attchment html link to the attachments section.
 									string relativePath = string.Empty;
-									string currentPath = attachmentPath;
-									relativePath = currentPath.Remove(0, destinationTextBox.Text.ToString().Length + 1);
+									relativePath = attachmentPath.Remove(0, destinationTextBox.Text.Length + 1);
 									relativePath = relativePath.Replace("\\", "/");
 									link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 									attachmentsHtml += link;
@@ -148,8 +145,7 @@ namespace WelneLix
 								link += ResourceStrings.GetString(30234) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(attachment.Name) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(22471);
 								// add the attchment html link to the attachments section.
 								string relativePath = string.Empty;
-								string currentPath = attachmentPath;
-								relativePath = currentPath.Remove(0, destinationTextBox.Text.ToString().Length + 1);
+								relativePath = attachmentPath.Remove(0, destinationTextBox.Text.Length + 1);
 								relativePath = relativePath.Replace("\\", "/");
 								link += ResourceStrings.GetString(30271) + ResourceStrings.GetString(27159) + System.Net.WebUtility.HtmlEncode(relativePath) + ResourceStrings.GetString(27159) + ResourceStrings.GetString(30306);
 								attachmentsHtml += link;
