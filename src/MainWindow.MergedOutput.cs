@@ -99,7 +99,7 @@ namespace WelneLix {
                                     msgfinal = "End_Processed_" + (k + 1).ToString();
                                     SetStatusText(msgfinal, true);
 
-                                    path = (string)(sourceFilePaths[k]).ToString();
+                                    path = sourceFilePaths[k].ToString();
                                     n = path.LastIndexOf('\\');
                                     if (n != -1) // Should always be TRUE - If we don't have a path at all something is messy!
                                     {
@@ -215,11 +215,11 @@ namespace WelneLix {
                                             // The start offset is recorded before the marker. It
                                             // assumes the file was empty when counting began,
                                             // because fCount starts at 0.
-                                            folderParentIds.Add((long)fCount);
+                                            folderParentIds.Add(fCount);
                                             // The recorded length is the content length plus 47.
                                             // The markers written below are 12 + 2 + 2 = 16 chars,
                                             // so this figure is not the exact span in the file.
-                                            folderRootIds.Add((long)(fLen + 43 + 2 + 2));
+                                            folderRootIds.Add(fLen + 43 + 2 + 2);
                                             string prefix = "<MsgBegin>\r\n";
                                             string sufix = "\r\n";
 
@@ -289,7 +289,7 @@ namespace WelneLix {
                                                 // bytes and fCount no longer equals the byte
                                                 // position.
                                                 sw = new StreamWriter(fs, Encoding.UTF8);
-                                                long xc = fs.Seek(0L, SeekOrigin.End);
+                                                fs.Seek(0L, SeekOrigin.End);
                                                 continue;
                                             }
                                         }
@@ -299,7 +299,7 @@ namespace WelneLix {
                                             try {
                                                 fLen = fstream.Length;
                                                 FileBuff = new char[fLen + 1000];
-                                                int rc2 = br1.Read(FileBuff, 0, (int)fLen);
+                                                br1.Read(FileBuff, 0, (int)fLen);
                                                 strFileBuff = new string(FileBuff);
                                                 emlHeadBuff = new char[1000];
                                                 emlHeadBuff[0] = (char)0;
@@ -406,8 +406,8 @@ namespace WelneLix {
                                                     }
                                                 } catch { ;}
 
-                                                folderParentIds.Add((long)fCount);
-                                                folderRootIds.Add((long)(fLen + 43 + 2 + 2));
+                                                folderParentIds.Add(fCount);
+                                                folderRootIds.Add(fLen + 43 + 2 + 2);
                                                 string prefix = "<MsgBegin>\r\n";
                                                 string sufix = "\r\n";
 
