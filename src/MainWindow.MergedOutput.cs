@@ -61,7 +61,7 @@ namespace WelneLix {
                 // out unchanged and one char counts as exactly one byte in the offsets below.
                 StreamWriter sw = new StreamWriter(fs, Encoding.GetEncoding(28591));
                 bool fexists = true;
-                bool fisfile = false;
+                bool fisdir = false;
                 FileAttributes fattr = 0;
                 // A missing or unreadable path leaves fexists false, which sends work to the list
                 // branch.
@@ -69,10 +69,9 @@ namespace WelneLix {
                 try {
                     if (fexists) {
                         // This check is true when the attributes include Directory, as a combined
-                        // set like "Directory, Archive" or on its own. Here fisfile marks a
-                        // directory.
+                        // set like "Directory, Archive" or on its own.
                         if ((fattr.ToString().IndexOf("Directory") != -1) || (fattr == FileAttributes.Directory)) {
-                            fisfile = true;
+                            fisdir = true;
                         }
                     }
                 } catch {
@@ -81,7 +80,7 @@ namespace WelneLix {
                 try {
                     // A missing path or a directory uses the path list. An existing plain file
                     // falls to the else branch, which searches for subfolders.
-                    if (!fexists || fisfile) {
+                    if (!fexists || fisdir) {
                         if (sourceFilePaths.Count > 0) {
                             long fLen;
                             char[] FileBuff;
