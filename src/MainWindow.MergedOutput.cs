@@ -53,7 +53,7 @@ namespace WelneLix {
         bool ConsolidateOutputFiles(string mergedFile, string sourcepath) {
             try {
                 string msgfinal;
-                string errpath = sourcepath;
+                string foldername = sourcepath;
                 // FileShare.None keeps other processes out of the merged file while it is being
                 // written.
                 FileStream fs = new FileStream(mergedFile, FileMode.Create, FileAccess.Write, FileShare.None);
@@ -256,12 +256,12 @@ namespace WelneLix {
                             for (elem = 0; elem < fileEntries.Length; elem++) {
                                 if (isCancelled) break;
                                 string path = fileEntries[elem] + "\\0000000.eml";
-                                // errpath becomes the folder's own name. It is used later to find
+                                // foldername becomes the folder's own name. It is used later to find
                                 // that folder's {Attachments} directory.
-                                errpath = fileEntries[elem];
-                                n = errpath.LastIndexOf('\\');
+                                foldername = fileEntries[elem];
+                                n = foldername.LastIndexOf('\\');
                                 if (n != -1) {
-                                    errpath = errpath.Substring(n + 1);
+                                    foldername = foldername.Substring(n + 1);
                                 }
                                 if (File.Exists(path)) // This path should exist but quick sanity check first!
                                 {
@@ -375,7 +375,7 @@ namespace WelneLix {
                                                             // search starts at the same position and finds the
                                                             // next header.
                                                             strFileBuff = strFileBuff.Remove(pos2, origpath.Length);
-                                                            string attachroot = sourcepath + "\\" + errpath + "\\{Attachments}";
+                                                            string attachroot = sourcepath + "\\" + foldername + "\\{Attachments}";
                                                             string newpath = attachroot + "\\" + origpath;
                                                             // Both the source and the target must stay inside
                                                             // their roots, so a relative path containing ".."
