@@ -30,9 +30,9 @@ namespace WelneLix
                 int n2;
                 string strBody;
                 string strCompanyName = "";
-                string strOriginalRegionInfo = "";
+                string strCity = "";
                 string strCountry = "";
-                string strFaxNumberPrimary;
+                string strBusinessFaxNumber;
                 string strDepartmentName;
                 string strBusinessTelephoneNumberprimary;
                 string strStateOrProvince = "";
@@ -40,7 +40,7 @@ namespace WelneLix
                 string strTitle;
                 string strEmail;
                 string strName;
-                string strPhysicalDeliveryOfficeName;
+                string strHomeFaxNumber;
                 string strHomeTelephoneNumberPrimary;
                 try
                 {
@@ -110,12 +110,12 @@ namespace WelneLix
                 // as left by the steps before it.
                 try
                 {
-                    strOriginalRegionInfo = pcontact.PhysicalAddresses.WorkAddress.City;
-                    if (strOriginalRegionInfo.Length > 0)
+                    strCity = pcontact.PhysicalAddresses.WorkAddress.City;
+                    if (strCity.Length > 0)
                     {
                         // Line feeds in the value become spaces so a multi-line value cannot add
                         // lines of its own.
-                        strOriginalRegionInfo = strOriginalRegionInfo.Replace("\n", " ");
+                        strCity = strCity.Replace("\n", " ");
                         // The city is the fourth part of the address. The parts after it are
                         // still empty at this step, so the rest of the line ends the span.
                         strStart = "ADR;TYPE=WORK:;;;";
@@ -125,7 +125,7 @@ namespace WelneLix
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + strOriginalRegionInfo + strEnd;
+                        strInsert = strStart + strCity + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
 
                     }
@@ -159,7 +159,7 @@ namespace WelneLix
                         strCountry = strCountry.Replace("\n", " ");
                         // The country is the last part of the address, after the city written
                         // above and the still empty region and postal code.
-                        strStart = "ADR;TYPE=WORK:;;;" + strOriginalRegionInfo + ";;;";
+                        strStart = "ADR;TYPE=WORK:;;;" + strCity + ";;;";
                         strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
@@ -173,10 +173,10 @@ namespace WelneLix
                 catch { }
                 try
                 {
-                    strFaxNumberPrimary = pcontact.ElectronicAddresses.BusinessFax.FaxNumber;
-                    if (strFaxNumberPrimary.Length > 0)
+                    strBusinessFaxNumber = pcontact.ElectronicAddresses.BusinessFax.FaxNumber;
+                    if (strBusinessFaxNumber.Length > 0)
                     {
-                        strFaxNumberPrimary = strFaxNumberPrimary.Replace("\n", " ");
+                        strBusinessFaxNumber = strBusinessFaxNumber.Replace("\n", " ");
                         strStart = "TEL;TYPE=WORK,FAX:";
                         strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
@@ -184,7 +184,7 @@ namespace WelneLix
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + strFaxNumberPrimary + strEnd;
+                        strInsert = strStart + strBusinessFaxNumber + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
@@ -234,7 +234,7 @@ namespace WelneLix
                         strStateOrProvince = strStateOrProvince.Replace("\n", " ");
                         // The region is the fifth part, between the city and the empty postal
                         // code before the country, both written above.
-                        strStart = "ADR;TYPE=WORK:;;;" + strOriginalRegionInfo + ";";
+                        strStart = "ADR;TYPE=WORK:;;;" + strCity + ";";
                         strEnd = ";;" + strCountry + "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
@@ -254,7 +254,7 @@ namespace WelneLix
                         strStreetAddress = strStreetAddress.Replace("\n", " ");
                         // The street is the third part, before the parts written above.
                         strStart = "ADR;TYPE=WORK:;;";
-                        strEnd = ";" + strOriginalRegionInfo + ";" + strStateOrProvince + ";;" + strCountry + "\r\n";
+                        strEnd = ";" + strCity + ";" + strStateOrProvince + ";;" + strCountry + "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
                         n2 = strvcf.IndexOf(strEnd, n1);
                         n2 = n2 + strEnd.Length;
@@ -328,10 +328,10 @@ namespace WelneLix
                 catch { }
                 try
                 {
-                    strPhysicalDeliveryOfficeName = pcontact.ElectronicAddresses.HomeFax.FaxNumber;
-                    if (strPhysicalDeliveryOfficeName.Length > 0)
+                    strHomeFaxNumber = pcontact.ElectronicAddresses.HomeFax.FaxNumber;
+                    if (strHomeFaxNumber.Length > 0)
                     {
-                        strPhysicalDeliveryOfficeName = strPhysicalDeliveryOfficeName.Replace("\n", " ");
+                        strHomeFaxNumber = strHomeFaxNumber.Replace("\n", " ");
                         strStart = "TEL;TYPE=HOME,FAX:";
                         strEnd = "\r\n";
                         n1 = strvcf.IndexOf(strStart, 0);
@@ -339,7 +339,7 @@ namespace WelneLix
                         n2 = n2 + strEnd.Length;
                         strvcf = strvcf.Remove(n1, n2 - n1);
                         strInsert = "";
-                        strInsert = strStart + strPhysicalDeliveryOfficeName + strEnd;
+                        strInsert = strStart + strHomeFaxNumber + strEnd;
                         strvcf = strvcf.Insert(n1, strInsert);
                     }
                 }
