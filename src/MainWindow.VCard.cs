@@ -300,7 +300,7 @@ namespace WelneLix
                         // holds a fixed text.
                         strInsert = "EMAIL;TYPE=PREF;TYPE=INTERNET:" + strEmail + "\r\n" +
                         "NOTE:" + "MIGRATED FROM PST FILE" + "\r\n" +
-                        "FN:" + "" + strEmail + "" + "" + "";
+                        "FN:" + strEmail;
                         strvcf = strvcf.Insert(n1, strInsert);
 
                     }
