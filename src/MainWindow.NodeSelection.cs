@@ -32,7 +32,7 @@ namespace WelneLix
                     {
                         // The computer node is the tree root and names no folder on disk, so it is
                         // left out of the path.
-                        if (parNode.Name != "" + Environment.MachineName + "") pathItems.Add(parNode.Name);
+                        if (parNode.Name != Environment.MachineName) pathItems.Add(parNode.Name);
                         parNode = parNode.Parent;
                     }
 

@@ -79,11 +79,11 @@ namespace WelneLix
                         string strParentDir = string.Empty;
                         // strParentDir keeps the trailing separator and strSourceDirectory does
                         // not. For example, "C:\Mail\a.pst" gives "C:\Mail\" and "C:\Mail".
-                        int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                        int nindex = strSelectedFiles[0].LastIndexOf(Path.DirectorySeparatorChar);
                         if (nindex != -1)
                         {
-                            strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex+1);
-                            strSourceDirectory = strSelectedFiles[0].ToString().Substring(0, nindex);
+                            strParentDir = strSelectedFiles[0].Substring(0, nindex+1);
+                            strSourceDirectory = strSelectedFiles[0].Substring(0, nindex);
 
                             TreeNode Nodes;
                             folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
@@ -97,7 +97,7 @@ namespace WelneLix
                                 string selectedfile = strSelectedFiles[nloop];
                                 strSelectedFile = selectedfile;
                                 string Outfile = string.Empty;
-                                int nidx = selectedfile.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                                int nidx = selectedfile.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nidx != -1)
                                 {
                                     Outfile = selectedfile.Substring(nidx + 1);
@@ -358,7 +358,7 @@ namespace WelneLix
                     {
                         // With 2, only the machine, source and store levels are opened for the
                         // statistics view.
-                        this.ExpandCheckedNodes((TreeNode)folderTree.Nodes[0], 2);
+                        this.ExpandCheckedNodes(folderTree.Nodes[0], 2);
                     }
                     else
                     {
@@ -411,10 +411,10 @@ namespace WelneLix
                 if (strSelectedFiles.Length > 0)
                 {
                     string strParentDir = string.Empty;
-                    int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                    int nindex = strSelectedFiles[0].LastIndexOf(Path.DirectorySeparatorChar);
                     if (nindex != -1)
                     {
-                        strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex);
+                        strParentDir = strSelectedFiles[0].Substring(0, nindex);
                         sourcePathTextBox.Text = strParentDir;
                     }
                 }

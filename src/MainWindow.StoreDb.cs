@@ -75,7 +75,7 @@ namespace WelneLix
                                                     // column that cannot be read as the asked type
                                                     // leaves the variable at its default and the row
                                                     // continues.
-                                                    iMBoxId = (int)rd.GetInt32(i);
+                                                    iMBoxId = rd.GetInt32(i);
                                                     break;
                                                 case 2:
                                                     strMBoxName = rd.GetString(i);
@@ -408,7 +408,7 @@ namespace WelneLix
                                             switch (i)
                                             {
                                                 case 0:
-                                                    iMailBoxID = (int)rd.GetInt32(i);
+                                                    iMailBoxID = rd.GetInt32(i);
                                                     break;
                                                 case 1:
                                                     strMailBoxName = rd.GetString(i);

@@ -46,10 +46,10 @@ namespace WelneLix
 	if ((strdecrytFilename.ToLower().EndsWith(".eml")) || (strdecrytFilename.ToLower().EndsWith(".dat")) || ((strdecrytFilename.ToLower().EndsWith(".msg"))))
 	{
 	string strIcon = string.Empty ;
-	index = strdecrytFilename.ToString().LastIndexOf('\\');
+	index = strdecrytFilename.LastIndexOf('\\');
 	if (index != -1)
 	{
-	strIcon = strdecrytFilename.ToString().Substring(index + 1);
+	strIcon = strdecrytFilename.Substring(index + 1);
 	}
 	if (strdecrytFilename.ToLower().EndsWith(".msg"))
 	{
@@ -73,10 +73,10 @@ namespace WelneLix
 	try{
 	strdecrytFilename = strDirectories[i];
 	string strFoldername = string.Empty ;
-	index = strdecrytFilename.ToString().LastIndexOf('\\');
+	index = strdecrytFilename.LastIndexOf('\\');
 	if (index != -1)
 	{
-	strFoldername = strdecrytFilename.ToString().Substring(index + 1);
+	strFoldername = strdecrytFilename.Substring(index + 1);
 	}
 	bool bWrite = true;
 	if (strdecrytFilename.IndexOf("DB Resources",0, StringComparison.OrdinalIgnoreCase) !=  -1)

@@ -230,7 +230,7 @@ namespace ResourceStore
                 int numfinalbytesread=o_inputStream.Read(inputBuffer,0,numbytesleft);
                 byte[] finalbytes=decryptor.TransformFinalBlock(inputBuffer, 0, numbytesleft);
                 decryptBuffer.Write(finalbytes,0,finalbytes.Length);
-                dataStream=(Stream)decryptBuffer;
+                dataStream=decryptBuffer;
                 dataStream.Position=0;
 				memStream=decryptBuffer;
             }
@@ -241,7 +241,7 @@ namespace ResourceStore
 				if(inflateBuffer==null) 
 					if(inflateBufferCapacity==Int32.MinValue) inflateBuffer.Capacity=(int)dataStream.Length*2; else inflateBuffer.Capacity=inflateBufferCapacity;
 				inflateBuffer.Position=0;
-                DeflateStream decompressionStream=new DeflateStream((Stream)dataStream,CompressionMode.Decompress);
+                DeflateStream decompressionStream=new DeflateStream(dataStream,CompressionMode.Decompress);
                 int read=1000;
                 byte[]buffer=new byte[read];
                 int realRead;
