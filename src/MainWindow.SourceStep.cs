@@ -27,8 +27,7 @@ namespace WelneLix
             {
                 // Invoke is synchronous, so a background caller waits until the UI thread has
                 // added the nodes.
-                var Parameters = new object[2] { currentNode, strPath };
-                this.Invoke(new AddNodeHandler(AddPathToTree), Parameters);
+                this.Invoke(new AddNodeHandler(AddPathToTree), currentNode, strPath);
             }
             else
             {
@@ -64,7 +63,7 @@ namespace WelneLix
                         {
                             if (!(currentNode.Nodes.ContainsKey(strPath)))
                             {
-                                System.Windows.Forms.TreeNode item = currentNode.Nodes.Add(strPath, strPath, 19, 20);
+                                currentNode.Nodes.Add(strPath, strPath, 19, 20);
                             }
                             break;
                         }
@@ -172,7 +171,7 @@ namespace WelneLix
                                 // 1000-byte read starting at 0.
                                 var NewOffset = hFileStream.Position;
                                 {
-                                    var Position = hFileStream.Seek(offsetlocation, SeekOrigin.Begin);
+                                    hFileStream.Seek(offsetlocation, SeekOrigin.Begin);
                                     int Length = (int)(NewOffset - offsetlocation);
                                     if (Length > 1000) Length = 1000;
 

@@ -30,7 +30,7 @@ namespace WelneLix
                 else
                 {
                     Directory.Delete(strPath,true);
-                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strPath);
+                    System.IO.Directory.CreateDirectory(strPath);
                 }
             }
             catch
@@ -62,7 +62,7 @@ namespace WelneLix
                     hashtableMapLegacyDN.Clear();
                     lltStoreDBContainersTable.Clear();
 
-                    int ncnt3 = this.Share(sourcePathTextBox.Text, Nodes);
+                    this.Share(sourcePathTextBox.Text, Nodes);
 
                     Refresh_TreeView();
                 }
@@ -136,7 +136,7 @@ namespace WelneLix
                                         {
                                             bOverwrite_Existing = 1;
 
-                                            bool tstres = ConnectDB(selectedfile1, ref conn1,@"",false, selectedfile1,-1,-1,false,true,-1);
+                                            ConnectDB(selectedfile1, ref conn1,@"",false, selectedfile1,-1,-1,false,true,-1);
 
                                             // The copy is needed because ConnectDB below adds
                                             // entries to lltStoreDBContainersTable. Enumerating a
@@ -188,7 +188,7 @@ namespace WelneLix
                                                             // below matches by iIdentityID.
                                                             bOverwrite_Existing = 1;
 
-                                                            bool tstres1 = ConnectDB(strPathIdDB, ref conn1, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
+                                                            ConnectDB(strPathIdDB, ref conn1, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
 
                                                             foreach (StoreDBContainersTable item1 in lltStoreDBContainersTable)
                                                             {
@@ -222,7 +222,6 @@ namespace WelneLix
                                 else
                                 {
                                     folderTree.Invoke(new Add(this.Add1), Nodes, Outfile, 19, 20);
-                                    TreeNode subNodes = tnLastAdded;
                                 }
 
                             }
@@ -252,7 +251,7 @@ namespace WelneLix
             {
                 if (value.Length > 0)
                 {
-                    var node = nodes.Add(ParentFolder, value);
+                    nodes.Add(ParentFolder, value);
                     // IndexOf(...) == 0 means the container class starts with "IPF.Appointment",
                     // so subclasses of it also get the calendar icon.
                     if (value.ToLower().Trim().Contains("kalender") || folderInfo.ContainerClass.IndexOf("IPF.Appointment", 0) == 0)
@@ -302,8 +301,7 @@ namespace WelneLix
                     FolderInfoClass fc = new FolderInfoClass();
                     fc.FolderName = value;
                     fc.Parent = folderInfo.RetrieveFullPath();
-                    FolderInfoClass fci = fc;
-                    g_ListofFolders.Add(fci);
+                    g_ListofFolders.Add(fc);
                 }
             }
             catch
@@ -370,7 +368,7 @@ namespace WelneLix
                 {
                     strRetSourceDirectory = strSourceDirectory;
                     folderTree.ExpandAll();
-                    bool resss = folderTree.Focus();
+                    folderTree.Focus();
                 }
             }
             catch
@@ -455,8 +453,7 @@ namespace WelneLix
 
         private void cmdShowLogFile_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process proc;
-            proc = System.Diagnostics.Process.Start(cFormRemind.strInfoGethelp);
+            System.Diagnostics.Process.Start(cFormRemind.strInfoGethelp);
         }
 
         private void Lbl_Click(object sender, EventArgs e)
@@ -549,8 +546,7 @@ namespace WelneLix
             }
             if (bisPST)
             {
-                string strmsg1 = "#S2166";
-                DialogResult res = MessageBox.Show(strmsg1, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show("#S2166", caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
             else
             {

@@ -31,7 +31,7 @@ namespace WelneLix
             item.Mask = TVIF_STATE;
             item.StateMask = TVIS_STATEIMAGEMASK;
             item.State = 0;
-            IntPtr intRet = SendMessage(node.TreeView.Handle,TVM_SETITEM,IntPtr.Zero,ref item);
+            SendMessage(node.TreeView.Handle,TVM_SETITEM,IntPtr.Zero,ref item);
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace ResourceStore
 			// Three header bytes are read and discarded, so the fourth byte is taken as the flags.
 			for(i=1;i<4;++i)
             {
-               int next=o_inputStream.ReadByte();
+               o_inputStream.ReadByte();
                
             }
             ushort flags=(ushort)o_inputStream.ReadByte();
@@ -198,10 +198,10 @@ namespace ResourceStore
             {
                 DESCryptoServiceProvider des=new DESCryptoServiceProvider();
                 byte[] iv=new byte[8];
-                int numivbytesread=o_inputStream.Read(iv,0,8);
+                o_inputStream.Read(iv,0,8);
                 des.IV=iv;
                 byte[] keybytes=new byte[8];
-                int numkeybytesread=o_inputStream.Read(keybytes,0,8);
+                o_inputStream.Read(keybytes,0,8);
                 bool allKeyZero=true;
                 foreach(byte keybyte in keybytes) if(keybyte!=0) {allKeyZero=false;break;}
                 if(allKeyZero) keybytes=GetPublicKeyToken(Assembly.GetExecutingAssembly());
@@ -221,13 +221,13 @@ namespace ResourceStore
                 // Length requires a seekable stream.
                 while(o_position+blockSize<o_inputStream.Length)
                 {
-                  int numread=o_inputStream.Read(inputBuffer,0,blockSize);  
+                  o_inputStream.Read(inputBuffer,0,blockSize);  
                   numdecoded=decryptor.TransformBlock(inputBuffer,0,blockSize,outputBuffer,0);
                   decryptBuffer.Write(outputBuffer,0,numdecoded);
                   o_position+=blockSize;
                 }
                 int numbytesleft=(int)(o_inputStream.Length-o_position);
-                int numfinalbytesread=o_inputStream.Read(inputBuffer,0,numbytesleft);
+                o_inputStream.Read(inputBuffer,0,numbytesleft);
                 byte[] finalbytes=decryptor.TransformFinalBlock(inputBuffer, 0, numbytesleft);
                 decryptBuffer.Write(finalbytes,0,finalbytes.Length);
                 dataStream=decryptBuffer;
@@ -259,7 +259,7 @@ namespace ResourceStore
 			else
 			{
                 byte[]ret=new byte[o_inputStream.Length-o_inputStream.Position];
-                int r=o_inputStream.Read(ret,0,ret.Length);
+                o_inputStream.Read(ret,0,ret.Length);
                 return ret;
 			}
         }
