@@ -36,60 +36,60 @@ namespace WelneLix
 	}
 	string strFolderpath = strTempDirectory;
 	strFolderpath = strFolderpath +  "\\database.dat";
-	string strdecrytFilename = string.Empty;
+	string strEntryPath = string.Empty;
 	string[] strFiles = System.IO.Directory.GetFiles(strFullFolder, "*", SearchOption.TopDirectoryOnly);
 	for (int i=0;i<strFiles.Length;i++){
 	// Checked before each entry so a raised flag stops the listing early; the same check guards
 	// every loop below.
 	if (isScanCancelled) break;
-	strdecrytFilename = strFiles[i];
-	if ((strdecrytFilename.ToLower().EndsWith(".eml")) || (strdecrytFilename.ToLower().EndsWith(".dat")) || ((strdecrytFilename.ToLower().EndsWith(".msg"))))
+	strEntryPath = strFiles[i];
+	if ((strEntryPath.ToLower().EndsWith(".eml")) || (strEntryPath.ToLower().EndsWith(".dat")) || ((strEntryPath.ToLower().EndsWith(".msg"))))
 	{
-	string strIcon = string.Empty ;
-	index = strdecrytFilename.LastIndexOf('\\');
+	string strFileName = string.Empty ;
+	index = strEntryPath.LastIndexOf('\\');
 	if (index != -1)
 	{
-	strIcon = strdecrytFilename.Substring(index + 1);
+	strFileName = strEntryPath.Substring(index + 1);
 	}
-	if (strdecrytFilename.ToLower().EndsWith(".msg"))
+	if (strEntryPath.ToLower().EndsWith(".msg"))
 	{
 	// Nodes are added through Invoke so the TreeView is changed on its own UI thread; Add1 leaves
 	// the new node in tnLastAdded, which is read right after.
-	folderTree.Invoke(new Add(Add1), objMailFolder, strIcon, 3, 3);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFileName, 3, 3);
 
 	}
 	else
 	{
-	folderTree.Invoke(new Add(Add1), objMailFolder, strIcon, 19, 20);
+	folderTree.Invoke(new Add(Add1), objMailFolder, strFileName, 19, 20);
 
 	}
 	objNewNode = tnLastAdded;
 	}
 	}
-	strdecrytFilename = string.Empty;
+	strEntryPath = string.Empty;
 	string[] strDirectories = System.IO.Directory.GetDirectories(strFullFolder, "*", SearchOption.TopDirectoryOnly);
 	for (int i=0;i<strDirectories.Length;i++){
 	if (isScanCancelled) break;
 	try{
-	strdecrytFilename = strDirectories[i];
+	strEntryPath = strDirectories[i];
 	string strFoldername = string.Empty ;
-	index = strdecrytFilename.LastIndexOf('\\');
+	index = strEntryPath.LastIndexOf('\\');
 	if (index != -1)
 	{
-	strFoldername = strdecrytFilename.Substring(index + 1);
+	strFoldername = strEntryPath.Substring(index + 1);
 	}
 	bool bWrite = true;
-	if (strdecrytFilename.IndexOf("DB Resources",0, StringComparison.OrdinalIgnoreCase) !=  -1)
+	if (strEntryPath.IndexOf("DB Resources",0, StringComparison.OrdinalIgnoreCase) !=  -1)
 	{
-	string strFullPath = strdecrytFilename;
-	int Length = strdecrytFilename.IndexOf("DB Resources", 0, StringComparison.OrdinalIgnoreCase);
+	string strFullPath = strEntryPath;
+	int iPos = strEntryPath.IndexOf("DB Resources", 0, StringComparison.OrdinalIgnoreCase);
 	// Skips the 12 characters of "DB Resources" and the backslash after them, so the marker folder
 	// itself leaves an empty remainder.
-	strFullPath = strFullPath.Substring(Length + 12).TrimStart('\\');
-	Length = strFullPath.IndexOf("\\",0);	
+	strFullPath = strFullPath.Substring(iPos + 12).TrimStart('\\');
+	iPos = strFullPath.IndexOf("\\",0);	
 	// No further backslash means the directory sits directly at the marker level, so it becomes a
 	// leaf node and is not recursed into.
-	if (Length == -1 && strFullPath.Length > 0)
+	if (iPos == -1 && strFullPath.Length > 0)
 	{
 	bWrite = false;
 	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
@@ -101,7 +101,7 @@ namespace WelneLix
 	{
 	// A subfolder is shown only if some file at any depth below it ends in .eml, .dat or .msg;
 	// empty branches are left out.
-	string[] strEmlFiles = System.IO.Directory.GetFiles(strdecrytFilename, "*", SearchOption.AllDirectories);
+	string[] strEmlFiles = System.IO.Directory.GetFiles(strEntryPath, "*", SearchOption.AllDirectories);
 	if (strEmlFiles.Length > 0)
 	{
 	string m_strMailFileName = string.Empty;
@@ -138,7 +138,7 @@ namespace WelneLix
 	}
 	}
 	objNewNode = tnLastAdded;
-	FillNodeTree(strdecrytFilename, objNewNode);
+	FillNodeTree(strEntryPath, objNewNode);
 	}
 	}
 	}
@@ -152,7 +152,7 @@ namespace WelneLix
 	/// Splits a slash-separated path such as "Inbox/Work" into nested nodes, reusing an existing
 	/// child whose key matches each part. Image 22 is the default for unmatched names.
 	/// </summary>
-	private void AddToCalanderNode(string strFolderPath,TreeNode node)
+	private void AddFolderPathNodes(string strFolderPath,TreeNode node)
 	{
 	try
 	{
@@ -223,7 +223,7 @@ namespace WelneLix
 	strFolderPath = strFolderPath.Remove(0, iSlash + 1);
 	if (strFolderPath.Length > 0)
 	{
-	AddToCalanderNode(strFolderPath,objFolderNode);
+	AddFolderPathNodes(strFolderPath,objFolderNode);
 	break;
 	}
 	else bFlag = false;
