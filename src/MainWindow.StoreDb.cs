@@ -598,8 +598,8 @@ namespace WelneLix
                                 {
                                     if (isCancelled == false && isScanCancelled == false)
                                     {
-                                        int iMsgStoreID = 0;
-                                        long iBase64EntryId = 0;
+                                        int iColumnValue = 0;
+                                        long lColumnValue = 0;
                                         for (int i = 0; i < rd.FieldCount; i++)
                                         {
                                             if (isCancelled == false && isScanCancelled == false)
@@ -610,22 +610,22 @@ namespace WelneLix
                                                     // If either throws, that column adds nothing to its
                                                     // list, so the three lists can end up with different
                                                     // lengths.
-                                                    iMsgStoreID = rd.GetInt32(i);
-                                                    iBase64EntryId = rd.GetInt64(i);
+                                                    iColumnValue = rd.GetInt32(i);
+                                                    lColumnValue = rd.GetInt64(i);
                                                     switch (i)
                                                     {
                                                         case 0:
                                                             // The list filled from column 0 holds int ids.
-                                                            folderMailboxIds.Add(iMsgStoreID);
+                                                            folderMailboxIds.Add(iColumnValue);
                                                             break;
                                                         case 1:
                                                             // Columns 1 and 3 (Root_ID and Parent_ID) are stored
                                                             // as 64-bit values in their own lists; column 2 is
                                                             // the name text.
-                                                            folderRootIds.Add(iBase64EntryId);
+                                                            folderRootIds.Add(lColumnValue);
                                                             break;
                                                         case 3:
-                                                            folderParentIds.Add(iBase64EntryId);
+                                                            folderParentIds.Add(lColumnValue);
                                                             break;
                                                     }
                                                 }
