@@ -46,23 +46,23 @@ namespace WelneLix
                 // picked in the dialog are shown.
                 if (!bSelectDirectory)
                 {
-                    TreeNode Nodes;
+                    TreeNode sourceNode;
 
                     // Add1 runs on the UI thread through Invoke, which blocks until it returns.
                     // Only after that does tnLastAdded hold the new node, so it must be read right
                     // after each Invoke and before the next one.
                     folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
-                    Nodes = tnLastAdded;
+                    sourceNode = tnLastAdded;
 
-                    folderTree.Invoke(new Add(this.Add1), Nodes, sourcePathTextBox.Text, 0, 0);
-                    Nodes = tnLastAdded;
+                    folderTree.Invoke(new Add(this.Add1), sourceNode, sourcePathTextBox.Text, 0, 0);
+                    sourceNode = tnLastAdded;
 
                     hashtabDBConatiner.Clear();
 
                     hashtableMapLegacyDN.Clear();
                     lltStoreDBContainersTable.Clear();
 
-                    this.Share(sourcePathTextBox.Text, Nodes);
+                    this.Share(sourcePathTextBox.Text, sourceNode);
 
                     Refresh_TreeView();
                 }
@@ -85,38 +85,38 @@ namespace WelneLix
                             strParentDir = strSelectedFiles[0].Substring(0, nindex+1);
                             strSourceDirectory = strSelectedFiles[0].Substring(0, nindex);
 
-                            TreeNode Nodes;
+                            TreeNode sourceNode;
                             folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
-                            Nodes = tnLastAdded;
+                            sourceNode = tnLastAdded;
 
-                            folderTree.Invoke(new Add(this.Add1), Nodes, strSourceDirectory, 0, 0);
-                            Nodes = tnLastAdded;
+                            folderTree.Invoke(new Add(this.Add1), sourceNode, strSourceDirectory, 0, 0);
+                            sourceNode = tnLastAdded;
 
                             for (int nloop = 0; nloop < nfile; nloop++)
                             {
                                 string selectedfile = strSelectedFiles[nloop];
                                 strSelectedFile = selectedfile;
-                                string Outfile = string.Empty;
+                                string strFileName = string.Empty;
                                 int nidx = selectedfile.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nidx != -1)
                                 {
-                                    Outfile = selectedfile.Substring(nidx + 1);
+                                    strFileName = selectedfile.Substring(nidx + 1);
                                 }
 
                                 // A trailing ".pstx" is dropped before the name test. For example,
                                 // "outlook.pst.pstx" becomes "outlook.pst". Replace removes every
                                 // occurrence of ".pstx", not only the last one.
-                                if (Outfile.Length > 5)
+                                if (strFileName.Length > 5)
                                 {
-                                    string extension = Outfile.Substring(Outfile.Length - 5, 5);
+                                    string extension = strFileName.Substring(strFileName.Length - 5, 5);
                                     if (extension == ".pstx")
-                                        Outfile = Outfile.Replace(".pstx", "");
+                                        strFileName = strFileName.Replace(".pstx", "");
                                 }
 
                                 // Only a file named outlook.pst, in any letter case, is opened as
                                 // a message store with identities. Every other selected file
                                 // becomes a plain leaf under the source node.
-                                if (Outfile.ToLower() == "outlook.pst")
+                                if (strFileName.ToLower() == "outlook.pst")
                                 {
                                     // The lookup tables are reset for each outlook.pst, so they
                                     // only describe the store being opened now.
@@ -125,7 +125,7 @@ namespace WelneLix
                                     hashtableMapLegacyDN.Clear();
                                     lltStoreDBContainersTable.Clear();
 
-                                    StreamWriter conn1 = null;
+                                    StreamWriter contactsStream = null;
 
                                     string selectedfile1 = strSelectedFiles[nloop];
                                     try
@@ -136,7 +136,7 @@ namespace WelneLix
                                         {
                                             bOverwrite_Existing = 1;
 
-                                            ConnectDB(selectedfile1, ref conn1,@"",false, selectedfile1,-1,-1,false,true,-1);
+                                            ConnectDB(selectedfile1, ref contactsStream,@"",false, selectedfile1,-1,-1,false,true,-1);
 
                                             // The copy is needed because ConnectDB below adds
                                             // entries to lltStoreDBContainersTable. Enumerating a
@@ -168,11 +168,11 @@ namespace WelneLix
                                                         strPathIdDB += item.szIdentityFolderName;
                                                         strPathIdDB += ".pst";
 
-                                                        int nfillFolderImageIDSummand = 21;
+                                                        int nIdentityImage = 21;
 
                                                         string szFolderNameIdentity = item.szIdentityFolderName;
 
-                                                        folderTree.Invoke(new Add(this.Add1), Nodes, szFolderNameIdentity, nfillFolderImageIDSummand, nfillFolderImageIDSummand);
+                                                        folderTree.Invoke(new Add(this.Add1), sourceNode, szFolderNameIdentity, nIdentityImage, nIdentityImage);
 
                                                         // The identity node is kept on the container before
                                                         // the file check. The identity still shows in the
@@ -188,7 +188,7 @@ namespace WelneLix
                                                             // below matches by iIdentityID.
                                                             bOverwrite_Existing = 1;
 
-                                                            ConnectDB(strPathIdDB, ref conn1, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
+                                                            ConnectDB(strPathIdDB, ref contactsStream, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
 
                                                             foreach (StoreDBContainersTable item1 in lltStoreDBContainersTable)
                                                             {
@@ -221,7 +221,7 @@ namespace WelneLix
                                 }
                                 else
                                 {
-                                    folderTree.Invoke(new Add(this.Add1), Nodes, Outfile, 19, 20);
+                                    folderTree.Invoke(new Add(this.Add1), sourceNode, strFileName, 19, 20);
                                 }
 
                             }
@@ -508,7 +508,7 @@ namespace WelneLix
             // The flag stays true only when every row's folder name equals the expected name, and
             // that includes a grid with no rows. A row whose cell read throws is skipped and
             // leaves the flag unchanged.
-            bool bisPST = true;
+            bool bAllMailFilesMissing = true;
             foldernames.Clear();
 
             foreach (DataGridViewRow row in mailboxGrid.Rows)
@@ -536,7 +536,7 @@ namespace WelneLix
 
                     if (foldername != cFormRemind.strExpectedFolderName)
                     {
-                        bisPST = false;
+                        bAllMailFilesMissing = false;
                     }
                 }
                 catch
@@ -544,7 +544,7 @@ namespace WelneLix
 
                 }
             }
-            if (bisPST)
+            if (bAllMailFilesMissing)
             {
                 MessageBox.Show("#S2166", caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
