@@ -115,20 +115,20 @@ namespace WelneLix
         {
             try
             {
-                Boolean foundClass = false;
+                Boolean foundSender = false;
                 Int64 offsetlocation = 0;
                 int iNumberOfMails = 0;
                 string strFolderName = string.Empty;
 
                 // The text after the last backslash is the file name. It stays empty when the path
                 // has no backslash.
-                var iFileNameLength = FilePath.LastIndexOf('\\');
-                if (iFileNameLength != -1)
-                    strFolderName = FilePath.Substring((iFileNameLength + 1));
+                var iLastBackslash = FilePath.LastIndexOf('\\');
+                if (iLastBackslash != -1)
+                    strFolderName = FilePath.Substring((iLastBackslash + 1));
 
                 FileAttributes attr = System.IO.File.GetAttributes(FilePath);
                 if ((attr & FileAttributes.Directory) == FileAttributes.Directory)
-                    return foundClass;
+                    return foundSender;
 
                 // The BinaryReader and the mbox reader share this read-only stream, so seeking for
                 // the header check also moves the stream the mbox reader uses.
@@ -190,24 +190,24 @@ namespace WelneLix
                                             var strBuffer = Encoding.UTF8.GetString(buffer);
                                             if (strBuffer.IndexOf("From:", 0) != -1)
                                             {
-                                                foundClass = true;
+                                                foundSender = true;
 
                                                 // When only detecting mail folders, one sender line
                                                 // is enough, and this leaves the message loop.
                                                 if (isAddFolders) break;
 
-                                                int found = strBuffer.IndexOf("From:", 0);
-                                                int found2 = strBuffer.IndexOf("\n", found);
+                                                int fromIndex = strBuffer.IndexOf("From:", 0);
+                                                int lineEndIndex = strBuffer.IndexOf("\n", fromIndex);
 
-                                                if (found2 != -1)
+                                                if (lineEndIndex != -1)
                                                 {
-                                                    var strNameStr = strBuffer.Substring(found, (found2 - found));
-                                                    int intNextLine = strBuffer.IndexOf("\n", found2 + 1); // Check the next line.
+                                                    var strNameStr = strBuffer.Substring(fromIndex, (lineEndIndex - fromIndex));
+                                                    int intNextLine = strBuffer.IndexOf("\n", lineEndIndex + 1); // Check the next line.
 
                                                     string strNameEmail = string.Empty;
                                                     if (intNextLine != -1)
                                                     {
-                                                        strNameEmail = strBuffer.Substring(found2, (intNextLine - found2));
+                                                        strNameEmail = strBuffer.Substring(lineEndIndex, (intNextLine - lineEndIndex));
                                                         if (strNameEmail.IndexOf("\" <") >= 0)
                                                         {
                                                             strNameEmail = strNameEmail.Replace("\" <", "");
@@ -293,7 +293,7 @@ namespace WelneLix
                                 }
                         }
                     }
-                    return foundClass;
+                    return foundSender;
                 }
             }
             catch
@@ -376,8 +376,8 @@ namespace WelneLix
                         // If the default folder is missing or unreadable, this throws and the
                         // catch ignores it. The controls above have already been switched to the
                         // default path by then.
-                        string[] astrFilesAlreadyChecked = Directory.GetFiles(strSourceDirectory, "*", SearchOption.AllDirectories);
-                        if (astrFilesAlreadyChecked.Length > 0)
+                        string[] astrSourceFiles = Directory.GetFiles(strSourceDirectory, "*", SearchOption.AllDirectories);
+                        if (astrSourceFiles.Length > 0)
                             selectAllCheckBox.Checked = true; // All Folders.
                     }
                 }
