@@ -39,17 +39,17 @@ namespace WelneLix
                     string folderPath = string.Empty;
                     folderHolder.FolderName = string.Empty;
 
-                    bool lastIndex = false;
+                    bool isFileFound = false;
 
                     int pathSearchIndex = 0;
-                    string pathType = string.Empty;
+                    string pathItem = string.Empty;
 
                     // pathItems run from the selected node up to the root, so walking it backwards
                     // builds the path from the drive down.
                     for (int i = pathItems.Count - 1; i >= 0; i--)
                     {
-                        pathType = pathItems[i];
-                        folderPath = folderPath + pathType;
+                        pathItem = pathItems[i];
+                        folderPath = folderPath + pathItem;
 
                         // The first part of the path that is an existing file is taken as the
                         // mailbox, and later items are folders inside it. For C:, Data, mail.mbx,
@@ -58,7 +58,7 @@ namespace WelneLix
                         {
                             // A value of -1 means the selected node is the mailbox file itself.
                             pathSearchIndex = (i - 1);
-                            lastIndex = true;
+                            isFileFound = true;
 
                             folderHolder.FolderName = folderPath;
 
@@ -69,20 +69,20 @@ namespace WelneLix
                     }
 
                     int nodeCount = folderTree.SelectedNode.GetNodeCount(true);
-                    bool lastNode = false;
+                    bool isAddedNode = false;
 
                     for (int i = 0; i < addedNodes.Count; i++)
                     {
                         if (folderTree.SelectedNode == addedNodes[i])
                         {
-                            lastNode = true;
+                            isAddedNode = true;
                             break;
                         }
                     }
 
                     // Load only a mailbox node with no children yet, or a node listed in
                     // addedNodes.
-                    if ((pathSearchIndex == -1 && lastIndex == true && nodeCount <= 0) || lastNode == true)
+                    if ((pathSearchIndex == -1 && isFileFound == true && nodeCount <= 0) || isAddedNode == true)
                     {
                         if (workerThread != null)
                         {
@@ -114,7 +114,7 @@ namespace WelneLix
                     }
 
                     fileName = string.Empty;
-                    if (lastIndex == true && pathSearchIndex >= 0)
+                    if (isFileFound == true && pathSearchIndex >= 0)
                     {
                         for (int i = pathSearchIndex; i >= 0; i--)
                         {
