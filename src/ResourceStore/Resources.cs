@@ -21,11 +21,11 @@ namespace ResourceStore
             if(resourceData==null)
             {
                 // The manifest resource name is stored as Base64 of its UTF-8 bytes.
-                string x = "T0VDbGFzc2ljTWlncmF0b3Ik";
-                byte[] y = Convert.FromBase64String(x);
-                x=System.Text.Encoding.UTF8.GetString(y,0,y.Length);
-                System.IO.Stream s= System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(x);
-                resourceData=ResourceDecryptor.ReadResourceBlob(97L,s);
+                string resourceName = "T0VDbGFzc2ljTWlncmF0b3Ik";
+                byte[] nameBytes = Convert.FromBase64String(resourceName);
+                resourceName=System.Text.Encoding.UTF8.GetString(nameBytes,0,nameBytes.Length);
+                System.IO.Stream stream= System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                resourceData=ResourceDecryptor.ReadResourceBlob(97L,stream);
             }
         }
         
@@ -38,30 +38,30 @@ namespace ResourceStore
         /// </summary>
         internal static string GetString(int offset)
         {
-            int b=0;
+            int length=0;
             if((resourceData[offset]&0x80)==0)
             {
-                b=resourceData[offset];
+                length=resourceData[offset];
                 offset++;
             }
             else if((resourceData[offset]&0x40)==0)
             {
-                b=((resourceData[offset]&(~0x80))<<8);
-                b|=resourceData[offset+1];
+                length=((resourceData[offset]&(~0x80))<<8);
+                length|=resourceData[offset+1];
                 offset+=2;
             }
             else
             {
-              b=((resourceData[offset]&(~0xC0))<<24);
-              b|=resourceData[offset+1]<<16;
-              b|=resourceData[offset+2]<<8;
-              b|=resourceData[offset+3];
+              length=((resourceData[offset]&(~0xC0))<<24);
+              length|=resourceData[offset+1]<<16;
+              length|=resourceData[offset+2]<<8;
+              length|=resourceData[offset+3];
               offset+=4;
             }
-            if(b<1) return string.Empty;
-            string s=System.Text.Encoding.Unicode.GetString(resourceData,offset,b);
+            if(length<1) return string.Empty;
+            string text=System.Text.Encoding.Unicode.GetString(resourceData,offset,length);
             // Interning makes repeated lookups of one offset return a single shared instance.
-            return string.Intern(s);
+            return string.Intern(text);
         }
     }
     
@@ -149,13 +149,13 @@ namespace ResourceStore
 
 		internal static byte[] DecryptResource(Stream o_inputStream)
         {
-            byte[] z;
+            byte[] data;
 			// The buffers are static and shared, so concurrent decodes must not interleave.
 			lock(syncRoot)
 			{
-				z=DecryptAndInflate(97L,o_inputStream);
+				data=DecryptAndInflate(97L,o_inputStream);
 			}
-			return z;
+			return data;
         }
         
         internal static byte[] ReadResourceBlob(long dependency, Stream o_inputStream)
