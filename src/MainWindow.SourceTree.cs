@@ -30,7 +30,7 @@ namespace WelneLix
                 else
                 {
                     Directory.Delete(strPath,true);
-                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strPath);
+                    System.IO.Directory.CreateDirectory(strPath);
                 }
             }
             catch
@@ -46,23 +46,23 @@ namespace WelneLix
                 // picked in the dialog are shown.
                 if (!bSelectDirectory)
                 {
-                    TreeNode Nodes;
+                    TreeNode sourceNode;
 
                     // Add1 runs on the UI thread through Invoke, which blocks until it returns.
                     // Only after that does tnLastAdded hold the new node, so it must be read right
                     // after each Invoke and before the next one.
                     folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
-                    Nodes = tnLastAdded;
+                    sourceNode = tnLastAdded;
 
-                    folderTree.Invoke(new Add(this.Add1), Nodes, sourcePathTextBox.Text, 0, 0);
-                    Nodes = tnLastAdded;
+                    folderTree.Invoke(new Add(this.Add1), sourceNode, sourcePathTextBox.Text, 0, 0);
+                    sourceNode = tnLastAdded;
 
                     hashtabDBConatiner.Clear();
 
                     hashtableMapLegacyDN.Clear();
                     lltStoreDBContainersTable.Clear();
 
-                    int ncnt3 = this.Share(sourcePathTextBox.Text, Nodes);
+                    this.Share(sourcePathTextBox.Text, sourceNode);
 
                     Refresh_TreeView();
                 }
@@ -79,44 +79,44 @@ namespace WelneLix
                         string strParentDir = string.Empty;
                         // strParentDir keeps the trailing separator and strSourceDirectory does
                         // not. For example, "C:\Mail\a.pst" gives "C:\Mail\" and "C:\Mail".
-                        int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                        int nindex = strSelectedFiles[0].LastIndexOf(Path.DirectorySeparatorChar);
                         if (nindex != -1)
                         {
-                            strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex+1);
-                            strSourceDirectory = strSelectedFiles[0].ToString().Substring(0, nindex);
+                            strParentDir = strSelectedFiles[0].Substring(0, nindex+1);
+                            strSourceDirectory = strSelectedFiles[0].Substring(0, nindex);
 
-                            TreeNode Nodes;
+                            TreeNode sourceNode;
                             folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
-                            Nodes = tnLastAdded;
+                            sourceNode = tnLastAdded;
 
-                            folderTree.Invoke(new Add(this.Add1), Nodes, strSourceDirectory, 0, 0);
-                            Nodes = tnLastAdded;
+                            folderTree.Invoke(new Add(this.Add1), sourceNode, strSourceDirectory, 0, 0);
+                            sourceNode = tnLastAdded;
 
                             for (int nloop = 0; nloop < nfile; nloop++)
                             {
                                 string selectedfile = strSelectedFiles[nloop];
                                 strSelectedFile = selectedfile;
-                                string Outfile = string.Empty;
-                                int nidx = selectedfile.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                                string strFileName = string.Empty;
+                                int nidx = selectedfile.LastIndexOf(Path.DirectorySeparatorChar);
                                 if (nidx != -1)
                                 {
-                                    Outfile = selectedfile.Substring(nidx + 1);
+                                    strFileName = selectedfile.Substring(nidx + 1);
                                 }
 
                                 // A trailing ".pstx" is dropped before the name test. For example,
                                 // "outlook.pst.pstx" becomes "outlook.pst". Replace removes every
                                 // occurrence of ".pstx", not only the last one.
-                                if (Outfile.Length > 5)
+                                if (strFileName.Length > 5)
                                 {
-                                    string extension = Outfile.Substring(Outfile.Length - 5, 5);
+                                    string extension = strFileName.Substring(strFileName.Length - 5, 5);
                                     if (extension == ".pstx")
-                                        Outfile = Outfile.Replace(".pstx", "");
+                                        strFileName = strFileName.Replace(".pstx", "");
                                 }
 
                                 // Only a file named outlook.pst, in any letter case, is opened as
                                 // a message store with identities. Every other selected file
                                 // becomes a plain leaf under the source node.
-                                if (Outfile.ToLower() == "outlook.pst")
+                                if (strFileName.ToLower() == "outlook.pst")
                                 {
                                     // The lookup tables are reset for each outlook.pst, so they
                                     // only describe the store being opened now.
@@ -125,7 +125,7 @@ namespace WelneLix
                                     hashtableMapLegacyDN.Clear();
                                     lltStoreDBContainersTable.Clear();
 
-                                    StreamWriter conn1 = null;
+                                    StreamWriter contactsStream = null;
 
                                     string selectedfile1 = strSelectedFiles[nloop];
                                     try
@@ -136,7 +136,7 @@ namespace WelneLix
                                         {
                                             bOverwrite_Existing = 1;
 
-                                            bool tstres = ConnectDB(selectedfile1, ref conn1,@"",false, selectedfile1,-1,-1,false,true,-1);
+                                            ConnectDB(selectedfile1, ref contactsStream,@"",false, selectedfile1,-1,-1,false,true,-1);
 
                                             // The copy is needed because ConnectDB below adds
                                             // entries to lltStoreDBContainersTable. Enumerating a
@@ -168,11 +168,11 @@ namespace WelneLix
                                                         strPathIdDB += item.szIdentityFolderName;
                                                         strPathIdDB += ".pst";
 
-                                                        int nfillFolderImageIDSummand = 21;
+                                                        int nIdentityImage = 21;
 
                                                         string szFolderNameIdentity = item.szIdentityFolderName;
 
-                                                        folderTree.Invoke(new Add(this.Add1), Nodes, szFolderNameIdentity, nfillFolderImageIDSummand, nfillFolderImageIDSummand);
+                                                        folderTree.Invoke(new Add(this.Add1), sourceNode, szFolderNameIdentity, nIdentityImage, nIdentityImage);
 
                                                         // The identity node is kept on the container before
                                                         // the file check. The identity still shows in the
@@ -188,7 +188,7 @@ namespace WelneLix
                                                             // below matches by iIdentityID.
                                                             bOverwrite_Existing = 1;
 
-                                                            bool tstres1 = ConnectDB(strPathIdDB, ref conn1, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
+                                                            ConnectDB(strPathIdDB, ref contactsStream, @"", false, strPathIdDB, -1, -1, false, false, item.iIdentityID);
 
                                                             foreach (StoreDBContainersTable item1 in lltStoreDBContainersTable)
                                                             {
@@ -221,8 +221,7 @@ namespace WelneLix
                                 }
                                 else
                                 {
-                                    folderTree.Invoke(new Add(this.Add1), Nodes, Outfile, 19, 20);
-                                    TreeNode subNodes = tnLastAdded;
+                                    folderTree.Invoke(new Add(this.Add1), sourceNode, strFileName, 19, 20);
                                 }
 
                             }
@@ -252,7 +251,7 @@ namespace WelneLix
             {
                 if (value.Length > 0)
                 {
-                    var node = nodes.Add(ParentFolder, value);
+                    nodes.Add(ParentFolder, value);
                     // IndexOf(...) == 0 means the container class starts with "IPF.Appointment",
                     // so subclasses of it also get the calendar icon.
                     if (value.ToLower().Trim().Contains("kalender") || folderInfo.ContainerClass.IndexOf("IPF.Appointment", 0) == 0)
@@ -302,8 +301,7 @@ namespace WelneLix
                     FolderInfoClass fc = new FolderInfoClass();
                     fc.FolderName = value;
                     fc.Parent = folderInfo.RetrieveFullPath();
-                    FolderInfoClass fci = fc;
-                    g_ListofFolders.Add(fci);
+                    g_ListofFolders.Add(fc);
                 }
             }
             catch
@@ -358,7 +356,7 @@ namespace WelneLix
                     {
                         // With 2, only the machine, source and store levels are opened for the
                         // statistics view.
-                        this.ExpandCheckedNodes((TreeNode)folderTree.Nodes[0], 2);
+                        this.ExpandCheckedNodes(folderTree.Nodes[0], 2);
                     }
                     else
                     {
@@ -370,7 +368,7 @@ namespace WelneLix
                 {
                     strRetSourceDirectory = strSourceDirectory;
                     folderTree.ExpandAll();
-                    bool resss = folderTree.Focus();
+                    folderTree.Focus();
                 }
             }
             catch
@@ -411,10 +409,10 @@ namespace WelneLix
                 if (strSelectedFiles.Length > 0)
                 {
                     string strParentDir = string.Empty;
-                    int nindex = strSelectedFiles[0].ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                    int nindex = strSelectedFiles[0].LastIndexOf(Path.DirectorySeparatorChar);
                     if (nindex != -1)
                     {
-                        strParentDir = strSelectedFiles[0].ToString().Substring(0, nindex);
+                        strParentDir = strSelectedFiles[0].Substring(0, nindex);
                         sourcePathTextBox.Text = strParentDir;
                     }
                 }
@@ -455,8 +453,7 @@ namespace WelneLix
 
         private void cmdShowLogFile_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process proc;
-            proc = System.Diagnostics.Process.Start(cFormRemind.strInfoGethelp);
+            System.Diagnostics.Process.Start(cFormRemind.strInfoGethelp);
         }
 
         private void Lbl_Click(object sender, EventArgs e)
@@ -511,7 +508,7 @@ namespace WelneLix
             // The flag stays true only when every row's folder name equals the expected name, and
             // that includes a grid with no rows. A row whose cell read throws is skipped and
             // leaves the flag unchanged.
-            bool bisPST = true;
+            bool bAllMailFilesMissing = true;
             foldernames.Clear();
 
             foreach (DataGridViewRow row in mailboxGrid.Rows)
@@ -539,7 +536,7 @@ namespace WelneLix
 
                     if (foldername != cFormRemind.strExpectedFolderName)
                     {
-                        bisPST = false;
+                        bAllMailFilesMissing = false;
                     }
                 }
                 catch
@@ -547,10 +544,9 @@ namespace WelneLix
 
                 }
             }
-            if (bisPST)
+            if (bAllMailFilesMissing)
             {
-                string strmsg1 = "#S2166";
-                DialogResult res = MessageBox.Show(strmsg1, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                MessageBox.Show("#S2166", caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
             else
             {

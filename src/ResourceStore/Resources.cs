@@ -21,11 +21,11 @@ namespace ResourceStore
             if(resourceData==null)
             {
                 // The manifest resource name is stored as Base64 of its UTF-8 bytes.
-                string x = "T0VDbGFzc2ljTWlncmF0b3Ik";
-                byte[] y = Convert.FromBase64String(x);
-                x=System.Text.Encoding.UTF8.GetString(y,0,y.Length);
-                System.IO.Stream s= System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(x);
-                resourceData=ResourceDecryptor.ReadResourceBlob(97L,s);
+                string resourceName = "T0VDbGFzc2ljTWlncmF0b3Ik";
+                byte[] nameBytes = Convert.FromBase64String(resourceName);
+                resourceName=System.Text.Encoding.UTF8.GetString(nameBytes,0,nameBytes.Length);
+                System.IO.Stream stream= System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                resourceData=ResourceDecryptor.ReadResourceBlob(97L,stream);
             }
         }
         
@@ -38,30 +38,30 @@ namespace ResourceStore
         /// </summary>
         internal static string GetString(int offset)
         {
-            int b=0;
+            int length=0;
             if((resourceData[offset]&0x80)==0)
             {
-                b=resourceData[offset];
+                length=resourceData[offset];
                 offset++;
             }
             else if((resourceData[offset]&0x40)==0)
             {
-                b=((resourceData[offset]&(~0x80))<<8);
-                b|=resourceData[offset+1];
+                length=((resourceData[offset]&(~0x80))<<8);
+                length|=resourceData[offset+1];
                 offset+=2;
             }
             else
             {
-              b=((resourceData[offset]&(~0xC0))<<24);
-              b|=resourceData[offset+1]<<16;
-              b|=resourceData[offset+2]<<8;
-              b|=resourceData[offset+3];
+              length=((resourceData[offset]&(~0xC0))<<24);
+              length|=resourceData[offset+1]<<16;
+              length|=resourceData[offset+2]<<8;
+              length|=resourceData[offset+3];
               offset+=4;
             }
-            if(b<1) return string.Empty;
-            string s=System.Text.Encoding.Unicode.GetString(resourceData,offset,b);
+            if(length<1) return string.Empty;
+            string text=System.Text.Encoding.Unicode.GetString(resourceData,offset,length);
             // Interning makes repeated lookups of one offset return a single shared instance.
-            return string.Intern(s);
+            return string.Intern(text);
         }
     }
     
@@ -149,13 +149,13 @@ namespace ResourceStore
 
 		internal static byte[] DecryptResource(Stream o_inputStream)
         {
-            byte[] z;
+            byte[] data;
 			// The buffers are static and shared, so concurrent decodes must not interleave.
 			lock(syncRoot)
 			{
-				z=DecryptAndInflate(97L,o_inputStream);
+				data=DecryptAndInflate(97L,o_inputStream);
 			}
-			return z;
+			return data;
         }
         
         internal static byte[] ReadResourceBlob(long dependency, Stream o_inputStream)
@@ -186,7 +186,7 @@ namespace ResourceStore
 			// Three header bytes are read and discarded, so the fourth byte is taken as the flags.
 			for(i=1;i<4;++i)
             {
-               int next=o_inputStream.ReadByte();
+               o_inputStream.ReadByte();
                
             }
             ushort flags=(ushort)o_inputStream.ReadByte();
@@ -198,10 +198,10 @@ namespace ResourceStore
             {
                 DESCryptoServiceProvider des=new DESCryptoServiceProvider();
                 byte[] iv=new byte[8];
-                int numivbytesread=o_inputStream.Read(iv,0,8);
+                o_inputStream.Read(iv,0,8);
                 des.IV=iv;
                 byte[] keybytes=new byte[8];
-                int numkeybytesread=o_inputStream.Read(keybytes,0,8);
+                o_inputStream.Read(keybytes,0,8);
                 bool allKeyZero=true;
                 foreach(byte keybyte in keybytes) if(keybyte!=0) {allKeyZero=false;break;}
                 if(allKeyZero) keybytes=GetPublicKeyToken(Assembly.GetExecutingAssembly());
@@ -221,16 +221,16 @@ namespace ResourceStore
                 // Length requires a seekable stream.
                 while(o_position+blockSize<o_inputStream.Length)
                 {
-                  int numread=o_inputStream.Read(inputBuffer,0,blockSize);  
+                  o_inputStream.Read(inputBuffer,0,blockSize);  
                   numdecoded=decryptor.TransformBlock(inputBuffer,0,blockSize,outputBuffer,0);
                   decryptBuffer.Write(outputBuffer,0,numdecoded);
                   o_position+=blockSize;
                 }
                 int numbytesleft=(int)(o_inputStream.Length-o_position);
-                int numfinalbytesread=o_inputStream.Read(inputBuffer,0,numbytesleft);
+                o_inputStream.Read(inputBuffer,0,numbytesleft);
                 byte[] finalbytes=decryptor.TransformFinalBlock(inputBuffer, 0, numbytesleft);
                 decryptBuffer.Write(finalbytes,0,finalbytes.Length);
-                dataStream=(Stream)decryptBuffer;
+                dataStream=decryptBuffer;
                 dataStream.Position=0;
 				memStream=decryptBuffer;
             }
@@ -241,7 +241,7 @@ namespace ResourceStore
 				if(inflateBuffer==null) 
 					if(inflateBufferCapacity==Int32.MinValue) inflateBuffer.Capacity=(int)dataStream.Length*2; else inflateBuffer.Capacity=inflateBufferCapacity;
 				inflateBuffer.Position=0;
-                DeflateStream decompressionStream=new DeflateStream((Stream)dataStream,CompressionMode.Decompress);
+                DeflateStream decompressionStream=new DeflateStream(dataStream,CompressionMode.Decompress);
                 int read=1000;
                 byte[]buffer=new byte[read];
                 int realRead;
@@ -259,7 +259,7 @@ namespace ResourceStore
 			else
 			{
                 byte[]ret=new byte[o_inputStream.Length-o_inputStream.Position];
-                int r=o_inputStream.Read(ret,0,ret.Length);
+                o_inputStream.Read(ret,0,ret.Length);
                 return ret;
 			}
         }
