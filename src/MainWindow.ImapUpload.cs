@@ -11,8 +11,8 @@ namespace WelneLix
 	public partial class MainWindow : Form
 	{
 		/// <summary>
-		/// Processes each source file in srcMboxFiles in order, pairing index num with
-		/// srchItemDB[num]; srchItemDB must have at least as many entries as srcMboxFiles. Returns
+		/// Processes each source file in srcMboxFiles in order, pairing index i with
+		/// srchItemDB[i]; srchItemDB must have at least as many entries as srcMboxFiles. Returns
 		/// early on a failed library unlock, a failed folder creation or an uncaught exception;
 		/// otherwise it builds the summary, logs it, shows it and opens the log file if it exists.
 		/// </summary>
@@ -20,7 +20,7 @@ namespace WelneLix
 		{
 			try
 			{
-				for (int num = 0; num < srcMboxFiles.Count; num++)
+				for (int i = 0; i < srcMboxFiles.Count; i++)
 				{
 					try
 					{
@@ -51,14 +51,14 @@ namespace WelneLix
 							// The Chilkat path always uses SSL on the configured port.
 							chilkatImap.Ssl = true;
 							chilkatImap.Port = imapPort;
-							bool flag2 = chilkatImap.Connect(imapHost);
+							bool connected = chilkatImap.Connect(imapHost);
 							// Stays true when Connect fails, so a failed connect skips the whole
 							// block below and the loop moves on to the next file with no message.
-							bool flag = true;
-							if (flag2)
+							bool succeeded = true;
+							if (connected)
 							{
-								flag = chilkatImap.Login(imapUser, imapPassword);
-								if (flag)
+								succeeded = chilkatImap.Login(imapUser, imapPassword);
+								if (succeeded)
 								{
 									// Checked after sign-in, so a stop request still costs one
 									// connect and login; break leaves the loop and falls through
@@ -67,16 +67,16 @@ namespace WelneLix
 									{
 										break;
 									}
-									string text = string.Empty;
+									string fileName = string.Empty;
 									// Takes the file name after the last backslash; with no
-									// backslash text stays empty and only the separator is
+									// backslash fileName stays empty and only the separator is
 									// appended to the folder name.
-									int num3 = srcMboxFiles[num].ToString().LastIndexOf('\\');
-									if (num3 != -1)
+									int lastSlash = srcMboxFiles[i].ToString().LastIndexOf('\\');
+									if (lastSlash != -1)
 									{
-										text = srcMboxFiles[num].ToString().Substring(num3 + 1);
+										fileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
 									}
-									string text2 = destinationTextBox.Text.ToString();
+									string folderName = destinationTextBox.Text.ToString();
 									try
 									{
 										if (!includeAllFiles)
@@ -85,26 +85,26 @@ namespace WelneLix
 											{
 												if (conversionType != 29)
 												{
-													text2 = text2 + ResourceStrings.GetString(19587) + text;
-													flag = chilkatImap.CreateMailbox(text2);
-													if (!flag)
+													folderName = folderName + ResourceStrings.GetString(19587) + fileName;
+													succeeded = chilkatImap.CreateMailbox(folderName);
+													if (!succeeded)
 													{
 														// If creating the nested folder fails, a second
 														// attempt builds a different top-level name from the
 														// same text box value. On success that folder is
 														// registered and the flag is set that changes how
 														// later files name their subfolders.
-														text2 = ResourceStrings.GetString(22387) + destinationTextBox.Text.ToString();
-														flag = chilkatImap.CreateMailbox(text2);
-														if (flag)
+														folderName = ResourceStrings.GetString(22387) + destinationTextBox.Text.ToString();
+														succeeded = chilkatImap.CreateMailbox(folderName);
+														if (succeeded)
 														{
-															SetInfoText(text2);
+															SetInfoText(folderName);
 															// This flag persists across loop iterations, so
 															// every later file on the Aspose or MailBee path
 															// also uses the 22491 separator and its Replace.
 															usesFallbackTopFolder = true;
-															text2 = text2 + ResourceStrings.GetString(22491) + text;
-															flag = chilkatImap.CreateMailbox(text2);
+															folderName = folderName + ResourceStrings.GetString(22491) + fileName;
+															succeeded = chilkatImap.CreateMailbox(folderName);
 														}
 													}
 												}
@@ -113,14 +113,14 @@ namespace WelneLix
 											{
 												// An empty target folder name is passed on when the
 												// checkbox is set.
-												text2 = string.Empty;
+												folderName = string.Empty;
 											}
 										}
 										else
 										{
 											if (accountFoldersCheckBox.Checked)
 											{
-												text2 = string.Empty;
+												folderName = string.Empty;
 											}
 											// Assumes every source file lies under
 											// strSourceDirectory; Substring(length + 1) skips the
@@ -129,21 +129,21 @@ namespace WelneLix
 											// leave the last 9 characters. A shorter path throws,
 											// and the empty catch below swallows it.
 											int length = strSourceDirectory.Length;
-											string text3 = srcMboxFiles[num].ToString();
-											relativePath = text3.Substring(length + 1);
+											string sourceFile = srcMboxFiles[i].ToString();
+											relativePath = sourceFile.Substring(length + 1);
 										}
 									}
 									catch
 									{
 									}
-									if (flag)
+									if (succeeded)
 									{
 										currentChilkatImap = chilkatImap;
-										currentSourceStore = srcMboxFiles[num].ToString();
+										currentSourceStore = srcMboxFiles[i].ToString();
 										// The connection is stored in a field before the upload so
 										// other code can reach the live session; it is
 										// disconnected right after.
-										ReadFolderStructure(21, null, text2, srcMboxFiles[num].ToString(), "", exchangeDestinationFolder, null, chilkatImap, null, relativePath, srchItemDB[num]);
+										ReadFolderStructure(21, null, folderName, srcMboxFiles[i].ToString(), "", exchangeDestinationFolder, null, chilkatImap, null, relativePath, srchItemDB[i]);
 										try
 										{
 											chilkatImap.Disconnect();
@@ -180,7 +180,7 @@ namespace WelneLix
 						}
 						else
 						{
-							string text4 = destinationTextBox.Text.ToString();
+							string folderName = destinationTextBox.Text.ToString();
 							ImapClient imapClient = null;
 							// Created even when the Aspose path is used, so the disconnect in the
 							// else branch below always has an object.
@@ -189,11 +189,11 @@ namespace WelneLix
 							{
 								break;
 							}
-							string text5 = string.Empty;
-							int num5 = srcMboxFiles[num].ToString().LastIndexOf('\\');
-							if (num5 != -1)
+							string fileName = string.Empty;
+							int lastSlash = srcMboxFiles[i].ToString().LastIndexOf('\\');
+							if (lastSlash != -1)
 							{
-								text5 = srcMboxFiles[num].ToString().Substring(num5 + 1);
+								fileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
 							}
 							// Zero selects the Aspose ImapClient; any other value selects MailBee.
 							if (imapClientChoice == 0)
@@ -215,35 +215,35 @@ namespace WelneLix
 													// occurrences of the 22491 separator in the file
 													// name are replaced before the name is appended, so
 													// the name does not add extra hierarchy levels.
-													text5 = text5.Replace(ResourceStrings.GetString(22491), ResourceStrings.GetString(5798));
-													text4 = text4 + ResourceStrings.GetString(22491) + text5;
+													fileName = fileName.Replace(ResourceStrings.GetString(22491), ResourceStrings.GetString(5798));
+													folderName = folderName + ResourceStrings.GetString(22491) + fileName;
 												}
 												else
 												{
-													text4 = text4 + ResourceStrings.GetString(19587) + text5;
+													folderName = folderName + ResourceStrings.GetString(19587) + fileName;
 												}
 											}
 											// Creating the folder only when it is missing keeps a
 											// rerun from failing on folders that already exist.
-											if (!imapClient.ExistFolder(text4))
+											if (!imapClient.ExistFolder(folderName))
 											{
-												imapClient.CreateFolder(text4);
+												imapClient.CreateFolder(folderName);
 											}
 										}
 										else
 										{
-											text4 = string.Empty;
+											folderName = string.Empty;
 										}
 									}
 									else
 									{
 										if (accountFoldersCheckBox.Checked)
 										{
-											text4 = string.Empty;
+											folderName = string.Empty;
 										}
-										int length2 = strSourceDirectory.Length;
-										string text6 = srcMboxFiles[num].ToString();
-										relativePath = text6.Substring(length2 + 1);
+										int length = strSourceDirectory.Length;
+										string sourceFile = srcMboxFiles[i].ToString();
+										relativePath = sourceFile.Substring(length + 1);
 									}
 								}
 								catch
@@ -270,36 +270,36 @@ namespace WelneLix
 													{
 														if (usesFallbackTopFolder)
 														{
-															text5 = text5.Replace(ResourceStrings.GetString(22491), ResourceStrings.GetString(5798));
-															text4 = text4 + ResourceStrings.GetString(22491) + text5;
+															fileName = fileName.Replace(ResourceStrings.GetString(22491), ResourceStrings.GetString(5798));
+															folderName = folderName + ResourceStrings.GetString(22491) + fileName;
 														}
 														else
 														{
-															text4 = text4 + ResourceStrings.GetString(19587) + text5;
+															folderName = folderName + ResourceStrings.GetString(19587) + fileName;
 														}
 													}
 													// An empty listing for the exact name is taken to
 													// mean the folder is absent.
-													FolderCollection folderCollection = imap.DownloadFolders(false, (string)null, text4);
+													FolderCollection folderCollection = imap.DownloadFolders(false, (string)null, folderName);
 													if (folderCollection.Count == 0)
 													{
-														imap.CreateFolder(text4);
+														imap.CreateFolder(folderName);
 													}
 												}
 												else
 												{
-													text4 = string.Empty;
+													folderName = string.Empty;
 												}
 											}
 											else
 											{
 												if (accountFoldersCheckBox.Checked)
 												{
-													text4 = string.Empty;
+													folderName = string.Empty;
 												}
-												int length3 = strSourceDirectory.Length;
-												string text7 = srcMboxFiles[num].ToString();
-												relativePath = text7.Substring(length3 + 1);
+												int length = strSourceDirectory.Length;
+												string sourceFile = srcMboxFiles[i].ToString();
+												relativePath = sourceFile.Substring(length + 1);
 											}
 											currentMailBeeImap = imap;
 											try
@@ -322,11 +322,11 @@ namespace WelneLix
 								{
 								}
 							}
-							currentSourceStore = srcMboxFiles[num].ToString();
+							currentSourceStore = srcMboxFiles[i].ToString();
 							// Both clients are passed; only the one chosen by
 							// imapClientChoice was connected, and imapClient is
 							// null on the MailBee path.
-							ReadFolderStructure(21, null, text4, srcMboxFiles[num].ToString(), "", exchangeDestinationFolder, imapClient, null, imap, relativePath, srchItemDB[num]);
+							ReadFolderStructure(21, null, folderName, srcMboxFiles[i].ToString(), "", exchangeDestinationFolder, imapClient, null, imap, relativePath, srchItemDB[i]);
 							try
 							{
 								if (imapClientChoice == 0)
@@ -356,44 +356,44 @@ namespace WelneLix
 						return;
 					}
 				}
-				string text9;
-				string text10 = destinationTextBox.Text.Trim();
+				string summary;
+				string mailbox = destinationTextBox.Text.Trim();
 				// The summary prefix depends on whether the run was stopped; the suffix is chosen
 				// by the same code as the error messages. A code outside the listed cases leaves
 				// only the prefix.
 				if (accountFoldersCheckBox.Checked)
 				{
-					text10 = "";
+					mailbox = "";
 					if (isCancelled)
 					{
-						text9 = ResourceStrings.GetString(22846);
+						summary = ResourceStrings.GetString(22846);
 					}
 					else
 					{
-						text9 = ResourceStrings.GetString(22885);
+						summary = ResourceStrings.GetString(22885);
 					}
 					switch (conversionType)
 					{
 					case 22:
-						text9 = text9 + ResourceStrings.GetString(23466) + text10;
+						summary = summary + ResourceStrings.GetString(23466) + mailbox;
 						break;
 					case 28:
-						text9 = text9 + ResourceStrings.GetString(23630) + text10;
+						summary = summary + ResourceStrings.GetString(23630) + mailbox;
 						break;
 					case 24:
-						text9 = text9 + ResourceStrings.GetString(23798) + text10;
+						summary = summary + ResourceStrings.GetString(23798) + mailbox;
 						break;
 					case 29:
-						text9 = text9 + ResourceStrings.GetString(23962) + text10;
+						summary = summary + ResourceStrings.GetString(23962) + mailbox;
 						break;
 					case 30:
-						text9 = text9 + ResourceStrings.GetString(24134) + text10;
+						summary = summary + ResourceStrings.GetString(24134) + mailbox;
 						break;
 					case 31:
 					case 32:
 					case 33:
 					case 34:
-						text9 = text9 + ResourceStrings.GetString(24318) + text10;
+						summary = summary + ResourceStrings.GetString(24318) + mailbox;
 						break;
 					}
 				}
@@ -401,66 +401,66 @@ namespace WelneLix
 				{
 					if (isCancelled)
 					{
-						text9 = ResourceStrings.GetString(22846);
+						summary = ResourceStrings.GetString(22846);
 					}
 					else
 					{
-						text9 = ResourceStrings.GetString(22885);
+						summary = ResourceStrings.GetString(22885);
 					}
 					switch (conversionType)
 					{
 					case 22:
-						text9 = text9 + ResourceStrings.GetString(24470) + text10;
+						summary = summary + ResourceStrings.GetString(24470) + mailbox;
 						break;
 					case 28:
-						text9 = text9 + ResourceStrings.GetString(24602) + text10;
+						summary = summary + ResourceStrings.GetString(24602) + mailbox;
 						break;
 					case 24:
-						text9 = text9 + ResourceStrings.GetString(24738) + text10;
+						summary = summary + ResourceStrings.GetString(24738) + mailbox;
 						break;
 					case 29:
-						text9 = text9 + ResourceStrings.GetString(24870) + text10;
+						summary = summary + ResourceStrings.GetString(24870) + mailbox;
 						break;
 					case 30:
-						text9 = text9 + ResourceStrings.GetString(25010) + text10;
+						summary = summary + ResourceStrings.GetString(25010) + mailbox;
 						break;
 					case 31:
 					case 32:
 					case 33:
 					case 34:
-						text9 = text9 + ResourceStrings.GetString(25162) + text10;
+						summary = summary + ResourceStrings.GetString(25162) + mailbox;
 						break;
 					}
 				}
 				try
 				{
-					string text11 = string.Empty;
+					string logLine = string.Empty;
 					// A code outside the listed cases logs an empty line.
 					switch (conversionType)
 					{
 					case 22:
-						text11 = ResourceStrings.GetString(25281) + text10;
+						logLine = ResourceStrings.GetString(25281) + mailbox;
 						break;
 					case 28:
-						text11 = ResourceStrings.GetString(25312) + text10;
+						logLine = ResourceStrings.GetString(25312) + mailbox;
 						break;
 					case 24:
-						text11 = ResourceStrings.GetString(25347) + text10;
+						logLine = ResourceStrings.GetString(25347) + mailbox;
 						break;
 					case 29:
-						text11 = ResourceStrings.GetString(25378) + text10;
+						logLine = ResourceStrings.GetString(25378) + mailbox;
 						break;
 					case 30:
-						text11 = ResourceStrings.GetString(25417) + text10;
+						logLine = ResourceStrings.GetString(25417) + mailbox;
 						break;
 					case 31:
 					case 32:
 					case 33:
 					case 34:
-						text11 = ResourceStrings.GetString(25468) + text10;
+						logLine = ResourceStrings.GetString(25468) + mailbox;
 						break;
 					}
-					WriteLog(text11);
+					WriteLog(logLine);
 					if (isCancelled)
 					{
 						string[] obj = new string[1]
@@ -484,23 +484,23 @@ namespace WelneLix
 				// Called before the summary boxes, so the form is reset even while the top-most
 				// message is showing.
 				ResetControls();
-				TopMostMessageBox.Show(text9, caption);
+				TopMostMessageBox.Show(summary, caption);
 				if (showExtraMessage)
 				{
-					text9 = ResourceStrings.GetString(23200);
-					TopMostMessageBox.Show(text9, caption);
+					summary = ResourceStrings.GetString(23200);
+					TopMostMessageBox.Show(summary, caption);
 				}
-				string text12 = reportFilePath + ResourceStrings.GetString(3320);
+				string logFile = reportFilePath + ResourceStrings.GetString(3320);
 				// The log file is opened only if it exists, so a run that wrote no log opens
 				// nothing.
-				if (File.Exists(text12))
+				if (File.Exists(logFile))
 				{
-					Process.Start(ResourceStrings.GetString(23424), text12);
+					Process.Start(ResourceStrings.GetString(23424), logFile);
 				}
 			}
-			catch (Exception ex2)
+			catch (Exception ex)
 			{
-				DialogResult dialogResult = MessageBox.Show(ex2.Message);
+				DialogResult dialogResult = MessageBox.Show(ex.Message);
 				ResetControls();
 			}
 		}
