@@ -154,23 +154,22 @@ namespace WelneLix
 									}
 									else
 									{
-										MessageBoxButtons okay3 = MessageBoxButtons.OK;
 										// Each failure message depends on the value of
 										// conversionType; for 22 and 28 a
 										// second string is also passed to Process.Start. The run
 										// then ends for all remaining files.
 										if (conversionType == 22 || conversionType == 28)
 										{
-											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(21002), caption, okay3, MessageBoxIcon.Exclamation);
+											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 											Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
 										}
 										else if (conversionType == 24)
 										{
-											MessageBox.Show(ResourceStrings.GetString(21584), caption, okay3, MessageBoxIcon.Exclamation);
+											MessageBox.Show(ResourceStrings.GetString(21584), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 										}
 										else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
 										{
-											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(22090), caption, okay3, MessageBoxIcon.Exclamation);
+											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 										}
 										ResetControls();
 										return;
@@ -463,19 +462,11 @@ namespace WelneLix
 					WriteLog(logLine);
 					if (isCancelled)
 					{
-						string[] obj = new string[1]
-						{
-							ResourceStrings.GetString(23060)
-						};
-						WriteLog(string.Concat(obj));
+						WriteLog(ResourceStrings.GetString(23060));
 					}
 					else
 					{
-						string[] obj2 = new string[1]
-						{
-							ResourceStrings.GetString(23115)
-						};
-						WriteLog(string.Concat(obj2));
+						WriteLog(ResourceStrings.GetString(23115));
 					}
 				}
 				catch
