@@ -160,7 +160,7 @@ namespace WelneLix
 										// then ends for all remaining files.
 										if (conversionType == 22 || conversionType == 28)
 										{
-											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+											MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 											Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
 										}
 										else if (conversionType == 24)
@@ -169,7 +169,7 @@ namespace WelneLix
 										}
 										else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
 										{
-											DialogResult dialogResult = MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+											MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 										}
 										ResetControls();
 										return;
@@ -350,7 +350,7 @@ namespace WelneLix
 						// with no summary and no log opened; a Chilkat session left open by the
 						// upload is closed first.
 						currentChilkatImap?.Disconnect();
-						DialogResult dialogResult = MessageBox.Show(ex.Message);
+						MessageBox.Show(ex.Message);
 						ResetControls();
 						return;
 					}
@@ -491,7 +491,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dialogResult = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 				ResetControls();
 			}
 		}
