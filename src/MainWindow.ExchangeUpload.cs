@@ -42,7 +42,7 @@ namespace WelneLix
                         // The default destination folder is the text of the mailbox box, an
                         // underscore and the file name. For example, a box holding "jsmith" and a
                         // file "archive.pst" give "jsmith_archive.pst".
-                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text + "_" + usel;
                         relativePath = String.Empty;
                         // Folder-tree mode applies when the flag is set or when the file name
                         // starts with "Folders", compared case-insensitively. It keeps the path
@@ -59,7 +59,7 @@ namespace WelneLix
                                 // "C:\src\a\b\x.pst" leave "a\b\x.pst". A shorter path throws here
                                 // and the catch below skips the file.
                                 relativePath = usel1.Substring(i13 + 1);
-                                destfoldername = destinationTextBox.Text.ToString();
+                                destfoldername = destinationTextBox.Text;
                                 // When this box is checked, the first two segments of the relative
                                 // path are removed, so "a\b\x.pst" becomes "x.pst". A path with no
                                 // backslash at all is skipped.
@@ -368,7 +368,7 @@ namespace WelneLix
                             currentSourceFileName = usel;
                         }
 
-                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text + "_" + usel;
                         relativePath = String.Empty;
                         // This uses the same folder-tree rule as the personal-store path: the
                         // flag, or a file name starting with "Folders".
@@ -379,7 +379,7 @@ namespace WelneLix
                                 int i15 = strSourceDirectory.Length + 1;
                                 string usel2 = srcMboxFiles[pst_loop].ToString();
                                 relativePath = usel2.Substring(i15);
-                                destfoldername = destinationTextBox.Text.ToString();
+                                destfoldername = destinationTextBox.Text;
                                 if (accountFoldersCheckBox.Checked)
                                 {
 

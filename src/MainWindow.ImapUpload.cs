@@ -76,7 +76,7 @@ namespace WelneLix
 									{
 										fileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
 									}
-									string folderName = destinationTextBox.Text.ToString();
+									string folderName = destinationTextBox.Text;
 									try
 									{
 										if (!includeAllFiles)
@@ -94,7 +94,7 @@ namespace WelneLix
 														// same text box value. On success that folder is
 														// registered and the flag is set that changes how
 														// later files name their subfolders.
-														folderName = ResourceStrings.GetString(22387) + destinationTextBox.Text.ToString();
+														folderName = ResourceStrings.GetString(22387) + destinationTextBox.Text;
 														succeeded = chilkatImap.CreateMailbox(folderName);
 														if (succeeded)
 														{
@@ -179,7 +179,7 @@ namespace WelneLix
 						}
 						else
 						{
-							string folderName = destinationTextBox.Text.ToString();
+							string folderName = destinationTextBox.Text;
 							ImapClient imapClient = null;
 							// Created even when the Aspose path is used, so the disconnect in the
 							// else branch below always has an object.
