@@ -278,9 +278,7 @@ namespace WelneLix
                         this.currentMailboxInfo = this.Client.GetMailboxInfo();
                         if (this.Client == null)
                         {
-                            string text2 = ResourceStore.ResourceStrings.GetString(19590);
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            MessageBox.Show(text2, this.caption, buttons, MessageBoxIcon.Exclamation);
+                            MessageBox.Show(ResourceStore.ResourceStrings.GetString(19590), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.ResetControls();
                             return;
                         }
@@ -309,25 +307,19 @@ namespace WelneLix
                     catch (Exception)
                     {
                         // A failed sign-in or mailbox lookup stops here, even once a client exists.
-                        string text5 = ResourceStore.ResourceStrings.GetString(19590);
-                        MessageBoxButtons buttons4 = MessageBoxButtons.OK;
-                        MessageBox.Show(text5, this.caption, buttons4, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(ResourceStore.ResourceStrings.GetString(19590), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.ResetControls();
                         return;
                     }
                     this.StartMailboxLoading();
                     return;
                 }
-                string text3 = ResourceStore.ResourceStrings.GetString(19395);
-                MessageBoxButtons buttons2 = MessageBoxButtons.OK;
-                MessageBox.Show(text3, this.caption, buttons2, MessageBoxIcon.Exclamation);
+                MessageBox.Show(ResourceStore.ResourceStrings.GetString(19395), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 this.ResetControls();
             }
             catch (Exception)
             {
-                string text4 = ResourceStore.ResourceStrings.GetString(19707);
-                MessageBoxButtons buttons3 = MessageBoxButtons.OK;
-                MessageBox.Show(text4, this.caption, buttons3, MessageBoxIcon.Exclamation);
+                MessageBox.Show(ResourceStore.ResourceStrings.GetString(19707), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 this.ResetControls();
             }
         }
