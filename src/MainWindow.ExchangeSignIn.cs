@@ -236,24 +236,24 @@ namespace WelneLix
                         }
                         // The service URL is the mailbox address field wrapped between two
                         // resource strings.
-                        string text = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
+                        string serviceUrl = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
                         // The server field is split at the first occurrence of one separator, or
                         // of a second one if the first is absent. The part before it goes to email
                         // and the part after it to userName. For example, in a 7-character text
                         // with the separator at index 3, email gets characters 0–2 and userName
-                        // gets 4–6. Only one character is skipped at num + 1, so both separators
-                        // are taken to be one character long.
-                        int num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
-                        if (num == -1)
+                        // gets 4–6. Only one character is skipped at separatorIndex + 1, so both
+                        // separators are taken to be one character long.
+                        int separatorIndex = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
+                        if (separatorIndex == -1)
                         {
-                            num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
+                            separatorIndex = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
                         }
                         string userName = string.Empty;
                         string email = string.Empty;
-                        if (num != -1)
+                        if (separatorIndex != -1)
                         {
-                            email = this.accountTextBox.Text.Substring(0, num);
-                            userName = this.accountTextBox.Text.Substring(num + 1);
+                            email = this.accountTextBox.Text.Substring(0, separatorIndex);
+                            userName = this.accountTextBox.Text.Substring(separatorIndex + 1);
                         }
                         else
                         {
@@ -272,7 +272,7 @@ namespace WelneLix
                         // The fourth argument of GetEWSClient is email, which holds the text
                         // before the separator and not the mailbox address field. The mailbox
                         // address field only feeds the service URL.
-                        this.Client = EWSClient.GetEWSClient(text, userName, this.passwordTextBox.Text, email);
+                        this.Client = EWSClient.GetEWSClient(serviceUrl, userName, this.passwordTextBox.Text, email);
                         // Folder paths given to this client use '/' between levels.
                         this.Client.UseSlashAsFolderSeparator = true;
                         this.currentMailboxInfo = this.Client.GetMailboxInfo();
