@@ -234,10 +234,10 @@ namespace WelneLix
                         catch
                         {
                         }
-                        // The service URL is the mailbox address field wrapped between two
+                        // The service URL is the server field wrapped between two
                         // resource strings.
                         string serviceUrl = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
-                        // The server field is split at the first occurrence of one separator, or
+                        // The account field is split at the first occurrence of one separator, or
                         // of a second one if the first is absent. The part before it goes to email
                         // and the part after it to userName. For example, in a 7-character text
                         // with the separator at index 3, email gets characters 0–2 and userName
@@ -270,8 +270,8 @@ namespace WelneLix
                         {
                         }
                         // The fourth argument of GetEWSClient is email, which holds the text
-                        // before the separator and not the mailbox address field. The mailbox
-                        // address field only feeds the service URL.
+                        // before the separator and not the server field. The server field only
+                        // feeds the service URL.
                         this.Client = EWSClient.GetEWSClient(serviceUrl, userName, this.passwordTextBox.Text, email);
                         // Folder paths given to this client use '/' between levels.
                         this.Client.UseSlashAsFolderSeparator = true;
@@ -325,7 +325,7 @@ namespace WelneLix
         }
         /// <summary>
         /// Disables the connection fields while LoadMailboxesWorker runs on its own thread. Unlike
-        /// StartConnecting, this also locks the mailbox address field.
+        /// StartConnecting, this also locks the server field.
         /// </summary>
         private void StartMailboxLoading()
         {
