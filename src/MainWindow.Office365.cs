@@ -102,10 +102,10 @@ namespace WelneLix
                         try
                         {
                             if (conversionType == 25)
-                                Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient((string)serviceUrls[i], (ICredentials)oauthCredential);
+                                Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrls[i], (ICredentials)oauthCredential);
                             else
-                                Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient((string)serviceUrls[i], credential);
-                            ewsUrl = (string)serviceUrls[i];
+                                Client = Aspose.Email.Clients.Exchange.WebService.EWSClient.GetEWSClient(serviceUrls[i], credential);
+                            ewsUrl = serviceUrls[i];
                             break;
                         }
                         catch
