@@ -19,22 +19,19 @@ namespace WelneLix
         private async void Office365Option_Click(object sender, EventArgs e)
         {
             string message;
-            MessageBoxButtons buttons;
             try
             {
                 if (conversionType == 25 & accountTextBox.Text.Trim() == string.Empty)
                 {
                     message = ResourceStore.ResourceStrings.GetString(54012);
-                    buttons = MessageBoxButtons.OK;
-                    MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     ResetControls();
                     return;
                 }
                 if (conversionType != 25 && (accountTextBox.Text.Trim() == string.Empty || passwordTextBox.Text.Trim() == string.Empty))
                 {
                     message = ResourceStore.ResourceStrings.GetString(54065);
-                    buttons = MessageBoxButtons.OK;
-                    MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     ResetControls();
                     return;
                 }
@@ -116,8 +113,7 @@ namespace WelneLix
                     if (Client == null)
                     {
                         message = ResourceStore.ResourceStrings.GetString(54647);
-                        buttons = MessageBoxButtons.OK;
-                        MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         ResetControls();
                         return;
                     }
@@ -146,8 +142,7 @@ namespace WelneLix
                 {
                     // A failed sign-in or mailbox lookup stops here, even once a client exists.
                     message = ResourceStore.ResourceStrings.GetString(54647);
-                    buttons = MessageBoxButtons.OK;
-                    MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     ResetControls();
                     return;
                 }
@@ -159,8 +154,7 @@ namespace WelneLix
                 // This is reached only by exceptions that escape the inner handler, such as those
                 // from the input checks.
                 message = ResourceStore.ResourceStrings.GetString(19707);
-                buttons = MessageBoxButtons.OK;
-                MessageBox.Show(message, caption, buttons, MessageBoxIcon.Exclamation);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 ResetControls();
             }
         }
