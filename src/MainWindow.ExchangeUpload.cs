@@ -97,8 +97,8 @@ namespace WelneLix
 
 
                         // When the per-user box is unchecked, every file goes into the mailbox
-                        // already loaded in currentMailboxInfo. The mailbox root is
-                        // used when c97b... is checked. Otherwise a folder with the chosen name is
+                        // already loaded in currentMailboxInfo. The mailbox root is used when
+                        // accountFoldersCheckBox is checked. Otherwise a folder with the chosen name is
                         // looked up and created if it is missing.
                         if (existingFoldersCheckBox.Checked == false)
                         {
@@ -313,7 +313,7 @@ namespace WelneLix
 
                     DialogResult dr = MainWindow.TopMostMessageBox.Show(s, caption);
                 }
-                // The status log opens only if it exists in the c5c5... directory.
+                // The status log opens only if it exists in the reportFilePath directory.
                 string statusfile = reportFilePath + "\\statusfile.txt";
 
                 if (System.IO.File.Exists(statusfile))
