@@ -109,8 +109,8 @@ namespace WelneLix
                                             string strEmailId = listAccountsSelected[m];
                                             string strDispName = listUserName[m];
 
-                                            string spistString = strDispName + " (" + strEmailId + ")";
-                                            mailEntries.Add(spistString);
+                                            string entry = strDispName + " (" + strEmailId + ")";
+                                            mailEntries.Add(entry);
                                         }
                                         catch { }
                                     }
@@ -142,9 +142,9 @@ namespace WelneLix
                                         
                                         
                                         string[] arrMail = strPrimaryEmail.Split(',');
-                                        string spistString = contacts[m].DisplayName + " (" + arrMail[0] + ")";
+                                        string entry = contacts[m].DisplayName + " (" + arrMail[0] + ")";
 
-                                        mailEntries.Add(spistString);
+                                        mailEntries.Add(entry);
                                     }
                                     catch { }
                                 }
@@ -177,15 +177,15 @@ namespace WelneLix
                                 catch { }
                             }
 
-                            ToolStripMenuItem chromeItem = null;
+                            ToolStripMenuItem menuItem = null;
                             for (int i = 0; i < mailEntries.Count; i++)
                             {
                                 try
                                 {
                                     // Each entry becomes a context-menu item handled by
                                     // ClearRowValue.
-                                    chromeItem = (ToolStripMenuItem)accountMenu.Items.Add(mailEntries[i]);
-                                    chromeItem.Click += new EventHandler(ClearRowValue);
+                                    menuItem = (ToolStripMenuItem)accountMenu.Items.Add(mailEntries[i]);
+                                    menuItem.Click += new EventHandler(ClearRowValue);
                                 }
                                 catch { }
                             }
