@@ -155,7 +155,7 @@ namespace WelneLix
         /// Sets column 1 of the row whose index is stored in accountMenu.Tag. Tag must hold a boxed
         /// int within the grid's row range, or the cast or the indexer throws.
         /// </summary>
-        private void ClearRowValue(object sender, EventArgs e)
+        private void OnAccountMenuItemClick(object sender, EventArgs e)
         {
             if (!(sender is ToolStripItem))
             {

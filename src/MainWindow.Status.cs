@@ -183,9 +183,9 @@ namespace WelneLix
                                 try
                                 {
                                     // Each entry becomes a context-menu item handled by
-                                    // ClearRowValue.
+                                    // OnAccountMenuItemClick.
                                     menuItem = (ToolStripMenuItem)accountMenu.Items.Add(mailEntries[i]);
-                                    menuItem.Click += new EventHandler(ClearRowValue);
+                                    menuItem.Click += new EventHandler(OnAccountMenuItemClick);
                                 }
                                 catch { }
                             }
