@@ -89,7 +89,7 @@ namespace WelneLix
                                 try
                                 {
                                     frmSearchMails.strMessageBoxCaption = caption;
-                                    frmSearchMails.iListViewSelectedIndex = conversionType;
+                                    frmSearchMails.conversionType = conversionType;
                                 }
                                 catch { }
 

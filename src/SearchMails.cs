@@ -15,7 +15,7 @@ namespace WelneLix
     public class SearchMails : Form
     {
         public string strMessageBoxCaption;
-        public int iListViewSelectedIndex;
+        public int conversionType;
         public int iButtonPressed;
         public List<string> strUserName = new List<string>();
         public List<string> strAccountsSelected = new List<string>();
@@ -28,7 +28,7 @@ namespace WelneLix
         public SearchMails(Contact[] contacts, int conversionType)
         {
             mailboxes = contacts;
-            iListViewSelectedIndex = conversionType;
+            this.conversionType = conversionType;
             Text = "Mailboxes";
             ClientSize = new Size(440, 400);
             searchTextBox.SetBounds(8, 8, 424, 24);
