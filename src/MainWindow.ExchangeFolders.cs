@@ -19,7 +19,7 @@ namespace WelneLix {
                 // including one when no client exists yet, is ignored so the rebuild still
                 // happens.
                 try {
-                    ((IDisposable)Client).Dispose();
+                    Client.Dispose();
                 }
                 catch {
                 }
