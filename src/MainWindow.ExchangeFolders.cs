@@ -25,12 +25,12 @@ namespace WelneLix {
                 }
                 // The scope list for the token request has a single entry, read from the resource
                 // table.
-                string[] s = new string[] { ResourceStrings.GetString(32944) };
+                string[] scopes = new string[] { ResourceStrings.GetString(32944) };
                 // A fresh token is taken on every call by forcing a refresh for the first cached
                 // account. .Result blocks the calling thread until the request finishes. If the
                 // silent request fails, the failure is passed on to the caller.
                 IEnumerable<Microsoft.Identity.Client.IAccount> accts = publicClientApp.GetAccountsAsync().Result;
-                string accessToken = publicClientApp.AcquireTokenSilent(s, accts.FirstOrDefault()).WithForceRefresh(true).ExecuteAsync().Result.AccessToken;
+                string accessToken = publicClientApp.AcquireTokenSilent(scopes, accts.FirstOrDefault()).WithForceRefresh(true).ExecuteAsync().Result.AccessToken;
                 oauthCredential = new OAuthNetworkCredential(accessToken);
                 if (oauthCredential != null)
                     Client = EWSClient.GetEWSClient(ewsUrl, oauthCredential);
@@ -372,21 +372,21 @@ namespace WelneLix {
                         // without recovery mode
                         if (skipPrivateFoldersRltoRecovery.Checked) {
                             // iterate through the SourceParentFolderPath here to find Top Shelf Info to be removed
-                            int gh = 0;
+                            int backslashIndex = 0;
                             // Rebuilds SourceParentFolderPath one backslash-separated segment at a
                             // time, dropping a trailing "_Top+" marker from each segment. For
                             // example, "Mail_Top+\Inbox\A" becomes "Mail\Inbox\A" when
                             // GetOutputExtension returns nothing.
                             int Counter = 0;
                             string FolderPathWithoutTopShelf = string.Empty;
-                            // gh starts at 0, so the loop always runs at least once. It ends only
-                            // through the break on the last segment, which has no backslash after
-                            // it.
-                            if (gh != -1) {
-                                while (gh != -1) {
-                                    gh = SourceParentFolderPath.IndexOf('\\');
-                                    if (gh != -1) {
-                                        string TopShelfFolder = SourceParentFolderPath.Substring(0, gh);
+                            // backslashIndex starts at 0, so the loop always runs at least once. It
+                            // ends only through the break on the last segment, which has no
+                            // backslash after it.
+                            if (backslashIndex != -1) {
+                                while (backslashIndex != -1) {
+                                    backslashIndex = SourceParentFolderPath.IndexOf('\\');
+                                    if (backslashIndex != -1) {
+                                        string TopShelfFolder = SourceParentFolderPath.Substring(0, backslashIndex);
                                         // The length must be over 5 so Substring cannot start at a
                                         // negative index. A segment that is exactly "_Top+" is
                                         // kept unchanged.
@@ -420,7 +420,7 @@ namespace WelneLix {
                                         }
                                         // Drops the consumed segment and its backslash, so the
                                         // next IndexOf finds the following separator.
-                                        SourceParentFolderPath = SourceParentFolderPath.Remove(0, gh + 1);
+                                        SourceParentFolderPath = SourceParentFolderPath.Remove(0, backslashIndex + 1);
                                     }
                                     else {
                                         // This is the last segment, or the whole path if it has no
