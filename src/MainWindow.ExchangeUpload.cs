@@ -15,7 +15,7 @@ namespace WelneLix
             try
             {
                 string saveuser = string.Empty;
-                int i1 = 0;
+                int lastSlash = 0;
                 for (int pst_loop = 0; pst_loop < srcMboxFiles.Count; pst_loop++)
                 {
                     try
@@ -32,10 +32,10 @@ namespace WelneLix
                         // usel becomes the file name after the last backslash. For a path with no
                         // backslash it stays empty, and destfoldername then ends in a bare
                         // underscore.
-                        i1 = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
-                        if (i1 != -1)
+                        lastSlash = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
+                        if (lastSlash != -1)
                         {
-                            usel = srcMboxFiles[pst_loop].ToString().Substring(i1 + 1);
+                            usel = srcMboxFiles[pst_loop].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = usel;
                         }
 
@@ -52,27 +52,27 @@ namespace WelneLix
                         {
                             try
                             {
-                                int i13 = strSourceDirectory.Length;
-                                string usel1 = srcMboxFiles[pst_loop].ToString();
+                                int length = strSourceDirectory.Length;
+                                string sourceFile = srcMboxFiles[pst_loop].ToString();
                                 // This assumes the file path starts with strSourceDirectory
                                 // followed by one separator. For example, "C:\src" and
                                 // "C:\src\a\b\x.pst" leave "a\b\x.pst". A shorter path throws here
                                 // and the catch below skips the file.
-                                relativePath = usel1.Substring(i13 + 1);
+                                relativePath = sourceFile.Substring(length + 1);
                                 destfoldername = destinationTextBox.Text;
                                 // When this box is checked, the first two segments of the relative
                                 // path are removed, so "a\b\x.pst" becomes "x.pst". A path with no
                                 // backslash at all is skipped.
                                 if (accountFoldersCheckBox.Checked)
                                 {
-                                    int i14 = relativePath.IndexOf('\\');
-                                    if (i14 != -1)
+                                    int backslashIndex = relativePath.IndexOf('\\');
+                                    if (backslashIndex != -1)
                                     {
-                                        relativePath = relativePath.Substring(i14 + 1);
-                                        i14 = relativePath.IndexOf('\\');
-                                        if (i14 != -1)
+                                        relativePath = relativePath.Substring(backslashIndex + 1);
+                                        backslashIndex = relativePath.IndexOf('\\');
+                                        if (backslashIndex != -1)
                                         {
-                                            relativePath = relativePath.Substring(i14 + 1);
+                                            relativePath = relativePath.Substring(backslashIndex + 1);
                                         }
 
                                     }
@@ -271,28 +271,28 @@ namespace WelneLix
                 // finished or was stopped.
                 if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
 
-                string s;
-                if (isCancelled) s = "Synchroniztion complete.\n"; else s = "Migration complete.\n";
+                string summary;
+                if (isCancelled) summary = "Synchroniztion complete.\n"; else summary = "Migration complete.\n";
                 string mbox = destinationTextBox.Text.Trim();
                 // With the root-folder option checked, the notice shows an empty destination
                 // mailbox name.
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
-                s = s + "Destination mailbox : " + mbox;
+                summary = summary + "Destination mailbox : " + mbox;
 
                 try
                 {
-                    string s1 = " :: MIGRATION FINISHED :: " + mbox;
-                    WriteLog(s1);
+                    string logLine = " :: MIGRATION FINISHED :: " + mbox;
+                    WriteLog(logLine);
                     // The stop flag picks between the two closing log lines.
                     if (isCancelled)
                     {
-                        s1 = "Synchroniztion sucessful....";
-                        WriteLog(s1);
+                        logLine = "Synchroniztion sucessful....";
+                        WriteLog(logLine);
                     }
                     else
                     {
-                        s1 = "Synchroniztion was not completed on older messages....";
-                        WriteLog(s1);
+                        logLine = "Synchroniztion was not completed on older messages....";
+                        WriteLog(logLine);
                     }
 
                 }
@@ -303,15 +303,15 @@ namespace WelneLix
                 // The logs are saved before the modal notice, so they are on disk even while the
                 // dialog is still open.
                 SaveMigrationLogs();
-                MainWindow.TopMostMessageBox.Show(s, caption);
+                MainWindow.TopMostMessageBox.Show(summary, caption);
 
                 if (showExtraMessage)
                 {
-                    s = "Hi, the sfmailrootbinimp is done with the synchronization!" +
+                    summary = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s, caption);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(summary, caption);
                 }
                 // The status log opens only if it exists in the reportFilePath directory.
                 string statusfile = reportFilePath + "\\statusfile.txt";
@@ -349,7 +349,7 @@ namespace WelneLix
             try
             {
                 string saveuser = string.Empty;
-                int i2 = 0;
+                int lastSlash = 0;
                 for (int pst_loop = 0; pst_loop < srcMboxFiles.Count; pst_loop++)
                 {
                     try
@@ -361,10 +361,10 @@ namespace WelneLix
                         }
 
                         string usel = string.Empty;
-                        i2 = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
-                        if (i2 != -1)
+                        lastSlash = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
+                        if (lastSlash != -1)
                         {
-                            usel = srcMboxFiles[pst_loop].ToString().Substring(i2 + 1);
+                            usel = srcMboxFiles[pst_loop].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = usel;
                         }
 
@@ -376,21 +376,21 @@ namespace WelneLix
                         {
                             try
                             {
-                                int i15 = strSourceDirectory.Length + 1;
-                                string usel2 = srcMboxFiles[pst_loop].ToString();
-                                relativePath = usel2.Substring(i15);
+                                int relativeStart = strSourceDirectory.Length + 1;
+                                string sourceFile = srcMboxFiles[pst_loop].ToString();
+                                relativePath = sourceFile.Substring(relativeStart);
                                 destfoldername = destinationTextBox.Text;
                                 if (accountFoldersCheckBox.Checked)
                                 {
 
-                                    int i16 = relativePath.IndexOf('\\');
-                                    if (i16 != -1)
+                                    int backslashIndex = relativePath.IndexOf('\\');
+                                    if (backslashIndex != -1)
                                     {
-                                        relativePath = relativePath.Substring(i16 + 1);
-                                        i16 = relativePath.IndexOf('\\');
-                                        if (i16 != -1)
+                                        relativePath = relativePath.Substring(backslashIndex + 1);
+                                        backslashIndex = relativePath.IndexOf('\\');
+                                        if (backslashIndex != -1)
                                         {
-                                            relativePath = relativePath.Substring(i16 + 1);
+                                            relativePath = relativePath.Substring(backslashIndex + 1);
 
                                         }
 
@@ -551,27 +551,27 @@ namespace WelneLix
                 }
 
                 if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
-                string s2;
-                if (isCancelled) s2 = "Synchroniztion complete.\n"; else s2 = "Migration complete.\n";
+                string summary;
+                if (isCancelled) summary = "Synchroniztion complete.\n"; else summary = "Migration complete.\n";
                 DialogResult dr5;
                 string mbox = destinationTextBox.Text.Trim();
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
-                s2 = s2 + "Destination mailbox : " + mbox;
+                summary = summary + "Destination mailbox : " + mbox;
 
 
                 try
                 {
-                    string s10 = " :: MIGRATION FINISHED :: " + mbox;
-                    WriteLog(s10);
+                    string logLine = " :: MIGRATION FINISHED :: " + mbox;
+                    WriteLog(logLine);
                     if (isCancelled)
                     {
-                        s10 = "Synchroniztion sucessful....";
-                        WriteLog(s10);
+                        logLine = "Synchroniztion sucessful....";
+                        WriteLog(logLine);
                     }
                     else
                     {
-                        s10 = "Synchroniztion was not completed on older messages....";
-                        WriteLog(s10);
+                        logLine = "Synchroniztion was not completed on older messages....";
+                        WriteLog(logLine);
                     }
 
                 }
@@ -582,15 +582,15 @@ namespace WelneLix
                 SaveMigrationLogs();
                 // The logs are saved before this notice, so the status file below reflects the
                 // finished run.
-                dr5 = MainWindow.TopMostMessageBox.Show(s2, caption);
+                dr5 = MainWindow.TopMostMessageBox.Show(summary, caption);
 
                 if (showExtraMessage)
                 {
-                    string s12 = "Hi, the sfmailrootbinimp is done with the synchronization!" +
+                    string message = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s12, caption);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(message, caption);
                 }
                 string statusfile = reportFilePath + "\\statusfile.txt";
 
