@@ -200,27 +200,26 @@ namespace WelneLix
                                     // mailbox, so the folder lookup below and later files in the
                                     // run target that mailbox.
                                     currentMailboxInfo = Client.GetMailboxInfo(superuser);
-                                    string ss = superuser;
                                     // The start and stop log pair is written only when the
                                     // resolved address differs from the previous file's.
                                     // Consecutive files for the same user therefore log once.
-                                    if (ss != saveuser)
+                                    if (superuser != saveuser)
                                     {
-                                        if (ss.Length > 0)
+                                        if (superuser.Length > 0)
                                         {
                                             try
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
                                                 WriteLog(dtname);
-                                                dtname = "stop " + "destdisplayname :: " + ss;
+                                                dtname = "stop " + "destdisplayname :: " + superuser;
                                                 WriteLog(dtname);
                                             }
                                             catch
                                             {
                                             }
                                         }
-                                        saveuser = ss;
+                                        saveuser = superuser;
                                     }
                                 }
                                 catch (Exception)
@@ -490,24 +489,23 @@ namespace WelneLix
                                         continue;
                                     }
                                     currentMailboxInfo = Client.GetMailboxInfo(superuser);
-                                    string ss = superuser;
-                                    if (ss != saveuser)
+                                    if (superuser != saveuser)
                                     {
-                                        if (ss.Length > 0)
+                                        if (superuser.Length > 0)
                                         {
                                             try
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
                                                 WriteLog(dtname);
-                                                dtname = "stop " + "destdisplayname :: " + ss;
+                                                dtname = "stop " + "destdisplayname :: " + superuser;
                                                 WriteLog(dtname);
                                             }
                                             catch
                                             {
                                             }
                                         }
-                                        saveuser = ss;
+                                        saveuser = superuser;
                                     }
                                 }
                                 catch (Exception)
