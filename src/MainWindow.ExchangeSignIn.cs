@@ -155,7 +155,7 @@ namespace WelneLix
         /// Sets column 1 of the row whose index is stored in accountMenu.Tag. Tag must hold a boxed
         /// int within the grid's row range, or the cast or the indexer throws.
         /// </summary>
-        private void ClearRowValue(object sender, EventArgs e)
+        private void OnAccountMenuItemClick(object sender, EventArgs e)
         {
             if (!(sender is ToolStripItem))
             {
@@ -234,26 +234,26 @@ namespace WelneLix
                         catch
                         {
                         }
-                        // The service URL is the mailbox address field wrapped between two
+                        // The service URL is the server field wrapped between two
                         // resource strings.
-                        string text = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
-                        // The server field is split at the first occurrence of one separator, or
+                        string serviceUrl = ResourceStore.ResourceStrings.GetString(19533) + this.hostTextBox.Text + ResourceStore.ResourceStrings.GetString(19550);
+                        // The account field is split at the first occurrence of one separator, or
                         // of a second one if the first is absent. The part before it goes to email
                         // and the part after it to userName. For example, in a 7-character text
                         // with the separator at index 3, email gets characters 0–2 and userName
-                        // gets 4–6. Only one character is skipped at num + 1, so both separators
-                        // are taken to be one character long.
-                        int num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
-                        if (num == -1)
+                        // gets 4–6. Only one character is skipped at separatorIndex + 1, so both
+                        // separators are taken to be one character long.
+                        int separatorIndex = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(3190));
+                        if (separatorIndex == -1)
                         {
-                            num = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
+                            separatorIndex = this.accountTextBox.Text.IndexOf(ResourceStore.ResourceStrings.GetString(19587));
                         }
                         string userName = string.Empty;
                         string email = string.Empty;
-                        if (num != -1)
+                        if (separatorIndex != -1)
                         {
-                            email = this.accountTextBox.Text.Substring(0, num);
-                            userName = this.accountTextBox.Text.Substring(num + 1);
+                            email = this.accountTextBox.Text.Substring(0, separatorIndex);
+                            userName = this.accountTextBox.Text.Substring(separatorIndex + 1);
                         }
                         else
                         {
@@ -270,17 +270,15 @@ namespace WelneLix
                         {
                         }
                         // The fourth argument of GetEWSClient is email, which holds the text
-                        // before the separator and not the mailbox address field. The mailbox
-                        // address field only feeds the service URL.
-                        this.Client = EWSClient.GetEWSClient(text, userName, this.passwordTextBox.Text, email);
+                        // before the separator and not the server field. The server field only
+                        // feeds the service URL.
+                        this.Client = EWSClient.GetEWSClient(serviceUrl, userName, this.passwordTextBox.Text, email);
                         // Folder paths given to this client use '/' between levels.
                         this.Client.UseSlashAsFolderSeparator = true;
                         this.currentMailboxInfo = this.Client.GetMailboxInfo();
                         if (this.Client == null)
                         {
-                            string text2 = ResourceStore.ResourceStrings.GetString(19590);
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            MessageBox.Show(text2, this.caption, buttons, MessageBoxIcon.Exclamation);
+                            MessageBox.Show(ResourceStore.ResourceStrings.GetString(19590), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             this.ResetControls();
                             return;
                         }
@@ -309,31 +307,25 @@ namespace WelneLix
                     catch (Exception)
                     {
                         // A failed sign-in or mailbox lookup stops here, even once a client exists.
-                        string text5 = ResourceStore.ResourceStrings.GetString(19590);
-                        MessageBoxButtons buttons4 = MessageBoxButtons.OK;
-                        MessageBox.Show(text5, this.caption, buttons4, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(ResourceStore.ResourceStrings.GetString(19590), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         this.ResetControls();
                         return;
                     }
                     this.StartMailboxLoading();
                     return;
                 }
-                string text3 = ResourceStore.ResourceStrings.GetString(19395);
-                MessageBoxButtons buttons2 = MessageBoxButtons.OK;
-                MessageBox.Show(text3, this.caption, buttons2, MessageBoxIcon.Exclamation);
+                MessageBox.Show(ResourceStore.ResourceStrings.GetString(19395), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 this.ResetControls();
             }
             catch (Exception)
             {
-                string text4 = ResourceStore.ResourceStrings.GetString(19707);
-                MessageBoxButtons buttons3 = MessageBoxButtons.OK;
-                MessageBox.Show(text4, this.caption, buttons3, MessageBoxIcon.Exclamation);
+                MessageBox.Show(ResourceStore.ResourceStrings.GetString(19707), this.caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 this.ResetControls();
             }
         }
         /// <summary>
         /// Disables the connection fields while LoadMailboxesWorker runs on its own thread. Unlike
-        /// StartConnecting, this also locks the mailbox address field.
+        /// StartConnecting, this also locks the server field.
         /// </summary>
         private void StartMailboxLoading()
         {

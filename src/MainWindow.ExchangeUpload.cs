@@ -15,7 +15,7 @@ namespace WelneLix
             try
             {
                 string saveuser = string.Empty;
-                int i1 = 0;
+                int lastSlash = 0;
                 for (int pst_loop = 0; pst_loop < srcMboxFiles.Count; pst_loop++)
                 {
                     try
@@ -32,17 +32,17 @@ namespace WelneLix
                         // usel becomes the file name after the last backslash. For a path with no
                         // backslash it stays empty, and destfoldername then ends in a bare
                         // underscore.
-                        i1 = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
-                        if (i1 != -1)
+                        lastSlash = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
+                        if (lastSlash != -1)
                         {
-                            usel = srcMboxFiles[pst_loop].ToString().Substring(i1 + 1);
+                            usel = srcMboxFiles[pst_loop].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = usel;
                         }
 
                         // The default destination folder is the text of the mailbox box, an
                         // underscore and the file name. For example, a box holding "jsmith" and a
                         // file "archive.pst" give "jsmith_archive.pst".
-                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text + "_" + usel;
                         relativePath = String.Empty;
                         // Folder-tree mode applies when the flag is set or when the file name
                         // starts with "Folders", compared case-insensitively. It keeps the path
@@ -52,27 +52,27 @@ namespace WelneLix
                         {
                             try
                             {
-                                int i13 = strSourceDirectory.Length;
-                                string usel1 = srcMboxFiles[pst_loop].ToString();
+                                int length = strSourceDirectory.Length;
+                                string sourceFile = srcMboxFiles[pst_loop].ToString();
                                 // This assumes the file path starts with strSourceDirectory
                                 // followed by one separator. For example, "C:\src" and
                                 // "C:\src\a\b\x.pst" leave "a\b\x.pst". A shorter path throws here
                                 // and the catch below skips the file.
-                                relativePath = usel1.Substring(i13 + 1);
-                                destfoldername = destinationTextBox.Text.ToString();
+                                relativePath = sourceFile.Substring(length + 1);
+                                destfoldername = destinationTextBox.Text;
                                 // When this box is checked, the first two segments of the relative
                                 // path are removed, so "a\b\x.pst" becomes "x.pst". A path with no
                                 // backslash at all is skipped.
                                 if (accountFoldersCheckBox.Checked)
                                 {
-                                    int i14 = relativePath.IndexOf('\\');
-                                    if (i14 != -1)
+                                    int backslashIndex = relativePath.IndexOf('\\');
+                                    if (backslashIndex != -1)
                                     {
-                                        relativePath = relativePath.Substring(i14 + 1);
-                                        i14 = relativePath.IndexOf('\\');
-                                        if (i14 != -1)
+                                        relativePath = relativePath.Substring(backslashIndex + 1);
+                                        backslashIndex = relativePath.IndexOf('\\');
+                                        if (backslashIndex != -1)
                                         {
-                                            relativePath = relativePath.Substring(i14 + 1);
+                                            relativePath = relativePath.Substring(backslashIndex + 1);
                                         }
 
                                     }
@@ -97,8 +97,8 @@ namespace WelneLix
 
 
                         // When the per-user box is unchecked, every file goes into the mailbox
-                        // already loaded in currentMailboxInfo. The mailbox root is
-                        // used when c97b... is checked. Otherwise a folder with the chosen name is
+                        // already loaded in currentMailboxInfo. The mailbox root is used when
+                        // accountFoldersCheckBox is checked. Otherwise a folder with the chosen name is
                         // looked up and created if it is missing.
                         if (existingFoldersCheckBox.Checked == false)
                         {
@@ -200,27 +200,26 @@ namespace WelneLix
                                     // mailbox, so the folder lookup below and later files in the
                                     // run target that mailbox.
                                     currentMailboxInfo = Client.GetMailboxInfo(superuser);
-                                    string ss = superuser;
                                     // The start and stop log pair is written only when the
                                     // resolved address differs from the previous file's.
                                     // Consecutive files for the same user therefore log once.
-                                    if (ss != saveuser)
+                                    if (superuser != saveuser)
                                     {
-                                        if (ss.Length > 0)
+                                        if (superuser.Length > 0)
                                         {
                                             try
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
                                                 WriteLog(dtname);
-                                                dtname = "stop " + "destdisplayname :: " + ss;
+                                                dtname = "stop " + "destdisplayname :: " + superuser;
                                                 WriteLog(dtname);
                                             }
                                             catch
                                             {
                                             }
                                         }
-                                        saveuser = ss;
+                                        saveuser = superuser;
                                     }
                                 }
                                 catch (Exception)
@@ -271,28 +270,28 @@ namespace WelneLix
                 // finished or was stopped.
                 if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
 
-                string s;
-                if (isCancelled) s = "Synchroniztion complete.\n"; else s = "Migration complete.\n";
+                string summary;
+                if (isCancelled) summary = "Synchroniztion complete.\n"; else summary = "Migration complete.\n";
                 string mbox = destinationTextBox.Text.Trim();
                 // With the root-folder option checked, the notice shows an empty destination
                 // mailbox name.
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
-                s = s + "Destination mailbox : " + mbox;
+                summary = summary + "Destination mailbox : " + mbox;
 
                 try
                 {
-                    string s1 = " :: MIGRATION FINISHED :: " + mbox;
-                    WriteLog(s1);
+                    string logLine = " :: MIGRATION FINISHED :: " + mbox;
+                    WriteLog(logLine);
                     // The stop flag picks between the two closing log lines.
                     if (isCancelled)
                     {
-                        s1 = "Synchroniztion sucessful....";
-                        WriteLog(s1);
+                        logLine = "Synchroniztion sucessful....";
+                        WriteLog(logLine);
                     }
                     else
                     {
-                        s1 = "Synchroniztion was not completed on older messages....";
-                        WriteLog(s1);
+                        logLine = "Synchroniztion was not completed on older messages....";
+                        WriteLog(logLine);
                     }
 
                 }
@@ -303,17 +302,17 @@ namespace WelneLix
                 // The logs are saved before the modal notice, so they are on disk even while the
                 // dialog is still open.
                 SaveMigrationLogs();
-                MainWindow.TopMostMessageBox.Show(s, caption);
+                MainWindow.TopMostMessageBox.Show(summary, caption);
 
                 if (showExtraMessage)
                 {
-                    s = "Hi, the sfmailrootbinimp is done with the synchronization!" +
+                    summary = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s, caption);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(summary, caption);
                 }
-                // The status log opens only if it exists in the c5c5... directory.
+                // The status log opens only if it exists in the reportFilePath directory.
                 string statusfile = reportFilePath + "\\statusfile.txt";
 
                 if (System.IO.File.Exists(statusfile))
@@ -349,7 +348,7 @@ namespace WelneLix
             try
             {
                 string saveuser = string.Empty;
-                int i2 = 0;
+                int lastSlash = 0;
                 for (int pst_loop = 0; pst_loop < srcMboxFiles.Count; pst_loop++)
                 {
                     try
@@ -361,14 +360,14 @@ namespace WelneLix
                         }
 
                         string usel = string.Empty;
-                        i2 = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
-                        if (i2 != -1)
+                        lastSlash = srcMboxFiles[pst_loop].ToString().LastIndexOf('\\');
+                        if (lastSlash != -1)
                         {
-                            usel = srcMboxFiles[pst_loop].ToString().Substring(i2 + 1);
+                            usel = srcMboxFiles[pst_loop].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = usel;
                         }
 
-                        string destfoldername = destinationTextBox.Text.ToString() + "_" + usel;
+                        string destfoldername = destinationTextBox.Text + "_" + usel;
                         relativePath = String.Empty;
                         // This uses the same folder-tree rule as the personal-store path: the
                         // flag, or a file name starting with "Folders".
@@ -376,21 +375,21 @@ namespace WelneLix
                         {
                             try
                             {
-                                int i15 = strSourceDirectory.Length + 1;
-                                string usel2 = srcMboxFiles[pst_loop].ToString();
-                                relativePath = usel2.Substring(i15);
-                                destfoldername = destinationTextBox.Text.ToString();
+                                int relativeStart = strSourceDirectory.Length + 1;
+                                string sourceFile = srcMboxFiles[pst_loop].ToString();
+                                relativePath = sourceFile.Substring(relativeStart);
+                                destfoldername = destinationTextBox.Text;
                                 if (accountFoldersCheckBox.Checked)
                                 {
 
-                                    int i16 = relativePath.IndexOf('\\');
-                                    if (i16 != -1)
+                                    int backslashIndex = relativePath.IndexOf('\\');
+                                    if (backslashIndex != -1)
                                     {
-                                        relativePath = relativePath.Substring(i16 + 1);
-                                        i16 = relativePath.IndexOf('\\');
-                                        if (i16 != -1)
+                                        relativePath = relativePath.Substring(backslashIndex + 1);
+                                        backslashIndex = relativePath.IndexOf('\\');
+                                        if (backslashIndex != -1)
                                         {
-                                            relativePath = relativePath.Substring(i16 + 1);
+                                            relativePath = relativePath.Substring(backslashIndex + 1);
 
                                         }
 
@@ -490,24 +489,23 @@ namespace WelneLix
                                         continue;
                                     }
                                     currentMailboxInfo = Client.GetMailboxInfo(superuser);
-                                    string ss = superuser;
-                                    if (ss != saveuser)
+                                    if (superuser != saveuser)
                                     {
-                                        if (ss.Length > 0)
+                                        if (superuser.Length > 0)
                                         {
                                             try
                                             {
                                                 string dtname = string.Empty;
                                                 dtname = "start " + "destdisplayname :: " + tmpuser;
                                                 WriteLog(dtname);
-                                                dtname = "stop " + "destdisplayname :: " + ss;
+                                                dtname = "stop " + "destdisplayname :: " + superuser;
                                                 WriteLog(dtname);
                                             }
                                             catch
                                             {
                                             }
                                         }
-                                        saveuser = ss;
+                                        saveuser = superuser;
                                     }
                                 }
                                 catch (Exception)
@@ -551,27 +549,27 @@ namespace WelneLix
                 }
 
                 if (!(exchangeClientToDispose == null)) exchangeClientToDispose.Dispose();
-                string s2;
-                if (isCancelled) s2 = "Synchroniztion complete.\n"; else s2 = "Migration complete.\n";
+                string summary;
+                if (isCancelled) summary = "Synchroniztion complete.\n"; else summary = "Migration complete.\n";
                 DialogResult dr5;
                 string mbox = destinationTextBox.Text.Trim();
                 if (accountFoldersCheckBox.Checked) mbox = string.Empty;
-                s2 = s2 + "Destination mailbox : " + mbox;
+                summary = summary + "Destination mailbox : " + mbox;
 
 
                 try
                 {
-                    string s10 = " :: MIGRATION FINISHED :: " + mbox;
-                    WriteLog(s10);
+                    string logLine = " :: MIGRATION FINISHED :: " + mbox;
+                    WriteLog(logLine);
                     if (isCancelled)
                     {
-                        s10 = "Synchroniztion sucessful....";
-                        WriteLog(s10);
+                        logLine = "Synchroniztion sucessful....";
+                        WriteLog(logLine);
                     }
                     else
                     {
-                        s10 = "Synchroniztion was not completed on older messages....";
-                        WriteLog(s10);
+                        logLine = "Synchroniztion was not completed on older messages....";
+                        WriteLog(logLine);
                     }
 
                 }
@@ -582,15 +580,15 @@ namespace WelneLix
                 SaveMigrationLogs();
                 // The logs are saved before this notice, so the status file below reflects the
                 // finished run.
-                dr5 = MainWindow.TopMostMessageBox.Show(s2, caption);
+                dr5 = MainWindow.TopMostMessageBox.Show(summary, caption);
 
                 if (showExtraMessage)
                 {
-                    string s12 = "Hi, the sfmailrootbinimp is done with the synchronization!" +
+                    string message = "Hi, the sfmailrootbinimp is done with the synchronization!" +
                            "\n\nClick OK to see the migration status log.";
 
 
-                    DialogResult dr = MainWindow.TopMostMessageBox.Show(s12, caption);
+                    DialogResult dr = MainWindow.TopMostMessageBox.Show(message, caption);
                 }
                 string statusfile = reportFilePath + "\\statusfile.txt";
 
