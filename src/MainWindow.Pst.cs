@@ -38,36 +38,16 @@ namespace WelneLix
         // Stores the display name of the output PST
         private string newPstName;
 
-        // Save dialog for the output PST
-        private SaveFileDialog objSaveFileDialog => saveFileDialog;
-
-        // Destination File
-        private TextBox objTextBox1 => destinationTextBox;
-
         // Display Names?
         private CheckBox objWithNamesCheckBox;
 
         private CheckBox FolderPerPst;
-
-        // Folder of the conversion log
-        private string outputFileLog => reportFilePath;
 
         // Stores the destination output file stores path of the .pst file to be extracted.
         private string pstFilePath;
 
         // Source directory
         public string strSourceDirectory;
-
-        // Set when the conversion is stopped
-        private bool isConversionCancelled { get => isCancelled; set => isCancelled = value; }
-
-        // Shows an extra notice when the conversion has finished
-        private bool isAuto_Conv_SW_Checked { get => showExtraMessage; set => showExtraMessage = value; }
-
-        // Relative folder path of the current source folder
-        private string folderTreePath { get => relativePath; set => relativePath = value; }
-
-        private bool UseUnfiledDirectory { get => includeAllFiles; set => includeAllFiles = value; }
 
         // Folder names that each get their own PST
         private System.Collections.Generic.List<string> strSpecialDirNames;
@@ -81,9 +61,6 @@ namespace WelneLix
         public ArrayList srcMboxFiles;
 
         public List<TreeNode> srchItemDB;
-
-        // Title of the message boxes
-        private string strMessageBoxTitle => caption;
 
         #endregion Fields
 
@@ -198,20 +175,20 @@ namespace WelneLix
 
                 if (!FolderPerPst.Checked)
                 {
-                    newPstFolderPath = objTextBox1.Text;
+                    newPstFolderPath = destinationTextBox.Text;
                     pstFilePath = newPstFolderPath;
-                    newPstName = objSaveFileDialog.FileName;
+                    newPstName = saveFileDialog.FileName;
 
                     // The file is created at the trimmed path, but pstFilePath keeps the untrimmed
                     // text that CheckPstSize later opens.
-                    writedPSTFile = PersonalStorage.Create(objTextBox1.Text.Trim(), FileFormatVersion.Unicode);
+                    writedPSTFile = PersonalStorage.Create(destinationTextBox.Text.Trim(), FileFormatVersion.Unicode);
                     writedPSTFile.Store.ChangeDisplayName(newPstName);
                 }
 
                 isFirstLoop = true;
                 currentFileName = "";
                 str_i = 0;
-                isAuto_Conv_SW_Checked = false;
+                showExtraMessage = false;
 
                 // Main loop
                 while (str_i < srcMboxFiles.Count)
@@ -220,7 +197,7 @@ namespace WelneLix
                     {
                         // Cancellation is checked only between source folders. A folder that has
                         // already started is finished first.
-                        if (isConversionCancelled)
+                        if (isCancelled)
                             break;
 
                         // New loop for each MBOX
@@ -233,12 +210,12 @@ namespace WelneLix
                             fileName = srcMboxFiles[str_i].ToString().Substring(fileNameIndex + 1);
                         }
 
-                        folderTreePath = "";
+                        relativePath = "";
 
-                        // Folders are routed to a PST only when UseUnfiledDirectory is set or the
+                        // Folders are routed to a PST only when includeAllFiles is set or the
                         // file name begins with "_UNFILED". In any other case folderInfo_Write
                         // stays null when it is passed to ReadFolderStructure.
-                        if (UseUnfiledDirectory || fileName.IndexOf("_UNFILED", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("_UNFILED", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             if (FolderPerPst.Checked)
                             {
@@ -260,14 +237,14 @@ namespace WelneLix
 
                                             try
                                             {
-                                                folderTreePath = srcMboxFiles[str_i].ToString().Substring(index);
+                                                relativePath = srcMboxFiles[str_i].ToString().Substring(index);
                                                 // Only the matched name at the start is removed,
                                                 // whatever its case; deeper segments keep theirs.
-                                                folderTreePath = folderTreePath.Substring(fileName.Length);
+                                                relativePath = relativePath.Substring(fileName.Length);
 
-                                                if (folderTreePath.IndexOf("\\") == 0)
+                                                if (relativePath.IndexOf("\\") == 0)
                                                 {
-                                                    folderTreePath = folderTreePath.Substring(1);
+                                                    relativePath = relativePath.Substring(1);
                                                 }
                                             }
                                             catch
@@ -293,7 +270,7 @@ namespace WelneLix
                                         // The last four characters of the chosen path are assumed
                                         // to be ".pst". For example, "C:\Out\mail.pst" with name
                                         // "Inbox" gives "C:\Out\mail_Inbox.pst".
-                                        string tmpDocsysFolderName = objTextBox1.Text.Substring(0, objTextBox1.Text.Length - 4);
+                                        string tmpDocsysFolderName = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
                                         tmpDocsysFolderName = tmpDocsysFolderName + "_" + fileName + ".pst";
 
                                         // A PST with this name already exists, so a number is
@@ -304,7 +281,7 @@ namespace WelneLix
                                             int i = 0;
                                             while (i < 100)
                                             {
-                                                tmpDocsysFolderName = objTextBox1.Text.Substring(0, objTextBox1.Text.Length - 4);
+                                                tmpDocsysFolderName = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
 
                                                 // The suffix builds on fileName from the previous
                                                 // pass, so the tries are Inbox_0, then Inbox_0_1,
@@ -322,7 +299,7 @@ namespace WelneLix
 
                                         // The display name uses the same suffixed fileName as the
                                         // file name, so it stays in step with the file on disk.
-                                        string newPst_Output = objSaveFileDialog.FileName + "_" + fileName;
+                                        string newPst_Output = saveFileDialog.FileName + "_" + fileName;
 
                                         newPstFolderPath = tmpDocsysFolderName;
                                         pstFilePath = newPstFolderPath;
@@ -340,7 +317,7 @@ namespace WelneLix
                                 {
                                     // A PST that can't be made or switched to takes no folder.
                                     skipFile = true;
-                                    isAuto_Conv_SW_Checked = true;
+                                    showExtraMessage = true;
                                     WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                                 }
                             }
@@ -357,7 +334,7 @@ namespace WelneLix
                                     // the directory and one separator. A source path that is
                                     // shorter causes an exception, and that folder is then
                                     // skipped.
-                                    folderTreePath = maniFolderName.Substring(tmpIndex + 1);
+                                    relativePath = maniFolderName.Substring(tmpIndex + 1);
                                 }
                                 catch (Exception)
                                 {
@@ -367,11 +344,11 @@ namespace WelneLix
                         }
 
                         if (!skipFile)
-                            ReadFolderStructure(0, folderInfo_Write, "", srcMboxFiles[str_i].ToString(), strPath, null, null, null, null, folderTreePath, srchItemDB[str_i]);
+                            ReadFolderStructure(0, folderInfo_Write, "", srcMboxFiles[str_i].ToString(), strPath, null, null, null, null, relativePath, srchItemDB[str_i]);
                     }
                     catch (Exception ex)
                     {
-                        isAuto_Conv_SW_Checked = true;
+                        showExtraMessage = true;
                         WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
                     }
                     // The index advances after each folder. The catch logs a failing folder and
@@ -385,13 +362,13 @@ namespace WelneLix
                     writedPSTFile.Dispose();
 
                 // A stopped run, or one with a failed folder or item (see the log), is no success.
-                string strRunEnd = isConversionCancelled ? "was stopped." : isAuto_Conv_SW_Checked ? "ended with errors, see the log file." : "completed successfully.";
+                string strRunEnd = isCancelled ? "was stopped." : showExtraMessage ? "ended with errors, see the log file." : "completed successfully.";
                 if (FolderPerPst.Checked)
                     strOutFileLogNotification = "Outlook Express to Outlook PST conversion " + strRunEnd + Environment.NewLine + "PST files are generated, ";
                 else
                     strOutFileLogNotification = "Outlook Express to Outlook PST conversion " + strRunEnd + Environment.NewLine + "PST file is generated, ";
 
-                string strLtxtName = objTextBox1.Text.Trim();
+                string strLtxtName = destinationTextBox.Text.Trim();
 
                 if (objWithNamesCheckBox.Checked || FolderPerPst.Checked)
                 {
@@ -408,7 +385,7 @@ namespace WelneLix
                     var strOutputFileLogLine = "Output file: " + strLtxtName;
                     WriteLog(strOutputFileLogLine);
 
-                    if (isConversionCancelled)
+                    if (isCancelled)
                         WriteLog("***Conversion Cancelled***");
                     else
                         WriteLog("***Conversion End***");
@@ -418,27 +395,27 @@ namespace WelneLix
                 }
 
                 string strPstDirectory = string.Empty;
-                int lastSlashIndex = objTextBox1.Text.LastIndexOf('\\');
+                int lastSlashIndex = destinationTextBox.Text.LastIndexOf('\\');
                 if (lastSlashIndex != -1)
                 {
                     // The trailing backslash is kept, so this is the folder of the chosen PST. A
                     // path without a backslash leaves this empty, and then the folder is not
                     // opened.
-                    strPstDirectory = objTextBox1.Text.Remove(lastSlashIndex + 1);
+                    strPstDirectory = destinationTextBox.Text.Remove(lastSlashIndex + 1);
                 }
 
                 ResetControls();
 
-                DialogResult result1 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, strMessageBoxTitle);
+                DialogResult result1 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
 
-                if (isAuto_Conv_SW_Checked)
+                if (showExtraMessage)
                 {
                     strOutFileLogNotification = "Completed Conversion from PST.";
-                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, strMessageBoxTitle);
+                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
                 }
 
                 // open the log file after processing to look at for errors.
-                var conversionLogFilePath = outputFileLog + @"\ConversionLog.txt";
+                var conversionLogFilePath = reportFilePath + @"\ConversionLog.txt";
                 if (File.Exists(conversionLogFilePath))
                 {
                     System.Diagnostics.Process.Start("explorer.exe", conversionLogFilePath);

@@ -29,7 +29,7 @@ namespace WelneLix
                 messageBoxButtons = MessageBoxButtons.YesNo;
                 DialogResult result = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
-                    isConversionCancelled = true;
+                    isCancelled = true;
 
                 if (workerThread2 != null)
                 {
