@@ -129,16 +129,16 @@ namespace WelneLix
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
 				// These boxes are modal, so Explorer opens only after the user dismisses them.
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				// The zip path is built by plain concatenation, so the separator must come from
@@ -159,7 +159,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 						ReadFolderStructure(ConvertMode.ConvertToPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
@@ -261,16 +261,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -367,7 +367,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -419,16 +419,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -445,7 +445,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = System.Windows.Forms.MessageBox.Show(ex.Message);
+				System.Windows.Forms.MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -524,7 +524,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -576,16 +576,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -602,7 +602,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -681,7 +681,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -738,12 +738,12 @@ namespace WelneLix
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -762,7 +762,7 @@ namespace WelneLix
 			{
 				// Any exception outside the per-mailbox catch ends the run with only its message
 				// shown. The remaining dialogs and Explorer are skipped.
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 		#endregion

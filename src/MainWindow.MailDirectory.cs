@@ -72,7 +72,7 @@ namespace WelneLix
                             else
                             {
                                 DESTINATION = DESTINATION + "\\" + strOutlookStoreName;
-                                System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
+                                System.IO.Directory.CreateDirectory(DESTINATION);
                             }
                         }
 
@@ -125,7 +125,7 @@ namespace WelneLix
 
                 if (File.Exists(Location))
                 {
-                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
                 }
 
                 // Only opens the output folder if it still exists after the run.
@@ -168,7 +168,7 @@ namespace WelneLix
                 strMailDirPath += "\\info";
                 if (!Directory.Exists(strMailDirPath))
                 {
-                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strMailDirPath);
+                    System.IO.Directory.CreateDirectory(strMailDirPath);
 
                     RGE.WriteOPIM(strMailDirPath, OPIMType.Directory);
 
@@ -200,7 +200,7 @@ namespace WelneLix
                 strArchiveDir = strArchiveDir + "\\Archive";
                 if (!Directory.Exists(strArchiveDir))
                 {
-                    DirectoryInfo di = System.IO.Directory.CreateDirectory(strArchiveDir);
+                    System.IO.Directory.CreateDirectory(strArchiveDir);
 
                     RGE.WriteOPIM(strArchiveDir, OPIMType.Directory);
 
@@ -357,7 +357,7 @@ namespace WelneLix
 
                 if (File.Exists(Location))
                 {
-                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
                 }
 
                 if (Directory.Exists(mydocpath))
@@ -519,7 +519,7 @@ namespace WelneLix
 
                 if (File.Exists(Location))
                 {
-                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
                 }
 
                 if (Directory.Exists(mydocpath))
@@ -581,7 +581,7 @@ namespace WelneLix
                             // sources, whatever the state of the checkbox used by the other
                             // exports.
                             DESTINATION = destinationTextBox.Text + "\\" + strOutlookStoreName;
-                            System.IO.DirectoryInfo di = System.IO.Directory.CreateDirectory(DESTINATION);
+                            System.IO.Directory.CreateDirectory(DESTINATION);
                         }
 
                         ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
@@ -664,7 +664,7 @@ namespace WelneLix
 
                 if (File.Exists(Location))
                 {
-                    Process p = System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
                 }
 
                 if (Directory.Exists(mydocpath))

@@ -68,7 +68,7 @@ namespace WelneLix
                             // Otherwise each source gets its own output subfolder named after the
                             // file. CreateDirectory does nothing if the folder already exists.
                             strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName;
-                            DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            Directory.CreateDirectory(strDestinationDirectory);
                         }
 
                         ReadFolderStructure(MainWindow.ApplicationMode.SCAN_NSF, null, strDestinationDirectory,
@@ -112,7 +112,7 @@ namespace WelneLix
                 if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                    MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
                 // The log and the output folder are opened only if they exist, so an empty run
@@ -127,7 +127,7 @@ namespace WelneLix
             {
                 // Any failure outside the per-file loop ends the run here, and the summary, the
                 // log opening and ResetControls are skipped.
-                DialogResult dsResult = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -182,7 +182,7 @@ namespace WelneLix
                                 // The ".nsf" folder works as a per-source marker. CreateDirectory
                                 // does nothing if it already exists.
                                 strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName + ".nsf";
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                                 mboxFilePath = destinationTextBox.Text + "\\" + strSourceFileName;
                                 // Only one writer is open at a time. The previous one is
                                 // disposed before a new one is made for this source.
@@ -247,22 +247,22 @@ namespace WelneLix
                 if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                    MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
                 string strLogFile = reportFilePath + "\\Log.txt";
                 if (File.Exists(strLogFile))
                 {
-                    Process procLog = Process.Start("explorer.exe", "\"" + strLogFile + "\"");
+                    Process.Start("explorer.exe", "\"" + strLogFile + "\"");
                 }
                 if (Directory.Exists(strOutputFolder))
                 {
-                    Process procFolder = Process.Start("explorer.exe", "\"" + strOutputFolder + "\"");
+                    Process.Start("explorer.exe", "\"" + strOutputFolder + "\"");
                 }
             }
             catch(Exception ex)
             {
-                DialogResult dsResult = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -286,7 +286,6 @@ namespace WelneLix
             try
             {
                 string pCaption;
-                MessageBoxButtons messageButtons;
                 DialogResult dr;
                 // While the worker field is set, closing is always refused. The thread is
                 // suspended only while the notice is on screen, and the box offers only OK, so the
@@ -297,8 +296,7 @@ namespace WelneLix
                         workerThread2.Suspend();
 
                     pCaption = "Do you want to cancel scanning";
-                    messageButtons = MessageBoxButtons.OK;
-                    MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Warning);
+                    MessageBox.Show(pCaption, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     if (workerThread2 != null)
                         workerThread2.Resume();
@@ -309,8 +307,7 @@ namespace WelneLix
                 else
                 {
                     pCaption = "Do you want to exit?";
-                    messageButtons = MessageBoxButtons.YesNo;
-                    dr = MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Question);
+                    dr = MessageBox.Show(pCaption, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
 
                 if (dr == DialogResult.Yes)
@@ -412,7 +409,7 @@ namespace WelneLix
 
         void lnkWebsite_Click(object sender, EventArgs e)
         {
-            Process procBrowser = Process.Start(new ProcessStartInfo("https://www.product.example/"));
+            Process.Start(new ProcessStartInfo("https://www.product.example/"));
         }
 
         /// <summary>
@@ -431,7 +428,7 @@ namespace WelneLix
                 tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, yImage);
                 tnLastAdded.Checked = true;
                 folderTree.SelectedNode = folderTree.Nodes[0];
-                bool Result = folderTree.Focus();                
+                folderTree.Focus();                
             }
             else
             {
@@ -468,7 +465,7 @@ namespace WelneLix
                     if (File.Exists(fullObjectFileName) == true)
                     {
                         bOverwrite_Existing = 1;
-                        bool bResult = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, true, -1);
+                        ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, true, -1);
 
                         // The containers are copied first because ConnectDB, called inside the
                         // loop, refills lltStoreDBContainersTable. Looping over that
@@ -493,14 +490,14 @@ namespace WelneLix
 
                                     int inActiveImage = 21;
                                     String strActiveImageValue = Container.szIdentityFolderName;
-                                    object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
+                                    folderTree.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
 
                                     Container.hItemDB = tnLastAdded;
 
                                     if (File.Exists(fullObjectFileName) == true)
                                     {
                                         bOverwrite_Existing = 1;
-                                        bool bConnected = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
+                                        ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
 
                                         foreach (StoreDBContainersTable ChlCtnr in lltStoreDBContainersTable)
                                         {
@@ -589,11 +586,11 @@ namespace WelneLix
                                 {
                                     if (strFileNameWithSubFolders.ToLower().EndsWith(@"index.dat"))
                                     {
-                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
                                     }
                                     else
                                     {
-                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
                                     }
 
                                     FolderAdded = tnLastAdded;

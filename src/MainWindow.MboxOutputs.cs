@@ -78,7 +78,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // relativePath is reset for each file and is only non-empty on the
@@ -129,14 +129,14 @@ namespace WelneLix
                 CreateCSV();
                 // The box is modal. The log file and the output folder open only after the user
                 // closes it, and after the second box when APPENDATTACHMENT is set.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 // The log is looked up under reportFilePath, not the output text box. It
                 // opens only if the file exists, so a run that wrote no log opens just the output
@@ -149,8 +149,7 @@ namespace WelneLix
                 // opens nothing and shows no error.
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
 
             }
@@ -158,7 +157,7 @@ namespace WelneLix
             {
                 // Only failures outside the per-file loop reach here, such as CSV creation, the
                 // message boxes or starting Explorer. Any later step is skipped after the message.
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -209,7 +208,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 17 selects this method's output. srchItemDB must line up by index
@@ -251,14 +250,14 @@ namespace WelneLix
                 // The CSV is created before the summary, and Explorer starts only after the modal
                 // boxes are closed.
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
@@ -266,14 +265,13 @@ namespace WelneLix
 
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
 
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
 
@@ -324,7 +322,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 18 selects this method's output. Any exception from this call is
@@ -364,14 +362,14 @@ namespace WelneLix
                 }
                 string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
 
                 // The log path comes from reportFilePath and may differ from the output
@@ -382,14 +380,13 @@ namespace WelneLix
 
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
 
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -439,7 +436,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 19 selects this method's output. srchItemDB is read at the same
@@ -479,14 +476,14 @@ namespace WelneLix
                 }
                 string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
@@ -494,13 +491,12 @@ namespace WelneLix
 
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -550,7 +546,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 2 selects this method's output. A failure here affects only the
@@ -590,14 +586,14 @@ namespace WelneLix
                 }
                 string SOURCEDIR = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                     // Both the log and the output folder open only after the summary boxes are
                     // dismissed.
@@ -607,13 +603,12 @@ namespace WelneLix
 
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -663,7 +658,7 @@ namespace WelneLix
                             else
                             {
                                 strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 1 selects this method's output. Errors are logged per file, so
@@ -705,14 +700,14 @@ namespace WelneLix
                 CreateCSV();
                 // The summary text depends only on isCancelled and says nothing about how many
                 // files converted.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
+                TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
@@ -720,13 +715,12 @@ namespace WelneLix
 
                 if (Directory.Exists(SOURCEDIR))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", SOURCEDIR);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
 

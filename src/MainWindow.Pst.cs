@@ -406,12 +406,12 @@ namespace WelneLix
 
                 ResetControls();
 
-                DialogResult result1 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
+                MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
 
                 if (showExtraMessage)
                 {
                     strOutFileLogNotification = "Completed Conversion from PST.";
-                    DialogResult result2 = MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
+                    MainWindow.TopMostMessageBox.Show(strOutFileLogNotification, caption);
                 }
 
                 // open the log file after processing to look at for errors.

@@ -14,7 +14,6 @@ namespace WelneLix
         private void StopConversion_Click(System.Object sender, System.EventArgs e)
         {
             string strText;
-            MessageBoxButtons messageBoxButtons;
             DialogResult dialogResult;
 
             if (workerThread2 != null)
@@ -26,8 +25,7 @@ namespace WelneLix
                 }
 
                 strText = "Are you sure you want to stop the current conversion process?";
-                messageBoxButtons = MessageBoxButtons.YesNo;
-                DialogResult result = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Warning);
+                DialogResult result = MessageBox.Show(strText, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
                     isCancelled = true;
 
@@ -40,8 +38,7 @@ namespace WelneLix
             else
             {
                 strText = "Are you sure you want to stop the current conversion process?";
-                messageBoxButtons = MessageBoxButtons.YesNo;
-                dialogResult = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Question);
+                dialogResult = MessageBox.Show(strText, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (dialogResult == System.Windows.Forms.DialogResult.Yes)
                 {
                     targetLabelIndex -= 1;
@@ -143,12 +140,12 @@ namespace WelneLix
                 {
                     if (!Directory.Exists(strTempDirectory))
                     {
-                        DirectoryInfo tempDir = Directory.CreateDirectory(strTempDirectory);
+                        Directory.CreateDirectory(strTempDirectory);
                     }
                     else
                     {
                         Directory.Delete(strTempDirectory, true);
-                        DirectoryInfo tempDir = Directory.CreateDirectory(strTempDirectory);
+                        Directory.CreateDirectory(strTempDirectory);
                     }
                 }
                 catch

@@ -61,9 +61,7 @@ namespace WelneLix
                     {
                         message = ResourceStrings.GetString(20287);
                     }
-                    MessageBoxButtons buttons = MessageBoxButtons.OK;
-                    DialogResult result;
-                    result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     ResetControls();
                     return;
                 }
@@ -125,9 +123,7 @@ namespace WelneLix
                                 message = ResourceStrings.GetString(20811);
                             }
 
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            DialogResult result;
-                            result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                            MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             ResetControls();
                             return;
                         }
@@ -154,7 +150,7 @@ namespace WelneLix
                     client.Timeout = 40000;
                     // The result is not used. The call makes the client connect and authenticate,
                     // so bad credentials fail here and fall through to the fallback hosts.
-                    Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                    client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                     if (!client.ExistFolder(folderToImport))
                     {
@@ -199,7 +195,7 @@ namespace WelneLix
                         client.Dispose();
                         client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, imapUser, imapPassword);
                         client.Timeout = 15000;
-                        Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                        client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                         if (!client.ExistFolder(folderToImport))
                         {
@@ -223,22 +219,20 @@ namespace WelneLix
                         // gets a third attempt, against another host.
                         if (conversionType != 30)
                         {
-                            var buttons = MessageBoxButtons.OK;
-                            DialogResult result;
                             if (conversionType == 22 || conversionType == 28)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21002), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 // Types 22 and 28 also open an external target right after the
                                 // warning.
                                 Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
                             }
                             else if (conversionType == 24)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21584), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21584), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
                             ResetControls();
@@ -253,7 +247,7 @@ namespace WelneLix
                             client.Dispose();
                             client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, imapUser, imapPassword);
                             client.Timeout = 15000;
-                            Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                            client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                             if (!client.ExistFolder(folderToImport))
                             {
@@ -273,20 +267,18 @@ namespace WelneLix
                         }
                         catch
                         {
-                            var buttons = MessageBoxButtons.OK;
-                            DialogResult result;
                             if (conversionType == 22 || conversionType == 28)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21002), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
                             }
                             else if (conversionType == 24)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21584), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21584), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
                             ResetControls();
@@ -304,9 +296,7 @@ namespace WelneLix
                 // Any failure not handled above, including failures in the message lookups or the
                 // dialogs, ends here with a generic warning.
                 string message = ResourceStrings.GetString(19707);
-                MessageBoxButtons buttons = MessageBoxButtons.OK;
-                DialogResult result;
-                result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 ResetControls();
             }
         }
@@ -440,12 +430,12 @@ namespace WelneLix
                         FileStream fileStream = File.Create(mboxFilePath);
                         fileStream.Dispose();
                         mboxFilePath = outputFilePath + ResourceStrings.GetString(5259);
-                        DirectoryInfo directory = Directory.CreateDirectory(mboxFilePath);
+                        Directory.CreateDirectory(mboxFilePath);
                         destinationTextBox.Text = mboxFilePath;
                     }
                     else
                     {
-                        DirectoryInfo directory = Directory.CreateDirectory(outputFilePath);
+                        Directory.CreateDirectory(outputFilePath);
                         destinationTextBox.Text = outputFilePath;
                         statusText = ResourceStrings.GetString(5197);
                     }

@@ -21,8 +21,7 @@ namespace WelneLix
             {
                 tabs.SelectedTab.Text = ResourceStrings.GetString(2576);
                 string message = ResourceStrings.GetString(2712);
-                MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
@@ -36,8 +35,7 @@ namespace WelneLix
                     {
                         workerThread.Suspend();
                         string applicationRunning = ResourceStrings.GetString(2805);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        MessageBox.Show(applicationRunning, caption, btnMessageBox, MessageBoxIcon.Error);
+                        MessageBox.Show(applicationRunning, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         workerThread.Resume();
                         return;
                     }
@@ -51,8 +49,7 @@ namespace WelneLix
                 if (lSelectedPath.Count <= 0)
                 {
                     string message = ResourceStrings.GetString(2989);
-                    MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                    DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 // These lists are cleared so that revisiting this step rebuilds them rather than
@@ -188,8 +185,7 @@ namespace WelneLix
                             workerThread2.Suspend();
 
                         string msg = ResourceStrings.GetString(3202);
-                        MessageBoxButtons btn = MessageBoxButtons.YesNo;
-                        DialogResult dr = MessageBox.Show(msg, caption, btn, MessageBoxIcon.Question);
+                        DialogResult dr = MessageBox.Show(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                         if (dr == DialogResult.Yes)
                         {
                             isCancelled = true;
@@ -212,8 +208,7 @@ namespace WelneLix
                     if (srcMboxFiles.Count == 0)
                     {
                         string message = ResourceStrings.GetString(3265);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                        MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
 
@@ -348,8 +343,7 @@ namespace WelneLix
                     if (destinationTextBox.Text.Trim() == string.Empty)
                     {
                         string message = ResourceStrings.GetString(5281);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         ResetControls();
                         return;
                     }
@@ -362,7 +356,7 @@ namespace WelneLix
                         // the 18/19 branch.
                         if (!(Directory.Exists(destinationTextBox.Text) || conversionType == 18))
                         {
-                            DirectoryInfo directoryInfo = Directory.CreateDirectory(destinationTextBox.Text);
+                            Directory.CreateDirectory(destinationTextBox.Text);
                         }
 
                         // There are two separate if chains. The first covers types 1 to 10 and the
@@ -426,7 +420,7 @@ namespace WelneLix
                             // 5244 suffix. Only the suffixed folder is created here.
                             olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + str_date_fname + ResourceStrings.GetString(5235);
                             destinationTextBox.Text = destinationTextBox.Text + ResourceStrings.GetString(5244);
-                            System.IO.DirectoryInfo olmDirectory = Directory.CreateDirectory(destinationTextBox.Text);
+                            Directory.CreateDirectory(destinationTextBox.Text);
                             workerThread2 = new System.Threading.Thread(WorkerForPST2OLM);
                         }
                         else if (conversionType == 17)
@@ -445,7 +439,7 @@ namespace WelneLix
                                 // exception.
                                 try
                                 {
-                                    DirectoryInfo csvRootDirectory = Directory.CreateDirectory(csvRootFolder);
+                                    Directory.CreateDirectory(csvRootFolder);
                                 }
                                 catch { }
                             }
@@ -501,7 +495,7 @@ namespace WelneLix
                 {
                     // Any exception while starting shows its full text, and the click ends without
                     // advancing.
-                    DialogResult dialogResult = MessageBox.Show(ex.ToString());
+                    MessageBox.Show(ex.ToString());
                 }
                 return;
             }
