@@ -469,11 +469,11 @@ namespace WelneLix
 
                     string bakName = "Archive_contents" + strSysTime + "_OEC-Migrator";
 
-                    string strBakFullPath = destinationTextBox.Text.ToString() + "\\" + bakName;
+                    string strBakFullPath = destinationTextBox.Text + "\\" + bakName;
 
                     // The target lies inside the folder being moved, so this relies on MoveFolder
                     // handling a destination nested within its own source.
-                    MoveFolder(destinationTextBox.Text.ToString(), strBakFullPath);
+                    MoveFolder(destinationTextBox.Text, strBakFullPath);
                 }
                 catch { }
 
@@ -481,7 +481,7 @@ namespace WelneLix
                 {
                     // Deletes the working Archive folder if it is still there after the move; it
                     // is already gone if FMove or MoveFolder took it away.
-                    string makeIt_Archive = destinationTextBox.Text.ToString() + "\\" + "Archive";
+                    string makeIt_Archive = destinationTextBox.Text + "\\" + "Archive";
                     UpdateProgressBar(-2);
                     Directory.Delete(makeIt_Archive, true);
                 }

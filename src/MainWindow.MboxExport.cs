@@ -362,7 +362,7 @@ namespace WelneLix
             {
                 if (chkPreview.Checked == true)
                 {
-                    Pos1 = strSourceDirectory.ToString().LastIndexOf(Path.DirectorySeparatorChar);
+                    Pos1 = strSourceDirectory.LastIndexOf(Path.DirectorySeparatorChar);
                     if (Pos1 != -1)
                     {
                         destinationTextBox.Text = strSourceDirectory.Substring(0, Pos1);
@@ -532,10 +532,10 @@ namespace WelneLix
                     fullObjectFileName = strDirList[i];
                     string strFolderName = string.Empty;
                     
-                    int Pos1 = fullObjectFileName.ToString().LastIndexOf("\\");
+                    int Pos1 = fullObjectFileName.LastIndexOf("\\");
                     if (Pos1 != -1)
                     {
-                        strFolderName = fullObjectFileName.ToString().Substring(Pos1 + 1);
+                        strFolderName = fullObjectFileName.Substring(Pos1 + 1);
                     }
                     
                     bool charbValidFolder = true;

@@ -106,9 +106,9 @@ namespace WelneLix
       try
       {
         // A null Subject throws here and is caught, which leaves subject empty.
-        if (agMailMsg.Subject.ToString().Length > 0)
+        if (agMailMsg.Subject.Length > 0)
         {
-          subject = agMailMsg.Subject.ToString();
+          subject = agMailMsg.Subject;
           subject = subject.Trim();
           subject = subject.Replace(':', '_');
           subject = subject.Replace('*', '_');
@@ -334,7 +334,7 @@ namespace WelneLix
         int slashPos = this.destinationTextBox.Text.LastIndexOf('\\');
         if (slashPos != -1)
         {
-          folderPath = this.destinationTextBox.Text.Substring(0);
+          folderPath = this.destinationTextBox.Text;
           folderPath = folderPath.Remove(slashPos + 1);
         }
         // Controls are reset before the blocking message box.

@@ -425,7 +425,7 @@ namespace WelneLix
 						{
 							// LastIndexOf returns -1 when there is no backslash, and Substring
 							// would throw on that value, so that case is checked first.
-							int intLastSeparator = strSourceDirectory.ToString().LastIndexOf('\\');
+							int intLastSeparator = strSourceDirectory.LastIndexOf('\\');
 							if (intLastSeparator != -1)
 							{
 								destinationTextBox.Text = strSourceDirectory.Substring(0, intLastSeparator);

@@ -450,7 +450,7 @@ namespace WelneLix
                             // directory at the path with it. destinationTextBox then points at the
                             // directory.
                             File.Create(csvOutputPath).Dispose();
-                            csvOutputPath = string.Concat(new string[] { csvRootFolder, ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), strStopTime, ResourceStrings.GetString(5259) });
+                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + strStopTime + ResourceStrings.GetString(5259);
                             Directory.CreateDirectory(csvOutputPath);
                             destinationTextBox.Text = csvOutputPath;
                             workerThread2 = new System.Threading.Thread(WorkerForPST2CSV);
