@@ -182,7 +182,7 @@ namespace WelneLix
                 "Exchange (Dynamics 365)", "Exchange (Intune)", "Gmail", "Office 365", "Yahoo",
                 "Office 365 (sign-in)", "Exchange server", "Exchange server (all mailboxes)", "G Suite", "AOL",
                 "Zoho", "IMAP server 1", "IMAP server 2", "IMAP server 3", "IMAP server 4" });
-            formatComboBox.SelectedIndexChanged += EXPORTButton_Click;
+            formatComboBox.SelectedIndexChanged += formatComboBox_SelectedIndexChanged;
             lblExportStatus = Place(tabPgType, new Label(), 16, 76, 600);
 
             // Step 3: source
@@ -260,9 +260,9 @@ namespace WelneLix
             lblDestinationPath = Place(tabPgRun, new Label(), 16, 12, 100, "Destination");
             destinationTextBox = Place(tabPgRun, new TextBox(), 120, 8, 400);
             btnDestinationPath = Place(tabPgRun, new Button(), 528, 6, 80, "Browse");
-            btnDestinationPath.Click += lblUploadExistingPST_Click;
+            btnDestinationPath.Click += btnDestinationPath_Click;
             chkPreview = Place(tabPgRun, new CheckBox(), 120, 32, 300, "Save beside the source");
-            chkPreview.Click += CheckDateToday_Click;
+            chkPreview.Click += chkPreview_Click;
             accountLabel = Place(tabPgRun, new Label(), 16, 60, 100, "Account");
             accountTextBox = Place(tabPgRun, new TextBox(), 120, 56, 220);
             passwordLabel = Place(tabPgRun, new Label(), 350, 60, 70, "Password");
@@ -361,7 +361,7 @@ namespace WelneLix
 
             ofd.Multiselect = true;
             bgrndWrkEnumerateFolder.DoWork += worker_DoWork;
-            bgrndWrkOffice365.DoWork += StartConvert_Backup;
+            bgrndWrkOffice365.DoWork += bgrndWrkOffice365_DoWork;
 
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(680, 488);

@@ -351,7 +351,7 @@ namespace WelneLix
         /// source directory and turns off the browse control. Unchecked uses a Desktop folder with
         /// a timestamp, for example "MSGFormat_0315_1422".
         /// </summary>
-        void CheckDateToday_Click(object sender, EventArgs e)
+        void chkPreview_Click(object sender, EventArgs e)
         {
             int Pos1;
             string strMachineName;

@@ -11,7 +11,7 @@ namespace WelneLix
         /// first, then one branch per option group (0, 22-34, 15, and all other indexes, with 18
         /// and 19 searching for a profile mail folder).
         /// </summary>
-        private void EXPORTButton_Click(System.Object eventSender, System.EventArgs eventArgs)
+        private void formatComboBox_SelectedIndexChanged(System.Object eventSender, System.EventArgs eventArgs)
         {
 			DateTime dateTime;
 			string strDateTime;

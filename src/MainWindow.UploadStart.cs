@@ -377,7 +377,7 @@ namespace WelneLix
         /// listed do nothing. Exceptions are swallowed, so a failure here produces no message from
         /// this method.
         /// </summary>
-        private void StartConvert_Backup(object sender, DoWorkEventArgs e)
+        private void bgrndWrkOffice365_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -410,7 +410,7 @@ namespace WelneLix
         /// other types use a folder dialog, and a new timestamped name is built under the chosen
         /// folder.
         /// </summary>
-        private void lblUploadExistingPST_Click(object sender, EventArgs e)
+        private void btnDestinationPath_Click(object sender, EventArgs e)
         {
             if (conversionType != 0 && conversionType != 15)
             {

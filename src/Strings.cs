@@ -3,7 +3,7 @@ using ResourceStore;
 namespace WelneLix
 {
     /// <summary>
-    /// Texts of the option step (EXPORTButton_Click). The two destination kinds are the store
+    /// Texts of the option step (formatComboBox_SelectedIndexChanged). The two destination kinds are the store
     /// texts the Run step compares statusText with (5197 for a folder, 5268 for a file).
     /// </summary>
     internal static class Strings

@@ -208,18 +208,18 @@ namespace WelneLix.Tests
                 var beside = ui.Get<CheckBox>("chkPreview");
                 var destination = ui.Get<TextBox>("destinationTextBox");
                 beside.Checked = true;
-                ui.Click("CheckDateToday_Click");
+                ui.Click("chkPreview_Click");
                 Assert.Equal(parent, destination.Text);
                 Assert.False(ui.Get<Button>("btnDestinationPath").Enabled);
                 beside.Checked = false;
-                ui.Click("CheckDateToday_Click");
+                ui.Click("chkPreview_Click");
                 Assert.Contains("MSGFormat_", destination.Text);
                 Assert.True(ui.Get<Button>("btnDestinationPath").Enabled);
 
                 ui.Get<FolderBrowserDialog>("folderBrowserDialog").SelectedPath = output;
                 var ok = new Thread(() => PressOk("FolderBrowser")) { IsBackground = true };
                 ok.Start();
-                ui.Click("lblUploadExistingPST_Click");
+                ui.Click("btnDestinationPath_Click");
                 ok.Join();
                 Assert.StartsWith(output, destination.Text);
                 Assert.True(Directory.Exists(destination.Text));
