@@ -19,7 +19,7 @@ namespace WelneLix
 
 			// The reset block must run before the branches because each branch only turns on what
 			// it needs and relies on these lines to hide what the previous selection left visible.
-			lblExportStatus.Text = Strings.GetLanguageForKeysConversionEnding;
+			lblExportStatus.Text = Strings.ChooseOptionsPrompt;
 			hostLabel.Visible = false;
 			hostTextBox.Visible = false;
 			portLabel.Visible = false;
@@ -63,8 +63,8 @@ namespace WelneLix
                 // folder, a separator and the timestamp plus the PST extension.
                 destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 saveFileDialog.InitialDirectory = destinationTextBox.Text;
-                statusText = Strings.LMOfflinePstfileName;
-                saveFileDialog.Filter = Strings.PSTFileLMOfflineFilter;
+                statusText = Strings.FileDestinationStatus;
+                saveFileDialog.Filter = Strings.PstFileFilter;
                 dateTime = DateTime.Now;
                 strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
                 // strFileName already starts with a backslash and another one is added when it is
@@ -190,7 +190,7 @@ namespace WelneLix
 						chkLMOfflineOption.Visible = true;
 					}
 
-					statusText = Strings.OutlookPSTFileName;
+					statusText = Strings.FolderDestinationStatus;
 					chkRetainPSTHierarchy.Enabled = false;
 					chkRetainPSTHierarchy.Visible = false;
 					lblRetainPSTHierarchy.Visible = false;
@@ -273,7 +273,7 @@ namespace WelneLix
 					lblRetainPSTHierarchy.Visible = false;
 					destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 					saveFileDialog.InitialDirectory = destinationTextBox.Text;
-					statusText = Strings.LMOfflinePstfileName;
+					statusText = Strings.FileDestinationStatus;
 					dateTime = DateTime.Now;
 					strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
 					strFileName = @"\" + strDateTime;
@@ -335,7 +335,7 @@ namespace WelneLix
 						{
 						}
 
-						statusText = Strings.OutlookPSTFileName;
+						statusText = Strings.FolderDestinationStatus;
 						var profileRoot = new DirectoryInfo(strProfileRoot);
 						string strMailFolder = string.Empty;
 						// The named profile folder is used only when it exists and the name is not
@@ -384,7 +384,7 @@ namespace WelneLix
 						strProfileRoot += Strings.LocalAppDataProfileFolder;
 						if (Directory.Exists(strProfileRoot))
 						{
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 							strProfileRoot += Strings.MailFolderSubPath;
 							if (Directory.Exists(strProfileRoot))
 							{
@@ -434,7 +434,7 @@ namespace WelneLix
 							{
 								destinationTextBox.Text = strSourceDirectory;
 							}
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 							btnDestinationPath.Enabled = false;
 						}
 						else
@@ -453,7 +453,7 @@ namespace WelneLix
 								strPreviewResults += @"\Process_Log_" + strDateTime;
 							}
 							destinationTextBox.Text = strPreviewResults;
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 						}
 					}
 				}

@@ -8,10 +8,10 @@ namespace WelneLix
     /// </summary>
     internal static class Strings
     {
-        internal static string OutlookPSTFileName => ResourceStrings.GetString(5197);
-        internal static string LMOfflinePstfileName => ResourceStrings.GetString(5268);
-        internal const string GetLanguageForKeysConversionEnding = "Choose the options and press Next.";
-        internal const string PSTFileLMOfflineFilter = "PST files (*.pst)|*.pst";
+        internal static string FolderDestinationStatus => ResourceStrings.GetString(5197);
+        internal static string FileDestinationStatus => ResourceStrings.GetString(5268);
+        internal const string ChooseOptionsPrompt = "Choose the options and press Next.";
+        internal const string PstFileFilter = "PST files (*.pst)|*.pst";
         internal const string DateTimeFileFormat = "yyyy_MM_dd_HH_mm_ss";
         internal const string PSTFormat = ".pst";
         internal const string TXTFormat = ".txt";
