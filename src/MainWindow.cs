@@ -61,10 +61,10 @@ namespace WelneLix
                 ListSelectedPath = lSelectedPath;
                 for (int ictrSrc = 0; ictrSrc < ListSelectedPath.Count; ictrSrc++)
                 {
-                    string m_PstPath = ListSelectedPath[ictrSrc];
+                    string selectedPath = ListSelectedPath[ictrSrc];
                     bool backSlash = true;
-                    bool blnTean = false;
-                    string strSrc = m_PstPath;
+                    bool storeFound = false;
+                    string strSrc = selectedPath;
                     // Trims the selected path one backslash segment at a time until it names an
                     // existing file or contains the resource 3171 text. For example,
                     // "C:\a\b.dbx\Inbox" becomes "C:\a\b.dbx" if that file exists. The loop ends
@@ -73,16 +73,16 @@ namespace WelneLix
                     {
                         if (System.IO.File.Exists(strSrc) == true || includeAllFiles == true)
                         {
-                            blnTean = true;
+                            storeFound = true;
                             break;
                         }
                         // IndexOf searches the whole remaining path, so a match anywhere keeps
                         // strSrc as it stands at that point; it is not cut back to the matched
                         // text.
-                        int lastPst = strSrc.IndexOf(ResourceStrings.GetString(3171), 0, StringComparison.OrdinalIgnoreCase);
-                        if (lastPst != -1)
+                        int markerIndex = strSrc.IndexOf(ResourceStrings.GetString(3171), 0, StringComparison.OrdinalIgnoreCase);
+                        if (markerIndex != -1)
                         {
-                            blnTean = true;
+                            storeFound = true;
                             break;
                         }
                         int lastBk = strSrc.LastIndexOf('\\');
@@ -96,11 +96,11 @@ namespace WelneLix
                         }
                     }
 
-                    // blnTean stays false only when every prefix failed both tests, and then the
+                    // storeFound stays false only when every prefix failed both tests, and then the
                     // selection is dropped without a message.
-                    if (blnTean == true)
+                    if (storeFound == true)
                     {
-                        bool blnAddThisDB = false;
+                        bool alreadyAdded = false;
                         // Duplicates are found by exact, case-sensitive string comparison.
                         // srcMboxFiles and srchItemDB are only added to together, so the same
                         // index in each refers to the same store, and the first tree node seen for
@@ -109,11 +109,11 @@ namespace WelneLix
                         {
                             if (strSrc == this.srcMboxFiles[ictr].ToString())
                             {
-                                blnAddThisDB = true;
+                                alreadyAdded = true;
                                 break;
                             }
                         }
-                        if (blnAddThisDB == false)
+                        if (alreadyAdded == false)
                         {
                             srcMboxFiles.Add(strSrc);
                             // srcNode[ictrSrc] assumes GetCheckedDirectories fills srcNode in the same order
@@ -130,7 +130,7 @@ namespace WelneLix
                             if (strSrc != strSourceDirectory)
                             {
                                 strSrc = strSrc.Replace(strSourceDirectory + ResourceStrings.GetString(3190), "");
-                                string smbfolder = string.Empty;
+                                string accountName = string.Empty;
                                 int folderValueIndex = strSrc.IndexOf('\\');
                                 if (folderValueIndex != -1)
                                 {
@@ -138,8 +138,8 @@ namespace WelneLix
                                     folderValueIndex = strSrc.IndexOf('\\');
                                     if (folderValueIndex != -1)
                                     {
-                                        smbfolder = strSrc.Substring(0, folderValueIndex);
-                                        bool blndone = false;
+                                        accountName = strSrc.Substring(0, folderValueIndex);
+                                        bool alreadyListed = false;
                                         for (int ictr = 0; ictr < accountNames.Count; ictr++)
                                         {
                                             try
@@ -147,9 +147,9 @@ namespace WelneLix
                                                 // The test is true only when the two names are equal
                                                 // ignoring case: the match must start at 0 and the
                                                 // lengths must be the same.
-                                                if (smbfolder.IndexOf(accountNames[ictr], 0, smbfolder.Length, StringComparison.OrdinalIgnoreCase) == 0 && accountNames[ictr].Length == smbfolder.Length)
+                                                if (accountName.IndexOf(accountNames[ictr], 0, accountName.Length, StringComparison.OrdinalIgnoreCase) == 0 && accountNames[ictr].Length == accountName.Length)
                                                 {
-                                                    blndone = true;
+                                                    alreadyListed = true;
                                                     break;
                                                 }
                                             }
@@ -158,9 +158,9 @@ namespace WelneLix
 
                                         // A name is added only if it is non-empty and not already
                                         // in the list.
-                                        if (!(blndone == true || !(smbfolder.Length > 0)))
+                                        if (!(alreadyListed == true || !(accountName.Length > 0)))
                                         {
-                                            accountNames.Add(smbfolder);
+                                            accountNames.Add(accountName);
                                         }
                                     }
                                 }
@@ -214,20 +214,20 @@ namespace WelneLix
 
                     try
                     {
-                        string logFiledir = reportFilePath + ResourceStrings.GetString(3320);
+                        string logFilePath = reportFilePath + ResourceStrings.GetString(3320);
                         // Two blank lines separate this run's entries from an existing log's
                         // earlier content.
-                        if (System.IO.File.Exists(logFiledir))
+                        if (System.IO.File.Exists(logFilePath))
                         {
                             WriteLog("");
                             WriteLog("");
                         }
 
                         DateTime CurTime = DateTime.Now;
-                        string str_date_fname = CurTime.ToString(ResourceStrings.GetString(3349));
-                        string lo = ResourceStrings.GetString(3382) + str_date_fname;
+                        string startTime = CurTime.ToString(ResourceStrings.GetString(3349));
+                        string startLine = ResourceStrings.GetString(3382) + startTime;
                         WriteLog(ResourceStrings.GetString(3423));
-                        WriteLog(lo);
+                        WriteLog(startLine);
                         WriteLog(ResourceStrings.GetString(3423));
                         // One header line is written for each conversion type from 0 to 34. Any
                         // other value writes none.
@@ -307,11 +307,11 @@ namespace WelneLix
 
                     UpdateProgressBar(-1);
                     DateTime curDate = DateTime.Now;
-                    string micDateTime = curDate.ToString(ResourceStrings.GetString(3349));
+                    string runTimeStamp = curDate.ToString(ResourceStrings.GetString(3349));
                     outputFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     // The output folder name ends with a timestamp in the 3349 format, the same
                     // format used for the log header.
-                    outputFolder += string.Concat(ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), micDateTime);
+                    outputFolder += string.Concat(ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), runTimeStamp);
 
                     // Types 22 to 34 run on bgrndWrkOffice365 and return before the output-folder
                     // checks below. The start time replaces destinationTextBox, and the server and
@@ -322,8 +322,8 @@ namespace WelneLix
                         )
                     {
                         DateTime StartTime = DateTime.Now;
-                        string EndTime = StartTime.ToString(ResourceStrings.GetString(3349));
-                        destinationTextBox.Text = EndTime;
+                        string startTimeText = StartTime.ToString(ResourceStrings.GetString(3349));
+                        destinationTextBox.Text = startTimeText;
                         actionButton.Text = ResourceStrings.GetString(3193);
                         accountTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
@@ -413,12 +413,12 @@ namespace WelneLix
                         }
                         else if (conversionType == 16)
                         {
-                            DateTime objCurTime1 = DateTime.Now;
-                            string str_date_fname = objCurTime1.ToString(ResourceStrings.GetString(5214));
+                            DateTime now = DateTime.Now;
+                            string olmTimeStamp = now.ToString(ResourceStrings.GetString(5214));
                             olmOutputFile = destinationTextBox.Text;
                             // olmOutputFile is built from the folder before destinationTextBox gets its
                             // 5244 suffix. Only the suffixed folder is created here.
-                            olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + str_date_fname + ResourceStrings.GetString(5235);
+                            olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + olmTimeStamp + ResourceStrings.GetString(5235);
                             destinationTextBox.Text = destinationTextBox.Text + ResourceStrings.GetString(5244);
                             Directory.CreateDirectory(destinationTextBox.Text);
                             workerThread2 = new System.Threading.Thread(WorkerForPST2OLM);
@@ -443,14 +443,14 @@ namespace WelneLix
                                 }
                                 catch { }
                             }
-                            DateTime objCurTime = DateTime.Now;
-                            string strStopTime = objCurTime.ToString(ResourceStrings.GetString(3349));
-                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + strStopTime;
+                            DateTime now = DateTime.Now;
+                            string csvTimeStamp = now.ToString(ResourceStrings.GetString(3349));
+                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + csvTimeStamp;
                             // A file is created at the path without the 5259 suffix, and a
                             // directory at the path with it. destinationTextBox then points at the
                             // directory.
                             File.Create(csvOutputPath).Dispose();
-                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + strStopTime + ResourceStrings.GetString(5259);
+                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + csvTimeStamp + ResourceStrings.GetString(5259);
                             Directory.CreateDirectory(csvOutputPath);
                             destinationTextBox.Text = csvOutputPath;
                             workerThread2 = new System.Threading.Thread(WorkerForPST2CSV);
