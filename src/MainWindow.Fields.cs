@@ -38,7 +38,7 @@ namespace WelneLix
         private string strLogFilePath;
         private string strInstallationPath = System.IO.Path.GetDirectoryName(typeof(MainWindow).Assembly.Location);
         private string strCompanyName = "WelneLix";
-        private string strOlStoreKey = @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList";
+        private string profileListKey = @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList";
         private string strDestPstFileDir = string.Empty;
         private string strCurrentTask;
         private string currentPath;

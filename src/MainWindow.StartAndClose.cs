@@ -68,7 +68,7 @@ namespace WelneLix
         /// <summary>
         /// Method to get the list of checked directories
         /// </summary>
-        private List<string> GetCheckedDirectories(TreeNodeCollection nodes, ref List<TreeNode> strSourcePaths)
+        private List<string> GetCheckedDirectories(TreeNodeCollection nodes, ref List<TreeNode> checkedNodes)
         {
             List<string> arrFolderList = new List<string>();
             if (nodes != null)
@@ -94,10 +94,10 @@ namespace WelneLix
                             {
                                 arrFolderList.Add(strOriginalPath);
                             }
-                            strSourcePaths.Add(node);
+                            checkedNodes.Add(node);
                         }
                     }
-                    arrFolderList.AddRange(GetCheckedDirectories(node.Nodes, ref strSourcePaths));
+                    arrFolderList.AddRange(GetCheckedDirectories(node.Nodes, ref checkedNodes));
                 }
             }
             return arrFolderList;
@@ -121,10 +121,10 @@ namespace WelneLix
         /// </summary>
         public static void BypassCertificateError()
         {
-            System.Net.Security.RemoteCertificateValidationCallback temp = ServicePointManager.ServerCertificateValidationCallback;
+            System.Net.Security.RemoteCertificateValidationCallback currentCallback = ServicePointManager.ServerCertificateValidationCallback;
             if (rcvc == null)
                 rcvc = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
-            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(temp, rcvc);
+            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, rcvc);
         }
 
         private void MainWindow_Shown(System.Object sender, System.EventArgs e)
@@ -168,11 +168,10 @@ namespace WelneLix
                 customPathRadioButton.Checked = false;
                 customPathRadioButton.Enabled = true;
                 string strProfilePath = string.Empty;
-                string strProfileFilePath = strOlStoreKey;
                 RegistryKey Key = null;
                 try
                 {
-                    Key = Registry.CurrentUser.OpenSubKey(strProfileFilePath, false);
+                    Key = Registry.CurrentUser.OpenSubKey(profileListKey, false);
 
                     if (Key != null)
                     {
