@@ -70,31 +70,31 @@ namespace WelneLix
                 {
                     // A value of -1 is passed to UpdateProgressBar before any network call.
                     UpdateProgressBar(-1);
-                    string userNameIDSynch = String.Empty;
+                    string userNameSuffix = String.Empty;
                     // Each preset target type fixes the host and port 993. For types 31 to 34 the
-                    // host and port come from the user's fields instead. userNameIDSynch is a
+                    // host and port come from the user's fields instead. userNameSuffix is a
                     // suffix appended to the user name when it is not already present.
                     if (conversionType == 22 || conversionType == 28)
                     {
-                        userNameIDSynch = ResourceStrings.GetString(20524);
+                        userNameSuffix = ResourceStrings.GetString(20524);
                         imapHost = ResourceStrings.GetString(20545);
                         imapPort = 993;
                     }
                     else if (conversionType == 24)
                     {
-                        userNameIDSynch = ResourceStrings.GetString(20574);
+                        userNameSuffix = ResourceStrings.GetString(20574);
                         imapHost = ResourceStrings.GetString(20595);
                         imapPort = 993;
                     }
                     else if (conversionType == 29)
                     {
-                        userNameIDSynch = "";
+                        userNameSuffix = "";
                         imapHost = ResourceStrings.GetString(20634);
                         imapPort = 993;
                     }
                     else if (conversionType == 30)
                     {
-                        userNameIDSynch = "";
+                        userNameSuffix = "";
                         imapHost = ResourceStrings.GetString(20691);
                         imapPort = 993;
                     }
@@ -105,7 +105,7 @@ namespace WelneLix
                         // later as a connection error.
                         if (hostTextBox.Text.Trim() != String.Empty && portTextBox.Text.Trim() != String.Empty)
                         {
-                            userNameIDSynch = "";
+                            userNameSuffix = "";
                             imapHost = hostTextBox.Text;
                             int.TryParse(portTextBox.Text, out imapPort);
                         }
@@ -132,18 +132,18 @@ namespace WelneLix
                     // connections in the catch block below reuse them.
                     imapUser = accountTextBox.Text;
                     imapPassword = passwordTextBox.Text;
-                    string keepEmail = imapUser;
-                    // When userNameIDSynch is empty, Contains is always true, so the name is used
+                    string signInName = imapUser;
+                    // When userNameSuffix is empty, Contains is always true, so the name is used
                     // as typed. Otherwise the suffix is appended only if it is missing, for
                     // example "name" becomes "name" + suffix.
-                    if (imapUser.ToLower().Trim().Contains(userNameIDSynch))
+                    if (imapUser.ToLower().Trim().Contains(userNameSuffix))
                     {
-                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, keepEmail, imapPassword);
+                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, signInName, imapPassword);
                     }
                     else
                     {
-                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, keepEmail + userNameIDSynch, imapPassword);
-                        keepEmail += userNameIDSynch;
+                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, signInName + userNameSuffix, imapPassword);
+                        signInName += userNameSuffix;
                     }
                     // The first attempt allows 40000 ms; the fallback attempts below allow only
                     // 15000 ms.
@@ -173,7 +173,7 @@ namespace WelneLix
                     // The name stored back into the field includes any appended suffix, which lets
                     // the conversion sign in with the same name that was just tested.
                     client.Dispose();
-                    imapUser = keepEmail;
+                    imapUser = signInName;
                 }
                 catch (Exception ee)
                 {
@@ -452,14 +452,14 @@ namespace WelneLix
             {
                 DateTime now = DateTime.Now;
                 String dateTime = now.ToString(ResourceStrings.GetString(3349));
-                string destinationFolder = ResourceStrings.GetString(5178) + dateTime;
-                saveFileDialog.FileName = destinationFolder;
+                string defaultFileName = ResourceStrings.GetString(5178) + dateTime;
+                saveFileDialog.FileName = defaultFileName;
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     destinationTextBox.Text = saveFileDialog.FileName;
                     // The file name is reset to the suggested default so the dialog proposes it
                     // again next time. Type 15 does not reset it.
-                    saveFileDialog.FileName = destinationFolder;
+                    saveFileDialog.FileName = defaultFileName;
                     statusText = ResourceStrings.GetString(5268);
                 }
             }
@@ -467,8 +467,8 @@ namespace WelneLix
             {
                 DateTime now = DateTime.Now;
                 String dateTime = now.ToString(ResourceStrings.GetString(3349));
-                string destinationFolder = ResourceStrings.GetString(5178) + dateTime;
-                saveFileDialog.FileName = destinationFolder;
+                string defaultFileName = ResourceStrings.GetString(5178) + dateTime;
+                saveFileDialog.FileName = defaultFileName;
                 // Type 15 sets a file filter before showing the dialog; type 0 uses the dialog's
                 // current filter.
                 saveFileDialog.Filter = ResourceStrings.GetString(14920);
