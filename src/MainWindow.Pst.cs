@@ -492,8 +492,7 @@ namespace WelneLix
                     {
                         // folderInfo_Write is passed by ref, so the caller continues writing into
                         // the folder built here in the new PST.
-                        FolderInfo tempFolderInfo_Write = writedPSTFile.RootFolder.AddSubFolder(sourceOESubFolderName);
-                        folderInfo_Write = tempFolderInfo_Write;
+                        folderInfo_Write = writedPSTFile.RootFolder.AddSubFolder(sourceOESubFolderName);
 
                         lastCreatedFolderInfo = folderInfo_Write;
                     }
@@ -534,8 +533,7 @@ namespace WelneLix
                                 FolderInfo styp1 = folderInfo_Write.GetSubFolder(tempStr);
                                 if (styp1 == null)
                                 {
-                                    FolderInfo aspp3 = folderInfo_Write.AddSubFolder(tempStr);
-                                    folderInfo_Write = aspp3;
+                                    folderInfo_Write = folderInfo_Write.AddSubFolder(tempStr);
                                 }
                                 else
                                     folderInfo_Write = styp1;

@@ -427,8 +427,7 @@ namespace WelneLix
                     if (conversionType == 18 || conversionType == 19)
                     {
                         mboxFilePath = outputFilePath;
-                        FileStream fileStream = File.Create(mboxFilePath);
-                        fileStream.Dispose();
+                        File.Create(mboxFilePath).Dispose();
                         mboxFilePath = outputFilePath + ResourceStrings.GetString(5259);
                         Directory.CreateDirectory(mboxFilePath);
                         destinationTextBox.Text = mboxFilePath;
