@@ -21,8 +21,8 @@ namespace WelneLix
         // Stores the index of the general conversion option
         private int intGeneralOption;
 
-        // Stores size data in GB
-        private int intPSTSize = 0;
+        // Size limit of a PST before the next one is started (see CheckPstSize)
+        private int splitSizeOption = 0;
 
         private FolderInfo lastCreatedFolderInfo;
 
@@ -53,7 +53,7 @@ namespace WelneLix
         private System.Collections.Generic.List<string> strSpecialDirNames;
 
         // Number of PST files started because of the size limit
-        private int subject_count = 0;
+        private int splitCount = 0;
 
         private PersonalStorage writedPSTFile;
 
@@ -171,7 +171,7 @@ namespace WelneLix
                 string strPath = string.Empty;
                 bool isFirstLoop = true;
                 string currentFileName = string.Empty;
-                int str_i = 0;
+                int fileIndex = 0;
 
                 if (!FolderPerPst.Checked)
                 {
@@ -187,11 +187,11 @@ namespace WelneLix
 
                 isFirstLoop = true;
                 currentFileName = "";
-                str_i = 0;
+                fileIndex = 0;
                 showExtraMessage = false;
 
                 // Main loop
-                while (str_i < srcMboxFiles.Count)
+                while (fileIndex < srcMboxFiles.Count)
                 {
                     try
                     {
@@ -204,10 +204,10 @@ namespace WelneLix
                         FolderInfo folderInfo_Write = null;
                         bool skipFile = false;
                         string fileName = string.Empty;
-                        int fileNameIndex = srcMboxFiles[str_i].ToString().LastIndexOf('\\');
+                        int fileNameIndex = srcMboxFiles[fileIndex].ToString().LastIndexOf('\\');
                         if (fileNameIndex != -1)
                         {
-                            fileName = srcMboxFiles[str_i].ToString().Substring(fileNameIndex + 1);
+                            fileName = srcMboxFiles[fileIndex].ToString().Substring(fileNameIndex + 1);
                         }
 
                         relativePath = "";
@@ -230,14 +230,14 @@ namespace WelneLix
                                         // The first entry of strSpecialDirNames found anywhere in
                                         // the path wins, with case ignored, so the order of that
                                         // list decides the match for nested or overlapping names.
-                                        if (srcMboxFiles[str_i].ToString().IndexOf(tmpFolderName, 0, StringComparison.OrdinalIgnoreCase) != -1)
+                                        if (srcMboxFiles[fileIndex].ToString().IndexOf(tmpFolderName, 0, StringComparison.OrdinalIgnoreCase) != -1)
                                         {
-                                            index = srcMboxFiles[str_i].ToString().IndexOf(tmpFolderName, 0, StringComparison.OrdinalIgnoreCase);
+                                            index = srcMboxFiles[fileIndex].ToString().IndexOf(tmpFolderName, 0, StringComparison.OrdinalIgnoreCase);
                                             fileName = tmpFolderName;
 
                                             try
                                             {
-                                                relativePath = srcMboxFiles[str_i].ToString().Substring(index);
+                                                relativePath = srcMboxFiles[fileIndex].ToString().Substring(index);
                                                 // Only the matched name at the start is removed,
                                                 // whatever its case; deeper segments keep theirs.
                                                 relativePath = relativePath.Substring(fileName.Length);
@@ -270,18 +270,18 @@ namespace WelneLix
                                         // The last four characters of the chosen path are assumed
                                         // to be ".pst". For example, "C:\Out\mail.pst" with name
                                         // "Inbox" gives "C:\Out\mail_Inbox.pst".
-                                        string tmpDocsysFolderName = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
-                                        tmpDocsysFolderName = tmpDocsysFolderName + "_" + fileName + ".pst";
+                                        string perFolderPstPath = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
+                                        perFolderPstPath = perFolderPstPath + "_" + fileName + ".pst";
 
                                         // A PST with this name already exists, so a number is
                                         // appended since .pst's with the same name cannot be
                                         // created in the same directory
-                                        if (File.Exists(tmpDocsysFolderName))
+                                        if (File.Exists(perFolderPstPath))
                                         {
                                             int i = 0;
                                             while (i < 100)
                                             {
-                                                tmpDocsysFolderName = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
+                                                perFolderPstPath = destinationTextBox.Text.Substring(0, destinationTextBox.Text.Length - 4);
 
                                                 // The suffix builds on fileName from the previous
                                                 // pass, so the tries are Inbox_0, then Inbox_0_1,
@@ -289,8 +289,8 @@ namespace WelneLix
                                                 // used even if that file exists.
                                                 fileName = fileName + "_" + i.ToString();
 
-                                                tmpDocsysFolderName = tmpDocsysFolderName + "_" + fileName + ".pst";
-                                                if (!File.Exists(tmpDocsysFolderName))
+                                                perFolderPstPath = perFolderPstPath + "_" + fileName + ".pst";
+                                                if (!File.Exists(perFolderPstPath))
                                                     break;
 
                                                 i++;
@@ -299,14 +299,14 @@ namespace WelneLix
 
                                         // The display name uses the same suffixed fileName as the
                                         // file name, so it stays in step with the file on disk.
-                                        string newPst_Output = saveFileDialog.FileName + "_" + fileName;
+                                        string perFolderPstName = saveFileDialog.FileName + "_" + fileName;
 
-                                        newPstFolderPath = tmpDocsysFolderName;
+                                        newPstFolderPath = perFolderPstPath;
                                         pstFilePath = newPstFolderPath;
-                                        newPstName = newPst_Output;
+                                        newPstName = perFolderPstName;
 
-                                        writedPSTFile = PersonalStorage.Create(tmpDocsysFolderName.Trim(), FileFormatVersion.Unicode);
-                                        writedPSTFile.Store.ChangeDisplayName(newPst_Output);
+                                        writedPSTFile = PersonalStorage.Create(perFolderPstPath.Trim(), FileFormatVersion.Unicode);
+                                        writedPSTFile.Store.ChangeDisplayName(perFolderPstName);
 
                                         folderInfo_Write = writedPSTFile.RootFolder;
                                     }
@@ -318,7 +318,7 @@ namespace WelneLix
                                     // A PST that can't be made or switched to takes no folder.
                                     skipFile = true;
                                     showExtraMessage = true;
-                                    WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
+                                    WriteLog("Failed to convert " + srcMboxFiles[fileIndex] + ": " + ex.Message);
                                 }
                             }
                             else
@@ -328,13 +328,13 @@ namespace WelneLix
                                 try
                                 {
                                     int tmpIndex = strSourceDirectory.Length;
-                                    string maniFolderName = srcMboxFiles[str_i].ToString();
+                                    string sourceFolderPath = srcMboxFiles[fileIndex].ToString();
 
                                     // The path relative to strSourceDirectory is taken by dropping
                                     // the directory and one separator. A source path that is
                                     // shorter causes an exception, and that folder is then
                                     // skipped.
-                                    relativePath = maniFolderName.Substring(tmpIndex + 1);
+                                    relativePath = sourceFolderPath.Substring(tmpIndex + 1);
                                 }
                                 catch (Exception)
                                 {
@@ -344,16 +344,16 @@ namespace WelneLix
                         }
 
                         if (!skipFile)
-                            ReadFolderStructure(0, folderInfo_Write, "", srcMboxFiles[str_i].ToString(), strPath, null, null, null, null, relativePath, srchItemDB[str_i]);
+                            ReadFolderStructure(0, folderInfo_Write, "", srcMboxFiles[fileIndex].ToString(), strPath, null, null, null, null, relativePath, srchItemDB[fileIndex]);
                     }
                     catch (Exception ex)
                     {
                         showExtraMessage = true;
-                        WriteLog("Failed to convert " + srcMboxFiles[str_i] + ": " + ex.Message);
+                        WriteLog("Failed to convert " + srcMboxFiles[fileIndex] + ": " + ex.Message);
                     }
                     // The index advances after each folder. The catch logs a failing folder and
                     // passes over it without stopping the remaining ones.
-                    str_i++;
+                    fileIndex++;
                 } // end of main loop
 
                 // This closes the last open PST, whether it is the single one, the last per-folder
@@ -368,21 +368,21 @@ namespace WelneLix
                 else
                     strOutFileLogNotification = "Outlook Express to Outlook PST conversion " + strRunEnd + Environment.NewLine + "PST file is generated, ";
 
-                string strLtxtName = destinationTextBox.Text.Trim();
+                string reportedName = destinationTextBox.Text.Trim();
 
                 if (objWithNamesCheckBox.Checked || FolderPerPst.Checked)
                 {
                     // In name or per-folder mode, the reported name is derived from the chosen PST
                     // path: "mail.pst" becomes "mail_fullexport.txt".
-                    strLtxtName = strLtxtName.Substring(0, strLtxtName.Length - 4);
-                    strLtxtName = strLtxtName + "_fullexport.txt";
+                    reportedName = reportedName.Substring(0, reportedName.Length - 4);
+                    reportedName = reportedName + "_fullexport.txt";
                 }
 
-                strOutFileLogNotification += "@ " + strLtxtName;
+                strOutFileLogNotification += "@ " + reportedName;
 
                 try
                 {
-                    var strOutputFileLogLine = "Output file: " + strLtxtName;
+                    var strOutputFileLogLine = "Output file: " + reportedName;
                     WriteLog(strOutputFileLogLine);
 
                     if (isCancelled)
@@ -439,44 +439,44 @@ namespace WelneLix
             try
             {
                 long pstFileSize = new System.IO.FileInfo(pstFilePath).Length;
-                // The limit follows intPSTSize: 0 is 2 GB, 1 is 5 GB, 2 is 10 GB, and any other
+                // The limit follows splitSizeOption: 0 is 2 GB, 1 is 5 GB, 2 is 10 GB, and any other
                 // value keeps the 2 GB default. The size is read from pstFilePath, so that field
                 // must always point at the file currently open in writedPSTFile.
                 long compareFileSize = 2147483648; // 2GB
-                if (intPSTSize == 0)
+                if (splitSizeOption == 0)
                     compareFileSize = 2147483648; // 2GB == (2048*1024*1024) Octet=2,147,483,648
-                else if (intPSTSize == 1)
+                else if (splitSizeOption == 1)
                     compareFileSize = 5368709120; // 5GB
-                else if (intPSTSize == 2)
+                else if (splitSizeOption == 2)
                     compareFileSize = 10737418240; // 10GB
 
                 // General Conversion Code
                 if (pstFileSize > compareFileSize)
                 {
                     newPSTCreated = true;
-                    // subject_count is never reset in the shown code, so split numbers keep rising
+                    // splitCount is never reset, so split numbers keep rising
                     // across every source folder and every per-folder PST in the run.
-                    subject_count += 1;
+                    splitCount += 1;
 
                     // The full PST is closed before its successor is created, so no more items go
                     // to it after this point.
                     writedPSTFile.Dispose();
 
-                    string tempWritedPSTFile = newPstFolderPath;
+                    string nextPstPath = newPstFolderPath;
 
                     // The next file is named from newPstFolderPath, not from the previous split
                     // file, so the names do not grow with each split. For example,
-                    // "C:\Out\mail.pst" with subject_count 2 becomes "C:\Out\mail_2.pst". The last
+                    // "C:\Out\mail.pst" with splitCount 2 becomes "C:\Out\mail_2.pst". The last
                     // four characters are assumed to be ".pst".
-                    tempWritedPSTFile = tempWritedPSTFile.Remove(tempWritedPSTFile.Length - 4, 4);
-                    tempWritedPSTFile = tempWritedPSTFile + "_" + subject_count.ToString() + ".pst";
+                    nextPstPath = nextPstPath.Remove(nextPstPath.Length - 4, 4);
+                    nextPstPath = nextPstPath + "_" + splitCount.ToString() + ".pst";
 
                     // This is updated before Create, so the next size check measures the new file
                     // rather than the one just closed.
-                    pstFilePath = tempWritedPSTFile;
-                    writedPSTFile = PersonalStorage.Create(tempWritedPSTFile, FileFormatVersion.Unicode);
+                    pstFilePath = nextPstPath;
+                    writedPSTFile = PersonalStorage.Create(nextPstPath, FileFormatVersion.Unicode);
 
-                    string storeDisplayName = newPstName + "_" + subject_count.ToString();
+                    string storeDisplayName = newPstName + "_" + splitCount.ToString();
                     writedPSTFile.Store.ChangeDisplayName(storeDisplayName);
 
                     string sourceOESubFolderName = string.Empty;
@@ -518,11 +518,11 @@ namespace WelneLix
                             if (start != -1)
                             {
                                 string folderName = tempStr.Substring(0, start);
-                                FolderInfo styp1 = folderInfo_Write.GetSubFolder(folderName);
-                                if (styp1 == null)
+                                FolderInfo subFolder = folderInfo_Write.GetSubFolder(folderName);
+                                if (subFolder == null)
                                     folderInfo_Write = folderInfo_Write.AddSubFolder(folderName);
                                 else
-                                    folderInfo_Write = styp1;
+                                    folderInfo_Write = subFolder;
 
                                 // This removes the segment and its backslash, so the loop ends on
                                 // the last segment. That segment is handled in the else branch.
@@ -530,13 +530,13 @@ namespace WelneLix
                             }
                             else
                             {
-                                FolderInfo styp1 = folderInfo_Write.GetSubFolder(tempStr);
-                                if (styp1 == null)
+                                FolderInfo subFolder = folderInfo_Write.GetSubFolder(tempStr);
+                                if (subFolder == null)
                                 {
                                     folderInfo_Write = folderInfo_Write.AddSubFolder(tempStr);
                                 }
                                 else
-                                    folderInfo_Write = styp1;
+                                    folderInfo_Write = subFolder;
 
                                 break;
                             }
