@@ -199,18 +199,18 @@ namespace WelneLix
       try
       {
         string version = string.Empty;
-        string _stName;
-        NotesDatabase _NotesDB;
+        string notesVersion;
+        NotesDatabase templateDatabase;
         try
         {
           this.UpdateProgressBar(-1);
           this.notesSession = new NotesSession();
           this.notesSession.Initialize("");
-          _stName = this.notesSession.NotesVersion;
-          _stName = _stName.Replace("Release ", "");
+          notesVersion = this.notesSession.NotesVersion;
+          notesVersion = notesVersion.Replace("Release ", "");
           // Example: "Release 9.0.1" becomes "9.0". A version string shorter than three characters
           // throws and ends in the missing-client message.
-          version = _stName.Substring(0, 3);
+          version = notesVersion.Substring(0, 3);
           if (version.Length > 0)
           {
             version = version.Replace("[AD]", "");
@@ -226,18 +226,18 @@ namespace WelneLix
           this.ResetControls();
           return;
         }
-        _NotesDB = null;
+        templateDatabase = null;
         try
         {
           this.sourceDatabase = null;
           this.createdDatabase = null;
           // Types 4 and 17 hand in the output folder, which the Run step has made, and type 15 a
           // file. In a folder the shared database is document.nsf, the name the message below gives.
-          string text1 = Directory.Exists(this.destinationTextBox.Text) ? this.destinationTextBox.Text + "\\document.nsf" : this.destinationTextBox.Text;
+          string databasePath = Directory.Exists(this.destinationTextBox.Text) ? this.destinationTextBox.Text + "\\document.nsf" : this.destinationTextBox.Text;
           // The template to open is chosen by the version prefix taken above.
           string templatePath = "CN=Trash/O=" + version + ".nsf";
-          _NotesDB = this.notesSession.GetDatabase("", templatePath, true);
-          this.createdDatabase = _NotesDB.CreateFromTemplate("", text1, true, 0);
+          templateDatabase = this.notesSession.GetDatabase("", templatePath, true);
+          this.createdDatabase = templateDatabase.CreateFromTemplate("", databasePath, true, 0);
           this.createdDatabase.GrantAccess("-Default-", ACLLEVEL.ACLLEVEL_READER);
         }
         catch
@@ -282,9 +282,9 @@ namespace WelneLix
               {
                 this.targetFilePath = this.destinationTextBox.Text + "\\" + fileName + "_PSTExporter.nsf";
                 string destMailFile = this.destinationTextBox.Text + "\\" + fileName + "-mboxmail.nsf";
-                string text = "CN=Trash/O=" + version + ".nsf";
-                _NotesDB = this.notesSession.GetDatabase("", text, true);
-                this.createdDatabase = _NotesDB.CreateFromTemplate("", destMailFile, true, 0);
+                string templatePath = "CN=Trash/O=" + version + ".nsf";
+                templateDatabase = this.notesSession.GetDatabase("", templatePath, true);
+                this.createdDatabase = templateDatabase.CreateFromTemplate("", destMailFile, true, 0);
                 this.createdDatabase.GrantAccess("-Default-", ACLLEVEL.ACLLEVEL_READER);
               }
               // srchItemDB is indexed in step with srcMboxFiles, so it needs at least as many
@@ -306,7 +306,7 @@ namespace WelneLix
         {
           this.sourceDatabase = null;
           this.createdDatabase = null;
-          _NotesDB = null;
+          templateDatabase = null;
           this.notesSession = null;
         }
         catch
