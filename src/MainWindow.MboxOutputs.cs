@@ -34,22 +34,22 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
-                        // strExt holds the whole file name after the last backslash, not an
-                        // extension. For example "C:\in\box.mbox" gives "box.mbox". A path with no
+                        string fileName = string.Empty;
+                        // fileName holds the whole name after the last backslash, extension
+                        // included. For example "C:\in\box.mbox" gives "box.mbox". A path with no
                         // backslash leaves it empty, so the tilde test fails and the file goes
                         // down the per-file folder branch.
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // This branch keeps the source layout. It runs when includeAllFiles is set or
                         // when the file name starts with "~". The ordinal ignore-case comparison
                         // makes no difference for "~".
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -59,8 +59,8 @@ namespace WelneLix
                                 // shorter than the source plus one throws, and continue skips that
                                 // file with no log entry.
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -77,7 +77,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -123,7 +123,7 @@ namespace WelneLix
                 }
                 // The folder path is read before the modal boxes are shown, so the folder that
                 // opens is the one used for this run.
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 // The CSV is built before the summary, so it exists when the user is told the run
                 // is finished.
                 CreateCSV();
@@ -147,9 +147,9 @@ namespace WelneLix
 
                 // Explorer is started only for an existing folder. A blank or removed output path
                 // opens nothing and shows no error.
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
@@ -175,24 +175,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". It relies on the path beginning with
                         // strSourceDirectory plus a separator.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -207,7 +207,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -246,7 +246,7 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 // The CSV is created before the summary, and Explorer starts only after the modal
                 // boxes are closed.
                 CreateCSV();
@@ -263,9 +263,9 @@ namespace WelneLix
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
@@ -289,24 +289,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Otherwise the output goes flat or into a per-file
                         // folder, depending on the checkbox.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -321,7 +321,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -360,7 +360,7 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
@@ -378,9 +378,9 @@ namespace WelneLix
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
@@ -404,23 +404,23 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Other files follow chkCreateSubdirectory.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -435,7 +435,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -474,7 +474,7 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
@@ -489,9 +489,9 @@ namespace WelneLix
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
@@ -513,24 +513,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Unchecked chkCreateSubdirectory gives each file
                         // its own subfolder.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -545,7 +545,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -584,7 +584,7 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
                 if (APPENDATTACHMENT)
@@ -601,9 +601,9 @@ namespace WelneLix
                     if (System.IO.File.Exists(LogfilePathName))
                         Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
@@ -625,24 +625,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". The relative name is cut after strSourceDirectory
                         // and one separator.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -657,7 +657,7 @@ namespace WelneLix
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
                                 Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
@@ -696,7 +696,7 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 // The summary text depends only on isCancelled and says nothing about how many
                 // files converted.
@@ -713,9 +713,9 @@ namespace WelneLix
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
