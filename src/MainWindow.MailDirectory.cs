@@ -39,7 +39,7 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = destinationTextBox.Text;
+                        string destination = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         // IndexOf(...) == 0 means the file name starts with "Archive.pst",
@@ -49,13 +49,13 @@ namespace WelneLix
                         {
                             try
                             {
-                                int lengh = strSourceDirectory.Length;
+                                int sourceDirLength = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
                                 // Skips the source directory and its trailing separator: a source
                                 // directory "C:\in" and path "C:\in\a\b.pst" give "a\b.pst". A
                                 // path shorter than that throws, and the continue skips the file.
-                                relativePath = path.Substring(lengh + 1);
-                                DESTINATION = destinationTextBox.Text;
+                                relativePath = path.Substring(sourceDirLength + 1);
+                                destination = destinationTextBox.Text;
                             }
                             catch (Exception ex)
                             {
@@ -68,17 +68,17 @@ namespace WelneLix
                             // checked, each store gets a subfolder named after its file so the
                             // stores' folder trees stay apart.
                             if (!folderPerStoreCheckBox.Checked)
-                                DESTINATION = destinationTextBox.Text;
+                                destination = destinationTextBox.Text;
                             else
                             {
-                                DESTINATION = DESTINATION + "\\" + strOutlookStoreName;
-                                System.IO.Directory.CreateDirectory(DESTINATION);
+                                destination = destination + "\\" + strOutlookStoreName;
+                                System.IO.Directory.CreateDirectory(destination);
                             }
                         }
 
                         // srchItemDB is indexed by the same x, so it must hold one entry per
                         // source file, in the same order.
-                        ReadFolderStructure((int)FunctionType.BDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.BDL, null, destination, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
 
                     }
                     catch (Exception ex)
@@ -88,13 +88,13 @@ namespace WelneLix
                     }
                 }
 
-                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+                string completionMessage = "Export completed successfully,\nPDF path ";
 
                 if (isCancelled)
-                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+                    completionMessage = "Migration completed successfully,\nPDF path ";
 
                 // The opening parenthesis is never closed in this message.
-                strPDFInBDL += "(" + destinationTextBox.Text.Trim();
+                completionMessage += "(" + destinationTextBox.Text.Trim();
 
                 try
                 {
@@ -106,31 +106,31 @@ namespace WelneLix
                 }
                 catch { }
 
-                string mydocpath = destinationTextBox.Text;
+                string openedFolder = destinationTextBox.Text;
 
                 // The conversion state is cleared before the dialogs are shown, so the modal
                 // message boxes appear only after the run has been reset.
                 ResetControls();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                MainWindow.TopMostMessageBox.Show(completionMessage, caption);
 
                 if (showExtraMessage)
                 {
-                    strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                    completionMessage = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(completionMessage, caption);
                 }
 
                 // The config file path is this prefix joined directly to the resource name, with
                 // no separator added, so the prefix must end with its own separator.
-                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string configFilePath = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
-                if (File.Exists(Location))
+                if (File.Exists(configFilePath))
                 {
-                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, configFilePath);
                 }
 
                 // Only opens the output folder if it still exists after the run.
-                if (Directory.Exists(mydocpath))
-                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+                if (Directory.Exists(openedFolder))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, openedFolder);
             }
             catch (Exception exp1)
             {
@@ -218,7 +218,7 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = destinationTextBox.Text;
+                        string destination = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         // Archive.pst-style sources and flagged runs go to the output root with a
@@ -227,10 +227,10 @@ namespace WelneLix
                         {
                             try
                             {
-                                int lengh = strSourceDirectory.Length;
+                                int sourceDirLength = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                relativePath = path.Substring(lengh + 1);
-                                DESTINATION = destinationTextBox.Text;
+                                relativePath = path.Substring(sourceDirLength + 1);
+                                destination = destinationTextBox.Text;
 
                             }
                             catch (Exception ex)
@@ -244,19 +244,19 @@ namespace WelneLix
                             // Each new store subfolder is registered with RGE only when this step
                             // creates it, matching how the info and Archive folders are handled.
                             if (!folderPerStoreCheckBox.Checked)
-                                DESTINATION = strArchiveDir;
+                                destination = strArchiveDir;
                             else
                             {
-                                DESTINATION = strArchiveDir + "\\" + strOutlookStoreName;
-                                if (!Directory.Exists(DESTINATION))
+                                destination = strArchiveDir + "\\" + strOutlookStoreName;
+                                if (!Directory.Exists(destination))
                                 {
-                                    System.IO.Directory.CreateDirectory(DESTINATION);
-                                    RGE.WriteOPIM(DESTINATION, OPIMType.Directory);
+                                    System.IO.Directory.CreateDirectory(destination);
+                                    RGE.WriteOPIM(destination, OPIMType.Directory);
                                 }
                             }
                         }
 
-                        ReadFolderStructure((int)FunctionType.MDir, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.MDir, null, destination, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -309,34 +309,34 @@ namespace WelneLix
                     MessageBox.Show("Error while creating the zip file.");
                 }
 
-                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+                string completionMessage = "Export completed successfully,\nPDF path ";
 
                 if (isCancelled)
-                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+                    completionMessage = "Migration completed successfully,\nPDF path ";
 
                 if (bZipped)
-                    strPDFInBDL += "(" + strZipFile;
+                    completionMessage += "(" + strZipFile;
                 else
-                    strPDFInBDL += "(" + destinationTextBox.Text.Trim();
+                    completionMessage += "(" + destinationTextBox.Text.Trim();
 
-                string mydocpath = string.Empty;
+                string openedFolder = string.Empty;
                 if (bZipped)
                 {
                     // After zipping, the folder opened is the parent of the deleted output folder,
                     // including its trailing backslash, where the zip now sits; with no backslash
-                    // mydocpath stays empty and nothing is opened.
-                    int u = destinationTextBox.Text.LastIndexOf('\\');
-                    if (u != -1)
-                        mydocpath = destinationTextBox.Text.Remove(u + 1);
+                    // openedFolder stays empty and nothing is opened.
+                    int lastSlash = destinationTextBox.Text.LastIndexOf('\\');
+                    if (lastSlash != -1)
+                        openedFolder = destinationTextBox.Text.Remove(lastSlash + 1);
                 }
                 else
                 {
-                    mydocpath = destinationTextBox.Text;
+                    openedFolder = destinationTextBox.Text;
                 }
 
                 try
                 {
-                    WriteLog("Output location: " + mydocpath);
+                    WriteLog("Output location: " + openedFolder);
                     if (isCancelled)
                         WriteLog("Migration completed");
                     else
@@ -345,23 +345,23 @@ namespace WelneLix
                 catch { }
 
                 ResetControls();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                MainWindow.TopMostMessageBox.Show(completionMessage, caption);
 
                 if (showExtraMessage)
                 {
-                    strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                    completionMessage = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(completionMessage, caption);
                 }
 
-                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string configFilePath = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
-                if (File.Exists(Location))
+                if (File.Exists(configFilePath))
                 {
-                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, configFilePath);
                 }
 
-                if (Directory.Exists(mydocpath))
-                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+                if (Directory.Exists(openedFolder))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, openedFolder);
             }
             catch (Exception exp)
             {
@@ -392,19 +392,19 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        // DESTINATION starts empty here. On the relative-path branch it is set to
+                        // destination starts empty here. On the relative-path branch it is set to
                         // "<output>\Archive" without that branch creating the folder.
-                        string DESTINATION = string.Empty;
+                        string destination = string.Empty;
                         relativePath = string.Empty;
 
                         if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
-                                int lengh = strSourceDirectory.Length;
+                                int sourceDirLength = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                relativePath = path.Substring(lengh + 1);
-                                DESTINATION = destinationTextBox.Text + '\\' + "Archive";
+                                relativePath = path.Substring(sourceDirLength + 1);
+                                destination = destinationTextBox.Text + '\\' + "Archive";
 
                             }
                             catch (Exception ex)
@@ -416,28 +416,28 @@ namespace WelneLix
                         {
                             if (!folderPerStoreCheckBox.Checked)
                             {
-                                DESTINATION = destinationTextBox.Text + '\\' + "Archive";
+                                destination = destinationTextBox.Text + '\\' + "Archive";
 
-                                if (!Directory.Exists(DESTINATION))
+                                if (!Directory.Exists(destination))
                                 {
-                                    Directory.CreateDirectory(DESTINATION);
+                                    Directory.CreateDirectory(destination);
 
                                 }
                             }
                             else
                             {
-                                DESTINATION = destinationTextBox.Text + '\\' + "Archive\\" + strOutlookStoreName;
+                                destination = destinationTextBox.Text + '\\' + "Archive\\" + strOutlookStoreName;
 
-                                if (!Directory.Exists(DESTINATION))
+                                if (!Directory.Exists(destination))
                                 {
-                                    Directory.CreateDirectory(DESTINATION);
+                                    Directory.CreateDirectory(destination);
 
                                 }
                             }
 
                         }
 
-                        ReadFolderStructure((int)FunctionType.FolderBDL, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.FolderBDL, null, destination, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -451,11 +451,11 @@ namespace WelneLix
                 try
                 {
                     UpdateProgressBar(-3);
-                    string makeItZIP = destinationTextBox.Text + '\\' + "Archive";
+                    string archiveFolder = destinationTextBox.Text + '\\' + "Archive";
 
-                    string zipped = destinationTextBox.Text + '\\' + "Archive.bdl";
+                    string bdlPath = destinationTextBox.Text + '\\' + "Archive.bdl";
 
-                    FMove(makeItZIP, zipped);
+                    FMove(archiveFolder, bdlPath);
                 }
                 catch { }
 
@@ -481,18 +481,18 @@ namespace WelneLix
                 {
                     // Deletes the working Archive folder if it is still there after the move; it
                     // is already gone if FMove or MoveFolder took it away.
-                    string makeIt_Archive = destinationTextBox.Text + "\\" + "Archive";
+                    string archiveFolder = destinationTextBox.Text + "\\" + "Archive";
                     UpdateProgressBar(-2);
-                    Directory.Delete(makeIt_Archive, true);
+                    Directory.Delete(archiveFolder, true);
                 }
                 catch { }
 
-                string strPDFInBDL = "Export completed successfully,\nPDF path ";
+                string completionMessage = "Export completed successfully,\nPDF path ";
 
                 if (isCancelled)
-                    strPDFInBDL = "Migration completed successfully,\nPDF path ";
+                    completionMessage = "Migration completed successfully,\nPDF path ";
 
-                strPDFInBDL += "(" + destinationTextBox.Text.Trim();
+                completionMessage += "(" + destinationTextBox.Text.Trim();
 
                 try
                 {
@@ -504,26 +504,26 @@ namespace WelneLix
                 }
                 catch { }
 
-                string mydocpath = destinationTextBox.Text;
+                string openedFolder = destinationTextBox.Text;
 
                 ResetControls();
-                MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                MainWindow.TopMostMessageBox.Show(completionMessage, caption);
 
                 if (showExtraMessage)
                 {
-                    strPDFInBDL = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(strPDFInBDL, caption);
+                    completionMessage = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(completionMessage, caption);
                 }
 
-                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string configFilePath = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
-                if (File.Exists(Location))
+                if (File.Exists(configFilePath))
                 {
-                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, configFilePath);
                 }
 
-                if (Directory.Exists(mydocpath))
-                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+                if (Directory.Exists(openedFolder))
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, openedFolder);
             }
             catch (Exception exp)
             {
@@ -554,17 +554,17 @@ namespace WelneLix
                             strOutlookStoreName = srcMboxFiles[x].ToString().Substring(i + 1);
                         }
 
-                        string DESTINATION = destinationTextBox.Text;
+                        string destination = destinationTextBox.Text;
                         relativePath = string.Empty;
 
                         if (includeAllFiles || strOutlookStoreName.IndexOf("Archive.pst", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
-                                int lengh = strSourceDirectory.Length;
+                                int sourceDirLength = strSourceDirectory.Length;
                                 String path = srcMboxFiles[x].ToString();
-                                relativePath = path.Substring(lengh + 1);
-                                DESTINATION = destinationTextBox.Text;
+                                relativePath = path.Substring(sourceDirLength + 1);
+                                destination = destinationTextBox.Text;
 
 
                             }
@@ -580,11 +580,11 @@ namespace WelneLix
                             // This variant always makes a per-store subfolder for non-archive
                             // sources, whatever the state of the checkbox used by the other
                             // exports.
-                            DESTINATION = destinationTextBox.Text + "\\" + strOutlookStoreName;
-                            System.IO.Directory.CreateDirectory(DESTINATION);
+                            destination = destinationTextBox.Text + "\\" + strOutlookStoreName;
+                            System.IO.Directory.CreateDirectory(destination);
                         }
 
-                        ReadFolderStructure((int)FunctionType.TarGz, null, DESTINATION, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
+                        ReadFolderStructure((int)FunctionType.TarGz, null, destination, srcMboxFiles[x].ToString(), "", null, null, null, null, relativePath, srchItemDB[x]);
                     }
                     catch (Exception ex)
                     {
@@ -595,7 +595,7 @@ namespace WelneLix
 
                 try
                 {
-                    string DESTINATION = destinationTextBox.Text;
+                    string destination = destinationTextBox.Text;
                     UpdateProgressBar(-1);
                     Chilkat.Tar tar = new Chilkat.Tar();
                     bool success = tar.UnlockComponent("YOUR_CHILKAT_UNLOCK_CODE");
@@ -604,7 +604,7 @@ namespace WelneLix
                         // The GNU format is set before AddDirRoot so the archive can hold long
                         // path names.
                         tar.WriteFormat = "gnu";
-                        success = tar.AddDirRoot(DESTINATION);
+                        success = tar.AddDirRoot(destination);
                         if (success)
                         {
                             // The output folder is deleted only after WriteTarGz succeeds, so any
@@ -613,7 +613,7 @@ namespace WelneLix
                             if (success)
                             {
                                 UpdateProgressBar(-2);
-                                Directory.Delete(DESTINATION, true);
+                                Directory.Delete(destination, true);
                             }
                         }
                     }
@@ -625,25 +625,25 @@ namespace WelneLix
                     return;
                 }
 
-                string final_msg = string.Empty;
+                string completionMessage = string.Empty;
 
                 if (!isCancelled)
-                    final_msg = "Export completed successfully,\nPDF path ";
+                    completionMessage = "Export completed successfully,\nPDF path ";
                 else
-                    final_msg = "Migration completed successfully,\nPDF path ";
+                    completionMessage = "Migration completed successfully,\nPDF path ";
 
-                final_msg += "(" + destinationTextBox.Text.Trim();
+                completionMessage += "(" + destinationTextBox.Text.Trim();
 
-                string mydocpath = destinationTextBox.Text;
+                string openedFolder = destinationTextBox.Text;
                 // The location logged and opened is the parent of the output folder, since the
                 // folder itself is deleted after a successful tar.
-                int u = mydocpath.LastIndexOf('\\');
-                if (u != -1)
-                    mydocpath = mydocpath.Substring(0, u);
+                int lastSlash = openedFolder.LastIndexOf('\\');
+                if (lastSlash != -1)
+                    openedFolder = openedFolder.Substring(0, lastSlash);
 
                 try
                 {
-                    WriteLog("Output location: " + mydocpath);
+                    WriteLog("Output location: " + openedFolder);
                     if (isCancelled)
                         WriteLog("Migration completed");
                     else
@@ -652,24 +652,24 @@ namespace WelneLix
                 catch { }
 
                 ResetControls();
-                MainWindow.TopMostMessageBox.Show(final_msg, caption);
+                MainWindow.TopMostMessageBox.Show(completionMessage, caption);
 
                 if (showExtraMessage)
                 {
-                    final_msg = "Please check the log file for details.";
-                    MainWindow.TopMostMessageBox.Show(final_msg, caption);
+                    completionMessage = "Please check the log file for details.";
+                    MainWindow.TopMostMessageBox.Show(completionMessage, caption);
                 }
 
-                string Location = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
+                string configFilePath = reportFilePath + WelneLix.Properties.Resources.PDFPathCfgFile;
 
-                if (File.Exists(Location))
+                if (File.Exists(configFilePath))
                 {
-                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, Location);
+                    System.Diagnostics.Process.Start(WelneLix.Properties.Resources.TextEditor, configFilePath);
                 }
 
-                if (Directory.Exists(mydocpath))
+                if (Directory.Exists(openedFolder))
 
-                    Process.Start(WelneLix.Properties.Resources.TextEditor, mydocpath);
+                    Process.Start(WelneLix.Properties.Resources.TextEditor, openedFolder);
             }
             catch (Exception exp)
             {
