@@ -34,10 +34,10 @@ namespace WelneLix
                             break;
 
                         string strSourceFileName = string.Empty;
-                        int Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                        if (Pos1 != -1)
+                        int lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                        if (lastSlash != -1)
                         {
-                            strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                            strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = strSourceFileName;
                         }
 
@@ -147,10 +147,10 @@ namespace WelneLix
                             break;
 
                         string strSourceFileName = string.Empty;
-                        int Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                        if (Pos1 != -1)
+                        int lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                        if (lastSlash != -1)
                         {
-                            strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                            strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                         }
 
                         string strDestinationDirectory = string.Empty;
@@ -171,14 +171,14 @@ namespace WelneLix
                         }
                         else
                         {
-                            // The file name is worked out again here. With Pos1 at -1
+                            // The file name is worked out again here. With lastSlash at -1
                             // strDestinationDirectory stays empty and ReadFolderStructure is still
                             // called with it.
                             strSourceFileName = string.Empty;
-                            Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                            if (Pos1 != -1)
+                            lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                            if (lastSlash != -1)
                             {
-                                strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                                strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                                 // The ".nsf" folder works as a per-source marker. CreateDirectory
                                 // does nothing if it already exists.
                                 strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName + ".nsf";
@@ -272,20 +272,20 @@ namespace WelneLix
         /// </summary>
         string returnParentFolder(string strFullFilePath)
         {
-            string sRetVal = strFullFilePath;
-            int Pos1 = strFullFilePath.LastIndexOf("\\");
-            if (Pos1 != -1)
+            string parentFolder = strFullFilePath;
+            int lastSlash = strFullFilePath.LastIndexOf("\\");
+            if (lastSlash != -1)
             {
-                sRetVal = strFullFilePath.Substring(0, Pos1);
+                parentFolder = strFullFilePath.Substring(0, lastSlash);
             }
-            return sRetVal;
+            return parentFolder;
         }
 
         void MainWindow_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
-                string pCaption;
+                string message;
                 DialogResult dr;
                 // While the worker field is set, closing is always refused. The thread is
                 // suspended only while the notice is on screen, and the box offers only OK, so the
@@ -295,8 +295,8 @@ namespace WelneLix
                     if (workerThread2 != null)
                         workerThread2.Suspend();
 
-                    pCaption = "Do you want to cancel scanning";
-                    MessageBox.Show(pCaption, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    message = "Do you want to cancel scanning";
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     if (workerThread2 != null)
                         workerThread2.Resume();
@@ -306,8 +306,8 @@ namespace WelneLix
                 }
                 else
                 {
-                    pCaption = "Do you want to exit?";
-                    dr = MessageBox.Show(pCaption, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    message = "Do you want to exit?";
+                    dr = MessageBox.Show(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
 
                 if (dr == DialogResult.Yes)
@@ -353,19 +353,19 @@ namespace WelneLix
         /// </summary>
         void chkPreview_Click(object sender, EventArgs e)
         {
-            int Pos1;
-            string strMachineName;
+            int lastSeparator;
+            string desktopPath;
             string strFileName;
-            String st1;
+            String timeStamp;
             
             if (chkPreview.Visible == true)
             {
                 if (chkPreview.Checked == true)
                 {
-                    Pos1 = strSourceDirectory.LastIndexOf(Path.DirectorySeparatorChar);
-                    if (Pos1 != -1)
+                    lastSeparator = strSourceDirectory.LastIndexOf(Path.DirectorySeparatorChar);
+                    if (lastSeparator != -1)
                     {
-                        destinationTextBox.Text = strSourceDirectory.Substring(0, Pos1);
+                        destinationTextBox.Text = strSourceDirectory.Substring(0, lastSeparator);
                     }
                     else
                         destinationTextBox.Text = strSourceDirectory;
@@ -376,9 +376,9 @@ namespace WelneLix
                 {
                     // MMdd_HHmm has minute resolution, so two runs in the same minute get the same
                     // folder name.
-                    st1 = DateTime.Now.ToString("MMdd_HHmm");
-                    strMachineName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    strFileName = strMachineName + @"\MSGFormat_" + st1;
+                    timeStamp = DateTime.Now.ToString("MMdd_HHmm");
+                    desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    strFileName = desktopPath + @"\MSGFormat_" + timeStamp;
                     destinationTextBox.Text = strFileName;
                     statusText = string.Empty;
                     btnDestinationPath.Enabled = true;
@@ -417,32 +417,32 @@ namespace WelneLix
         /// back through the tnLastAdded field, not a return value, so callers
         /// read that field right after the call.
         /// </summary>
-        public void Add1(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void Add1(System.Windows.Forms.TreeNode parentNode, string strSource, int iImage, int selectedImage)
         {
             progressLabel.Text = strSource + " is adding, please wait...";
-            // The first node always goes to the tree root, ignoring treeNodes, and it is selected
-            // and focused. Later nodes go under treeNodes. The node key equals its text, and
+            // The first node always goes to the tree root, ignoring parentNode, and it is selected
+            // and focused. Later nodes go under parentNode. The node key equals its text, and
             // ContainsKey lookups depend on that.
             if (folderTree.Nodes.Count == 0)
             {
-                tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, selectedImage);
                 tnLastAdded.Checked = true;
                 folderTree.SelectedNode = folderTree.Nodes[0];
                 folderTree.Focus();                
             }
             else
             {
-                tnLastAdded = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded = parentNode.Nodes.Add(strSource, strSource, iImage, selectedImage);
                 tnLastAdded.Checked = true;
             }
         }
 
         /// <summary>
-        /// Recursive tree builder for folder d. It first adds identity containers from
+        /// Recursive tree builder for the folder directory. It first adds identity containers from
         /// StoreDB.sqlite, then subfolders that contain an index file. Errors at any level are
         /// swallowed, so a bad folder only cuts off its own branch.
         /// </summary>
-        void SetupFolders(String d, TreeNode rt)
+        void SetupFolders(String directory, TreeNode parentNode)
         {
             try
             {
@@ -454,7 +454,7 @@ namespace WelneLix
                 // recursion.
                 if (isScanCancelled == true) return;
 
-                strSource = d;
+                strSource = directory;
 
                 sw = null;
                 fullObjectFileName = strSource;
@@ -470,13 +470,13 @@ namespace WelneLix
                         // The containers are copied first because ConnectDB, called inside the
                         // loop, refills lltStoreDBContainersTable. Looping over that
                         // collection directly would run into the change.
-                        LinkedList<StoreDBContainersTable> m_dbStoreContainersTmp = new LinkedList<StoreDBContainersTable>();
+                        LinkedList<StoreDBContainersTable> containersCopy = new LinkedList<StoreDBContainersTable>();
                         foreach (StoreDBContainersTable Container in lltStoreDBContainersTable)
                         {
-                            m_dbStoreContainersTmp.AddLast(Container);
+                            containersCopy.AddLast(Container);
                         }
 
-                        foreach (StoreDBContainersTable Container in m_dbStoreContainersTmp)
+                        foreach (StoreDBContainersTable Container in containersCopy)
                         {
                             try
                             {
@@ -488,9 +488,9 @@ namespace WelneLix
                                     fullObjectFileName = strSource;
                                     fullObjectFileName = fullObjectFileName + "\\" + Container.szIdentityFolderName + @"\StoreDB.sqlite";
 
-                                    int inActiveImage = 21;
-                                    String strActiveImageValue = Container.szIdentityFolderName;
-                                    folderTree.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
+                                    int identityImage = 21;
+                                    String identityFolderName = Container.szIdentityFolderName;
+                                    folderTree.Invoke(new Add(Add1), new object[] { parentNode, identityFolderName, identityImage, identityImage });
 
                                     Container.hItemDB = tnLastAdded;
 
@@ -499,14 +499,14 @@ namespace WelneLix
                                         bOverwrite_Existing = 1;
                                         ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
 
-                                        foreach (StoreDBContainersTable ChlCtnr in lltStoreDBContainersTable)
+                                        foreach (StoreDBContainersTable childContainer in lltStoreDBContainersTable)
                                         {
                                             // Links only top-level containers of this identity
                                             // that have no node yet, so a repeat pass does not add
                                             // them twice.
-                                            if (ChlCtnr.iParentContainerID == -1 && ChlCtnr.iIdentityID == Container.iIdentityID && ChlCtnr.hItemDB == null)
+                                            if (childContainer.iParentContainerID == -1 && childContainer.iIdentityID == Container.iIdentityID && childContainer.hItemDB == null)
                                             {
-                                                callExpandAllNode(Container.hItemDB, -1, ChlCtnr.iAccountID, ChlCtnr.iIdentityID);
+                                                callExpandAllNode(Container.hItemDB, -1, childContainer.iAccountID, childContainer.iIdentityID);
                                             }
                                         }
                                     }
@@ -523,7 +523,7 @@ namespace WelneLix
                 {
                 }
                 fullObjectFileName = string.Empty;
-                string[] strDirList = Directory.GetDirectories(d, "*", SearchOption.TopDirectoryOnly);
+                string[] strDirList = Directory.GetDirectories(directory, "*", SearchOption.TopDirectoryOnly);
                 for (int i = 0; (i < strDirList.Length); i++)
                 {
                     if (isScanCancelled == true) break;
@@ -532,21 +532,21 @@ namespace WelneLix
                     fullObjectFileName = strDirList[i];
                     string strFolderName = string.Empty;
                     
-                    int Pos1 = fullObjectFileName.LastIndexOf("\\");
-                    if (Pos1 != -1)
+                    int lastSlash = fullObjectFileName.LastIndexOf("\\");
+                    if (lastSlash != -1)
                     {
-                        strFolderName = fullObjectFileName.Substring(Pos1 + 1);
+                        strFolderName = fullObjectFileName.Substring(lastSlash + 1);
                     }
                     
-                    bool charbValidFolder = true;
+                    bool isValidFolder = true;
                     // The match is case-sensitive and anywhere in the name, so any folder whose
                     // name contains "IDX" is skipped along with its subtree.
                     if (strFolderName.Contains("IDX"))
                     {
-                        charbValidFolder = false;
+                        isValidFolder = false;
                     }
 
-                    if (charbValidFolder == true)
+                    if (isValidFolder == true)
                     {
                         // Searches the whole subtree, so an index file at any depth makes this
                         // folder valid. This can be slow for deep folders and runs again at each
@@ -578,31 +578,31 @@ namespace WelneLix
                             }
                             if (bValidFileName == true)
                             {
-                                TreeNode FolderAdded = null;
+                                TreeNode folderNode = null;
                                 // An existing node with the same key is reused, so rescanning the
                                 // same root adds no duplicates. The image is 3 for index.dat and 6
                                 // for index.db.
-                                if (rt.Nodes.ContainsKey(strFolderName) == false)
+                                if (parentNode.Nodes.ContainsKey(strFolderName) == false)
                                 {
                                     if (strFileNameWithSubFolders.ToLower().EndsWith(@"index.dat"))
                                     {
-                                        folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 3, 3 });
                                     }
                                     else
                                     {
-                                        folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 6, 6 });
                                     }
 
-                                    FolderAdded = tnLastAdded;
+                                    folderNode = tnLastAdded;
                                 }
                                 else
                                 {
-                                    FolderAdded = rt.Nodes[strFolderName];
+                                    folderNode = parentNode.Nodes[strFolderName];
                                 }
 
                                 // Recurses with the node for this folder, so the tree follows the
                                 // directory layout.
-                                SetupFolders(fullObjectFileName, FolderAdded);
+                                SetupFolders(fullObjectFileName, folderNode);
                             }
                         }
                     }
