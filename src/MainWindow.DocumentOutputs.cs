@@ -28,9 +28,9 @@ namespace WelneLix
 				{
 					try
 					{
-						// Once isMePrivate is set, all remaining mailboxes are skipped. The
+						// Once privateItemFound is set, all remaining mailboxes are skipped. The
 						// completion message below then switches to the private-item text.
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -92,7 +92,7 @@ namespace WelneLix
 					}
 				}
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 				{
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				}
@@ -108,7 +108,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -185,7 +185,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -233,7 +233,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -243,7 +243,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -332,7 +332,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -391,7 +391,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -401,7 +401,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -489,7 +489,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -547,7 +547,7 @@ namespace WelneLix
 
 				}
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -558,7 +558,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -646,7 +646,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -704,7 +704,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -714,7 +714,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}

@@ -84,8 +84,8 @@ namespace WelneLix
         private Thread thConn;
 
         // Flags of a run that no control sets
-        private bool APPENDATTACHMENT;
-        private bool isMePrivate;
+        private bool attachmentOnlyMode;
+        private bool privateItemFound;
         private bool isPrivateItemCopied;
         private bool isDominoFormat;
         private bool allowNotesFormat;
@@ -134,7 +134,7 @@ namespace WelneLix
         // Arguments handed to the activation tool
         private string activationArguments = string.Empty;
 
-        private static System.Net.Security.RemoteCertificateValidationCallback rcvc;
+        private static System.Net.Security.RemoteCertificateValidationCallback acceptAnyCertificateCallback;
         private static readonly Random RandomSource = new Random();
 
         private enum current_mail_client { Outlook, notes9, notes10 }

@@ -128,9 +128,9 @@ namespace WelneLix
                 // is finished.
                 CreateCSV();
                 // The box is modal. The log file and the output folder open only after the user
-                // closes it, and after the second box when APPENDATTACHMENT is set.
+                // closes it, and after the second box when attachmentOnlyMode is set.
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
@@ -251,7 +251,7 @@ namespace WelneLix
                 // boxes are closed.
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
@@ -363,7 +363,7 @@ namespace WelneLix
                 string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
@@ -477,7 +477,7 @@ namespace WelneLix
                 string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
@@ -587,7 +587,7 @@ namespace WelneLix
                 string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
@@ -701,7 +701,7 @@ namespace WelneLix
                 // The summary text depends only on isCancelled and says nothing about how many
                 // files converted.
                 TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                if (attachmentOnlyMode)
                 {
                     TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }

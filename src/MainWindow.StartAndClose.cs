@@ -122,9 +122,9 @@ namespace WelneLix
         public static void BypassCertificateError()
         {
             System.Net.Security.RemoteCertificateValidationCallback currentCallback = ServicePointManager.ServerCertificateValidationCallback;
-            if (rcvc == null)
-                rcvc = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
-            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, rcvc);
+            if (acceptAnyCertificateCallback == null)
+                acceptAnyCertificateCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
+            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, acceptAnyCertificateCallback);
         }
 
         private void MainWindow_Shown(System.Object sender, System.EventArgs e)
