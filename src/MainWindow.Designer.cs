@@ -75,7 +75,7 @@ namespace WelneLix
         private CheckBox chkLMOfflineOption;
         private CheckBox chkServerOption;
         private CheckBox chkAlternateMode;
-        private CheckBox chkCreateSubdirectory;
+        private CheckBox chkAllInOneFolder;
         private RadioButton rbFullHierarchyOutlook;
         private CheckBox accountFoldersCheckBox;
         private CheckBox otherImapClientCheckBox;
@@ -291,7 +291,7 @@ namespace WelneLix
             lblSourceServer = Place(tabPgGeneral, new Label(), 340, 10, 80, "Source server");
             cboSourceServer = Place(tabPgGeneral, new ComboBox(), 424, 6, 120);
             btnSourceServer = Place(tabPgGeneral, new Button(), 548, 4, 70, "Find");
-            chkCreateSubdirectory = Place(tabPgGeneral, new CheckBox(), 8, 84, 200, "All into one folder");
+            chkAllInOneFolder = Place(tabPgGeneral, new CheckBox(), 8, 84, 200, "All into one folder");
             rbFullHierarchyOutlook = Place(tabPgGeneral, new RadioButton(), 220, 84, 200, "Full folder layout");
             folderPerStoreCheckBox = Place(tabPgGeneral, new CheckBox(), 8, 108, 200, "One folder per store");
             FolderPerPst = Place(tabPgGeneral, new CheckBox(), 440, 84, 190, "One PST per folder name");

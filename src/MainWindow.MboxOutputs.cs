@@ -73,7 +73,7 @@ namespace WelneLix
                             // unchecked, each source file gets its own subfolder named after its
                             // file name. CreateDirectory does nothing if the folder already
                             // exists, so running again reuses it.
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
@@ -203,7 +203,7 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
@@ -317,7 +317,7 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
@@ -413,7 +413,7 @@ namespace WelneLix
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
-                        // name starts with "~". Other files follow chkCreateSubdirectory.
+                        // name starts with "~". Other files follow chkAllInOneFolder.
                         if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
@@ -431,7 +431,7 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
@@ -522,7 +522,7 @@ namespace WelneLix
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
-                        // name starts with "~". Unchecked chkCreateSubdirectory gives each file
+                        // name starts with "~". Unchecked chkAllInOneFolder gives each file
                         // its own subfolder.
                         if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
@@ -541,7 +541,7 @@ namespace WelneLix
                         }
                         else
                             {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
@@ -653,7 +653,7 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
