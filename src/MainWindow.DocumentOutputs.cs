@@ -28,9 +28,9 @@ namespace WelneLix
 				{
 					try
 					{
-						// Once isMePrivate is set, all remaining mailboxes are skipped. The
+						// Once privateItemFound is set, all remaining mailboxes are skipped. The
 						// completion message below then switches to the private-item text.
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -92,7 +92,7 @@ namespace WelneLix
 					}
 				}
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 				{
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				}
@@ -108,7 +108,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -129,16 +129,16 @@ namespace WelneLix
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
 				// These boxes are modal, so Explorer opens only after the user dismisses them.
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				// The zip path is built by plain concatenation, so the separator must come from
@@ -159,7 +159,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -185,7 +185,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -220,7 +220,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 						ReadFolderStructure(ConvertMode.ConvertToPDF, null, targetFolderName, srcMboxFiles[i].ToString(), "", null, null, null, null, relativePath, srchItemDB[i]);
@@ -233,7 +233,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -243,7 +243,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -261,16 +261,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -332,7 +332,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -367,7 +367,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -391,7 +391,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -401,7 +401,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -419,16 +419,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -445,7 +445,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = System.Windows.Forms.MessageBox.Show(ex.Message);
+				System.Windows.Forms.MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -489,7 +489,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -524,7 +524,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -547,7 +547,7 @@ namespace WelneLix
 
 				}
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -558,7 +558,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -576,16 +576,16 @@ namespace WelneLix
 
 				string savedFolder = destinationTextBox.Text;
 				ResetControls();
-				DialogResult dlgRes = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+				MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -602,7 +602,7 @@ namespace WelneLix
 			}
 			catch (Exception ex)
 			{
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 
@@ -646,7 +646,7 @@ namespace WelneLix
 				{
 					try
 					{
-						if( isMePrivate == true )
+						if( privateItemFound == true )
 						{
 							break;
 						}
@@ -681,7 +681,7 @@ namespace WelneLix
 							else
 							{
 								targetFolderName = destinationTextBox.Text + "\\" + strPartitionName;
-								DirectoryInfo folder = System.IO.Directory.CreateDirectory(targetFolderName);
+								System.IO.Directory.CreateDirectory(targetFolderName);
 							}
 						}
 
@@ -704,7 +704,7 @@ namespace WelneLix
 				}
 
 				string strMessage;
-				if (isMePrivate == false)
+				if (privateItemFound == false)
 					strMessage = Constants.MSG_CONVERSION_COMPLETED;
 				else
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED;
@@ -714,7 +714,7 @@ namespace WelneLix
 				{
 					string str = "Microsoft Outlook start at : " + destinationTextBox.Text.Trim();
 					WriteLog(str);
-					if (isMePrivate == true)
+					if (privateItemFound == true)
 					{
 						str = "Existing Microsoft Outlook opened.";
 					}
@@ -738,12 +738,12 @@ namespace WelneLix
 				if (isPrivateItemCopied == true)
 				{
 					strMessage = Constants.MSG_PRIVATE_ITEM_DETECTED_COPIED;
-					DialogResult dlgRes1 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 				if (showExtraMessage)
 				{
 					strMessage = "Some items could not be processed. Please check the log file.";
-					DialogResult dlgRes2 = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+					MainWindow.TopMostMessageBox.Show(strMessage, caption);
 				}
 
 				string strZipFilePath = strDestPstFileDir + Constants.ZIP_FILE_NAME;
@@ -762,7 +762,7 @@ namespace WelneLix
 			{
 				// Any exception outside the per-mailbox catch ends the run with only its message
 				// shown. The remaining dialogs and Explorer are skipped.
-				DialogResult dlgRes = MessageBox.Show(ex.Message);
+				MessageBox.Show(ex.Message);
 			}
 		}
 		#endregion

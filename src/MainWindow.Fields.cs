@@ -38,7 +38,7 @@ namespace WelneLix
         private string strLogFilePath;
         private string strInstallationPath = System.IO.Path.GetDirectoryName(typeof(MainWindow).Assembly.Location);
         private string strCompanyName = "WelneLix";
-        private string strOlStoreKey = @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList";
+        private string profileListKey = @"Software\Microsoft\Windows NT\CurrentVersion\ProfileList";
         private string strDestPstFileDir = string.Empty;
         private string strCurrentTask;
         private string currentPath;
@@ -84,8 +84,8 @@ namespace WelneLix
         private Thread thConn;
 
         // Flags of a run that no control sets
-        private bool APPENDATTACHMENT;
-        private bool isMePrivate;
+        private bool attachmentOnlyMode;
+        private bool privateItemFound;
         private bool isPrivateItemCopied;
         private bool isDominoFormat;
         private bool allowNotesFormat;
@@ -134,7 +134,7 @@ namespace WelneLix
         // Arguments handed to the activation tool
         private string activationArguments = string.Empty;
 
-        private static System.Net.Security.RemoteCertificateValidationCallback rcvc;
+        private static System.Net.Security.RemoteCertificateValidationCallback acceptAnyCertificateCallback;
         private static readonly Random RandomSource = new Random();
 
         private enum current_mail_client { Outlook, notes9, notes10 }

@@ -34,10 +34,10 @@ namespace WelneLix
                             break;
 
                         string strSourceFileName = string.Empty;
-                        int Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                        if (Pos1 != -1)
+                        int lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                        if (lastSlash != -1)
                         {
-                            strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                            strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                             currentSourceFileName = strSourceFileName;
                         }
 
@@ -68,7 +68,7 @@ namespace WelneLix
                             // Otherwise each source gets its own output subfolder named after the
                             // file. CreateDirectory does nothing if the folder already exists.
                             strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName;
-                            DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                            Directory.CreateDirectory(strDestinationDirectory);
                         }
 
                         ReadFolderStructure(MainWindow.ApplicationMode.SCAN_NSF, null, strDestinationDirectory,
@@ -112,7 +112,7 @@ namespace WelneLix
                 if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                    MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
                 // The log and the output folder are opened only if they exist, so an empty run
@@ -127,7 +127,7 @@ namespace WelneLix
             {
                 // Any failure outside the per-file loop ends the run here, and the summary, the
                 // log opening and ResetControls are skipped.
-                DialogResult dsResult = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -147,10 +147,10 @@ namespace WelneLix
                             break;
 
                         string strSourceFileName = string.Empty;
-                        int Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                        if (Pos1 != -1)
+                        int lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                        if (lastSlash != -1)
                         {
-                            strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                            strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                         }
 
                         string strDestinationDirectory = string.Empty;
@@ -171,18 +171,18 @@ namespace WelneLix
                         }
                         else
                         {
-                            // The file name is worked out again here. With Pos1 at -1
+                            // The file name is worked out again here. With lastSlash at -1
                             // strDestinationDirectory stays empty and ReadFolderStructure is still
                             // called with it.
                             strSourceFileName = string.Empty;
-                            Pos1 = srcMboxFiles[i].ToString().LastIndexOf("\\");
-                            if (Pos1 != -1)
+                            lastSlash = srcMboxFiles[i].ToString().LastIndexOf("\\");
+                            if (lastSlash != -1)
                             {
-                                strSourceFileName = srcMboxFiles[i].ToString().Substring(Pos1 + 1);
+                                strSourceFileName = srcMboxFiles[i].ToString().Substring(lastSlash + 1);
                                 // The ".nsf" folder works as a per-source marker. CreateDirectory
                                 // does nothing if it already exists.
                                 strDestinationDirectory = destinationTextBox.Text + "\\" + strSourceFileName + ".nsf";
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                Directory.CreateDirectory(strDestinationDirectory);
                                 mboxFilePath = destinationTextBox.Text + "\\" + strSourceFileName;
                                 // Only one writer is open at a time. The previous one is
                                 // disposed before a new one is made for this source.
@@ -247,22 +247,22 @@ namespace WelneLix
                 if (showExtraMessage == true)
                 {
                     strMessage = "Some items could not be processed. Please check the log file.";
-                    DialogResult dsMsgResult = MainWindow.TopMostMessageBox.Show(strMessage, caption);
+                    MainWindow.TopMostMessageBox.Show(strMessage, caption);
                 }
 
                 string strLogFile = reportFilePath + "\\Log.txt";
                 if (File.Exists(strLogFile))
                 {
-                    Process procLog = Process.Start("explorer.exe", "\"" + strLogFile + "\"");
+                    Process.Start("explorer.exe", "\"" + strLogFile + "\"");
                 }
                 if (Directory.Exists(strOutputFolder))
                 {
-                    Process procFolder = Process.Start("explorer.exe", "\"" + strOutputFolder + "\"");
+                    Process.Start("explorer.exe", "\"" + strOutputFolder + "\"");
                 }
             }
             catch(Exception ex)
             {
-                DialogResult dsResult = MessageBox.Show(ex.Message);
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -272,21 +272,20 @@ namespace WelneLix
         /// </summary>
         string returnParentFolder(string strFullFilePath)
         {
-            string sRetVal = strFullFilePath;
-            int Pos1 = strFullFilePath.LastIndexOf("\\");
-            if (Pos1 != -1)
+            string parentFolder = strFullFilePath;
+            int lastSlash = strFullFilePath.LastIndexOf("\\");
+            if (lastSlash != -1)
             {
-                sRetVal = strFullFilePath.Substring(0, Pos1);
+                parentFolder = strFullFilePath.Substring(0, lastSlash);
             }
-            return sRetVal;
+            return parentFolder;
         }
 
         void MainWindow_FormClosing(object sender, FormClosingEventArgs e)
         {
             try
             {
-                string pCaption;
-                MessageBoxButtons messageButtons;
+                string message;
                 DialogResult dr;
                 // While the worker field is set, closing is always refused. The thread is
                 // suspended only while the notice is on screen, and the box offers only OK, so the
@@ -296,9 +295,8 @@ namespace WelneLix
                     if (workerThread2 != null)
                         workerThread2.Suspend();
 
-                    pCaption = "Do you want to cancel scanning";
-                    messageButtons = MessageBoxButtons.OK;
-                    MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Warning);
+                    message = "Do you want to cancel scanning";
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     if (workerThread2 != null)
                         workerThread2.Resume();
@@ -308,9 +306,8 @@ namespace WelneLix
                 }
                 else
                 {
-                    pCaption = "Do you want to exit?";
-                    messageButtons = MessageBoxButtons.YesNo;
-                    dr = MessageBox.Show(pCaption, caption, messageButtons, MessageBoxIcon.Question);
+                    message = "Do you want to exit?";
+                    dr = MessageBox.Show(message, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 }
 
                 if (dr == DialogResult.Yes)
@@ -354,21 +351,21 @@ namespace WelneLix
         /// source directory and turns off the browse control. Unchecked uses a Desktop folder with
         /// a timestamp, for example "MSGFormat_0315_1422".
         /// </summary>
-        void CheckDateToday_Click(object sender, EventArgs e)
+        void chkPreview_Click(object sender, EventArgs e)
         {
-            int Pos1;
-            string strMachineName;
+            int lastSeparator;
+            string desktopPath;
             string strFileName;
-            String st1;
+            String timeStamp;
             
             if (chkPreview.Visible == true)
             {
                 if (chkPreview.Checked == true)
                 {
-                    Pos1 = strSourceDirectory.ToString().LastIndexOf(Path.DirectorySeparatorChar);
-                    if (Pos1 != -1)
+                    lastSeparator = strSourceDirectory.LastIndexOf(Path.DirectorySeparatorChar);
+                    if (lastSeparator != -1)
                     {
-                        destinationTextBox.Text = strSourceDirectory.Substring(0, Pos1);
+                        destinationTextBox.Text = strSourceDirectory.Substring(0, lastSeparator);
                     }
                     else
                         destinationTextBox.Text = strSourceDirectory;
@@ -379,9 +376,9 @@ namespace WelneLix
                 {
                     // MMdd_HHmm has minute resolution, so two runs in the same minute get the same
                     // folder name.
-                    st1 = DateTime.Now.ToString("MMdd_HHmm");
-                    strMachineName = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
-                    strFileName = strMachineName + @"\MSGFormat_" + st1;
+                    timeStamp = DateTime.Now.ToString("MMdd_HHmm");
+                    desktopPath = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
+                    strFileName = desktopPath + @"\MSGFormat_" + timeStamp;
                     destinationTextBox.Text = strFileName;
                     statusText = string.Empty;
                     btnDestinationPath.Enabled = true;
@@ -412,7 +409,7 @@ namespace WelneLix
 
         void lnkWebsite_Click(object sender, EventArgs e)
         {
-            Process procBrowser = Process.Start(new ProcessStartInfo("https://www.product.example/"));
+            Process.Start(new ProcessStartInfo("https://www.product.example/"));
         }
 
         /// <summary>
@@ -420,32 +417,32 @@ namespace WelneLix
         /// back through the tnLastAdded field, not a return value, so callers
         /// read that field right after the call.
         /// </summary>
-        public void Add1(System.Windows.Forms.TreeNode treeNodes, string strSource, int iImage, int yImage)
+        public void Add1(System.Windows.Forms.TreeNode parentNode, string strSource, int iImage, int selectedImage)
         {
             progressLabel.Text = strSource + " is adding, please wait...";
-            // The first node always goes to the tree root, ignoring treeNodes, and it is selected
-            // and focused. Later nodes go under treeNodes. The node key equals its text, and
+            // The first node always goes to the tree root, ignoring parentNode, and it is selected
+            // and focused. Later nodes go under parentNode. The node key equals its text, and
             // ContainsKey lookups depend on that.
             if (folderTree.Nodes.Count == 0)
             {
-                tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded = folderTree.Nodes.Add(strSource, strSource, iImage, selectedImage);
                 tnLastAdded.Checked = true;
                 folderTree.SelectedNode = folderTree.Nodes[0];
-                bool Result = folderTree.Focus();                
+                folderTree.Focus();                
             }
             else
             {
-                tnLastAdded = treeNodes.Nodes.Add(strSource, strSource, iImage, yImage);
+                tnLastAdded = parentNode.Nodes.Add(strSource, strSource, iImage, selectedImage);
                 tnLastAdded.Checked = true;
             }
         }
 
         /// <summary>
-        /// Recursive tree builder for folder d. It first adds identity containers from
+        /// Recursive tree builder for the folder directory. It first adds identity containers from
         /// StoreDB.sqlite, then subfolders that contain an index file. Errors at any level are
         /// swallowed, so a bad folder only cuts off its own branch.
         /// </summary>
-        void SetupFolders(String d, TreeNode rt)
+        void SetupFolders(String directory, TreeNode parentNode)
         {
             try
             {
@@ -457,7 +454,7 @@ namespace WelneLix
                 // recursion.
                 if (isScanCancelled == true) return;
 
-                strSource = d;
+                strSource = directory;
 
                 sw = null;
                 fullObjectFileName = strSource;
@@ -468,18 +465,18 @@ namespace WelneLix
                     if (File.Exists(fullObjectFileName) == true)
                     {
                         bOverwrite_Existing = 1;
-                        bool bResult = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, true, -1);
+                        ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, true, -1);
 
                         // The containers are copied first because ConnectDB, called inside the
                         // loop, refills lltStoreDBContainersTable. Looping over that
                         // collection directly would run into the change.
-                        LinkedList<StoreDBContainersTable> m_dbStoreContainersTmp = new LinkedList<StoreDBContainersTable>();
+                        LinkedList<StoreDBContainersTable> containersCopy = new LinkedList<StoreDBContainersTable>();
                         foreach (StoreDBContainersTable Container in lltStoreDBContainersTable)
                         {
-                            m_dbStoreContainersTmp.AddLast(Container);
+                            containersCopy.AddLast(Container);
                         }
 
-                        foreach (StoreDBContainersTable Container in m_dbStoreContainersTmp)
+                        foreach (StoreDBContainersTable Container in containersCopy)
                         {
                             try
                             {
@@ -491,25 +488,25 @@ namespace WelneLix
                                     fullObjectFileName = strSource;
                                     fullObjectFileName = fullObjectFileName + "\\" + Container.szIdentityFolderName + @"\StoreDB.sqlite";
 
-                                    int inActiveImage = 21;
-                                    String strActiveImageValue = Container.szIdentityFolderName;
-                                    object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strActiveImageValue, inActiveImage, inActiveImage });
+                                    int identityImage = 21;
+                                    String identityFolderName = Container.szIdentityFolderName;
+                                    folderTree.Invoke(new Add(Add1), new object[] { parentNode, identityFolderName, identityImage, identityImage });
 
                                     Container.hItemDB = tnLastAdded;
 
                                     if (File.Exists(fullObjectFileName) == true)
                                     {
                                         bOverwrite_Existing = 1;
-                                        bool bConnected = ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
+                                        ConnectDB(fullObjectFileName, ref sw, "", false, fullObjectFileName, -1, -1, false, false, Container.iIdentityID);
 
-                                        foreach (StoreDBContainersTable ChlCtnr in lltStoreDBContainersTable)
+                                        foreach (StoreDBContainersTable childContainer in lltStoreDBContainersTable)
                                         {
                                             // Links only top-level containers of this identity
                                             // that have no node yet, so a repeat pass does not add
                                             // them twice.
-                                            if (ChlCtnr.iParentContainerID == -1 && ChlCtnr.iIdentityID == Container.iIdentityID && ChlCtnr.hItemDB == null)
+                                            if (childContainer.iParentContainerID == -1 && childContainer.iIdentityID == Container.iIdentityID && childContainer.hItemDB == null)
                                             {
-                                                callExpandAllNode(Container.hItemDB, -1, ChlCtnr.iAccountID, ChlCtnr.iIdentityID);
+                                                callExpandAllNode(Container.hItemDB, -1, childContainer.iAccountID, childContainer.iIdentityID);
                                             }
                                         }
                                     }
@@ -526,7 +523,7 @@ namespace WelneLix
                 {
                 }
                 fullObjectFileName = string.Empty;
-                string[] strDirList = Directory.GetDirectories(d, "*", SearchOption.TopDirectoryOnly);
+                string[] strDirList = Directory.GetDirectories(directory, "*", SearchOption.TopDirectoryOnly);
                 for (int i = 0; (i < strDirList.Length); i++)
                 {
                     if (isScanCancelled == true) break;
@@ -535,21 +532,21 @@ namespace WelneLix
                     fullObjectFileName = strDirList[i];
                     string strFolderName = string.Empty;
                     
-                    int Pos1 = fullObjectFileName.ToString().LastIndexOf("\\");
-                    if (Pos1 != -1)
+                    int lastSlash = fullObjectFileName.LastIndexOf("\\");
+                    if (lastSlash != -1)
                     {
-                        strFolderName = fullObjectFileName.ToString().Substring(Pos1 + 1);
+                        strFolderName = fullObjectFileName.Substring(lastSlash + 1);
                     }
                     
-                    bool charbValidFolder = true;
+                    bool isValidFolder = true;
                     // The match is case-sensitive and anywhere in the name, so any folder whose
                     // name contains "IDX" is skipped along with its subtree.
                     if (strFolderName.Contains("IDX"))
                     {
-                        charbValidFolder = false;
+                        isValidFolder = false;
                     }
 
-                    if (charbValidFolder == true)
+                    if (isValidFolder == true)
                     {
                         // Searches the whole subtree, so an index file at any depth makes this
                         // folder valid. This can be slow for deep folders and runs again at each
@@ -581,31 +578,31 @@ namespace WelneLix
                             }
                             if (bValidFileName == true)
                             {
-                                TreeNode FolderAdded = null;
+                                TreeNode folderNode = null;
                                 // An existing node with the same key is reused, so rescanning the
                                 // same root adds no duplicates. The image is 3 for index.dat and 6
                                 // for index.db.
-                                if (rt.Nodes.ContainsKey(strFolderName) == false)
+                                if (parentNode.Nodes.ContainsKey(strFolderName) == false)
                                 {
                                     if (strFileNameWithSubFolders.ToLower().EndsWith(@"index.dat"))
                                     {
-                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 3, 3 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 3, 3 });
                                     }
                                     else
                                     {
-                                        object objOut = folderTree.Invoke(new Add(Add1), new object[] { rt, strFolderName, 6, 6 });
+                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 6, 6 });
                                     }
 
-                                    FolderAdded = tnLastAdded;
+                                    folderNode = tnLastAdded;
                                 }
                                 else
                                 {
-                                    FolderAdded = rt.Nodes[strFolderName];
+                                    folderNode = parentNode.Nodes[strFolderName];
                                 }
 
                                 // Recurses with the node for this folder, so the tree follows the
                                 // directory layout.
-                                SetupFolders(fullObjectFileName, FolderAdded);
+                                SetupFolders(fullObjectFileName, folderNode);
                             }
                         }
                     }

@@ -34,22 +34,22 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
-                        // strExt holds the whole file name after the last backslash, not an
-                        // extension. For example "C:\in\box.mbox" gives "box.mbox". A path with no
+                        string fileName = string.Empty;
+                        // fileName holds the whole name after the last backslash, extension
+                        // included. For example "C:\in\box.mbox" gives "box.mbox". A path with no
                         // backslash leaves it empty, so the tilde test fails and the file goes
                         // down the per-file folder branch.
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // This branch keeps the source layout. It runs when includeAllFiles is set or
                         // when the file name starts with "~". The ordinal ignore-case comparison
                         // makes no difference for "~".
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
@@ -59,8 +59,8 @@ namespace WelneLix
                                 // shorter than the source plus one throws, and continue skips that
                                 // file with no log entry.
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -73,12 +73,12 @@ namespace WelneLix
                             // unchecked, each source file gets its own subfolder named after its
                             // file name. CreateDirectory does nothing if the folder already
                             // exists, so running again reuses it.
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // relativePath is reset for each file and is only non-empty on the
@@ -123,20 +123,20 @@ namespace WelneLix
                 }
                 // The folder path is read before the modal boxes are shown, so the folder that
                 // opens is the one used for this run.
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 // The CSV is built before the summary, so it exists when the user is told the run
                 // is finished.
                 CreateCSV();
                 // The box is modal. The log file and the output folder open only after the user
-                // closes it, and after the second box when APPENDATTACHMENT is set.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                // closes it, and after the second box when attachmentOnlyMode is set.
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 // The log is looked up under reportFilePath, not the output text box. It
                 // opens only if the file exists, so a run that wrote no log opens just the output
@@ -147,10 +147,9 @@ namespace WelneLix
 
                 // Explorer is started only for an existing folder. A blank or removed output path
                 // opens nothing and shows no error.
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
@@ -158,7 +157,7 @@ namespace WelneLix
             {
                 // Only failures outside the per-file loop reach here, such as CSV creation, the
                 // message boxes or starting Explorer. Any later step is skipped after the message.
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -176,24 +175,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". It relies on the path beginning with
                         // strSourceDirectory plus a separator.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -204,12 +203,12 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 17 selects this method's output. srchItemDB must line up by index
@@ -247,33 +246,32 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 // The CSV is created before the summary, and Explorer starts only after the modal
                 // boxes are closed.
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
 
@@ -291,24 +289,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". Otherwise the output goes flat or into a per-file
                         // folder, depending on the checkbox.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -319,12 +317,12 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 18 selects this method's output. Any exception from this call is
@@ -362,16 +360,16 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
 
                 // The log path comes from reportFilePath and may differ from the output
@@ -380,16 +378,15 @@ namespace WelneLix
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
 
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -407,23 +404,23 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
-                        // name starts with "~". Other files follow chkCreateSubdirectory.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        // name starts with "~". Other files follow chkAllInOneFolder.
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -434,12 +431,12 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 19 selects this method's output. srchItemDB is read at the same
@@ -477,30 +474,29 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -517,24 +513,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
-                        // name starts with "~". Unchecked chkCreateSubdirectory gives each file
+                        // name starts with "~". Unchecked chkAllInOneFolder gives each file
                         // its own subfolder.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -545,12 +541,12 @@ namespace WelneLix
                         }
                         else
                             {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 2 selects this method's output. A failure here affects only the
@@ -588,16 +584,16 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                     // Both the log and the output folder open only after the summary boxes are
                     // dismissed.
@@ -605,15 +601,14 @@ namespace WelneLix
                     if (System.IO.File.Exists(LogfilePathName))
                         Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -630,24 +625,24 @@ namespace WelneLix
                         if (isCancelled)
                             break;
                         string strDestinationDirectory = "";
-                        string strExt = string.Empty;
+                        string fileName = string.Empty;
                         int Index = srcMboxFiles[lp].ToString().LastIndexOf('\\');
                         if (Index != -1)
                         {
-                            strExt = srcMboxFiles[lp].ToString().Substring(Index + 1);
+                            fileName = srcMboxFiles[lp].ToString().Substring(Index + 1);
                         }
                         strDestinationDirectory = destinationTextBox.Text;
                         relativePath = string.Empty;
                         // The layout-keeping branch is taken when includeAllFiles is set or the file
                         // name starts with "~". The relative name is cut after strSourceDirectory
                         // and one separator.
-                        if (includeAllFiles || strExt.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
+                        if (includeAllFiles || fileName.IndexOf("~", 0, StringComparison.OrdinalIgnoreCase) == 0)
                         {
                             try
                             {
                                 int startindex = strSourceDirectory.Length;
-                                string emlfilepathname = srcMboxFiles[lp].ToString();
-                                relativePath = emlfilepathname.Substring(startindex + 1);
+                                string sourceFilePath = srcMboxFiles[lp].ToString();
+                                relativePath = sourceFilePath.Substring(startindex + 1);
                             }
                             catch (Exception)
                             {
@@ -658,12 +653,12 @@ namespace WelneLix
                         }
                         else
                         {
-                            if (chkCreateSubdirectory.Checked)
+                            if (chkAllInOneFolder.Checked)
                                 strDestinationDirectory = destinationTextBox.Text;
                             else
                             {
-                                strDestinationDirectory = destinationTextBox.Text + '\\' + strExt;
-                                DirectoryInfo di = Directory.CreateDirectory(strDestinationDirectory);
+                                strDestinationDirectory = destinationTextBox.Text + '\\' + fileName;
+                                Directory.CreateDirectory(strDestinationDirectory);
                             }
                         }
                         // Code 1 selects this method's output. Errors are logged per file, so
@@ -701,32 +696,31 @@ namespace WelneLix
                 catch
                 {
                 }
-                string SOURCEDIR = destinationTextBox.Text;
+                string outputDirectory = destinationTextBox.Text;
                 CreateCSV();
                 // The summary text depends only on isCancelled and says nothing about how many
                 // files converted.
-                System.Windows.Forms.DialogResult Response = TopMostMessageBox.Show(strMessage, this.caption);
-                if (APPENDATTACHMENT)
+                TopMostMessageBox.Show(strMessage, this.caption);
+                if (attachmentOnlyMode)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Attachment Only Mode", this.caption);
+                    TopMostMessageBox.Show("Attachment Only Mode", this.caption);
                 }
                 if (showExtraMessage)
                 {
-                    System.Windows.Forms.DialogResult result = TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
+                    TopMostMessageBox.Show("Some items could not be processed. Please check the log file.", this.caption);
                 }
                 string LogfilePathName = reportFilePath + "\\ConversionLog.txt";
                 if (System.IO.File.Exists(LogfilePathName))
                     Process.Start("explorer.exe", LogfilePathName);
 
-                if (Directory.Exists(SOURCEDIR))
+                if (Directory.Exists(outputDirectory))
                 {
-                    Process process;
-                    process = Process.Start("explorer.exe", SOURCEDIR);
+                    Process.Start("explorer.exe", outputDirectory);
                 }
             }
             catch (Exception ex)
             {
-                System.Windows.Forms.DialogResult result = System.Windows.Forms.MessageBox.Show(ex.Message);
+                System.Windows.Forms.MessageBox.Show(ex.Message);
             }
         }
 

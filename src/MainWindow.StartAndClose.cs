@@ -14,7 +14,6 @@ namespace WelneLix
         private void StopConversion_Click(System.Object sender, System.EventArgs e)
         {
             string strText;
-            MessageBoxButtons messageBoxButtons;
             DialogResult dialogResult;
 
             if (workerThread2 != null)
@@ -26,10 +25,9 @@ namespace WelneLix
                 }
 
                 strText = "Are you sure you want to stop the current conversion process?";
-                messageBoxButtons = MessageBoxButtons.YesNo;
-                DialogResult result = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Warning);
+                DialogResult result = MessageBox.Show(strText, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                 if (result == DialogResult.Yes)
-                    isConversionCancelled = true;
+                    isCancelled = true;
 
                 if (workerThread2 != null)
                 {
@@ -40,8 +38,7 @@ namespace WelneLix
             else
             {
                 strText = "Are you sure you want to stop the current conversion process?";
-                messageBoxButtons = MessageBoxButtons.YesNo;
-                dialogResult = MessageBox.Show(strText, caption, messageBoxButtons, MessageBoxIcon.Question);
+                dialogResult = MessageBox.Show(strText, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                 if (dialogResult == System.Windows.Forms.DialogResult.Yes)
                 {
                     targetLabelIndex -= 1;
@@ -71,7 +68,7 @@ namespace WelneLix
         /// <summary>
         /// Method to get the list of checked directories
         /// </summary>
-        private List<string> GetCheckedDirectories(TreeNodeCollection nodes, ref List<TreeNode> strSourcePaths)
+        private List<string> GetCheckedDirectories(TreeNodeCollection nodes, ref List<TreeNode> checkedNodes)
         {
             List<string> arrFolderList = new List<string>();
             if (nodes != null)
@@ -97,10 +94,10 @@ namespace WelneLix
                             {
                                 arrFolderList.Add(strOriginalPath);
                             }
-                            strSourcePaths.Add(node);
+                            checkedNodes.Add(node);
                         }
                     }
-                    arrFolderList.AddRange(GetCheckedDirectories(node.Nodes, ref strSourcePaths));
+                    arrFolderList.AddRange(GetCheckedDirectories(node.Nodes, ref checkedNodes));
                 }
             }
             return arrFolderList;
@@ -124,10 +121,10 @@ namespace WelneLix
         /// </summary>
         public static void BypassCertificateError()
         {
-            System.Net.Security.RemoteCertificateValidationCallback temp = ServicePointManager.ServerCertificateValidationCallback;
-            if (rcvc == null)
-                rcvc = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
-            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(temp, rcvc);
+            System.Net.Security.RemoteCertificateValidationCallback currentCallback = ServicePointManager.ServerCertificateValidationCallback;
+            if (acceptAnyCertificateCallback == null)
+                acceptAnyCertificateCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
+            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, acceptAnyCertificateCallback);
         }
 
         private void MainWindow_Shown(System.Object sender, System.EventArgs e)
@@ -143,12 +140,12 @@ namespace WelneLix
                 {
                     if (!Directory.Exists(strTempDirectory))
                     {
-                        DirectoryInfo tempDir = Directory.CreateDirectory(strTempDirectory);
+                        Directory.CreateDirectory(strTempDirectory);
                     }
                     else
                     {
                         Directory.Delete(strTempDirectory, true);
-                        DirectoryInfo tempDir = Directory.CreateDirectory(strTempDirectory);
+                        Directory.CreateDirectory(strTempDirectory);
                     }
                 }
                 catch
@@ -171,11 +168,10 @@ namespace WelneLix
                 customPathRadioButton.Checked = false;
                 customPathRadioButton.Enabled = true;
                 string strProfilePath = string.Empty;
-                string strProfileFilePath = strOlStoreKey;
                 RegistryKey Key = null;
                 try
                 {
-                    Key = Registry.CurrentUser.OpenSubKey(strProfileFilePath, false);
+                    Key = Registry.CurrentUser.OpenSubKey(profileListKey, false);
 
                     if (Key != null)
                     {

@@ -11,7 +11,7 @@ namespace WelneLix
         /// first, then one branch per option group (0, 22-34, 15, and all other indexes, with 18
         /// and 19 searching for a profile mail folder).
         /// </summary>
-        private void EXPORTButton_Click(System.Object eventSender, System.EventArgs eventArgs)
+        private void formatComboBox_SelectedIndexChanged(System.Object eventSender, System.EventArgs eventArgs)
         {
 			DateTime dateTime;
 			string strDateTime;
@@ -19,7 +19,7 @@ namespace WelneLix
 
 			// The reset block must run before the branches because each branch only turns on what
 			// it needs and relies on these lines to hide what the previous selection left visible.
-			lblExportStatus.Text = Strings.GetLanguageForKeysConversionEnding;
+			lblExportStatus.Text = Strings.ChooseOptionsPrompt;
 			hostLabel.Visible = false;
 			hostTextBox.Visible = false;
 			portLabel.Visible = false;
@@ -63,8 +63,8 @@ namespace WelneLix
                 // folder, a separator and the timestamp plus the PST extension.
                 destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
                 saveFileDialog.InitialDirectory = destinationTextBox.Text;
-                statusText = Strings.LMOfflinePstfileName;
-                saveFileDialog.Filter = Strings.PSTFileLMOfflineFilter;
+                statusText = Strings.FileDestinationStatus;
+                saveFileDialog.Filter = Strings.PstFileFilter;
                 dateTime = DateTime.Now;
                 strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
                 // strFileName already starts with a backslash and another one is added when it is
@@ -190,7 +190,7 @@ namespace WelneLix
 						chkLMOfflineOption.Visible = true;
 					}
 
-					statusText = Strings.OutlookPSTFileName;
+					statusText = Strings.FolderDestinationStatus;
 					chkRetainPSTHierarchy.Enabled = false;
 					chkRetainPSTHierarchy.Visible = false;
 					lblRetainPSTHierarchy.Visible = false;
@@ -273,7 +273,7 @@ namespace WelneLix
 					lblRetainPSTHierarchy.Visible = false;
 					destinationTextBox.Text = Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
 					saveFileDialog.InitialDirectory = destinationTextBox.Text;
-					statusText = Strings.LMOfflinePstfileName;
+					statusText = Strings.FileDestinationStatus;
 					dateTime = DateTime.Now;
 					strDateTime = dateTime.ToString(Strings.DateTimeFileFormat);
 					strFileName = @"\" + strDateTime;
@@ -335,7 +335,7 @@ namespace WelneLix
 						{
 						}
 
-						statusText = Strings.OutlookPSTFileName;
+						statusText = Strings.FolderDestinationStatus;
 						var profileRoot = new DirectoryInfo(strProfileRoot);
 						string strMailFolder = string.Empty;
 						// The named profile folder is used only when it exists and the name is not
@@ -384,7 +384,7 @@ namespace WelneLix
 						strProfileRoot += Strings.LocalAppDataProfileFolder;
 						if (Directory.Exists(strProfileRoot))
 						{
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 							strProfileRoot += Strings.MailFolderSubPath;
 							if (Directory.Exists(strProfileRoot))
 							{
@@ -425,7 +425,7 @@ namespace WelneLix
 						{
 							// LastIndexOf returns -1 when there is no backslash, and Substring
 							// would throw on that value, so that case is checked first.
-							int intLastSeparator = strSourceDirectory.ToString().LastIndexOf('\\');
+							int intLastSeparator = strSourceDirectory.LastIndexOf('\\');
 							if (intLastSeparator != -1)
 							{
 								destinationTextBox.Text = strSourceDirectory.Substring(0, intLastSeparator);
@@ -434,7 +434,7 @@ namespace WelneLix
 							{
 								destinationTextBox.Text = strSourceDirectory;
 							}
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 							btnDestinationPath.Enabled = false;
 						}
 						else
@@ -453,7 +453,7 @@ namespace WelneLix
 								strPreviewResults += @"\Process_Log_" + strDateTime;
 							}
 							destinationTextBox.Text = strPreviewResults;
-							statusText = Strings.OutlookPSTFileName;
+							statusText = Strings.FolderDestinationStatus;
 						}
 					}
 				}

@@ -61,9 +61,7 @@ namespace WelneLix
                     {
                         message = ResourceStrings.GetString(20287);
                     }
-                    MessageBoxButtons buttons = MessageBoxButtons.OK;
-                    DialogResult result;
-                    result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     ResetControls();
                     return;
                 }
@@ -72,31 +70,31 @@ namespace WelneLix
                 {
                     // A value of -1 is passed to UpdateProgressBar before any network call.
                     UpdateProgressBar(-1);
-                    string userNameIDSynch = String.Empty;
+                    string userNameSuffix = String.Empty;
                     // Each preset target type fixes the host and port 993. For types 31 to 34 the
-                    // host and port come from the user's fields instead. userNameIDSynch is a
+                    // host and port come from the user's fields instead. userNameSuffix is a
                     // suffix appended to the user name when it is not already present.
                     if (conversionType == 22 || conversionType == 28)
                     {
-                        userNameIDSynch = ResourceStrings.GetString(20524);
+                        userNameSuffix = ResourceStrings.GetString(20524);
                         imapHost = ResourceStrings.GetString(20545);
                         imapPort = 993;
                     }
                     else if (conversionType == 24)
                     {
-                        userNameIDSynch = ResourceStrings.GetString(20574);
+                        userNameSuffix = ResourceStrings.GetString(20574);
                         imapHost = ResourceStrings.GetString(20595);
                         imapPort = 993;
                     }
                     else if (conversionType == 29)
                     {
-                        userNameIDSynch = "";
+                        userNameSuffix = "";
                         imapHost = ResourceStrings.GetString(20634);
                         imapPort = 993;
                     }
                     else if (conversionType == 30)
                     {
-                        userNameIDSynch = "";
+                        userNameSuffix = "";
                         imapHost = ResourceStrings.GetString(20691);
                         imapPort = 993;
                     }
@@ -107,7 +105,7 @@ namespace WelneLix
                         // later as a connection error.
                         if (hostTextBox.Text.Trim() != String.Empty && portTextBox.Text.Trim() != String.Empty)
                         {
-                            userNameIDSynch = "";
+                            userNameSuffix = "";
                             imapHost = hostTextBox.Text;
                             int.TryParse(portTextBox.Text, out imapPort);
                         }
@@ -125,9 +123,7 @@ namespace WelneLix
                                 message = ResourceStrings.GetString(20811);
                             }
 
-                            MessageBoxButtons buttons = MessageBoxButtons.OK;
-                            DialogResult result;
-                            result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                            MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             ResetControls();
                             return;
                         }
@@ -136,25 +132,25 @@ namespace WelneLix
                     // connections in the catch block below reuse them.
                     imapUser = accountTextBox.Text;
                     imapPassword = passwordTextBox.Text;
-                    string keepEmail = imapUser;
-                    // When userNameIDSynch is empty, Contains is always true, so the name is used
+                    string signInName = imapUser;
+                    // When userNameSuffix is empty, Contains is always true, so the name is used
                     // as typed. Otherwise the suffix is appended only if it is missing, for
                     // example "name" becomes "name" + suffix.
-                    if (imapUser.ToLower().Trim().Contains(userNameIDSynch))
+                    if (imapUser.ToLower().Trim().Contains(userNameSuffix))
                     {
-                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, keepEmail, imapPassword);
+                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, signInName, imapPassword);
                     }
                     else
                     {
-                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, keepEmail + userNameIDSynch, imapPassword);
-                        keepEmail += userNameIDSynch;
+                        client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, signInName + userNameSuffix, imapPassword);
+                        signInName += userNameSuffix;
                     }
                     // The first attempt allows 40000 ms; the fallback attempts below allow only
                     // 15000 ms.
                     client.Timeout = 40000;
                     // The result is not used. The call makes the client connect and authenticate,
                     // so bad credentials fail here and fall through to the fallback hosts.
-                    Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                    client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                     if (!client.ExistFolder(folderToImport))
                     {
@@ -177,7 +173,7 @@ namespace WelneLix
                     // The name stored back into the field includes any appended suffix, which lets
                     // the conversion sign in with the same name that was just tested.
                     client.Dispose();
-                    imapUser = keepEmail;
+                    imapUser = signInName;
                 }
                 catch (Exception ee)
                 {
@@ -199,7 +195,7 @@ namespace WelneLix
                         client.Dispose();
                         client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, imapUser, imapPassword);
                         client.Timeout = 15000;
-                        Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                        client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                         if (!client.ExistFolder(folderToImport))
                         {
@@ -223,22 +219,20 @@ namespace WelneLix
                         // gets a third attempt, against another host.
                         if (conversionType != 30)
                         {
-                            var buttons = MessageBoxButtons.OK;
-                            DialogResult result;
                             if (conversionType == 22 || conversionType == 28)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21002), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 // Types 22 and 28 also open an external target right after the
                                 // warning.
                                 Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
                             }
                             else if (conversionType == 24)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21584), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21584), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
                             ResetControls();
@@ -253,7 +247,7 @@ namespace WelneLix
                             client.Dispose();
                             client = new Aspose.Email.Clients.Imap.ImapClient(imapHost, imapPort, imapUser, imapPassword);
                             client.Timeout = 15000;
-                            Aspose.Email.Clients.Imap.ImapFolderInfo folderInfo = client.GetFolderInfo(ResourceStrings.GetString(22457));
+                            client.GetFolderInfo(ResourceStrings.GetString(22457));
 
                             if (!client.ExistFolder(folderToImport))
                             {
@@ -273,20 +267,18 @@ namespace WelneLix
                         }
                         catch
                         {
-                            var buttons = MessageBoxButtons.OK;
-                            DialogResult result;
                             if (conversionType == 22 || conversionType == 28)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21002), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21002), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                                 Process.Start(new ProcessStartInfo(ResourceStrings.GetString(21442)));
                             }
                             else if (conversionType == 24)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(21584), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(21584), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             else if (conversionType == 29 || conversionType == 30 || conversionType == 31 || conversionType == 32 || conversionType == 33 || conversionType == 34)
                             {
-                                result = MessageBox.Show(ResourceStrings.GetString(22090), caption, buttons, MessageBoxIcon.Warning);
+                                MessageBox.Show(ResourceStrings.GetString(22090), caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             }
                             client?.Dispose();
                             ResetControls();
@@ -304,9 +296,7 @@ namespace WelneLix
                 // Any failure not handled above, including failures in the message lookups or the
                 // dialogs, ends here with a generic warning.
                 string message = ResourceStrings.GetString(19707);
-                MessageBoxButtons buttons = MessageBoxButtons.OK;
-                DialogResult result;
-                result = MessageBox.Show(message, caption, buttons, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 ResetControls();
             }
         }
@@ -387,7 +377,7 @@ namespace WelneLix
         /// listed do nothing. Exceptions are swallowed, so a failure here produces no message from
         /// this method.
         /// </summary>
-        private void StartConvert_Backup(object sender, DoWorkEventArgs e)
+        private void bgrndWrkOffice365_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
@@ -420,7 +410,7 @@ namespace WelneLix
         /// other types use a folder dialog, and a new timestamped name is built under the chosen
         /// folder.
         /// </summary>
-        private void lblUploadExistingPST_Click(object sender, EventArgs e)
+        private void btnDestinationPath_Click(object sender, EventArgs e)
         {
             if (conversionType != 0 && conversionType != 15)
             {
@@ -437,15 +427,14 @@ namespace WelneLix
                     if (conversionType == 18 || conversionType == 19)
                     {
                         mboxFilePath = outputFilePath;
-                        FileStream fileStream = File.Create(mboxFilePath);
-                        fileStream.Dispose();
+                        File.Create(mboxFilePath).Dispose();
                         mboxFilePath = outputFilePath + ResourceStrings.GetString(5259);
-                        DirectoryInfo directory = Directory.CreateDirectory(mboxFilePath);
+                        Directory.CreateDirectory(mboxFilePath);
                         destinationTextBox.Text = mboxFilePath;
                     }
                     else
                     {
-                        DirectoryInfo directory = Directory.CreateDirectory(outputFilePath);
+                        Directory.CreateDirectory(outputFilePath);
                         destinationTextBox.Text = outputFilePath;
                         statusText = ResourceStrings.GetString(5197);
                     }
@@ -462,14 +451,14 @@ namespace WelneLix
             {
                 DateTime now = DateTime.Now;
                 String dateTime = now.ToString(ResourceStrings.GetString(3349));
-                string destinationFolder = ResourceStrings.GetString(5178) + dateTime;
-                saveFileDialog.FileName = destinationFolder;
+                string defaultFileName = ResourceStrings.GetString(5178) + dateTime;
+                saveFileDialog.FileName = defaultFileName;
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
                     destinationTextBox.Text = saveFileDialog.FileName;
                     // The file name is reset to the suggested default so the dialog proposes it
                     // again next time. Type 15 does not reset it.
-                    saveFileDialog.FileName = destinationFolder;
+                    saveFileDialog.FileName = defaultFileName;
                     statusText = ResourceStrings.GetString(5268);
                 }
             }
@@ -477,8 +466,8 @@ namespace WelneLix
             {
                 DateTime now = DateTime.Now;
                 String dateTime = now.ToString(ResourceStrings.GetString(3349));
-                string destinationFolder = ResourceStrings.GetString(5178) + dateTime;
-                saveFileDialog.FileName = destinationFolder;
+                string defaultFileName = ResourceStrings.GetString(5178) + dateTime;
+                saveFileDialog.FileName = defaultFileName;
                 // Type 15 sets a file filter before showing the dialog; type 0 uses the dialog's
                 // current filter.
                 saveFileDialog.Filter = ResourceStrings.GetString(14920);

@@ -21,8 +21,7 @@ namespace WelneLix
             {
                 tabs.SelectedTab.Text = ResourceStrings.GetString(2576);
                 string message = ResourceStrings.GetString(2712);
-                MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
 
@@ -36,8 +35,7 @@ namespace WelneLix
                     {
                         workerThread.Suspend();
                         string applicationRunning = ResourceStrings.GetString(2805);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        MessageBox.Show(applicationRunning, caption, btnMessageBox, MessageBoxIcon.Error);
+                        MessageBox.Show(applicationRunning, caption, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         workerThread.Resume();
                         return;
                     }
@@ -51,8 +49,7 @@ namespace WelneLix
                 if (lSelectedPath.Count <= 0)
                 {
                     string message = ResourceStrings.GetString(2989);
-                    MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                    DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                    MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                     return;
                 }
                 // These lists are cleared so that revisiting this step rebuilds them rather than
@@ -64,10 +61,10 @@ namespace WelneLix
                 ListSelectedPath = lSelectedPath;
                 for (int ictrSrc = 0; ictrSrc < ListSelectedPath.Count; ictrSrc++)
                 {
-                    string m_PstPath = ListSelectedPath[ictrSrc];
+                    string selectedPath = ListSelectedPath[ictrSrc];
                     bool backSlash = true;
-                    bool blnTean = false;
-                    string strSrc = m_PstPath;
+                    bool storeFound = false;
+                    string strSrc = selectedPath;
                     // Trims the selected path one backslash segment at a time until it names an
                     // existing file or contains the resource 3171 text. For example,
                     // "C:\a\b.dbx\Inbox" becomes "C:\a\b.dbx" if that file exists. The loop ends
@@ -76,16 +73,16 @@ namespace WelneLix
                     {
                         if (System.IO.File.Exists(strSrc) == true || includeAllFiles == true)
                         {
-                            blnTean = true;
+                            storeFound = true;
                             break;
                         }
                         // IndexOf searches the whole remaining path, so a match anywhere keeps
                         // strSrc as it stands at that point; it is not cut back to the matched
                         // text.
-                        int lastPst = strSrc.IndexOf(ResourceStrings.GetString(3171), 0, StringComparison.OrdinalIgnoreCase);
-                        if (lastPst != -1)
+                        int markerIndex = strSrc.IndexOf(ResourceStrings.GetString(3171), 0, StringComparison.OrdinalIgnoreCase);
+                        if (markerIndex != -1)
                         {
-                            blnTean = true;
+                            storeFound = true;
                             break;
                         }
                         int lastBk = strSrc.LastIndexOf('\\');
@@ -99,11 +96,11 @@ namespace WelneLix
                         }
                     }
 
-                    // blnTean stays false only when every prefix failed both tests, and then the
+                    // storeFound stays false only when every prefix failed both tests, and then the
                     // selection is dropped without a message.
-                    if (blnTean == true)
+                    if (storeFound == true)
                     {
-                        bool blnAddThisDB = false;
+                        bool alreadyAdded = false;
                         // Duplicates are found by exact, case-sensitive string comparison.
                         // srcMboxFiles and srchItemDB are only added to together, so the same
                         // index in each refers to the same store, and the first tree node seen for
@@ -112,11 +109,11 @@ namespace WelneLix
                         {
                             if (strSrc == this.srcMboxFiles[ictr].ToString())
                             {
-                                blnAddThisDB = true;
+                                alreadyAdded = true;
                                 break;
                             }
                         }
-                        if (blnAddThisDB == false)
+                        if (alreadyAdded == false)
                         {
                             srcMboxFiles.Add(strSrc);
                             // srcNode[ictrSrc] assumes GetCheckedDirectories fills srcNode in the same order
@@ -133,7 +130,7 @@ namespace WelneLix
                             if (strSrc != strSourceDirectory)
                             {
                                 strSrc = strSrc.Replace(strSourceDirectory + ResourceStrings.GetString(3190), "");
-                                string smbfolder = string.Empty;
+                                string accountName = string.Empty;
                                 int folderValueIndex = strSrc.IndexOf('\\');
                                 if (folderValueIndex != -1)
                                 {
@@ -141,8 +138,8 @@ namespace WelneLix
                                     folderValueIndex = strSrc.IndexOf('\\');
                                     if (folderValueIndex != -1)
                                     {
-                                        smbfolder = strSrc.Substring(0, folderValueIndex);
-                                        bool blndone = false;
+                                        accountName = strSrc.Substring(0, folderValueIndex);
+                                        bool alreadyListed = false;
                                         for (int ictr = 0; ictr < accountNames.Count; ictr++)
                                         {
                                             try
@@ -150,9 +147,9 @@ namespace WelneLix
                                                 // The test is true only when the two names are equal
                                                 // ignoring case: the match must start at 0 and the
                                                 // lengths must be the same.
-                                                if (smbfolder.IndexOf(accountNames[ictr], 0, smbfolder.Length, StringComparison.OrdinalIgnoreCase) == 0 && accountNames[ictr].Length == smbfolder.Length)
+                                                if (accountName.IndexOf(accountNames[ictr], 0, accountName.Length, StringComparison.OrdinalIgnoreCase) == 0 && accountNames[ictr].Length == accountName.Length)
                                                 {
-                                                    blndone = true;
+                                                    alreadyListed = true;
                                                     break;
                                                 }
                                             }
@@ -161,9 +158,9 @@ namespace WelneLix
 
                                         // A name is added only if it is non-empty and not already
                                         // in the list.
-                                        if (!(blndone == true || !(smbfolder.Length > 0)))
+                                        if (!(alreadyListed == true || !(accountName.Length > 0)))
                                         {
-                                            accountNames.Add(smbfolder);
+                                            accountNames.Add(accountName);
                                         }
                                     }
                                 }
@@ -188,8 +185,7 @@ namespace WelneLix
                             workerThread2.Suspend();
 
                         string msg = ResourceStrings.GetString(3202);
-                        MessageBoxButtons btn = MessageBoxButtons.YesNo;
-                        DialogResult dr = MessageBox.Show(msg, caption, btn, MessageBoxIcon.Question);
+                        DialogResult dr = MessageBox.Show(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                         if (dr == DialogResult.Yes)
                         {
                             isCancelled = true;
@@ -212,27 +208,26 @@ namespace WelneLix
                     if (srcMboxFiles.Count == 0)
                     {
                         string message = ResourceStrings.GetString(3265);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Warning);
+                        MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                         return;
                     }
 
                     try
                     {
-                        string logFiledir = reportFilePath + ResourceStrings.GetString(3320);
+                        string logFilePath = reportFilePath + ResourceStrings.GetString(3320);
                         // Two blank lines separate this run's entries from an existing log's
                         // earlier content.
-                        if (System.IO.File.Exists(logFiledir))
+                        if (System.IO.File.Exists(logFilePath))
                         {
                             WriteLog("");
                             WriteLog("");
                         }
 
                         DateTime CurTime = DateTime.Now;
-                        string str_date_fname = CurTime.ToString(ResourceStrings.GetString(3349));
-                        string lo = ResourceStrings.GetString(3382) + str_date_fname;
+                        string startTime = CurTime.ToString(ResourceStrings.GetString(3349));
+                        string startLine = ResourceStrings.GetString(3382) + startTime;
                         WriteLog(ResourceStrings.GetString(3423));
-                        WriteLog(lo);
+                        WriteLog(startLine);
                         WriteLog(ResourceStrings.GetString(3423));
                         // One header line is written for each conversion type from 0 to 34. Any
                         // other value writes none.
@@ -312,11 +307,11 @@ namespace WelneLix
 
                     UpdateProgressBar(-1);
                     DateTime curDate = DateTime.Now;
-                    string micDateTime = curDate.ToString(ResourceStrings.GetString(3349));
+                    string runTimeStamp = curDate.ToString(ResourceStrings.GetString(3349));
                     outputFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
                     // The output folder name ends with a timestamp in the 3349 format, the same
                     // format used for the log header.
-                    outputFolder += string.Concat(ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), micDateTime);
+                    outputFolder += string.Concat(ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), runTimeStamp);
 
                     // Types 22 to 34 run on bgrndWrkOffice365 and return before the output-folder
                     // checks below. The start time replaces destinationTextBox, and the server and
@@ -327,8 +322,8 @@ namespace WelneLix
                         )
                     {
                         DateTime StartTime = DateTime.Now;
-                        string EndTime = StartTime.ToString(ResourceStrings.GetString(3349));
-                        destinationTextBox.Text = EndTime;
+                        string startTimeText = StartTime.ToString(ResourceStrings.GetString(3349));
+                        destinationTextBox.Text = startTimeText;
                         actionButton.Text = ResourceStrings.GetString(3193);
                         accountTextBox.Enabled = false;
                         passwordTextBox.Enabled = false;
@@ -348,8 +343,7 @@ namespace WelneLix
                     if (destinationTextBox.Text.Trim() == string.Empty)
                     {
                         string message = ResourceStrings.GetString(5281);
-                        MessageBoxButtons btnMessageBox = MessageBoxButtons.OK;
-                        DialogResult dr = MessageBox.Show(message, caption, btnMessageBox, MessageBoxIcon.Exclamation);
+                        MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                         ResetControls();
                         return;
                     }
@@ -362,7 +356,7 @@ namespace WelneLix
                         // the 18/19 branch.
                         if (!(Directory.Exists(destinationTextBox.Text) || conversionType == 18))
                         {
-                            DirectoryInfo directoryInfo = Directory.CreateDirectory(destinationTextBox.Text);
+                            Directory.CreateDirectory(destinationTextBox.Text);
                         }
 
                         // There are two separate if chains. The first covers types 1 to 10 and the
@@ -419,14 +413,14 @@ namespace WelneLix
                         }
                         else if (conversionType == 16)
                         {
-                            DateTime objCurTime1 = DateTime.Now;
-                            string str_date_fname = objCurTime1.ToString(ResourceStrings.GetString(5214));
+                            DateTime now = DateTime.Now;
+                            string olmTimeStamp = now.ToString(ResourceStrings.GetString(5214));
                             olmOutputFile = destinationTextBox.Text;
                             // olmOutputFile is built from the folder before destinationTextBox gets its
                             // 5244 suffix. Only the suffixed folder is created here.
-                            olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + str_date_fname + ResourceStrings.GetString(5235);
+                            olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + olmTimeStamp + ResourceStrings.GetString(5235);
                             destinationTextBox.Text = destinationTextBox.Text + ResourceStrings.GetString(5244);
-                            System.IO.DirectoryInfo olmDirectory = Directory.CreateDirectory(destinationTextBox.Text);
+                            Directory.CreateDirectory(destinationTextBox.Text);
                             workerThread2 = new System.Threading.Thread(WorkerForPST2OLM);
                         }
                         else if (conversionType == 17)
@@ -445,18 +439,18 @@ namespace WelneLix
                                 // exception.
                                 try
                                 {
-                                    DirectoryInfo csvRootDirectory = Directory.CreateDirectory(csvRootFolder);
+                                    Directory.CreateDirectory(csvRootFolder);
                                 }
                                 catch { }
                             }
-                            DateTime objCurTime = DateTime.Now;
-                            string strStopTime = objCurTime.ToString(ResourceStrings.GetString(3349));
-                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + strStopTime;
+                            DateTime now = DateTime.Now;
+                            string csvTimeStamp = now.ToString(ResourceStrings.GetString(3349));
+                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + csvTimeStamp;
                             // A file is created at the path without the 5259 suffix, and a
                             // directory at the path with it. destinationTextBox then points at the
                             // directory.
                             File.Create(csvOutputPath).Dispose();
-                            csvOutputPath = string.Concat(new string[] { csvRootFolder, ResourceStrings.GetString(3190), ResourceStrings.GetString(5178), strStopTime, ResourceStrings.GetString(5259) });
+                            csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + csvTimeStamp + ResourceStrings.GetString(5259);
                             Directory.CreateDirectory(csvOutputPath);
                             destinationTextBox.Text = csvOutputPath;
                             workerThread2 = new System.Threading.Thread(WorkerForPST2CSV);
@@ -501,7 +495,7 @@ namespace WelneLix
                 {
                     // Any exception while starting shows its full text, and the click ends without
                     // advancing.
-                    DialogResult dialogResult = MessageBox.Show(ex.ToString());
+                    MessageBox.Show(ex.ToString());
                 }
                 return;
             }

@@ -3,15 +3,15 @@ using ResourceStore;
 namespace WelneLix
 {
     /// <summary>
-    /// Texts of the option step (EXPORTButton_Click). The two destination kinds are the store
+    /// Texts of the option step (formatComboBox_SelectedIndexChanged). The two destination kinds are the store
     /// texts the Run step compares statusText with (5197 for a folder, 5268 for a file).
     /// </summary>
     internal static class Strings
     {
-        internal static string OutlookPSTFileName => ResourceStrings.GetString(5197);
-        internal static string LMOfflinePstfileName => ResourceStrings.GetString(5268);
-        internal const string GetLanguageForKeysConversionEnding = "Choose the options and press Next.";
-        internal const string PSTFileLMOfflineFilter = "PST files (*.pst)|*.pst";
+        internal static string FolderDestinationStatus => ResourceStrings.GetString(5197);
+        internal static string FileDestinationStatus => ResourceStrings.GetString(5268);
+        internal const string ChooseOptionsPrompt = "Choose the options and press Next.";
+        internal const string PstFileFilter = "PST files (*.pst)|*.pst";
         internal const string DateTimeFileFormat = "yyyy_MM_dd_HH_mm_ss";
         internal const string PSTFormat = ".pst";
         internal const string TXTFormat = ".txt";
