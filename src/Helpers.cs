@@ -54,7 +54,7 @@ namespace WelneLix
     /// Records each entry of a mail-directory package in the package's manifest
     /// (Manifest.opim beside the entry): one line with the entry's kind and name.
     /// </summary>
-    public static class RGE
+    public static class PackageManifest
     {
         public static void WriteOPIM(string path, OPIMType type)
         {

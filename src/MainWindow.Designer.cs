@@ -55,7 +55,7 @@ namespace WelneLix
         private Label lblWarning;
         private TextBox txtWarning;
         private Label label7;
-        private Button cComnFiles;
+        private Button commonFilesButton;
 
         private TreeView folderTree;
         private ImageList treeImages;
@@ -105,7 +105,7 @@ namespace WelneLix
 
         private SaveFileDialog saveFileDialog;
         private FolderBrowserDialog folderBrowserDialog;
-        private OpenFileDialog ofd;
+        private OpenFileDialog openFileDialog;
         private System.ComponentModel.BackgroundWorker bgrndWrkEnumerateFolder;
         private System.ComponentModel.BackgroundWorker bgrndWrkOffice365;
 
@@ -147,7 +147,7 @@ namespace WelneLix
             treeImages = new ImageList(components);
             saveFileDialog = new SaveFileDialog();
             folderBrowserDialog = new FolderBrowserDialog();
-            ofd = new OpenFileDialog();
+            openFileDialog = new OpenFileDialog();
             bgrndWrkEnumerateFolder = new System.ComponentModel.BackgroundWorker();
             bgrndWrkOffice365 = new System.ComponentModel.BackgroundWorker();
             accountMenu = new ContextMenuStrip(components);
@@ -158,7 +158,7 @@ namespace WelneLix
             tabs.Location = new Point(8, 8);
             tabs.Size = new Size(664, 420);
             tabs.TabPages.AddRange(new TabPage[] { tabPgStart, tabPgType, tabPgSource, tabPgFolders, tabPgRun });
-            tabs.SelectedIndexChanged += comboBox1_SelectedIndexChanged;
+            tabs.SelectedIndexChanged += tabs_SelectedIndexChanged;
             mainPanel.Controls.Add(tabs);
 
             // Step 1: start
@@ -202,12 +202,12 @@ namespace WelneLix
             chkOneDrive = Place(tabPgSource, new CheckBox(), 16, 104, 200, "Folders in OneDrive");
             chkOneDrive.CheckedChanged += chkOneDrive_CheckedChanged;
             chkLotus = Place(tabPgSource, new CheckBox(), 16, 132, 120, "Notes client");
-            chkLotus.CheckedChanged += chkLotus_CheckedChanged_1;
+            chkLotus.CheckedChanged += chkLotus_CheckedChanged;
             cboLotusVer = Place(tabPgSource, new ComboBox(), 140, 130, 120);
             cboLotusVer.DropDownStyle = ComboBoxStyle.DropDownList;
             cboLotusVer.Items.AddRange(new object[] { "Outlook", "Notes 9", "Notes 10" });
             cboLotusVer.Enabled = false;
-            cboLotusVer.SelectedIndexChanged += cboLotusVer_SelectedIndexChanged_1;
+            cboLotusVer.SelectedIndexChanged += cboLotusVer_SelectedIndexChanged;
             chkNotesSetup = Place(tabPgSource, new CheckBox(), 280, 132, 160, "Notes setup");
             chkNotesSetup.CheckedChanged += chk_CheckedChanged;
             chkNotesSetup.CheckedChanged += chkNotesSetup_CheckedChanged;
@@ -218,7 +218,7 @@ namespace WelneLix
             lst_databases.DropDownStyle = ComboBoxStyle.DropDownList;
             lst_databases.Items.AddRange(new object[] { "1", "10", "100", "1000" });
             lst_databases.Enabled = false;
-            lst_databases.SelectedIndexChanged += lst_databases_SelectedIndexChanged_1;
+            lst_databases.SelectedIndexChanged += lst_databases_SelectedIndexChanged;
             cmdStartOver = Place(tabPgSource, new Button(), 16, 220, 100, "Start over");
             cmdStartOver.Click += cmdStartOver_Click;
             lblProfile = Place(tabPgSource, new Label(), 16, 256, 80, "Profile");
@@ -231,7 +231,7 @@ namespace WelneLix
             cmdScan = Place(tabPgSource, new Button(), 308, 280, 100, "Scan");
             cmdScan.Click += findItems;
             cmdConvert = Place(tabPgSource, new Button(), 412, 280, 100, "Convert");
-            cComnFiles = Place(tabPgSource, new Button(), 516, 280, 100, "Common files");
+            commonFilesButton = Place(tabPgSource, new Button(), 516, 280, 100, "Common files");
             lblSummary = Place(tabPgSource, new Label(), 16, 316, 80, "Summary");
             lblSummary.Click += lblMeta_Click;
             lblSummaryValue = Place(tabPgSource, new Label(), 100, 316, 200);
@@ -345,8 +345,8 @@ namespace WelneLix
             cancelButton = Place(connectionGroupBox, new Button(), 8, 18, 80, "Cancel");
             cancelButton.Visible = false;
             cancelButton.Click += delegate { isScanCancelled = true; };
-            cancelButton2 = Place(mainPanel, new Button(), 480, 444, 90, "Close");
-            cancelButton2.Click += delegate { Close(); };
+            closeButton = Place(mainPanel, new Button(), 480, 444, 90, "Close");
+            closeButton.Click += delegate { Close(); };
             actionButton = Place(mainPanel, new Button(), 578, 444, 90, "Next");
             actionButton.Click += WizardNext_Click;
 
@@ -359,7 +359,7 @@ namespace WelneLix
             mailboxGrid.Columns.Add("choose", "");
             mailboxGrid.CellClick += dataGridView1_CellClick;
 
-            ofd.Multiselect = true;
+            openFileDialog.Multiselect = true;
             bgrndWrkEnumerateFolder.DoWork += worker_DoWork;
             bgrndWrkOffice365.DoWork += bgrndWrkOffice365_DoWork;
 

@@ -18,7 +18,7 @@ namespace WelneLix
         private int conversionType;
         private bool isCancelled;
         private bool attachmentSaved;
-        private Thread workerThread2;
+        private Thread conversionThread;
         private Button actionButton;
         private Panel mainPanel;
         private ComboBox accountComboBox;
@@ -27,7 +27,7 @@ namespace WelneLix
         private TextBox accountTextBox;
         private Label passwordLabel;
         private TextBox passwordTextBox;
-        private Button cancelButton2;
+        private Button closeButton;
         private Label hintLabel;
         private ComboBox formatComboBox;
         private TextBox destinationTextBox;
@@ -68,7 +68,7 @@ namespace WelneLix
                     this.connectionGroupBox.Visible = false;
                     this.cancelButton.Visible = false;
                     this.isScanCancelled = false;
-                    this.workerThread2 = null;
+                    this.conversionThread = null;
                     this.actionButton.Enabled = true;
                     this.progressBar.Visible = false;
                     this.progressLabel.Visible = false;
@@ -121,7 +121,7 @@ namespace WelneLix
                         this.optionLabel.Visible = false;
                         this.hintLabel.Visible = false;
                         this.destinationTextBox.Visible = false;
-                        this.cancelButton2.Visible = false;
+                        this.closeButton.Visible = false;
                         this.accountLabel.Visible = true;
                         this.accountTextBox.Visible = true;
                         // Type 25 hides the password controls. All other server types show them.
@@ -141,7 +141,7 @@ namespace WelneLix
                         this.portTextBox.Enabled = true;
                     }
                     this.destinationTextBox.Enabled = true;
-                    this.cancelButton2.Enabled = true;
+                    this.closeButton.Enabled = true;
                     this.destinationTextBox.Text = "";
                     this.isCancelled3 = false;
                     this.ExportId = 0;
@@ -184,17 +184,17 @@ namespace WelneLix
                 else
                 {
                     this.actionButton.Enabled = true;
-                    this.workerThread2 = new Thread(new ThreadStart(this.ConnectWorker));
-                    if (this.workerThread2 != null)
+                    this.conversionThread = new Thread(new ThreadStart(this.ConnectWorker));
+                    if (this.conversionThread != null)
                     {
                         this.actionButton.Text = ResourceStore.ResourceStrings.GetString(3193);
-                        this.cancelButton2.Enabled = false;
+                        this.closeButton.Enabled = false;
                         this.accountTextBox.Enabled = false;
                         this.passwordTextBox.Enabled = false;
                     }
                     // The thread is started outside the if, and any failure to start it falls to
                     // the catch, which resets the form.
-                    this.workerThread2.Start();
+                    this.conversionThread.Start();
                 }
             }
             catch
@@ -338,16 +338,16 @@ namespace WelneLix
                 else
                 {
                     this.actionButton.Enabled = true;
-                    this.workerThread2 = new Thread(new ThreadStart(this.LoadMailboxesWorker));
-                    if (this.workerThread2 != null)
+                    this.conversionThread = new Thread(new ThreadStart(this.LoadMailboxesWorker));
+                    if (this.conversionThread != null)
                     {
                         this.actionButton.Text = ResourceStore.ResourceStrings.GetString(3193);
-                        this.cancelButton2.Enabled = false;
+                        this.closeButton.Enabled = false;
                         this.accountTextBox.Enabled = false;
                         this.passwordTextBox.Enabled = false;
                         this.hostTextBox.Enabled = false;
                     }
-                    this.workerThread2.Start();
+                    this.conversionThread.Start();
                 }
             }
             catch

@@ -19,7 +19,7 @@ namespace WelneLix
         // Wizard step shown now (0 is the first page)
         private int targetLabelIndex;
 
-        // Folder tree of the source stores: last node Add1 added, and the root GetMainDirectory builds
+        // Folder tree of the source stores: last node AddTreeNode added, and the root GetMainDirectory builds
         private TreeNode tnLastAdded;
         private TreeNode rootNode;
 
@@ -58,7 +58,7 @@ namespace WelneLix
         private List<FolderInfoClass> g_ListofFolders = new List<FolderInfoClass>();
         private List<string> lstFolderInfo = new List<string>();
         private List<string> aryAcceptAccountList = new List<string>();
-        private Hashtable hashtabDBConatiner = new Hashtable();
+        private Hashtable hashtabDBContainer = new Hashtable();
         private Hashtable hashtableMapLegacyDN = new Hashtable();
         private LinkedList<StoreDBContainersTable> lltStoreDBContainersTable = new LinkedList<StoreDBContainersTable>();
         private int bOverwrite_Existing;
@@ -134,7 +134,7 @@ namespace WelneLix
         // Arguments handed to the activation tool
         private string activationArguments = string.Empty;
 
-        private static System.Net.Security.RemoteCertificateValidationCallback acceptAnyCertificateCallback;
+        private static System.Net.Security.RemoteCertificateValidationCallback acceptValidCertificateCallback;
         private static readonly Random RandomSource = new Random();
 
         private enum current_mail_client { Outlook, notes9, notes10 }

@@ -9,14 +9,14 @@ namespace WelneLix
         /// <summary>
         /// The IMAP upload through the second client (the option box under Refine): like
         /// GmailOption it checks the licence and the sign-in fields, takes the host and port
-        /// from the window and starts the conversion through type_Lite.
+        /// from the window and starts the conversion through StartMigrationThread.
         /// </summary>
         public void IMAPOption()
         {
             if (LicenseEndDateExpire())
             {
                 imapClientChoice = 1;
-                type_Lite();
+                StartMigrationThread();
                 return;
             }
             imapClientChoice = 0;
@@ -33,7 +33,7 @@ namespace WelneLix
                 int.TryParse(portTextBox.Text, out imapPort);
                 imapUser = accountTextBox.Text;
                 imapPassword = passwordTextBox.Text;
-                type_Lite();
+                StartMigrationThread();
                 return;
             }
             MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);

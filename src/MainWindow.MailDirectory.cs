@@ -160,7 +160,7 @@ namespace WelneLix
                     sw.Flush();
                     sw.Close();
 
-                    RGE.WriteOPIM(strMailDirPath + "\\Archive.opim", OPIMType.Text);
+                    PackageManifest.WriteOPIM(strMailDirPath + "\\Archive.opim", OPIMType.Text);
                 }
 
                 // From here on strMailDirPath points at the info subfolder, so the next two
@@ -170,7 +170,7 @@ namespace WelneLix
                 {
                     System.IO.Directory.CreateDirectory(strMailDirPath);
 
-                    RGE.WriteOPIM(strMailDirPath, OPIMType.Directory);
+                    PackageManifest.WriteOPIM(strMailDirPath, OPIMType.Directory);
 
                 }
 
@@ -182,7 +182,7 @@ namespace WelneLix
                     fsInfo.Write(WelneLix.Properties.Resources.Info, 0, WelneLix.Properties.Resources.Info.Length);
                     fsInfo.Close();
 
-                    RGE.WriteOPIM(strMailDirPath + "\\Info.opim", OPIMType.Info);
+                    PackageManifest.WriteOPIM(strMailDirPath + "\\Info.opim", OPIMType.Info);
                 }
 
                 strOPIM = strMailDirPath + "\\" + "PackageInfo.opim";
@@ -193,7 +193,7 @@ namespace WelneLix
                     fsPkgInfo.Write(WelneLix.Properties.Resources.PkgInfo, 0, WelneLix.Properties.Resources.PkgInfo.Length);
                     fsPkgInfo.Close();
 
-                    RGE.WriteOPIM(strMailDirPath + "\\PackageInfo.opim", OPIMType.PkgInfo);
+                    PackageManifest.WriteOPIM(strMailDirPath + "\\PackageInfo.opim", OPIMType.PkgInfo);
                 }
 
                 string strArchiveDir = destinationTextBox.Text;
@@ -202,7 +202,7 @@ namespace WelneLix
                 {
                     System.IO.Directory.CreateDirectory(strArchiveDir);
 
-                    RGE.WriteOPIM(strArchiveDir, OPIMType.Directory);
+                    PackageManifest.WriteOPIM(strArchiveDir, OPIMType.Directory);
 
                 }
                 for (int x = 0; x < srcMboxFiles.Count; x++)
@@ -241,7 +241,7 @@ namespace WelneLix
                         }
                         else
                         {
-                            // Each new store subfolder is registered with RGE only when this step
+                            // Each new store subfolder is registered with PackageManifest only when this step
                             // creates it, matching how the info and Archive folders are handled.
                             if (!folderPerStoreCheckBox.Checked)
                                 destination = strArchiveDir;
@@ -251,7 +251,7 @@ namespace WelneLix
                                 if (!Directory.Exists(destination))
                                 {
                                     System.IO.Directory.CreateDirectory(destination);
-                                    RGE.WriteOPIM(destination, OPIMType.Directory);
+                                    PackageManifest.WriteOPIM(destination, OPIMType.Directory);
                                 }
                             }
                         }

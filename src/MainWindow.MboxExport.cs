@@ -135,7 +135,7 @@ namespace WelneLix
         /// Export counterpart of ScanFilesProcess with the same loop rules. Non-OLM sources write
         /// to an mbox file through the shared MboxrdStorageWriter field.
         /// </summary>
-        void ExportFilesToNSF()
+        void ExportFilesToMbox()
         {
             try
             {
@@ -290,16 +290,16 @@ namespace WelneLix
                 // While the worker field is set, closing is always refused. The thread is
                 // suspended only while the notice is on screen, and the box offers only OK, so the
                 // user cannot cancel a scan from here.
-                if (workerThread2 != null)
+                if (conversionThread != null)
                 {
-                    if (workerThread2 != null)
-                        workerThread2.Suspend();
+                    if (conversionThread != null)
+                        conversionThread.Suspend();
 
                     message = "Do you want to cancel scanning";
                     MessageBox.Show(message, caption, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                    if (workerThread2 != null)
-                        workerThread2.Resume();
+                    if (conversionThread != null)
+                        conversionThread.Resume();
 
                     e.Cancel = true;
                     return;
@@ -417,7 +417,7 @@ namespace WelneLix
         /// back through the tnLastAdded field, not a return value, so callers
         /// read that field right after the call.
         /// </summary>
-        public void Add1(System.Windows.Forms.TreeNode parentNode, string strSource, int iImage, int selectedImage)
+        public void AddTreeNode(System.Windows.Forms.TreeNode parentNode, string strSource, int iImage, int selectedImage)
         {
             progressLabel.Text = strSource + " is adding, please wait...";
             // The first node always goes to the tree root, ignoring parentNode, and it is selected
@@ -490,7 +490,7 @@ namespace WelneLix
 
                                     int identityImage = 21;
                                     String identityFolderName = Container.szIdentityFolderName;
-                                    folderTree.Invoke(new Add(Add1), new object[] { parentNode, identityFolderName, identityImage, identityImage });
+                                    folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), new object[] { parentNode, identityFolderName, identityImage, identityImage });
 
                                     Container.hItemDB = tnLastAdded;
 
@@ -506,7 +506,7 @@ namespace WelneLix
                                             // them twice.
                                             if (childContainer.iParentContainerID == -1 && childContainer.iIdentityID == Container.iIdentityID && childContainer.hItemDB == null)
                                             {
-                                                callExpandAllNode(Container.hItemDB, -1, childContainer.iAccountID, childContainer.iIdentityID);
+                                                AddContainerNodes(Container.hItemDB, -1, childContainer.iAccountID, childContainer.iIdentityID);
                                             }
                                         }
                                     }
@@ -586,11 +586,11 @@ namespace WelneLix
                                 {
                                     if (strFileNameWithSubFolders.ToLower().EndsWith(@"index.dat"))
                                     {
-                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 3, 3 });
+                                        folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), new object[] { parentNode, strFolderName, 3, 3 });
                                     }
                                     else
                                     {
-                                        folderTree.Invoke(new Add(Add1), new object[] { parentNode, strFolderName, 6, 6 });
+                                        folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), new object[] { parentNode, strFolderName, 6, 6 });
                                     }
 
                                     folderNode = tnLastAdded;

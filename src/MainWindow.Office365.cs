@@ -176,7 +176,7 @@ namespace WelneLix
 
         private delegate void AddNodeHandler(TreeNode treeNodes, string strFolderName);
 
-        public delegate void Add(TreeNode treeNodes, string strSource, int iImage, int yImage);
+        public delegate void AddTreeNodeCallback(TreeNode treeNodes, string strSource, int iImage, int yImage);
 
         public delegate void _FillTree();
 

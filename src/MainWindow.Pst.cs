@@ -55,7 +55,7 @@ namespace WelneLix
         // Number of PST files started because of the size limit
         private int splitCount = 0;
 
-        private PersonalStorage writedPSTFile;
+        private PersonalStorage writtenPstFile;
 
         // Source folders to convert
         public ArrayList srcMboxFiles;
@@ -181,8 +181,8 @@ namespace WelneLix
 
                     // The file is created at the trimmed path, but pstFilePath keeps the untrimmed
                     // text that CheckPstSize later opens.
-                    writedPSTFile = PersonalStorage.Create(destinationTextBox.Text.Trim(), FileFormatVersion.Unicode);
-                    writedPSTFile.Store.ChangeDisplayName(newPstName);
+                    writtenPstFile = PersonalStorage.Create(destinationTextBox.Text.Trim(), FileFormatVersion.Unicode);
+                    writtenPstFile.Store.ChangeDisplayName(newPstName);
                 }
 
                 isFirstLoop = true;
@@ -264,8 +264,8 @@ namespace WelneLix
                                     {
                                         currentFileName = fileName;
 
-                                        if (writedPSTFile != null)
-                                            writedPSTFile.Dispose();
+                                        if (writtenPstFile != null)
+                                            writtenPstFile.Dispose();
 
                                         // The last four characters of the chosen path are assumed
                                         // to be ".pst". For example, "C:\Out\mail.pst" with name
@@ -305,13 +305,13 @@ namespace WelneLix
                                         pstFilePath = newPstFolderPath;
                                         newPstName = perFolderPstName;
 
-                                        writedPSTFile = PersonalStorage.Create(perFolderPstPath.Trim(), FileFormatVersion.Unicode);
-                                        writedPSTFile.Store.ChangeDisplayName(perFolderPstName);
+                                        writtenPstFile = PersonalStorage.Create(perFolderPstPath.Trim(), FileFormatVersion.Unicode);
+                                        writtenPstFile.Store.ChangeDisplayName(perFolderPstName);
 
-                                        folderInfo_Write = writedPSTFile.RootFolder;
+                                        folderInfo_Write = writtenPstFile.RootFolder;
                                     }
                                     else
-                                        folderInfo_Write = writedPSTFile.RootFolder;
+                                        folderInfo_Write = writtenPstFile.RootFolder;
                                 }
                                 catch (Exception ex)
                                 {
@@ -323,7 +323,7 @@ namespace WelneLix
                             }
                             else
                             {
-                                folderInfo_Write = writedPSTFile.RootFolder;
+                                folderInfo_Write = writtenPstFile.RootFolder;
 
                                 try
                                 {
@@ -358,8 +358,8 @@ namespace WelneLix
 
                 // This closes the last open PST, whether it is the single one, the last per-folder
                 // file, or the last split file.
-                if (writedPSTFile != null)
-                    writedPSTFile.Dispose();
+                if (writtenPstFile != null)
+                    writtenPstFile.Dispose();
 
                 // A stopped run, or one with a failed folder or item (see the log), is no success.
                 string strRunEnd = isCancelled ? "was stopped." : showExtraMessage ? "ended with errors, see the log file." : "completed successfully.";
@@ -441,7 +441,7 @@ namespace WelneLix
                 long pstFileSize = new System.IO.FileInfo(pstFilePath).Length;
                 // The limit follows splitSizeOption: 0 is 2 GB, 1 is 5 GB, 2 is 10 GB, and any other
                 // value keeps the 2 GB default. The size is read from pstFilePath, so that field
-                // must always point at the file currently open in writedPSTFile.
+                // must always point at the file currently open in writtenPstFile.
                 long compareFileSize = 2147483648; // 2GB
                 if (splitSizeOption == 0)
                     compareFileSize = 2147483648; // 2GB == (2048*1024*1024) Octet=2,147,483,648
@@ -460,7 +460,7 @@ namespace WelneLix
 
                     // The full PST is closed before its successor is created, so no more items go
                     // to it after this point.
-                    writedPSTFile.Dispose();
+                    writtenPstFile.Dispose();
 
                     string nextPstPath = newPstFolderPath;
 
@@ -474,10 +474,10 @@ namespace WelneLix
                     // This is updated before Create, so the next size check measures the new file
                     // rather than the one just closed.
                     pstFilePath = nextPstPath;
-                    writedPSTFile = PersonalStorage.Create(nextPstPath, FileFormatVersion.Unicode);
+                    writtenPstFile = PersonalStorage.Create(nextPstPath, FileFormatVersion.Unicode);
 
                     string storeDisplayName = newPstName + "_" + splitCount.ToString();
-                    writedPSTFile.Store.ChangeDisplayName(storeDisplayName);
+                    writtenPstFile.Store.ChangeDisplayName(storeDisplayName);
 
                     string sourceOESubFolderName = string.Empty;
                     // Only the last segment of folderPath_OE becomes the top folder of the new
@@ -492,7 +492,7 @@ namespace WelneLix
                     {
                         // folderInfo_Write is passed by ref, so the caller continues writing into
                         // the folder built here in the new PST.
-                        folderInfo_Write = writedPSTFile.RootFolder.AddSubFolder(sourceOESubFolderName);
+                        folderInfo_Write = writtenPstFile.RootFolder.AddSubFolder(sourceOESubFolderName);
 
                         lastCreatedFolderInfo = folderInfo_Write;
                     }
@@ -500,7 +500,7 @@ namespace WelneLix
                     {
                         // Without that folder the path is rebuilt below the new PST's root, so no
                         // item goes to the closed one.
-                        folderInfo_Write = writedPSTFile.RootFolder;
+                        folderInfo_Write = writtenPstFile.RootFolder;
                     }
 
                     // This recreates the current folder path below the new folder

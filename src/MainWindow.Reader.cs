@@ -80,7 +80,7 @@ namespace WelneLix
 
             try
             {
-                // With the layout kept, ExportFilesToNSF opens no mbox for the store: its messages
+                // With the layout kept, ExportFilesToMbox opens no mbox for the store: its messages
                 // go to one at the store's relative path under destDir.
                 if (mode == (int)ApplicationMode.EXPORT_MBOX && basePath.Length > 0)
                 {
@@ -189,7 +189,7 @@ namespace WelneLix
                     // The folder the caller handed in, else the output PST of the run. A root
                     // handed in is the run's output PST, which CheckPstSize may since have
                     // replaced by its next file.
-                    pstFolder = pst == null || pst.RetrieveFullPath().Length == 0 ? window.writedPSTFile.RootFolder : pst;
+                    pstFolder = pst == null || pst.RetrieveFullPath().Length == 0 ? window.writtenPstFile.RootFolder : pst;
                     foreach (string part in parts)
                         pstFolder = pstFolder.GetSubFolder(part) ?? pstFolder.AddSubFolder(part);
                 }
@@ -221,7 +221,7 @@ namespace WelneLix
                     outputFolder = outputFolder.Replace('\\', Path.DirectorySeparatorChar);
                     Directory.CreateDirectory(outputFolder);
                     if (mode >= (int)FunctionType.BDL && mode <= (int)FunctionType.TarGz && outputFolder != destDir)
-                        RGE.WriteOPIM(outputFolder, OPIMType.Directory);
+                        PackageManifest.WriteOPIM(outputFolder, OPIMType.Directory);
                 }
             }
 
@@ -288,7 +288,7 @@ namespace WelneLix
                             string emlPath = UniqueFilePath(outputFolder, NextFileName(message, mapi), ".eml");
                             message.Save(emlPath);
                             if (mode >= (int)FunctionType.BDL)
-                                RGE.WriteOPIM(emlPath, OPIMType.Text);
+                                PackageManifest.WriteOPIM(emlPath, OPIMType.Text);
                             break;
                         case 18:
                             File.WriteAllText(UniqueFilePath(outputFolder, NextFileName(message, mapi), ".txt"), ToText(message));

@@ -384,7 +384,7 @@ namespace WelneLix
                 catch { }
         }
 
-        private static bool AcceptAnyCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool AcceptValidCertificate(object sender, X509Certificate certificate, X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             // If the certificate is a valid, signed certificate, return true.
             return sslPolicyErrors == SslPolicyErrors.None;

@@ -42,27 +42,27 @@ namespace WelneLix
                 aryAcceptAccountList.Clear();
 
                 // bSelectDirectory is set by cmdBrowse_Click. When it is false, the whole
-                // directory in sourcePathTextBox is scanned through Share; otherwise only the files
+                // directory in sourcePathTextBox is scanned through AddStoresUnder; otherwise only the files
                 // picked in the dialog are shown.
                 if (!bSelectDirectory)
                 {
                     TreeNode sourceNode;
 
-                    // Add1 runs on the UI thread through Invoke, which blocks until it returns.
+                    // AddTreeNode runs on the UI thread through Invoke, which blocks until it returns.
                     // Only after that does tnLastAdded hold the new node, so it must be read right
                     // after each Invoke and before the next one.
-                    folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
+                    folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), null, Environment.MachineName, 20, 20);
                     sourceNode = tnLastAdded;
 
-                    folderTree.Invoke(new Add(this.Add1), sourceNode, sourcePathTextBox.Text, 0, 0);
+                    folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), sourceNode, sourcePathTextBox.Text, 0, 0);
                     sourceNode = tnLastAdded;
 
-                    hashtabDBConatiner.Clear();
+                    hashtabDBContainer.Clear();
 
                     hashtableMapLegacyDN.Clear();
                     lltStoreDBContainersTable.Clear();
 
-                    this.Share(sourcePathTextBox.Text, sourceNode);
+                    this.AddStoresUnder(sourcePathTextBox.Text, sourceNode);
 
                     Refresh_TreeView();
                 }
@@ -70,7 +70,7 @@ namespace WelneLix
                 {
                     string strSelectedFile = string.Empty;
 
-                    string[] strSelectedFiles = ofd.FileNames;
+                    string[] strSelectedFiles = openFileDialog.FileNames;
 
                     int nfile = strSelectedFiles.Length;
 
@@ -86,10 +86,10 @@ namespace WelneLix
                             strSourceDirectory = strSelectedFiles[0].Substring(0, nindex);
 
                             TreeNode sourceNode;
-                            folderTree.Invoke(new Add(this.Add1), null, Environment.MachineName, 20, 20);
+                            folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), null, Environment.MachineName, 20, 20);
                             sourceNode = tnLastAdded;
 
-                            folderTree.Invoke(new Add(this.Add1), sourceNode, strSourceDirectory, 0, 0);
+                            folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), sourceNode, strSourceDirectory, 0, 0);
                             sourceNode = tnLastAdded;
 
                             for (int nloop = 0; nloop < nfile; nloop++)
@@ -120,7 +120,7 @@ namespace WelneLix
                                 {
                                     // The lookup tables are reset for each outlook.pst, so they
                                     // only describe the store being opened now.
-                                    hashtabDBConatiner.Clear();
+                                    hashtabDBContainer.Clear();
 
                                     hashtableMapLegacyDN.Clear();
                                     lltStoreDBContainersTable.Clear();
@@ -172,7 +172,7 @@ namespace WelneLix
 
                                                         string szFolderNameIdentity = item.szIdentityFolderName;
 
-                                                        folderTree.Invoke(new Add(this.Add1), sourceNode, szFolderNameIdentity, nIdentityImage, nIdentityImage);
+                                                        folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), sourceNode, szFolderNameIdentity, nIdentityImage, nIdentityImage);
 
                                                         // The identity node is kept on the container before
                                                         // the file check. The identity still shows in the
@@ -201,7 +201,7 @@ namespace WelneLix
                                                                      (item1.hItemDB == null))
                                                                 {
                                                                     //the identity root folder
-                                                                    this.callExpandAllNode(item.hItemDB, -1, item1.iAccountID, item1.iIdentityID);
+                                                                    this.AddContainerNodes(item.hItemDB, -1, item1.iAccountID, item1.iIdentityID);
                                                                 }
                                                             }
                                                         }
@@ -221,17 +221,17 @@ namespace WelneLix
                                 }
                                 else
                                 {
-                                    folderTree.Invoke(new Add(this.Add1), sourceNode, strFileName, 19, 20);
+                                    folderTree.Invoke(new AddTreeNodeCallback(this.AddTreeNode), sourceNode, strFileName, 19, 20);
                                 }
 
                             }
                         }
                         // The first selected file is remembered as the returned source, and it
                         // replaces the directory that Refresh_TreeView would otherwise report.
-                        ofd.FileName = strSelectedFiles[0];
+                        openFileDialog.FileName = strSelectedFiles[0];
 
                         Refresh_TreeView();
-                        strRetSourceDirectory = ofd.FileName;
+                        strRetSourceDirectory = openFileDialog.FileName;
                     }
                 }
             }
@@ -393,7 +393,7 @@ namespace WelneLix
             {
                 g_ListofFolders.Clear();
 
-                DialogResult dlg_res = ofd.ShowDialog();
+                DialogResult dlg_res = openFileDialog.ShowDialog();
 
                 if (dlg_res == DialogResult.Cancel)
                     return;
@@ -402,7 +402,7 @@ namespace WelneLix
                 // instead of scanning the directory.
                 bSelectDirectory = true;
 
-                string[] strSelectedFiles = ofd.FileNames;
+                string[] strSelectedFiles = openFileDialog.FileNames;
 
                 int nfile = strSelectedFiles.Length;
 
@@ -425,7 +425,7 @@ namespace WelneLix
 
         private void chkOneDrive_CheckedChanged(object sender, EventArgs e)
         {
-            DialogResult dlg_res = MessageBox.Show(cFormRemind.strInfoForPMFU, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            DialogResult dlg_res = MessageBox.Show(SourceStepTexts.strInfoForPMFU, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
             if (dlg_res == System.Windows.Forms.DialogResult.Yes)
                 bForPersonalMailFolderUser = true;
@@ -433,7 +433,7 @@ namespace WelneLix
                 bForPersonalMailFolderUser = false;
         }
 
-        private void lst_databases_SelectedIndexChanged_1(object sender, EventArgs e)
+        private void lst_databases_SelectedIndexChanged(object sender, EventArgs e)
         {
             itemsProcessedPerDB = lst_databases.SelectedIndex;
         }
@@ -453,19 +453,19 @@ namespace WelneLix
 
         private void cmdShowLogFile_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(cFormRemind.strInfoGethelp);
+            System.Diagnostics.Process.Start(SourceStepTexts.strInfoGethelp);
         }
 
         private void Lbl_Click(object sender, EventArgs e)
         {
         }
 
-        private void cboLotusVer_SelectedIndexChanged_1(object sender, EventArgs e)
+        private void cboLotusVer_SelectedIndexChanged(object sender, EventArgs e)
         {
             SelectedIndexLotusClient = cboLotusVer.SelectedIndex;
         }
 
-        private void chkLotus_CheckedChanged_1(object sender, EventArgs e)
+        private void chkLotus_CheckedChanged(object sender, EventArgs e)
         {
             if (chkLotus.Checked == true)
                 cboLotusVer.Enabled = true;
@@ -518,14 +518,14 @@ namespace WelneLix
                     string foldername = row.Cells[1].Value.ToString();
                     try
                     {
-                        int nindex = foldername.IndexOf(cFormRemind.strFolderNameSeparator, 0);
+                        int nindex = foldername.IndexOf(SourceStepTexts.strFolderNameSeparator, 0);
                         if (nindex != -1)
                         {
                             // Everything up to the separator is dropped, along with one character
                             // at the separator. For example, "x/Inbox" with "/" gives "Inbox".
                             foldername = foldername.Remove(0, nindex + 1);
-                            foldername = foldername.Replace(cFormRemind.strFolderNameStripFirst, "");
-                            foldername = foldername.Replace(cFormRemind.strFolderNameStripSecond, "");
+                            foldername = foldername.Replace(SourceStepTexts.strFolderNameStripFirst, "");
+                            foldername = foldername.Replace(SourceStepTexts.strFolderNameStripSecond, "");
                         }
                     }
                     catch
@@ -534,7 +534,7 @@ namespace WelneLix
 
                     foldernames.Add(foldername);
 
-                    if (foldername != cFormRemind.strExpectedFolderName)
+                    if (foldername != SourceStepTexts.strExpectedFolderName)
                     {
                         bAllMailFilesMissing = false;
                     }
@@ -550,10 +550,10 @@ namespace WelneLix
             }
             else
             {
-                cComnFiles.Enabled = false;
+                commonFilesButton.Enabled = false;
                 tabs.SelectedIndex = 0;
                 // Only Outlook and the two Notes client values rebuild a tree. Any other client
-                // value just disables cComnFiles and resets the tab.
+                // value just disables commonFilesButton and resets the tab.
                 if (i_current_mail_client == (int)current_mail_client.Outlook)
                 {
                     ReloadTree();
@@ -572,7 +572,7 @@ namespace WelneLix
             lblWarning.Visible = false;
             txtWarning.Visible = false;
             txtWarning.Text = "";
-            strCurrentTask = cFormRemind.strTaskSelectSource;
+            strCurrentTask = SourceStepTexts.strTaskSelectSource;
             cmdConvert.Enabled = false;
             cmdConvert.Visible = false;
             lblSummary.Visible = false;
@@ -595,21 +595,21 @@ namespace WelneLix
             cboProfile.Enabled = true;
             actionButton.Enabled = true;
             cmdOptions.Enabled = true;
-            Notes_Domino_Info.Text = cFormRemind.cnsKeyDirInfo;
+            Notes_Domino_Info.Text = SourceStepTexts.cnsKeyDirInfo;
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void tabs_SelectedIndexChanged(object sender, EventArgs e)
         {
             // The match is on the trimmed tab caption, so renaming that tab changes which branch
             // runs.
             if (tabs.SelectedTab.Text.Trim() == "Profile Settings")
             {
-                Notes_Domino_Info.Text = cFormRemind.cnsLogDirInfo;
+                Notes_Domino_Info.Text = SourceStepTexts.cnsLogDirInfo;
                 if ((i_current_mail_client == (int)current_mail_client.Outlook) ||
                     (i_current_mail_client == (int)current_mail_client.notes9) ||
                     (i_current_mail_client == (int)current_mail_client.notes10))
                 {
-                    if (chkNotesSetup.Checked) Notes_Domino_Info.Text = cFormRemind.cnsKeyDirInfo;
+                    if (chkNotesSetup.Checked) Notes_Domino_Info.Text = SourceStepTexts.cnsKeyDirInfo;
                 }
             }
         }
@@ -622,9 +622,9 @@ namespace WelneLix
         private void chk_CheckedChanged(object sender, EventArgs e)
         {
             if (chkNotesSetup.Checked)
-                Notes_Domino_Info.Text = cFormRemind.cnsKeyDirInfo;
+                Notes_Domino_Info.Text = SourceStepTexts.cnsKeyDirInfo;
             else
-                Notes_Domino_Info.Text = cFormRemind.cnsNotesProfilesInfo;
+                Notes_Domino_Info.Text = SourceStepTexts.cnsNotesProfilesInfo;
         }
 
         private void reload_Click(object sender, TreeViewEventArgs e)

@@ -16,12 +16,12 @@ namespace WelneLix
             string strText;
             DialogResult dialogResult;
 
-            if (workerThread2 != null)
+            if (conversionThread != null)
             {
-                if (workerThread2 != null)
+                if (conversionThread != null)
                 {
-                    if (workerThread2.IsAlive)
-                        workerThread2.Suspend();
+                    if (conversionThread.IsAlive)
+                        conversionThread.Suspend();
                 }
 
                 strText = "Are you sure you want to stop the current conversion process?";
@@ -29,10 +29,10 @@ namespace WelneLix
                 if (result == DialogResult.Yes)
                     isCancelled = true;
 
-                if (workerThread2 != null)
+                if (conversionThread != null)
                 {
-                    if (workerThread2.IsAlive)
-                        workerThread2.Resume();
+                    if (conversionThread.IsAlive)
+                        conversionThread.Resume();
                 }
             }
             else
@@ -122,9 +122,9 @@ namespace WelneLix
         public static void BypassCertificateError()
         {
             System.Net.Security.RemoteCertificateValidationCallback currentCallback = ServicePointManager.ServerCertificateValidationCallback;
-            if (acceptAnyCertificateCallback == null)
-                acceptAnyCertificateCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptAnyCertificate);
-            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, acceptAnyCertificateCallback);
+            if (acceptValidCertificateCallback == null)
+                acceptValidCertificateCallback = new System.Net.Security.RemoteCertificateValidationCallback(AcceptValidCertificate);
+            ServicePointManager.ServerCertificateValidationCallback = (System.Net.Security.RemoteCertificateValidationCallback)System.Delegate.Combine(currentCallback, acceptValidCertificateCallback);
         }
 
         private void MainWindow_Shown(System.Object sender, System.EventArgs e)

@@ -53,14 +53,14 @@ namespace WelneLix
 	}
 	if (strEntryPath.ToLower().EndsWith(".msg"))
 	{
-	// Nodes are added through Invoke so the TreeView is changed on its own UI thread; Add1 leaves
+	// Nodes are added through Invoke so the TreeView is changed on its own UI thread; AddTreeNode leaves
 	// the new node in tnLastAdded, which is read right after.
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFileName, 3, 3);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFileName, 3, 3);
 
 	}
 	else
 	{
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFileName, 19, 20);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFileName, 19, 20);
 
 	}
 	objNewNode = tnLastAdded;
@@ -92,7 +92,7 @@ namespace WelneLix
 	if (iPos == -1 && strFullPath.Length > 0)
 	{
 	bWrite = false;
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFoldername, 6, 6);
 
 	objNewNode = tnLastAdded;
 	}
@@ -121,19 +121,19 @@ namespace WelneLix
 	// takes the icon of whichever comes first.
 	if (m_strMailFileName.ToLower().EndsWith(".msg"))
 	{
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 3, 3);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFoldername, 3, 3);
 
 	}
 	else
 	{
 	if (strFoldername.IndexOf("Mail Attachment", 0, StringComparison.OrdinalIgnoreCase) != -1)
 	{
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 6, 6);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFoldername, 6, 6);
 
 	}
 	else
 	{
-	folderTree.Invoke(new Add(Add1), objMailFolder, strFoldername, 19, 20);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), objMailFolder, strFoldername, 19, 20);
 
 	}
 	}
@@ -212,7 +212,7 @@ namespace WelneLix
 	// Lookup is by node key, so this only finds nodes whose key was set to the folder name.
 	if (!node.Nodes.ContainsKey(strRootFoldername))
 	{
-	folderTree.Invoke(new Add(Add1), node, strRootFoldername, iImage, iImage);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), node, strRootFoldername, iImage, iImage);
 	objFolderNode = tnLastAdded;
 	}
 	else objFolderNode = node.Nodes[strRootFoldername];
@@ -237,7 +237,7 @@ namespace WelneLix
 	/// Adds the containers whose parent is nParentContainerID, for the given account and identity,
 	/// then recurses into each one.
 	/// </summary>
-	private void callExpandAllNode(System.Windows.Forms.TreeNode node, int nParentContainerID, int nAccountID, int nIdentityID){
+	private void AddContainerNodes(System.Windows.Forms.TreeNode node, int nParentContainerID, int nAccountID, int nIdentityID){
 	try{
 	int iIndex =  -1;
 	// Finds the first container with no tree node yet for this account and identity; the second
@@ -324,11 +324,11 @@ namespace WelneLix
 	// Top-level containers of an account always take image 22, whatever their label.
 	if(nParentContainerID == -1 && nAccountID != -1)
 	iImage = 22;
-	folderTree.Invoke(new Add(Add1), node, strLable, iImage, iImage);
+	folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), node, strLable, iImage, iImage);
 	objFolderNode = tnLastAdded;
 	// Storing the node marks the container as shown, so the start search above skips it next time.
 	t.hItemDB = objFolderNode;
-	callExpandAllNode(objFolderNode, icolContainerID, icolAccountID,nIdentityID);
+	AddContainerNodes(objFolderNode, icolContainerID, icolAccountID,nIdentityID);
 	}
 	}
 	}

@@ -11,7 +11,7 @@ namespace WelneLix
     {
         /// <summary>
         /// Validates the IMAP sign-in details and prepares the target folder on the server, then
-        /// starts conversion through type_Lite. Every failure path shows a warning and calls
+        /// starts conversion through StartMigrationThread. Every failure path shows a warning and calls
         /// ResetControls before returning, so the controls are restored whenever
         /// conversion does not start.
         /// </summary>
@@ -23,7 +23,7 @@ namespace WelneLix
             if (LicenseEndDateExpire())
             {
                 imapClientChoice = 1;
-                type_Lite();
+                StartMigrationThread();
                 return;
             }
             Aspose.Email.Clients.Imap.ImapClient client = null;
@@ -289,7 +289,7 @@ namespace WelneLix
 
                 // Reached only after the server check succeeds, or after type 30's third attempt
                 // succeeds.
-                type_Lite();
+                StartMigrationThread();
             }
             catch (Exception ee)
             {
@@ -305,21 +305,21 @@ namespace WelneLix
         /// UI thread with Invoke, because it changes control states. The inputs are disabled so
         /// they cannot be edited while the conversion runs.
         /// </summary>
-        private void type_Lite()
+        private void StartMigrationThread()
         {
             try
             {
                 if (this.mainPanel.InvokeRequired)
                 {
-                    StartAtDelegateCanOverwrite d = new StartAtDelegateCanOverwrite(type_Lite);
+                    StartAtDelegateCanOverwrite d = new StartAtDelegateCanOverwrite(StartMigrationThread);
                     this.Invoke(d, new object[] { });
                 }
                 else
                 {
                     actionButton.Enabled = true;
-                    workerThread2 = new Thread(new ThreadStart(RunMigration));
+                    conversionThread = new Thread(new ThreadStart(RunMigration));
                     // new never returns null, so this condition is always true.
-                    if (workerThread2 != null)
+                    if (conversionThread != null)
                     {
                         actionButton.Text = ResourceStrings.GetString(3193);
                         btnDestinationPath.Enabled = false;
@@ -330,7 +330,7 @@ namespace WelneLix
                     }
                     // The thread is started only after the inputs are disabled, so the user cannot
                     // edit them once the conversion is under way.
-                    workerThread2.Start();
+                    conversionThread.Start();
                 }
             }
             catch
@@ -339,7 +339,7 @@ namespace WelneLix
             }
         }
         /// <summary>
-        /// Same body as type_Lite, but it uses the StartAtDelegate delegate type.
+        /// Same body as StartMigrationThread, but it uses the StartAtDelegate delegate type.
         /// </summary>
         private void StartConvertThread()
         {
@@ -353,8 +353,8 @@ namespace WelneLix
                 else
                 {
                     actionButton.Enabled = true;
-                    workerThread2 = new Thread(new ThreadStart(RunMigration));
-                    if (workerThread2 != null)
+                    conversionThread = new Thread(new ThreadStart(RunMigration));
+                    if (conversionThread != null)
                     {
                         actionButton.Text = ResourceStrings.GetString(3193);
                         btnDestinationPath.Enabled = false;
@@ -363,7 +363,7 @@ namespace WelneLix
                         hostTextBox.Enabled = false;
                         portTextBox.Enabled = false;
                     }
-                    workerThread2.Start();
+                    conversionThread.Start();
                 }
             }
             catch

@@ -94,7 +94,7 @@ namespace WelneLix
         /// through SetupFolders, and each mbox or PST file with its folders. Returns the number of
         /// store files added.
         /// </summary>
-        private int Share(string directory, TreeNode node)
+        private int AddStoresUnder(string directory, TreeNode node)
         {
             int count = 0;
             try
@@ -117,11 +117,11 @@ namespace WelneLix
                             parent = parent.Nodes[parts[i]];
                         else
                         {
-                            folderTree.Invoke(new Add(Add1), parent, parts[i], 0, 0);
+                            folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), parent, parts[i], 0, 0);
                             parent = tnLastAdded;
                         }
                     }
-                    folderTree.Invoke(new Add(Add1), parent, parts[parts.Length - 1], 19, 20);
+                    folderTree.Invoke(new AddTreeNodeCallback(AddTreeNode), parent, parts[parts.Length - 1], 19, 20);
                     TreeNode storeNode = tnLastAdded;
                     count++;
                     if (file.EndsWith(".pst", StringComparison.OrdinalIgnoreCase))

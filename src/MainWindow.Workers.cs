@@ -14,8 +14,8 @@ namespace WelneLix
         private void WorkerForPstModifiedAttachments() => AsposeConversion();
         private void WorkerForPST2NSF() => ConvertMailboxes();
         private void WorkerForPST2Lotus() => ConvertMailboxes();
-        private void WorkerForPSt2MBOX() => ExportFilesToNSF();
-        private void WorkerForPST2GoogleVault() => ExportFilesToNSF();
+        private void WorkerForPSt2MBOX() => ExportFilesToMbox();
+        private void WorkerForPST2GoogleVault() => ExportFilesToMbox();
         private void WorkerForPST2HTML() => ConvertToHTML();
         private void WorkerForPST2IMAP() => GmailOption();
         private void WorkerForPST2Gmail() => GmailOption();

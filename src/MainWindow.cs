@@ -181,8 +181,8 @@ namespace WelneLix
                     // never starts a second run. The worker is paused while the question is open.
                     if (actionButton.Text == ResourceStrings.GetString(3193))
                     {
-                        if (workerThread2 != null)
-                            workerThread2.Suspend();
+                        if (conversionThread != null)
+                            conversionThread.Suspend();
 
                         string msg = ResourceStrings.GetString(3202);
                         DialogResult dr = MessageBox.Show(msg, caption, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
@@ -194,8 +194,8 @@ namespace WelneLix
                         {
                             isCancelled = false;
                         }
-                        if (workerThread2 != null)
-                            workerThread2.Resume();
+                        if (conversionThread != null)
+                            conversionThread.Resume();
 
                         return;
                     }
@@ -361,55 +361,55 @@ namespace WelneLix
 
                         // There are two separate if chains. The first covers types 1 to 10 and the
                         // second types 11 to 21, so at most one thread is created. Types not
-                        // listed here leave workerThread2 as it was.
+                        // listed here leave conversionThread as it was.
                         if (conversionType == 2 || conversionType == 3)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPst2EML);
+                            conversionThread = new System.Threading.Thread(WorkerForPst2EML);
                         }
                         else if (conversionType == 1)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2OST);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2OST);
                         }
                         else if (conversionType == 4)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2NSF);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2NSF);
                         }
                         else if (conversionType == 5)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPSt2MBOX);
+                            conversionThread = new System.Threading.Thread(WorkerForPSt2MBOX);
                         }
                         else if (conversionType == 6 || conversionType == 7)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2PDF);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2PDF);
                         }
                         else if (conversionType == 8)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2IMAP);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2IMAP);
                         }
                         else if (conversionType == 9)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForIMAPConversion);
+                            conversionThread = new System.Threading.Thread(WorkerForIMAPConversion);
                         }
                         else if (conversionType == 10)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2GoogleVault);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2GoogleVault);
                         }
 
                         if (conversionType == 11)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPst2EML);
+                            conversionThread = new System.Threading.Thread(WorkerForPst2EML);
                         }
                         else if (conversionType == 12)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2HTML);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2HTML);
                         }
                         else if (conversionType == 13)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2MHTML);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2MHTML);
                         }
                         else if (conversionType == 14)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2Gmail);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2Gmail);
                         }
                         else if (conversionType == 16)
                         {
@@ -421,11 +421,11 @@ namespace WelneLix
                             olmOutputFile = olmOutputFile + ResourceStrings.GetString(3190) + olmTimeStamp + ResourceStrings.GetString(5235);
                             destinationTextBox.Text = destinationTextBox.Text + ResourceStrings.GetString(5244);
                             Directory.CreateDirectory(destinationTextBox.Text);
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2OLM);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2OLM);
                         }
                         else if (conversionType == 17)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2Lotus);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2Lotus);
                         }
                         else if (conversionType == 18 || conversionType == 19)
                         {
@@ -453,41 +453,41 @@ namespace WelneLix
                             csvOutputPath = csvRootFolder + ResourceStrings.GetString(3190) + ResourceStrings.GetString(5178) + csvTimeStamp + ResourceStrings.GetString(5259);
                             Directory.CreateDirectory(csvOutputPath);
                             destinationTextBox.Text = csvOutputPath;
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2CSV);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2CSV);
                         }
                         else if (conversionType == 20)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2Dynamic365);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2Dynamic365);
                         }
                         else if (conversionType == 21)
                         {
-                            workerThread2 = new System.Threading.Thread(WorkerForPST2EXWithIntune);
+                            conversionThread = new System.Threading.Thread(WorkerForPST2EXWithIntune);
                         }
 
-                        if (workerThread2 != null)
+                        if (conversionThread != null)
                         {
                             actionButton.Text = ResourceStrings.GetString(3193);
-                            cancelButton2.Enabled = false;
+                            closeButton.Enabled = false;
                             accountComboBox.Enabled = false;
                             formatComboBox.Enabled = false;
                             authComboBox.Enabled = false;
-                            workerThread2.Start();
+                            conversionThread.Start();
                         }
                     }
                     else if (statusText == ResourceStrings.GetString(5268))
                     {
                         // Under this status only types 0 and 15 start a thread.
                         if (conversionType == 0)
-                            workerThread2 = new System.Threading.Thread(WorkerForPstModifiedAttachments);
+                            conversionThread = new System.Threading.Thread(WorkerForPstModifiedAttachments);
                         else if (conversionType == 15)
-                            workerThread2 = new System.Threading.Thread(ConvertMailboxes);
+                            conversionThread = new System.Threading.Thread(ConvertMailboxes);
 
-                        if (workerThread2 != null)
+                        if (conversionThread != null)
                         {
                             actionButton.Text = ResourceStrings.GetString(3193);
                             accountComboBox.Enabled = false;
                             formatComboBox.Enabled = false;
-                            workerThread2.Start();
+                            conversionThread.Start();
                         }
                     }
                 }

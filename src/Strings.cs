@@ -56,7 +56,7 @@ namespace WelneLix
     }
 
     /// <summary>Texts and names of the source step's options and its help link.</summary>
-    internal static class cFormRemind
+    internal static class SourceStepTexts
     {
         internal const string strInfoForPMFU = "Are the mail folders kept in OneDrive?";
         internal const string strInfoGethelp = "https://www.product.example/help";

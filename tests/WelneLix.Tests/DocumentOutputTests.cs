@@ -133,7 +133,7 @@ namespace WelneLix.Tests
             {
                 Store.Choose(ui, 15, src, database);
                 ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-                Assert.Null(ui.Get<Thread>("workerThread2"));
+                Assert.Null(ui.Get<Thread>("conversionThread"));
                 Assert.True(Directory.Exists(database));
             }
         }
@@ -317,7 +317,7 @@ namespace WelneLix.Tests
         public static void Run(Ui ui)
         {
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            Thread run = ui.Get<Thread>("workerThread2");
+            Thread run = ui.Get<Thread>("conversionThread");
             Assert.NotNull(run);
             Assert.True(Ui.WaitFor(() => !run.IsAlive));
         }

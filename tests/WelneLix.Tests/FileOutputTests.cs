@@ -145,7 +145,7 @@ namespace WelneLix.Tests
             // thread empties, so the run's thread is still in its field when the click returns.
             IntPtr handle = ui.Get<Panel>("mainPanel").Handle;
             ui.Call("WizardNext_Click", ui.Window, EventArgs.Empty);
-            return ui.Get<Thread>("workerThread2");
+            return ui.Get<Thread>("conversionThread");
         }
 
         private static void Finish(Thread worker)
@@ -278,7 +278,7 @@ namespace WelneLix.Tests
             using (var ui = new Ui())
             {
                 var output = PersonalStorage.Create(first, FileFormatVersion.Unicode);
-                ui.Set("writedPSTFile", output);
+                ui.Set("writtenPstFile", output);
                 ui.Set("newPstFolderPath", first);
                 ui.Set("newPstName", "out");
                 ui.Set("pstFilePath", big);
@@ -287,7 +287,7 @@ namespace WelneLix.Tests
                     new[] { typeof(int), typeof(FolderInfo), typeof(string), typeof(string), typeof(string), typeof(Aspose.Email.Clients.Exchange.ExchangeFolderInfo),
                         typeof(Aspose.Email.Clients.Imap.ImapClient), typeof(Chilkat.Imap), typeof(MailBee.ImapMail.Imap), typeof(string), typeof(TreeNode) }, null)
                     .Invoke(ui.Window, new object[] { 0, output.RootFolder, "", pst, "", null, null, null, null, "", new TreeNode("mail.pst") });
-                ui.Get<PersonalStorage>("writedPSTFile").Dispose();
+                ui.Get<PersonalStorage>("writtenPstFile").Dispose();
 
                 string second = Path.Combine(root, "out_1.pst");
                 Assert.Equal(second, ui.Get<string>("pstFilePath"));
@@ -320,7 +320,7 @@ namespace WelneLix.Tests
             using (var ui = new Ui())
             {
                 var output = PersonalStorage.Create(Path.Combine(root, "out.pst"), FileFormatVersion.Unicode);
-                ui.Set("writedPSTFile", output);
+                ui.Set("writtenPstFile", output);
                 ui.Set("newPstFolderPath", Path.Combine(root, "out.pst"));
                 ui.Set("newPstName", "out");
                 ui.Set("pstFilePath", big);
@@ -328,7 +328,7 @@ namespace WelneLix.Tests
                     new[] { typeof(int), typeof(FolderInfo), typeof(string), typeof(string), typeof(string), typeof(Aspose.Email.Clients.Exchange.ExchangeFolderInfo),
                         typeof(Aspose.Email.Clients.Imap.ImapClient), typeof(Chilkat.Imap), typeof(MailBee.ImapMail.Imap), typeof(string), typeof(TreeNode) }, null)
                     .Invoke(ui.Window, new object[] { 0, output.RootFolder, "", pst, "", null, null, null, null, "", new TreeNode("mail.pst") });
-                ui.Get<PersonalStorage>("writedPSTFile").Dispose();
+                ui.Get<PersonalStorage>("writtenPstFile").Dispose();
                 using (var store = PersonalStorage.FromFile(Path.Combine(root, "out_1.pst")))
                     Assert.Equal("Meeting", store.ExtractMessage(store.RootFolder.GetSubFolder("Inbox").GetContents().Single()).Subject);
             }

@@ -61,7 +61,7 @@ namespace WelneLix.Tests
         }
 
         /// <summary>
-        /// Lets the window handle what the run marshals to it (type_Lite, the reset, the message
+        /// Lets the window handle what the run marshals to it (StartMigrationThread, the reset, the message
         /// boxes, which the helper answers) until the run's thread has ended.
         /// </summary>
         private static void WaitForRun(Ui ui)
@@ -70,7 +70,7 @@ namespace WelneLix.Tests
             // pump of messages, so its thread is looked for on a thread of its own.
             Thread run = null;
             DateTime end = DateTime.Now.AddSeconds(60);
-            new Thread(() => { while (run == null && DateTime.Now < end) run = ui.Get<Thread>("workerThread2"); }) { IsBackground = true }.Start();
+            new Thread(() => { while (run == null && DateTime.Now < end) run = ui.Get<Thread>("conversionThread"); }) { IsBackground = true }.Start();
             Assert.True(Ui.WaitFor(() => run != null && !run.IsAlive, 60000));
         }
 
@@ -114,7 +114,7 @@ namespace WelneLix.Tests
                 ui.Set("conversionType", 31);
                 ui.Get<TextBox>("destinationTextBox").Text = target;
                 SignedIn(ui, Server("PASSWORD"), 0);
-                ui.Call("type_Lite");
+                ui.Call("StartMigrationThread");
                 WaitForRun(ui);
 
                 // The folder is the destination text followed by the store's name (the separator
@@ -162,7 +162,7 @@ namespace WelneLix.Tests
                 ui.Get<TextBox>("destinationTextBox").Text = "Chilkat";
                 SignedIn(ui, Server("PASSWORD"), 0);
                 ui.Set("imapPort", int.Parse(Server("SSL_PORT")));
-                ui.Call("type_Lite");
+                ui.Call("StartMigrationThread");
                 WaitForRun(ui);
                 // The Chilkat client refuses every unlock code: the run ends there with its one
                 // message, before it signs in to the server.
@@ -182,7 +182,7 @@ namespace WelneLix.Tests
                 ui.Set("conversionType", 31);
                 ui.Get<TextBox>("destinationTextBox").Text = "Refused";
                 SignedIn(ui, "wrong", 0);
-                ui.Call("type_Lite");
+                ui.Call("StartMigrationThread");
                 WaitForRun(ui);
                 // The summary is followed by the notice that some items could not be processed.
                 Assert.True(ui.Get<bool>("showExtraMessage"));

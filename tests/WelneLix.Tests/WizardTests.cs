@@ -261,7 +261,7 @@ namespace WelneLix.Tests
                 ui.Get<TextBox>("destinationTextBox").Text = " ";
                 Next(ui);
                 Assert.Equal(2, ui.Boxes.Count);
-                Assert.Null(ui.Get<Thread>("workerThread2"));
+                Assert.Null(ui.Get<Thread>("conversionThread"));
                 Assert.Equal(4, ui.Get<int>("targetLabelIndex"));
             }
         }
@@ -286,7 +286,7 @@ namespace WelneLix.Tests
             using (var ui = new Ui(show: true))
             {
                 StartRun(ui, Source(400), output);
-                Assert.NotNull(ui.Get<Thread>("workerThread2"));
+                Assert.NotNull(ui.Get<Thread>("conversionThread"));
                 ui.Answer = DialogResult.Yes;
                 Next(ui);
                 Assert.True(Ui.WaitFor(() => ui.Boxes.Any(b => b.StartsWith("The process has been stopped.")), 30000));
@@ -306,7 +306,7 @@ namespace WelneLix.Tests
                 ui.Click("StopConversion_Click");
                 Assert.True(Ui.WaitFor(() => ui.Boxes.Any(b => b.StartsWith("The process has been stopped.")), 30000));
                 Assert.InRange(Written(output), 0, 399);
-                Assert.True(Ui.WaitFor(() => ui.Get<Thread>("workerThread2") == null, 5000));
+                Assert.True(Ui.WaitFor(() => ui.Get<Thread>("conversionThread") == null, 5000));
 
                 ui.Click("StopConversion_Click");
                 Assert.Equal(3, ui.Get<int>("targetLabelIndex"));
@@ -354,7 +354,7 @@ namespace WelneLix.Tests
                 // Still unregistered: an upload takes the expired path.
                 ui.Call("GmailOption");
                 Assert.Equal(1, ui.Get<int>("imapClientChoice"));
-                Thread run = ui.Get<Thread>("workerThread2");
+                Thread run = ui.Get<Thread>("conversionThread");
                 Assert.True(Ui.WaitFor(() => !run.IsAlive));
             }
         }
@@ -376,7 +376,7 @@ namespace WelneLix.Tests
                 ui.Window.Close();
                 Assert.Equal("Do you want to cancel scanning", ui.Boxes.Last());
                 Assert.True(ui.Window.Visible);
-                Assert.True(Ui.WaitFor(() => ui.Get<Thread>("workerThread2") == null, 30000));
+                Assert.True(Ui.WaitFor(() => ui.Get<Thread>("conversionThread") == null, 30000));
             }
         }
 
