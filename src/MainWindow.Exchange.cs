@@ -37,8 +37,6 @@ namespace WelneLix
             ResetControls();
         }
 
-        private void LoadMailboxesWorker() => ConnectWorker();
-
         private void ShowImpersonationError()
         {
             MessageBox.Show("The account may not act for the mailbox (impersonation right missing).", caption, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

@@ -324,7 +324,7 @@ namespace WelneLix
             }
         }
         /// <summary>
-        /// Disables the connection fields while LoadMailboxesWorker runs on its own thread. Unlike
+        /// Disables the connection fields while ConnectWorker runs on its own thread. Unlike
         /// StartConnecting, this also locks the server field.
         /// </summary>
         private void StartMailboxLoading()
@@ -338,7 +338,7 @@ namespace WelneLix
                 else
                 {
                     this.actionButton.Enabled = true;
-                    this.conversionThread = new Thread(new ThreadStart(this.LoadMailboxesWorker));
+                    this.conversionThread = new Thread(new ThreadStart(this.ConnectWorker));
                     if (this.conversionThread != null)
                     {
                         this.actionButton.Text = ResourceStore.ResourceStrings.GetString(3193);
